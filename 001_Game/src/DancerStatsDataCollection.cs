@@ -1,0 +1,8 @@
+using Ixtarex.Engine.TableLoader;
+
+namespace Game
+{
+    public class DancerStatsDataCollection : GenericTable< int, DancerStatsData >
+    {
+    }
+}

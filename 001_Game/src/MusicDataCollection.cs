@@ -1,0 +1,8 @@
+using Ixtarex.Engine.TableLoader;
+
+namespace Game
+{
+    public class MusicDataCollection : GenericTable< string, MusicData >
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ixtarex.Engine
+{
+    public enum PolygonMode
+    {
+        Fill,
+        Line,
+        Point
+    }
+}
