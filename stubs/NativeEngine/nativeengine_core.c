@@ -1,0 +1,639 @@
+/*
+ * STAND-IN for the native library "nativeengine" (the maker's C++ engine under the managed
+ * engine: renderer, input devices, tracking, options, watchdog). It is not the real library.
+ * It draws nothing and talks to no device. It exports every function that the C# code declares
+ * with [DllImport("nativeengine")], with C signatures matching the C# marshalling, and:
+ *   - hands out fresh non-null handles from Construct/Create functions;
+ *   - keeps the values it is handed: a setter's value comes back from its getter, per handle
+ *     and property (X_SetFoo / X_GetFoo / X_SetFoo_private ...), indexed where the call has an
+ *     index; a getter of something never set returns zero, NULL or a zeroed block;
+ *   - keeps the callbacks it is given and calls them where the native engine would: the
+ *     application's update callback from the frame loop below, InputManager's input callbacks
+ *     for touches, mouse and key events, the keyboard visibility callbacks, the watchdog's
+ *     time-out callback.
+ * nativeengine_core.c holds the value store and the functions with behaviour of their own;
+ * nativeengine_gen.c (written by gen.py from the C# declarations) holds one short function for
+ * every other import. When DllImports are added, re-run: python3 gen.py (in this folder).
+ *
+ * Exports for the hosts (the device OS's frame loop and touch screen), not called by the engine:
+ *
+ *   int NativeStub_RunFrames(int maxFrames, double maxSeconds)
+ *       Runs the frame loop: calls the update callback kept by GameApplication_Construct once
+ *       per frame, with frameTime = seconds since GameApplication_Construct and dt = seconds
+ *       since the previous frame (no pacing), until the callback returns false, the application
+ *       is destroyed (GameApplication_Destroy_private / GameApplication_Destruct) or asks to
+ *       exit (DeviceEventDispatcherComponent_ExitApplication_private), or a limit is hit:
+ *       maxFrames frames, maxSeconds seconds (a limit <= 0 is no limit). Returns the number of
+ *       frames run (0 when no application is constructed or it is already destroyed).
+ *
+ *   void NativeStub_Touch(int phase, float x, float y)
+ *       One touch-screen event (phase 0 down, 1 move, 2 up) at screen pixel (x, y): calls the
+ *       touch-pad callback that InputManager registered (InputManager_RegisterInputCallbacks)
+ *       with type Touchpad_Began / Touchpad_Moved / Touchpad_Ended (216 / 217 / 218), pad
+ *       index 0, pointer id 0, force 1. Does nothing when no callback is registered.
+ */
+#include "nativeengine.h"
+
+#include <pthread.h>
+#include <stdlib.h>
+#include <time.h>
+#include <unistd.h>
+
+/* ---- value store ---------------------------------------------------------------------- */
+
+typedef struct ne_entry
+{
+	struct ne_entry *next;
+	const void *h;
+	char *key;
+	char kind; /* 'i' integer, 'f' floating, 'p' pointer, 'b' bytes or string */
+	long long i;
+	double f;
+	void *p;
+	size_t n;
+	unsigned char *data;
+} ne_entry;
+
+#define NE_BUCKETS 4096
+static ne_entry *ne_table[NE_BUCKETS];
+static pthread_mutex_t ne_lock = PTHREAD_MUTEX_INITIALIZER;
+
+static unsigned ne_hash(const void *h, const char *key)
+{
+	unsigned x = 2166136261u ^ (unsigned)((size_t)h >> 4);
+	for (; *key; key++)
+		x = (x ^ (unsigned char)*key) * 16777619u;
+	return x % NE_BUCKETS;
+}
+
+/* Called with ne_lock held. */
+static ne_entry *ne_find(const void *h, const char *key, int create)
+{
+	unsigned b = ne_hash(h, key);
+	for (ne_entry *e = ne_table[b]; e; e = e->next)
+		if (e->h == h && strcmp(e->key, key) == 0)
+			return e;
+	if (!create)
+		return NULL;
+	ne_entry *e = calloc(1, sizeof *e);
+	e->h = h;
+	e->key = strdup(key);
+	e->next = ne_table[b];
+	ne_table[b] = e;
+	return e;
+}
+
+void *ne_new(void)
+{
+	return calloc(1, 256);
+}
+
+void ne_set_i(const void *h, const char *key, long long v)
+{
+	pthread_mutex_lock(&ne_lock);
+	ne_entry *e = ne_find(h, key, 1);
+	e->kind = 'i';
+	e->i = v;
+	pthread_mutex_unlock(&ne_lock);
+}
+
+void ne_set_f(const void *h, const char *key, double v)
+{
+	pthread_mutex_lock(&ne_lock);
+	ne_entry *e = ne_find(h, key, 1);
+	e->kind = 'f';
+	e->f = v;
+	pthread_mutex_unlock(&ne_lock);
+}
+
+void ne_set_p(const void *h, const char *key, void *v)
+{
+	pthread_mutex_lock(&ne_lock);
+	ne_entry *e = ne_find(h, key, 1);
+	e->kind = 'p';
+	e->p = v;
+	pthread_mutex_unlock(&ne_lock);
+}
+
+long long ne_get_i(const void *h, const char *key, long long def)
+{
+	pthread_mutex_lock(&ne_lock);
+	ne_entry *e = ne_find(h, key, 0);
+	long long v = !e ? def : e->kind == 'i' ? e->i : e->kind == 'f' ? (long long)e->f : e->kind == 'p' ? (long long)(size_t)e->p : def;
+	pthread_mutex_unlock(&ne_lock);
+	return v;
+}
+
+double ne_get_f(const void *h, const char *key, double def)
+{
+	pthread_mutex_lock(&ne_lock);
+	ne_entry *e = ne_find(h, key, 0);
+	double v = !e ? def : e->kind == 'f' ? e->f : e->kind == 'i' ? (double)e->i : def;
+	pthread_mutex_unlock(&ne_lock);
+	return v;
+}
+
+/* Called with ne_lock held. A grown value gets a new buffer; the old one stays valid for
+   whoever still reads it (a string handed out earlier). */
+static void ne_put_locked(ne_entry *e, const void *data, size_t n)
+{
+	if (!e->data || e->n < n)
+		e->data = calloc(1, n < 256 ? 256 : n + 1);
+	else
+		memset(e->data, 0, e->n);
+	memcpy(e->data, data, n);
+	e->n = n < 256 ? 256 : n;
+	e->kind = 'b';
+}
+
+void ne_put(const void *h, const char *key, const void *data, size_t n)
+{
+	pthread_mutex_lock(&ne_lock);
+	ne_put_locked(ne_find(h, key, 1), data, n);
+	pthread_mutex_unlock(&ne_lock);
+}
+
+void ne_set_s(const void *h, const char *key, const char *v)
+{
+	if (!v)
+	{
+		ne_set_p(h, key, NULL);
+		return;
+	}
+	ne_put(h, key, v, strlen(v) + 1);
+}
+
+void *ne_get_p(const void *h, const char *key, void *def)
+{
+	pthread_mutex_lock(&ne_lock);
+	ne_entry *e = ne_find(h, key, 0);
+	void *v = !e ? def : e->kind == 'p' ? e->p : e->kind == 'b' ? (void *)e->data : e->kind == 'i' ? (void *)(size_t)e->i : def;
+	pthread_mutex_unlock(&ne_lock);
+	return v;
+}
+
+int ne_take(const void *h, const char *key, void *out, size_t n)
+{
+	pthread_mutex_lock(&ne_lock);
+	ne_entry *e = ne_find(h, key, 0);
+	int found = e && e->kind == 'b';
+	if (found)
+		memcpy(out, e->data, n < e->n ? n : e->n);
+	pthread_mutex_unlock(&ne_lock);
+	return found;
+}
+
+void *ne_blob(const void *h, const char *key)
+{
+	pthread_mutex_lock(&ne_lock);
+	ne_entry *e = ne_find(h, key, 1);
+	if (e->kind != 'b' && e->kind != 'p')
+		ne_put_locked(e, "", 1);
+	void *v = e->kind == 'p' ? e->p : e->data;
+	pthread_mutex_unlock(&ne_lock);
+	return v;
+}
+
+static double ne_now(void)
+{
+	struct timespec ts;
+	clock_gettime(CLOCK_MONOTONIC, &ts);
+	return ts.tv_sec + ts.tv_nsec / 1e9;
+}
+
+/* ---- application and frame loop ---------------------------------------------------------- */
+
+typedef int (*ne_update_fn)(double frameTime, double dt);
+typedef void (*ne_void_fn)(void);
+
+static struct
+{
+	void *self;
+	ne_update_fn update;
+	ne_void_fn minimized, resumed, focusLost, focusGained, signalTask;
+	volatile int destroyed;
+	int frames;
+	double startTime, lastFrame;
+} ne_app;
+
+NE_API void *GameApplication_Construct(void *update, void *appMinimized, void *appResumed, void *appFocusLost, void *appFocusGained)
+{
+	ne_app.self = ne_new();
+	ne_app.update = (ne_update_fn)update;
+	ne_app.minimized = (ne_void_fn)appMinimized;
+	ne_app.resumed = (ne_void_fn)appResumed;
+	ne_app.focusLost = (ne_void_fn)appFocusLost;
+	ne_app.focusGained = (ne_void_fn)appFocusGained;
+	ne_app.signalTask = NULL;
+	ne_app.destroyed = 0;
+	ne_app.frames = 0;
+	ne_app.startTime = ne_app.lastFrame = ne_now();
+	return ne_app.self;
+}
+
+NE_API void GameApplication_Destroy_private(void *self)
+{
+	if (self == ne_app.self)
+		ne_app.destroyed = 1;
+}
+
+NE_API void GameApplication_Destruct(void *self)
+{
+	if (self == ne_app.self)
+	{
+		ne_app.destroyed = 1;
+		ne_app.update = NULL;
+	}
+}
+
+NE_API int GameApplication_GetFrameCounter(void *self)
+{
+	(void)self;
+	return ne_app.frames;
+}
+
+NE_API void GameApplication_SetSignalTask_private(void *self, void *callback)
+{
+	(void)self;
+	ne_app.signalTask = (ne_void_fn)callback;
+}
+
+NE_API int GameApplication_GetPropertyInt(const char *keyProperty, const char *nameProperty, int intDefault)
+{
+	NE_KEY("GameApplication.PropertyInt#%s#%s", keyProperty, nameProperty);
+	return (int)ne_get_i(NULL, k, intDefault);
+}
+
+NE_API void GameApplication_SetPropertyInt(const char *keyProperty, const char *nameProperty, int value)
+{
+	NE_KEY("GameApplication.PropertyInt#%s#%s", keyProperty, nameProperty);
+	ne_set_i(NULL, k, value);
+}
+
+NE_API void DeviceEventDispatcherComponent_ExitApplication_private(void *self, unsigned char restart)
+{
+	(void)self;
+	(void)restart;
+	ne_app.destroyed = 1;
+}
+
+NE_API int NativeStub_RunFrames(int maxFrames, double maxSeconds)
+{
+	double start = ne_now();
+	int n = 0;
+	while (ne_app.update && !ne_app.destroyed && (maxFrames <= 0 || n < maxFrames))
+	{
+		double t = ne_now();
+		if (maxSeconds > 0 && t - start >= maxSeconds)
+			break;
+		double dt = t - ne_app.lastFrame;
+		ne_app.lastFrame = t;
+		ne_app.frames++;
+		n++;
+		if (!ne_app.update(t - ne_app.startTime, dt))
+			break;
+	}
+	return n;
+}
+
+/* The frame loop that the device's OS runs for a standalone program: until the game quits. */
+NE_API void MainLoop_Run(void)
+{
+	NativeStub_RunFrames(0, 0);
+}
+
+/* ---- input devices ------------------------------------------------------------------------ */
+
+typedef int (*ne_mouse_fn)(unsigned type, int button, short x, short y, float wheel);
+typedef int (*ne_key_fn)(unsigned type, unsigned short character, int key, int modifiers, int rawKeyCode);
+typedef int (*ne_pad_button_fn)(unsigned type, int btnIndex);
+typedef int (*ne_pad_sensor_fn)(unsigned type, int sensorIndex, float x, float y, float z);
+typedef int (*ne_touch_fn)(unsigned type, int touchPadIndex, unsigned long long touchId, float force, short x, short y);
+typedef void (*ne_keyboard_visibility_fn)(int screenW, int screenH, int x, int y, int w, int h);
+
+static struct
+{
+	void *self;
+	ne_mouse_fn mouse;
+	ne_key_fn key;
+	void *padConnection, *padPause, *padCursor;
+	ne_pad_button_fn padButton;
+	ne_pad_sensor_fn padSensor;
+	ne_touch_fn touch;
+	ne_void_fn deviceConnection;
+	ne_keyboard_visibility_fn keyboardShow, keyboardHide;
+	short mouseX, mouseY;
+} ne_input;
+
+NE_API void InputManager_RegisterInputCallbacks(void *self, void *mouse, void *key, void *padConnection, void *padPause, void *padButton, void *padCursor, void *padSensor, void *touch)
+{
+	ne_input.self = self;
+	ne_input.mouse = (ne_mouse_fn)mouse;
+	ne_input.key = (ne_key_fn)key;
+	ne_input.padConnection = padConnection;
+	ne_input.padPause = padPause;
+	ne_input.padButton = (ne_pad_button_fn)padButton;
+	ne_input.padCursor = padCursor;
+	ne_input.padSensor = (ne_pad_sensor_fn)padSensor;
+	ne_input.touch = (ne_touch_fn)touch;
+}
+
+NE_API void InputManager_UnregisterInputCallbacks(void *self)
+{
+	if (self != ne_input.self)
+		return;
+	ne_input.mouse = NULL;
+	ne_input.key = NULL;
+	ne_input.padConnection = ne_input.padPause = ne_input.padCursor = NULL;
+	ne_input.padButton = NULL;
+	ne_input.padSensor = NULL;
+	ne_input.touch = NULL;
+}
+
+NE_API void InputManager_RegisterDeviceConnectionCallback(void *self, void *callback)
+{
+	(void)self;
+	ne_input.deviceConnection = (ne_void_fn)callback;
+}
+
+NE_API void InputManager_UnregisterDeviceConnectionCallback(void *self)
+{
+	(void)self;
+	ne_input.deviceConnection = NULL;
+}
+
+NE_API void InputManager_RegisterKeyboardVisibilityCallback(void *self, void *showCallback, void *hideCallback)
+{
+	(void)self;
+	ne_input.keyboardShow = (ne_keyboard_visibility_fn)showCallback;
+	ne_input.keyboardHide = (ne_keyboard_visibility_fn)hideCallback;
+}
+
+NE_API void InputManager_UnregisterKeyboardVisibilityCallback(void *self)
+{
+	(void)self;
+	ne_input.keyboardShow = ne_input.keyboardHide = NULL;
+}
+
+/* The on-screen keyboard covers the lower 40% of the screen. */
+NE_API void InputManager_ShowKeyboard(void *self, unsigned char visible)
+{
+	ne_set_i(self, "InputManager.KeyboardVisible", visible);
+	ne_keyboard_visibility_fn cb = visible ? ne_input.keyboardShow : ne_input.keyboardHide;
+	if (cb)
+		cb(NE_SCREEN_W, NE_SCREEN_H, 0, NE_SCREEN_H * 6 / 10, NE_SCREEN_W, NE_SCREEN_H * 4 / 10);
+}
+
+NE_API void InputManager_TouchPressEvent(void *self, unsigned char pressed, int id, int x, int y)
+{
+	(void)self;
+	if (ne_input.touch)
+		ne_input.touch(pressed ? 216 : 218, 0, (unsigned long long)id, 1.0f, (short)x, (short)y);
+}
+
+NE_API void InputManager_TouchMoveEvent(void *self, int id, int x, int y)
+{
+	(void)self;
+	if (ne_input.touch)
+		ne_input.touch(217, 0, (unsigned long long)id, 1.0f, (short)x, (short)y);
+}
+
+NE_API void InputManager_MousePressEvent(void *self, unsigned char pressed, int buttonId, int x, int y)
+{
+	(void)self;
+	ne_input.mouseX = (short)x;
+	ne_input.mouseY = (short)y;
+	if (ne_input.mouse)
+		ne_input.mouse(pressed ? 200 : 201, buttonId, (short)x, (short)y, 0);
+}
+
+NE_API void InputManager_MouseMoveEvent(void *self, float x, float y)
+{
+	(void)self;
+	ne_input.mouseX = (short)x;
+	ne_input.mouseY = (short)y;
+	if (ne_input.mouse)
+		ne_input.mouse(202, -1, (short)x, (short)y, 0);
+}
+
+NE_API void InputManager_MouseWheelEvent(void *self, int id, int delta)
+{
+	(void)self;
+	if (ne_input.mouse)
+		ne_input.mouse(203, id, ne_input.mouseX, ne_input.mouseY, (float)delta);
+}
+
+NE_API void InputManager_KeyboardEvent(void *self, unsigned char pressed, int key)
+{
+	(void)self;
+	if (ne_input.key)
+		ne_input.key(pressed ? 204 : 205, 0, key, 0, key);
+}
+
+NE_API void InputManager_GamepadButtonEvent(void *self, unsigned char pressed, int key)
+{
+	(void)self;
+	if (ne_input.padButton)
+		ne_input.padButton(pressed ? 208 : 209, key);
+}
+
+NE_API void InputManager_GamepadSensorEvent(void *self, int sensorId, float v1, float v2)
+{
+	(void)self;
+	if (ne_input.padSensor)
+		ne_input.padSensor(213, sensorId, v1, v2, 0);
+}
+
+NE_API void NativeStub_Touch(int phase, float x, float y)
+{
+	if (phase < 0 || phase > 2 || !ne_input.touch)
+		return;
+	ne_input.touch(216 + (unsigned)phase, 0, 0, 1.0f, (short)x, (short)y);
+}
+
+/* ---- watchdog: timers that call the time-out callback when not kept alive in time --------- */
+
+typedef void (*ne_watchdog_fn)(int id);
+
+NE_API void Watchdog_CreateTimer_private(void *self, int id, int timeoutSeconds)
+{
+	int n = (int)ne_get_i(self, "Watchdog.TimerCount", 0);
+	NE_KEY("Watchdog.TimerId#%d", n);
+	ne_set_i(self, k, id);
+	ne_set_i(self, "Watchdog.TimerCount", n + 1);
+	snprintf(k, sizeof k, "Watchdog.Timeout#%d", id);
+	ne_set_f(self, k, timeoutSeconds);
+	snprintf(k, sizeof k, "Watchdog.Elapsed#%d", id);
+	ne_set_f(self, k, 0);
+}
+
+NE_API void Watchdog_Start_private(void *self)
+{
+	ne_set_i(self, "Watchdog.Running", 1);
+}
+
+NE_API void Watchdog_Stop_private(void *self)
+{
+	ne_set_i(self, "Watchdog.Running", 0);
+}
+
+NE_API void Watchdog_KeepAlive_private(void *self, int id)
+{
+	NE_KEY("Watchdog.Elapsed#%d", id);
+	ne_set_f(self, k, 0);
+}
+
+NE_API void Watchdog_Update_private(void *self, float dt)
+{
+	if (!ne_get_i(self, "Watchdog.Running", 0))
+		return;
+	int n = (int)ne_get_i(self, "Watchdog.TimerCount", 0);
+	for (int t = 0; t < n; t++)
+	{
+		NE_KEY("Watchdog.TimerId#%d", t);
+		int id = (int)ne_get_i(self, k, 0);
+		snprintf(k, sizeof k, "Watchdog.Timeout#%d", id);
+		double timeout = ne_get_f(self, k, 0);
+		snprintf(k, sizeof k, "Watchdog.Elapsed#%d", id);
+		double elapsed = ne_get_f(self, k, 0) + dt;
+		int timedOut = timeout > 0 && elapsed >= timeout;
+		ne_set_f(self, k, timedOut ? 0 : elapsed);
+		ne_watchdog_fn cb = (ne_watchdog_fn)ne_get_p(self, "Watchdog.WatchdogTimedOutCallback", NULL);
+		if (timedOut && cb)
+			cb(id);
+	}
+}
+
+/* ---- meshes: parts with their counts and vertex / index data ------------------------------ */
+
+NE_API int MeshComponent_InitCustomMesh_private(void *self)
+{
+	(void)self;
+	return 1;
+}
+
+NE_API int MeshComponent_CreateMeshPart_private(void *self, int primitive, int vertexCount, int indexCount, ne_GlitchVertexDescriptor vertexDescriptor, void *material, unsigned char dynamicVertex, unsigned char dynamicIndex)
+{
+	(void)vertexDescriptor;
+	(void)dynamicVertex;
+	(void)dynamicIndex;
+	int part = (int)ne_get_i(self, "MeshComponent.PartCount", 0);
+	ne_set_i(self, "MeshComponent.PartCount", part + 1);
+	NE_KEY("MeshComponent.PrimitiveType#%d", part);
+	ne_set_i(self, k, primitive);
+	snprintf(k, sizeof k, "MeshComponent.VertexCount#%d", part);
+	ne_set_i(self, k, vertexCount);
+	snprintf(k, sizeof k, "MeshComponent.IndexCount#%d", part);
+	ne_set_i(self, k, indexCount);
+	snprintf(k, sizeof k, "MeshComponent.Material#%d", part);
+	ne_set_p(self, k, material);
+	return part;
+}
+
+NE_API void MeshComponent_Clear_private(void *self)
+{
+	ne_set_i(self, "MeshComponent.PartCount", 0);
+}
+
+NE_API int MeshComponent_SetVertexData_private(void *self, int bufferIndex, int attribute, void *sourceBuffer, int count, int valueSize)
+{
+	NE_KEY("MeshComponent.VertexData#%d#%d", bufferIndex, attribute);
+	if (sourceBuffer && count > 0 && valueSize > 0)
+		ne_put(self, k, sourceBuffer, (size_t)count * valueSize);
+	return count;
+}
+
+NE_API int MeshComponent_GetVertexData_private(void *self, int bufferIndex, int attribute, void *destBuffer, int count, int valueSize)
+{
+	NE_KEY("MeshComponent.VertexData#%d#%d", bufferIndex, attribute);
+	if (destBuffer && count > 0 && valueSize > 0)
+		ne_take(self, k, destBuffer, (size_t)count * valueSize);
+	return count;
+}
+
+NE_API void MeshComponent_SetVertexData_private0(void *self, int bufferIndex, void *data, int dataSize)
+{
+	NE_KEY("MeshComponent.VertexData#%d", bufferIndex);
+	if (data && dataSize > 0)
+		ne_put(self, k, data, (size_t)dataSize);
+}
+
+NE_API int MeshComponent_SetIndexData_private(void *self, int bufferIndex, void *sourceBuffer, int count, int valueSize, unsigned char translate)
+{
+	(void)translate;
+	NE_KEY("MeshComponent.IndexData#%d", bufferIndex);
+	if (sourceBuffer && count > 0 && valueSize > 0)
+		ne_put(self, k, sourceBuffer, (size_t)count * valueSize);
+	return count;
+}
+
+NE_API int MeshComponent_GetIndexData_private(void *self, int bufferIndex, void *destBuffer, int count, int valueSize, unsigned char translate)
+{
+	(void)translate;
+	NE_KEY("MeshComponent.IndexData#%d", bufferIndex);
+	if (destBuffer && count > 0 && valueSize > 0)
+		ne_take(self, k, destBuffer, (size_t)count * valueSize);
+	return count;
+}
+
+/* ---- the rest with behaviour of their own ------------------------------------------------- */
+
+/* Each variable name gets its own index, in the order first asked for. */
+NE_API int AnimatorComponent_GetVariableIndex(void *self, const char *variableName)
+{
+	NE_KEY("AnimatorComponent.VariableIndex#%s", variableName);
+	long long idx = ne_get_i(self, k, -1);
+	if (idx < 0)
+	{
+		idx = ne_get_i(self, "AnimatorComponent.VariableCount", 0);
+		ne_set_i(self, "AnimatorComponent.VariableCount", idx + 1);
+		ne_set_i(self, k, idx);
+	}
+	return (int)idx;
+}
+
+/* The caller owns the returned string and frees it. */
+NE_API void *AnimatorComponent_GetCurrentStates_private(void *self)
+{
+	(void)self;
+	return calloc(1, 1);
+}
+
+NE_API void GameOptionManager_InitializeGameOption(void *self, const char *gameoptionsJson, const char *clientId)
+{
+	ne_set_s(self, "GameOptionManager.GameOptionsJson", gameoptionsJson);
+	ne_set_s(self, "GameOptionManager.ClientId", clientId);
+	ne_set_i(self, "GameOptionManager.GameOptionInitialized", 1);
+}
+
+NE_API void TrackingManager_EnableGeoLocator(void *self)
+{
+	ne_set_i(self, "TrackingManager.GeolocationEnabled", 1);
+}
+
+NE_API void TrackingManager_DisableGeoLocator(void *self)
+{
+	ne_set_i(self, "TrackingManager.GeolocationEnabled", 0);
+}
+
+NE_API void NativeBitmapData_Init(void *self, int width, int height, unsigned char transparent)
+{
+	ne_set_i(self, "NativeBitmapData.Width", width);
+	ne_set_i(self, "NativeBitmapData.Height", height);
+	ne_set_i(self, "NativeBitmapData.Transparent", transparent);
+}
+
+/* Succeeds when the file is there; no pixels are read, so the size stays 0 x 0. */
+NE_API int NativeBitmapData_InitFromFile(void *self, const char *path)
+{
+	ne_set_s(self, "NativeBitmapData.Path", path);
+	return path && access(path, R_OK) == 0;
+}
+
+NE_API void GameView_GetSize(void *self, void *ret)
+{
+	float size[2] = { NE_SCREEN_W, NE_SCREEN_H };
+	(void)self;
+	if (ret)
+		memcpy(ret, size, sizeof size);
+}
