@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Ixtarex.Util;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Ixtarex.OnlinePlatform.Federation;
 
 namespace Ixtarex.OnlinePlatform
 {
@@ -29,7 +28,7 @@ namespace Ixtarex.OnlinePlatform
         {
             using (var request = AssetsApi.GetGetAssetRequest(clientId, assetName))
             {
-                var federation = new Federation.Federation(clientId, EnvironmentSwitcherUrl, user: null);
+                var federation = new Federation(clientId, EnvironmentSwitcherUrl);
                 request.Timeout = AssetRequestTimeoutMilliseconds;
                 var response = await federation.SendRequest(request, ct);
                 // Cancellation can arrive while the send is in flight, so it is checked again

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Ixtarex.Collections;
-using Ixtarex.Collections.Generic;
 using Ixtarex.OnlinePlatform;
 
 namespace Ixtarex.OnlinePlatform
