@@ -1,6 +1,5 @@
 using Ixtarex.Engine;
 using Ixtarex.Templates;
-using Ixtarex.Util.Serialization;
 using Newtonsoft.Json.Linq;
 using System.Web;
 using Ixtarex.Util;

@@ -8,6 +8,7 @@ using System;
 using Ixtarex.Logs;
 using Ixtarex.Templates.Serialization.Binary;
 using Ixtarex.Util;
+using Ixtarex.Templates;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Text;

@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using Ixtarex.Authentication;
+using Ixtarex.OnlinePlatform;
+using Ixtarex.Util;
+
+namespace Ixtarex.Engine
+{
+	/// <summary>
+	/// The user's online session. Connect reaches the backend through the federation (the
+	/// environment switcher given by -EnvironmentSwitcherUrl, the game's client id, -DataCenter)
+	/// and opens an anonymous session: the anonymous credential is made once per device and kept
+	/// in local storage. With -Offline nothing is reached and Session stays null.
+	/// </summary>
+	[Component("Online Platform/Authentication", false)]
+	[KeepInHeadlessMode(true)]
+	public class AuthenticationComponent : Component
+	{
+		public delegate void OpenSessionSuccededHandler(AuthenticationComponent sender, Session session);
+
+		private Credential anonymousCredential;
+
+		[Ixtarex.Templates.TemplateIgnore(true)]
+		public Federation Federation { get; private set; }
+
+		[Ixtarex.Templates.TemplateIgnore(true)]
+		public Session Session { get; private set; }
+
+		[Ixtarex.Templates.TemplateIgnore(true)]
+		public DeviceInfos DeviceInfos { get; private set; }
+
+		public Credential FedId => Session?.FedId ?? default(Credential);
+
+		/// <summary>
+		/// This device's anonymous credential, made on first use and kept in local storage.
+		/// </summary>
+		public Credential AnonymousCredential
+		{
+			get
+			{
+				if (!anonymousCredential.IsValid)
+				{
+					LocalStorageComponent storage = World?.GetLocalStorage();
+					string stored = storage?.Get("anonymousCredential", (string)null);
+					if (!string.IsNullOrEmpty(stored))
+					{
+						anonymousCredential = Credential.Parse(stored);
+					}
+					else
+					{
+						anonymousCredential = new Credential(CredentialType.anonymous, Guid.NewGuid().ToString("N"));
+						storage?.Set("anonymousCredential", anonymousCredential.ToString());
+						storage?.Save();
+					}
+				}
+				return anonymousCredential;
+			}
+		}
+
+		public event OpenSessionSuccededHandler OpenSessionSucceded;
+
+		protected override void OnCreate()
+		{
+			base.OnCreate();
+			DeviceInfos = DeviceInfos.FromDevice(GameApplication.Instance.Args.Country);
+		}
+
+		/// <summary>
+		/// Opens the anonymous session unless one is open; the failure is returned.
+		/// </summary>
+		public async Task<ResultWithException> Connect(CancellationToken ct)
+		{
+			try
+			{
+				await OpenAnonymousSession(ct);
+				return Session != null;
+			}
+			catch (OperationCanceledException)
+			{
+				throw;
+			}
+			catch (Exception e)
+			{
+				return e;
+			}
+		}
+
+		public async Task OpenAnonymousSession(CancellationToken ct)
+		{
+			if (Session != null && Session.IsOpen)
+			{
+				return;
+			}
+			GameApplication.Arguments args = GameApplication.Instance.Args;
+			if (args.Offline)
+			{
+				return;
+			}
+			if (Federation == null)
+			{
+				if (string.IsNullOrEmpty(args.EnvironmentSwitcherUrl))
+				{
+					throw new ConnectionException("No online platform: -EnvironmentSwitcherUrl is not given.");
+				}
+				Federation = new Federation(args.ClientId ?? GameApplication.Instance.ClientId, args.EnvironmentSwitcherUrl, args.DataCenter, defaultProtocol: args.DefaultProtocol);
+			}
+			Credential credential = AnonymousCredential;
+			Dictionary<string, object> deviceArgs = new Dictionary<string, object>
+			{
+				["country"] = DeviceInfos?.Country,
+				["model"] = DeviceInfos?.Model
+			};
+			Session = await Federation.OpenSession(credential, null, args.DeviceId ?? PlatformInfo.GetAndroidID(), deviceArgs, null, ct);
+			OpenSessionSucceded?.Invoke(this, Session);
+		}
+
+		/// <summary>
+		/// Closes the session; the next Connect opens a new one.
+		/// </summary>
+		public void Disconnect()
+		{
+			Session?.Close();
+			Session = null;
+		}
+
+		protected override void OnDestroy()
+		{
+			base.OnDestroy();
+			Disconnect();
+			Federation?.Dispose();
+			Federation = null;
+		}
+	}
+
+	public static class AuthenticationExtensions
+	{
+		public static AuthenticationComponent GetAuthentication(this World world)
+		{
+			return world?.GetGlobalComponent<AuthenticationComponent>();
+		}
+
+		/// <summary>
+		/// The federation of the world's authentication, null while offline.
+		/// </summary>
+		public static Federation GetOnlinePlatform(this World world)
+		{
+			return world.GetAuthentication()?.Federation;
+		}
+	}
+}

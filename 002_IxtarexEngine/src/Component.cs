@@ -1,0 +1,310 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Reflection;
+using Ixtarex.Templates;
+
+namespace Ixtarex.Engine
+{
+	/// <summary>
+	/// The base of every behaviour held by a game object. The world calls the lifecycle methods
+	/// in this order: OnCreate (every component of a loaded tree before any OnStart), OnStart,
+	/// OnPostStart, then each frame OnConstantUpdate (at the fixed rate), OnUpdate, OnPostUpdate,
+	/// and around drawing OnBeforeRender and OnRender; OnActivate/OnDeactivate follow Enabled while
+	/// started; at unload OnStop, then OnDestroy.
+	/// </summary>
+	public class Component
+	{
+		[Flags]
+		public enum FlagsType
+		{
+			None = 0,
+			/// <summary>
+			/// The component is written when its game object is saved to a template.
+			/// </summary>
+			CanSave = 1,
+			/// <summary>
+			/// The component exists only for the editor.
+			/// </summary>
+			Editor = 2
+		}
+
+		internal enum LifeState
+		{
+			New,
+			Created,
+			Started,
+			Stopped,
+			Destroyed
+		}
+
+		private bool enabled = true;
+
+		private string name;
+
+		private FlagsType flags = FlagsType.CanSave;
+
+		internal LifeState State { get; set; }
+
+
+		/// <summary>
+		/// Whether OnActivate was called last (rather than OnDeactivate).
+		/// </summary>
+		internal bool Activated { get; set; }
+
+		[TemplateIgnore(true)]
+		public GameObject GameObject { get; internal set; }
+
+		[TemplateIgnore(true)]
+		public World World => GameObject?.World;
+
+		/// <summary>
+		/// The template the component was built from; null for one made in code.
+		/// </summary>
+		[TemplateIgnore(true)]
+		public TObject Template { get; internal set; }
+
+		/// <summary>
+		/// Defaults to the name made from the type, see GetDefaultName.
+		/// </summary>
+		[TemplateIgnore(true)]
+		public string Name
+		{
+			get
+			{
+				return name ?? GetDefaultName(GetType());
+			}
+			set
+			{
+				name = value;
+			}
+		}
+
+		public bool Enabled
+		{
+			get
+			{
+				return enabled;
+			}
+			set
+			{
+				if (enabled != value)
+				{
+					enabled = value;
+					World?.OnComponentEnabledChanged(this);
+					RaisePropertyChanged(nameof(Enabled));
+				}
+			}
+		}
+
+		/// <summary>
+		/// Enabled, on a game object that is active in its hierarchy.
+		/// </summary>
+		[TemplateIgnore(true)]
+		public bool Active => enabled && (GameObject?.Active ?? false);
+
+		[TemplateIgnore(true)]
+		public bool IsStarted => State == LifeState.Started;
+
+		[TemplateIgnore(true)]
+		public bool IsDestroyed => State == LifeState.Destroyed;
+
+		public delegate void PropertyChangedDelegate(Component sender, string propertyName);
+
+		/// <summary>
+		/// Raised after a property set through NotifySet (or RaisePropertyChanged) changes.
+		/// </summary>
+		public event PropertyChangedDelegate PropertyChanged;
+
+		private CancellationTokenSource cancellation;
+
+		/// <summary>
+		/// Cancelled when the component is destroyed.
+		/// </summary>
+		[TemplateIgnore(true)]
+		public CancellationToken CancellationToken
+		{
+			get
+			{
+				if (cancellation == null)
+				{
+					cancellation = new CancellationTokenSource();
+					if (State == LifeState.Destroyed)
+					{
+						cancellation.Cancel();
+					}
+				}
+				return cancellation.Token;
+			}
+		}
+
+		/// <summary>
+		/// Whether OnUpdate also runs while the world loads a level.
+		/// </summary>
+		[TemplateIgnore(true)]
+		public bool UpdateOnLoad { get; set; }
+
+		/// <summary>
+		/// True once OnCreate has run.
+		/// </summary>
+		[TemplateIgnore(true)]
+		public bool Created => State != LifeState.New;
+
+		/// <summary>
+		/// The index of this component among the components of its type on its game object; with
+		/// the type, it finds the component again on the same object of another peer.
+		/// </summary>
+		public int GetNetworkId()
+		{
+			if (GameObject == null)
+			{
+				return -1;
+			}
+			int index = 0;
+			foreach (Component component in GameObject.Components)
+			{
+				if (component == this)
+				{
+					return index;
+				}
+				if (component.GetType() == GetType())
+				{
+					index++;
+				}
+			}
+			return -1;
+		}
+
+		/// <summary>
+		/// Sets the field and raises PropertyChanged when the value differs; returns whether it did.
+		/// </summary>
+		protected bool NotifySet<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+		{
+			if (System.Collections.Generic.EqualityComparer<T>.Default.Equals(field, value))
+			{
+				return false;
+			}
+			field = value;
+			RaisePropertyChanged(propertyName);
+			return true;
+		}
+
+		public bool GetFlag(FlagsType flag)
+		{
+			return (flags & flag) == flag;
+		}
+
+		public void SetFlag(FlagsType flag, bool value)
+		{
+			flags = value ? (flags | flag) : (flags & ~flag);
+		}
+
+		/// <summary>
+		/// The first component of type T on the same game object, this one included.
+		/// </summary>
+		public T GetComponent<T>() where T : class
+		{
+			return GameObject?.GetComponent<T>();
+		}
+
+		protected void RaisePropertyChanged(string propertyName)
+		{
+			OnPropertyChanged(propertyName);
+			PropertyChanged?.Invoke(this, propertyName);
+		}
+
+		protected virtual void OnPropertyChanged(string propertyName)
+		{
+		}
+
+		protected virtual void OnCreate()
+		{
+		}
+
+		public virtual void OnStart()
+		{
+		}
+
+		public virtual void OnPostStart()
+		{
+		}
+
+		public virtual void OnActivate()
+		{
+		}
+
+		public virtual void OnDeactivate()
+		{
+		}
+
+		public virtual void OnConstantUpdate()
+		{
+		}
+
+		public virtual void OnUpdate()
+		{
+		}
+
+		public virtual void OnPostUpdate()
+		{
+		}
+
+		public virtual void OnBeforeRender(RenderInfo renderInfo)
+		{
+		}
+
+		public virtual void OnRender(RenderInfo renderInfo)
+		{
+		}
+
+		public virtual void OnStop()
+		{
+		}
+
+		protected virtual void OnDestroy()
+		{
+		}
+
+		internal void RunCreate()
+		{
+			OnCreate();
+		}
+
+		internal void RunDestroy()
+		{
+			cancellation?.Cancel();
+			OnDestroy();
+		}
+
+		/// <summary>
+		/// The type name less a "Component" ending: LevelsComponent gives "Levels".
+		/// </summary>
+		public static string GetDefaultName(Type type)
+		{
+			string typeName = type.Name;
+			int generic = typeName.IndexOf('`');
+			if (generic > 0)
+			{
+				typeName = typeName.Substring(0, generic);
+			}
+			if (typeName.Length > "Component".Length && typeName.EndsWith("Component", StringComparison.Ordinal))
+			{
+				typeName = typeName.Substring(0, typeName.Length - "Component".Length);
+			}
+			return typeName;
+		}
+
+		/// <summary>
+		/// The AllowMultiple of the type's [Component] attribute, false without one.
+		/// </summary>
+		public static bool AllowsMultiple(Type type)
+		{
+			return type.GetCustomAttribute<ComponentAttribute>(false)?.AllowMultiple ?? false;
+		}
+
+		public override string ToString()
+		{
+			return $"{GameObject?.Path}/{Name} ({GetType().Name})";
+		}
+	}
+}

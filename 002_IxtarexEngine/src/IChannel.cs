@@ -1,0 +1,27 @@
+using System;
+using System.Collections.Generic;
+
+namespace Ixtarex.Engine
+{
+	/// <summary>
+	/// One way of sending to the peer of a connection (its reliable or its unreliable socket).
+	/// </summary>
+	public interface IChannel
+	{
+		Connection Connection { get; }
+
+		TransportProtocol TransportProtocol { get; }
+
+		int Send(ArraySegment<byte> segment);
+
+		int Send(List<ArraySegment<byte>> segments);
+	}
+
+	public static class TransportProtocolExtensions
+	{
+		public static int ToInt(this TransportProtocol transportProtocol)
+		{
+			return (int)transportProtocol;
+		}
+	}
+}

@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.InteropServices;
+using Ixtarex.Engine;
+using Ixtarex.Templates;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// GameApplication is one per process and the template manager is shared: these tests run
+	/// alone, after the others.
+	/// </summary>
+	[CollectionDefinition("GameApplication", DisableParallelization = true)]
+	public class GameApplicationCollection
+	{
+	}
+
+	/// <summary>
+	/// Records the lifecycle calls that the world makes (tests/Data/Engine/Lifecycle.level).
+	/// </summary>
+	internal class LifecycleProbeComponent : Component
+	{
+		public static readonly List<string> Calls = new List<string>();
+
+		protected override void OnCreate() => Calls.Add("OnCreate");
+
+		public override void OnStart() => Calls.Add("OnStart");
+
+		public override void OnUpdate() => Calls.Add("OnUpdate");
+
+		public override void OnStop() => Calls.Add("OnStop");
+
+		protected override void OnDestroy() => Calls.Add("OnDestroy");
+	}
+
+	[Collection("GameApplication")]
+	public class EngineTests
+	{
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern int NativeStub_RunFrames(int maxFrames, double maxSeconds);
+
+		private static string RepoRoot
+		{
+			get
+			{
+				DirectoryInfo directory = new DirectoryInfo(AppContext.BaseDirectory);
+				while (!File.Exists(Path.Combine(directory.FullName, "Garronia.sln")))
+				{
+					directory = directory.Parent;
+				}
+				return directory.FullName;
+			}
+		}
+
+		/// <summary>
+		/// The game root: its Data folder is the data path.
+		/// </summary>
+		private static string GameRoot => Path.Combine(RepoRoot, "001_Game");
+
+		[Fact]
+		public void StartsFromTheGameDataRunsFramesAndStops()
+		{
+			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { GameRoot }, false);
+			try
+			{
+				Assert.Equal(Path.Combine(GameRoot, "Data"), application.DataPath);
+				Assert.Equal("Levels/Start.level", application.World.CurrentLevelPath);
+				Assert.Equal(PlayMode.Playing, application.World.PlayMode);
+				Assert.Equal(3, NativeStub_RunFrames(3, 0));
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+			Assert.Null(GameApplication.Instance);
+			Assert.Equal(0, NativeStub_RunFrames(1, 0));
+		}
+
+		[Fact]
+		public void LevelComponentsAreCreatedStartedAndUpdatedInOrder()
+		{
+			LifecycleProbeComponent.Calls.Clear();
+			string level = Path.Combine(RepoRoot, "tests", "Data", "Engine", "Lifecycle.level");
+			MainLoop.Start(MainLoop.ModeType.Standalone, new[] { GameRoot, "-Level=" + level }, false);
+			try
+			{
+				NativeStub_RunFrames(2, 0);
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+			Assert.Equal(new[] { "OnCreate", "OnStart", "OnUpdate", "OnUpdate", "OnStop", "OnDestroy" }, LifecycleProbeComponent.Calls);
+		}
+
+		[Fact]
+		public void MissingLevelFailsTheStartWithTheTemplateError()
+		{
+			TemplateException e = Assert.Throws<TemplateException>(() => MainLoop.Start(MainLoop.ModeType.Standalone, new[] { GameRoot, "-Level=Levels/Missing.level" }, false));
+			Assert.Contains("Levels/Missing.level", e.Message);
+			Assert.Null(GameApplication.Instance);
+		}
+	}
+}
