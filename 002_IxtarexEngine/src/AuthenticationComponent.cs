@@ -59,6 +59,14 @@ namespace Ixtarex.Engine
 			}
 		}
 
+		/// <summary>
+		/// The credential and password a game server signs in with; its session acts for the
+		/// players (profile writes with impersonation scopes).
+		/// </summary>
+		public Credential SuperCredential { get; set; }
+
+		public string SuperPassword { get; set; }
+
 		public event OpenSessionSuccededHandler OpenSessionSucceded;
 
 		protected override void OnCreate()
@@ -87,7 +95,44 @@ namespace Ixtarex.Engine
 			}
 		}
 
-		public async Task OpenAnonymousSession(CancellationToken ct)
+		public Task OpenAnonymousSession(CancellationToken ct)
+		{
+			return OpenSession(AnonymousCredential, null, ct);
+		}
+
+		/// <summary>
+		/// On a game server, opens the server's own session with the super credential (given by
+		/// -SuperCredential and -SuperPassword, or set by the game); on a client, the anonymous
+		/// session. The failure is returned.
+		/// </summary>
+		public async Task<ResultWithException> OpenGameServerSession(CancellationToken ct)
+		{
+			if (!World.IsServer())
+			{
+				return await Connect(ct);
+			}
+			GameApplication.Arguments args = GameApplication.Instance.Args;
+			Credential credential = SuperCredential.IsValid ? SuperCredential : Credential.Parse(args.SuperCredential ?? "");
+			if (!credential.IsValid)
+			{
+				return new ConnectionException("A game server needs a super credential to open its session.");
+			}
+			try
+			{
+				await OpenSession(credential, SuperPassword ?? args.SuperPassword, ct);
+				return Session != null;
+			}
+			catch (OperationCanceledException)
+			{
+				throw;
+			}
+			catch (Exception e)
+			{
+				return e;
+			}
+		}
+
+		private async Task OpenSession(Credential credential, string password, CancellationToken ct)
 		{
 			if (Session != null && Session.IsOpen)
 			{
@@ -106,13 +151,12 @@ namespace Ixtarex.Engine
 				}
 				Federation = new Federation(args.ClientId ?? GameApplication.Instance.ClientId, args.EnvironmentSwitcherUrl, args.DataCenter, defaultProtocol: args.DefaultProtocol);
 			}
-			Credential credential = AnonymousCredential;
 			Dictionary<string, object> deviceArgs = new Dictionary<string, object>
 			{
 				["country"] = DeviceInfos?.Country,
 				["model"] = DeviceInfos?.Model
 			};
-			Session = await Federation.OpenSession(credential, null, args.DeviceId ?? PlatformInfo.GetAndroidID(), deviceArgs, null, ct);
+			Session = await Federation.OpenSession(credential, password, args.DeviceId ?? PlatformInfo.GetAndroidID(), deviceArgs, null, ct);
 			OpenSessionSucceded?.Invoke(this, Session);
 		}
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using Ixtarex.Templates.Serialization.Binary;
+using Ixtarex.Util;
 using Newtonsoft.Json;
 
 namespace Ixtarex.Engine

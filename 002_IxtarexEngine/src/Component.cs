@@ -277,6 +277,25 @@ namespace Ixtarex.Engine
 		}
 
 		/// <summary>
+		/// The end of the fast access chain (see Ixtarex.Aspects.IFastAccess): no member of
+		/// Component has a token.
+		/// </summary>
+		protected static int GetFastAccessToken(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+		{
+			throw new MissingMemberException(fastTokenKey.TypeKey, fastTokenKey.MemberName);
+		}
+
+		public void SetFastValue(int token, int level, object value)
+		{
+			throw new Ixtarex.Aspects.FastAccessException(token);
+		}
+
+		public object GetFastValue(int token, int level)
+		{
+			throw new Ixtarex.Aspects.FastAccessException(token);
+		}
+
+		/// <summary>
 		/// The type name less a "Component" ending: LevelsComponent gives "Levels".
 		/// </summary>
 		public static string GetDefaultName(Type type)

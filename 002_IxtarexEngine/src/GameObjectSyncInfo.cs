@@ -129,20 +129,4 @@ namespace Ixtarex.Engine
 			return world.Root.AllChildren.FirstOrDefault(x => x.Path == Path);
 		}
 	}
-
-	public static class UnresolvedReference
-	{
-		/// <summary>
-		/// Resolves a reference value, sets the member of the component to it and returns it.
-		/// </summary>
-		public static object ResolveAndSetValue(Component component, object value, Ixtarex.Templates.Serialization.Binary.FieldOrPropertyInfo info)
-		{
-			if (value is IUnresolvedReference reference)
-			{
-				value = reference.Resolve();
-			}
-			info.SetValue(component, value);
-			return value;
-		}
-	}
 }

@@ -87,37 +87,52 @@ namespace Ixtarex.Engine
 	}
 
 	/// <summary>
-	/// A file of the save folder, opened for writing text.
+	/// A file of the save folder. A file that cannot be opened gives a stream whose IsOpen is
+	/// false (reading it gives nothing, writing it throws).
 	/// </summary>
-	public class SaveStream : IDisposable
+	public class SaveStream : Stream
 	{
-		private StreamWriter writer;
+		private Stream file;
 
-		private SaveStream(string fileName)
+		private SaveStream(string fileName, bool write)
 		{
 			string path = Path.Combine(GlfStream.SavePath, fileName);
 			try
 			{
-				Directory.CreateDirectory(Path.GetDirectoryName(path));
-				writer = new StreamWriter(File.Create(path));
+				if (write)
+				{
+					Directory.CreateDirectory(Path.GetDirectoryName(path));
+					file = File.Create(path);
+				}
+				else if (File.Exists(path))
+				{
+					file = File.OpenRead(path);
+				}
 			}
 			catch (IOException ex)
 			{
-				Log.Error($"Cannot write save file {path}: {ex.Message}");
+				Log.Error($"Cannot open save file {path}: {ex.Message}");
 			}
 			catch (UnauthorizedAccessException ex)
 			{
-				Log.Error($"Cannot write save file {path}: {ex.Message}");
+				Log.Error($"Cannot open save file {path}: {ex.Message}");
 			}
 		}
 
 		/// <summary>
-		/// Opens (creating or emptying) a save file. A file that cannot be opened gives a stream
-		/// whose IsOpen is false.
+		/// Opens a save file for reading; a missing file gives a stream that is not open.
+		/// </summary>
+		public static SaveStream OpenRead(string fileName)
+		{
+			return new SaveStream(fileName, false);
+		}
+
+		/// <summary>
+		/// Opens (creating or emptying) a save file.
 		/// </summary>
 		public static SaveStream OpenWrite(string fileName)
 		{
-			return new SaveStream(fileName);
+			return new SaveStream(fileName, true);
 		}
 
 		public static bool Exists(string fileName)
@@ -130,19 +145,84 @@ namespace Ixtarex.Engine
 			return File.ReadAllText(Path.Combine(GlfStream.SavePath, fileName));
 		}
 
-		public bool IsOpen => writer != null;
+		public bool IsOpen => file != null;
 
-		public bool CanWrite => writer != null && writer.BaseStream.CanWrite;
+		public override bool CanRead => file != null && file.CanRead;
 
-		public void Write(string text)
+		public override bool CanWrite => file != null && file.CanWrite;
+
+		public override bool CanSeek => file != null && file.CanSeek;
+
+		public override long Length => file?.Length ?? 0;
+
+		public override long Position
 		{
-			writer.Write(text);
+			get
+			{
+				return file?.Position ?? 0;
+			}
+			set
+			{
+				file.Position = value;
+			}
 		}
 
-		public void Dispose()
+		/// <summary>
+		/// Writes the text as UTF-8.
+		/// </summary>
+		public void Write(string text)
 		{
-			writer?.Dispose();
-			writer = null;
+			byte[] bytes = System.Text.Encoding.UTF8.GetBytes(text);
+			file.Write(bytes, 0, bytes.Length);
+		}
+
+		public override int Read(byte[] buffer, int offset, int count)
+		{
+			return file?.Read(buffer, offset, count) ?? 0;
+		}
+
+		public override void Write(byte[] buffer, int offset, int count)
+		{
+			file.Write(buffer, offset, count);
+		}
+
+		public override long Seek(long offset, SeekOrigin origin)
+		{
+			return file.Seek(offset, origin);
+		}
+
+		public override void SetLength(long value)
+		{
+			file.SetLength(value);
+		}
+
+		public override void Flush()
+		{
+			file?.Flush();
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				file?.Dispose();
+				file = null;
+			}
+			base.Dispose(disposing);
+		}
+	}
+
+	public static class FileUtils
+	{
+		/// <summary>
+		/// Writes the JSON, indented, to a data file (relative to the data path); the editor keeps
+		/// its settings there.
+		/// </summary>
+		public static void WriteJsonInFile(string fileName, Newtonsoft.Json.Linq.JToken json)
+		{
+			string path = GlfStream.GetFullPath(fileName);
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			File.WriteAllText(path, json.ToString(Newtonsoft.Json.Formatting.Indented));
 		}
 	}
 }

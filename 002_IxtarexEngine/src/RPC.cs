@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using Ixtarex.Templates.Serialization.Binary;
 using Ixtarex.Util;
 
 namespace Ixtarex.Engine

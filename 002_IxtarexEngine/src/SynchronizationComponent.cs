@@ -18,7 +18,7 @@ namespace Ixtarex.Engine
 	/// <summary>
 	/// Added to scene root, used to sync object over network.
 	/// </summary>
-	[Ixtarex.Util.KeepInHeadlessMode(true)]
+	[KeepInHeadlessMode(true)]
 	[Component("Network/Synchronization", true)]
 	public partial class SynchronizationComponent : Component
 	{

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Ixtarex.Templates.Serialization.Binary;
+using Ixtarex.Util;
 
 namespace Ixtarex.Engine
 {

@@ -2018,6 +2018,11 @@ NE_API void MeshComponent_Warmup_private(void *self)
 	(void)self;
 }
 
+NE_API void MoreMarshal_DestroyNativeString(void *nativeString)
+{
+	(void)nativeString;
+}
+
 NE_API void NativeBitmapData_BeginBufferedRender(void *self)
 {
 	(void)self;

@@ -9,13 +9,13 @@ namespace Ixtarex.Util
 	/// </summary>
 	public class ResultWithException
 	{
-		public bool Success { get; private set; }
+		public bool Result { get; private set; }
 
 		public Exception Exception { get; private set; }
 
 		public ResultWithException(bool success, Exception exception = null)
 		{
-			Success = success;
+			Result = success;
 			Exception = exception;
 		}
 
@@ -31,12 +31,12 @@ namespace Ixtarex.Util
 
 		public static implicit operator bool(ResultWithException result)
 		{
-			return result != null && result.Success;
+			return result != null && result.Result;
 		}
 
 		public override string ToString()
 		{
-			return Success ? "Success" : $"Failed: {Exception?.Message}";
+			return Result ? "Success" : $"Failed: {Exception?.Message}";
 		}
 	}
 }

@@ -1,6 +1,6 @@
 using System;
 
-namespace Ixtarex.Util
+namespace Ixtarex.Engine
 {
 	/// <summary>
 	/// Tells whether a component is kept when a world is headless (a server or a tool without

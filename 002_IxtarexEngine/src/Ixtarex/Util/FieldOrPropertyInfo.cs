@@ -1,7 +1,7 @@
 using System;
 using System.Reflection;
 
-namespace Ixtarex.Templates.Serialization.Binary
+namespace Ixtarex.Util
 {
 	/// <summary>
 	/// A field or a property, read and written the same way.
