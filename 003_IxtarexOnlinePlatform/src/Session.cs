@@ -55,6 +55,9 @@ namespace Ixtarex.OnlinePlatform
 
         public string ClientId => Federation.ClientId;
 
+        /// <summary>The silo that serves the session: the datacenter its federation talks to.</summary>
+        public string Silo => Federation.DatacenterName;
+
         public bool IsOpen { get; private set; }
 
         /// <summary>Cancelled when the session is closed; every request of the session stops then.</summary>
