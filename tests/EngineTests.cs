@@ -41,7 +41,7 @@ namespace Tests
 		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
 		private static extern int NativeStub_RunFrames(int maxFrames, double maxSeconds);
 
-		private static string RepoRoot
+		internal static string RepoRoot
 		{
 			get
 			{

@@ -14,18 +14,7 @@ namespace Tests
 	[Collection("GameApplication")]
 	public class LauncherTests
 	{
-		private static string DataPath
-		{
-			get
-			{
-				DirectoryInfo directory = new DirectoryInfo(AppContext.BaseDirectory);
-				while (!File.Exists(Path.Combine(directory.FullName, "Garronia.sln")))
-				{
-					directory = directory.Parent;
-				}
-				return Path.Combine(directory.FullName, "001_Game", "Data");
-			}
-		}
+		private static string DataPath => Path.Combine(EngineTests.RepoRoot, "001_Game", "Data");
 
 		/// <summary>
 		/// Runs the started program through the given steps, stops it and returns its console output.
