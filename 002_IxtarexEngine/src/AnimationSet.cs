@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 
 using Ixtarex.Sequences;
 using Ixtarex.Templates;
-using Ixtarex.Math;
 using Ixtarex.Util;
 using Ixtarex.Collections;
 

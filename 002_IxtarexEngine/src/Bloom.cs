@@ -537,7 +537,7 @@ namespace Ixtarex.Engine
 						// In an odd kernel each non-center tap is pulled half a texel toward the
 						// center, so the taps tile the axis without overlapping the center's
 						// [-0.5, 0.5] span.
-						x -= Math.Sign(i) * 0.5f;
+						x -= System.Math.Sign(i) * 0.5f;
 					}
 
 					float xl = x - 1;

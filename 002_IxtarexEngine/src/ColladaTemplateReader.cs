@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Ixtarex.Templates;
-using Ixtarex.Math;
 using Ixtarex.Util;
 using Ixtarex.Logs;
 
@@ -228,8 +227,8 @@ namespace Ixtarex.Engine
 					baseMaterialPBR[0].Add(new TValue(TName.PropertyName("NormalMap"), Texture.MakeName("Texture2D", Color.DefaultNormal, false)), true);
 					baseMaterialPBR[0].Add(new TValue(TName.PropertyName("Rome"), Texture.MakeName("Texture2D", new Color(1,1,0,0), false ) ), true);
 					string texType = Texture2DArray.Enabled ? "Texture2DArray" : "Texture2D";
-					baseMaterialPBR[0].Add(new TValue(TName.PropertyName("lightMap"), Texture.MakeName(texType, Ixtarex.Math.Color.White, false)), true);
-					baseMaterialPBR[0].Add(new TValue(TName.PropertyName("lightMapDir"), Texture.MakeName(texType, new Ixtarex.Math.Color(0.5f, 1,0.5f,0), false)), true);
+					baseMaterialPBR[0].Add(new TValue(TName.PropertyName("lightMap"), Texture.MakeName(texType, Color.White, false)), true);
+					baseMaterialPBR[0].Add(new TValue(TName.PropertyName("lightMapDir"), Texture.MakeName(texType, new Color(0.5f, 1,0.5f,0), false)), true);
 
 					// Global BRDF and environment textures are registered only with a real driver,
 					// and only when no texture is set yet. A texture set earlier is left in place.

@@ -1,4 +1,3 @@
-using Ixtarex.Math;
 using System;
 using System.Runtime.InteropServices;
 using Ixtarex.Templates;

@@ -6,12 +6,21 @@ namespace Ixtarex.Engine
     public enum PlayMode
     {
         Playing,
+        Play = Playing,
         PlayingPaused,
         /// <summary>
         /// Runs one frame and then pauses.
         /// </summary>
         PlayingStep,
         Loading,
-        Stopped
+        Stopped,
+        /// <summary>
+        /// Playing, on a server's world.
+        /// </summary>
+        Server,
+        /// <summary>
+        /// Playing alone, without a game server to join.
+        /// </summary>
+        Standalone
     }
 }

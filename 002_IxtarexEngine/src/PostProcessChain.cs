@@ -193,7 +193,7 @@ namespace Ixtarex.Engine
             targetsCount = PostProcessManager.RenderTargetCount;
             foreach (var entry in entries)
             {
-                targetsCount = Math.Max(targetsCount, entry.PostProcessPassCount);
+                targetsCount = System.Math.Max(targetsCount, entry.PostProcessPassCount);
                 processQueue.Enqueue(Tuple.Create<int, IPostProcess>(GetProcesLayer(entry), entry));
             }
             deferredComponent = world.EnumerateActiveComponents<IDeferredRenderer>(ComponentGroupOptions.Ordered).FirstOrDefault();

@@ -335,7 +335,7 @@ namespace Ixtarex.Engine
 
 					// Keeps the largest squared distance from the start point, so moving away and
 					// back still cancels a tap.
-					controller.maxDistanceSq = Math.Max(globalPosition.DistanceSq(controller.beginScreenPos), controller.maxDistanceSq);
+					controller.maxDistanceSq = System.Math.Max(globalPosition.DistanceSq(controller.beginScreenPos), controller.maxDistanceSq);
 				}
 				else if (touchEvent.type == InputManager.InputEventType.Touchpad_Ended)
 				{
@@ -654,7 +654,7 @@ namespace Ixtarex.Engine
 							stage.Scale = new Vector3(1, 1, 1);
 							break;
 						case ScaleModes.ShowAll:
-							scale = Math.Min(xScale, yScale);
+							scale = System.Math.Min(xScale, yScale);
 							// Centres the scaled reference area. Example: a 1600×900 viewport,
 							// 800×600 reference, ShowAll: scale = min(2, 1.5) = 1.5, giving an
 							// offset of (200, 0).
@@ -666,7 +666,7 @@ namespace Ixtarex.Engine
 						case ScaleModes.NoBorder:
 							// NoBorder fills the viewport and crops the overflow. With the same
 							// sizes, scale = 2 and the offset is (0, -150).
-							scale = Math.Max(xScale, yScale);
+							scale = System.Math.Max(xScale, yScale);
 							translation = new Vector3(
 								stage.GlobalViewport.Width / 2 - referenceResolution.X * scale / 2,
 								stage.GlobalViewport.Height / 2 - referenceResolution.Y * scale / 2,

@@ -3,30 +3,69 @@ using System;
 namespace Ixtarex.Engine
 {
 	/// <summary>
-	/// A game time or duration, kept in whole milliseconds.
+	/// A game time or duration, kept in milliseconds.
 	/// </summary>
 	public struct Time : IEquatable<Time>, IComparable<Time>
 	{
-		public Time(long milliseconds)
+		public Time(float milliseconds)
 		{
 			Milliseconds = milliseconds;
 		}
 
-		public long Milliseconds { get; private set; }
+		public float Milliseconds { get; private set; }
 
 		public float Seconds => Milliseconds / 1000.0f;
 
-		public static Time FromMilliseconds(long milliseconds)
+		public float Minutes => Milliseconds / 60000.0f;
+
+		public static Time FromMilliseconds(float milliseconds)
 		{
 			return new Time(milliseconds);
 		}
 
-		/// <summary>
-		/// Rounded to the nearest millisecond.
-		/// </summary>
 		public static Time FromSeconds(float seconds)
 		{
-			return new Time((long)System.Math.Round(seconds * 1000.0));
+			return new Time(seconds * 1000.0f);
+		}
+
+		public static Time operator +(Time a, Time b)
+		{
+			return new Time(a.Milliseconds + b.Milliseconds);
+		}
+
+		public static Time operator -(Time a, Time b)
+		{
+			return new Time(a.Milliseconds - b.Milliseconds);
+		}
+
+		public static bool operator <(Time a, Time b)
+		{
+			return a.Milliseconds < b.Milliseconds;
+		}
+
+		public static bool operator >(Time a, Time b)
+		{
+			return a.Milliseconds > b.Milliseconds;
+		}
+
+		public static bool operator <=(Time a, Time b)
+		{
+			return a.Milliseconds <= b.Milliseconds;
+		}
+
+		public static bool operator >=(Time a, Time b)
+		{
+			return a.Milliseconds >= b.Milliseconds;
+		}
+
+		public static bool operator ==(Time a, Time b)
+		{
+			return a.Milliseconds == b.Milliseconds;
+		}
+
+		public static bool operator !=(Time a, Time b)
+		{
+			return a.Milliseconds != b.Milliseconds;
 		}
 
 		public bool Equals(Time other)

@@ -116,9 +116,9 @@ namespace Ixtarex.Engine
 		public bool InConstantUpdate { get; private set; }
 
 		/// <summary>
-		/// Time of the last update, in seconds.
+		/// Time of the last update.
 		/// </summary>
-		public double DeltaTime { get; private set; }
+		public Time DeltaTime { get; private set; }
 
 		/// <summary>
 		/// Cancelled when the world is disposed.
@@ -303,7 +303,7 @@ namespace Ixtarex.Engine
 			LevelComponents = AddTree(args.Template, "Level");
 			ct.ThrowIfCancellationRequested();
 			StartPending();
-			PlayMode = PlayMode.Playing;
+			PlayMode = IsServer == true ? PlayMode.Server : PlayMode.Playing;
 		}
 
 		public void LoadLevelFromFile(string levelPath, CancellationToken ct = default(CancellationToken))
@@ -560,9 +560,9 @@ namespace Ixtarex.Engine
 			{
 				return;
 			}
-			DeltaTime = dt;
+			DeltaTime = Time.FromSeconds((float)dt);
 			StartPending();
-			if (playMode != PlayMode.Playing && playMode != PlayMode.PlayingStep)
+			if (playMode != PlayMode.Playing && playMode != PlayMode.PlayingStep && playMode != PlayMode.Server)
 			{
 				if (playMode == PlayMode.Loading)
 				{

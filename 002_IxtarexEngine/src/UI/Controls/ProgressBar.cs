@@ -147,7 +147,7 @@ namespace Ixtarex.Engine.UI.Controls
 				// The longer side of the fill sprite, as placed, decides the direction. A square
 				// sprite counts as vertical.
 				orientation = barSprite.Width > barSprite.Height ? Orientation.Horizontal : Orientation.Vertical;
-				barFullSize = Math.Max(barSprite.Width, barSprite.Height);
+				barFullSize = System.Math.Max(barSprite.Width, barSprite.Height);
 			}
 		}
 
@@ -184,7 +184,7 @@ namespace Ixtarex.Engine.UI.Controls
 			}
 
 			// Only the drawn size is clamped to 0..1; progress itself can lie outside that range.
-			float displayPercent = Math.Min(Math.Max(displayedProgress, 0f), 1f);
+			float displayPercent = System.Math.Min(System.Math.Max(displayedProgress, 0f), 1f);
 			float barSpriteSize = barFullSize * displayPercent;
 
 			DisplayObject bar = barSprite;
@@ -219,7 +219,7 @@ namespace Ixtarex.Engine.UI.Controls
 				{
 					if (orientation == Orientation.Horizontal)
 					{
-						delta.Width = barFullSize * Math.Abs(deltaPercent);
+						delta.Width = barFullSize * System.Math.Abs(deltaPercent);
 						if (deltaPercent > 0)
 						{
 							delta.X = bar.X + bar.Width - delta.Width;
@@ -231,7 +231,7 @@ namespace Ixtarex.Engine.UI.Controls
 					}
 					else
 					{
-						delta.Height = barFullSize * Math.Abs(deltaPercent);
+						delta.Height = barFullSize * System.Math.Abs(deltaPercent);
 						if (deltaPercent > 0)
 						{
 							delta.Y = bar.Y;
@@ -280,7 +280,7 @@ namespace Ixtarex.Engine.UI.Controls
 		{
 			// Duration scales with distance. With FillDuration 2 and a move of 0.25, the fill
 			// takes 0.5 time units.
-			float longestFill = FillDuration * Math.Abs(progress - previousDisplayedProgress);
+			float longestFill = FillDuration * System.Math.Abs(progress - previousDisplayedProgress);
 			float normalizedProgressiveIndex = (Ticker.Instance.GetElapsedTime() - startFillTime) / longestFill;
 			float ease = normalizedProgressiveIndex;
 

@@ -525,7 +525,7 @@ namespace Ixtarex.Engine.UI.Controls
             // In a grid, a block is one row or column of cells. cellSize is either a ratio of the
             // view or a fraction, so 1/cellSize is the number of items per block. A cell of 0.25
             // gives 4 items per block, and any result below 1 is raised to 1.
-            indexIncrement = Math.Max((int)Math.Round(1/cellSize), 1);
+            indexIncrement = System.Math.Max((int)System.Math.Round(1/cellSize), 1);
             
             DisplayList(dataIndex);
 
@@ -823,8 +823,8 @@ namespace Ixtarex.Engine.UI.Controls
 
             // Once the finger has moved past the tap threshold, touch propagation is stopped so
             // children do not take the drag as a tap.
-            if (Math.Abs(detector.Dx) >= detector.GestureConfiguration.Tap.DisplacementMax ||
-                Math.Abs(detector.Dy) >= detector.GestureConfiguration.Tap.DisplacementMax)
+            if (System.Math.Abs(detector.Dx) >= detector.GestureConfiguration.Tap.DisplacementMax ||
+                System.Math.Abs(detector.Dy) >= detector.GestureConfiguration.Tap.DisplacementMax)
             {
                 if (!detector.StopTouchEventsPropagation)
                 {
@@ -852,9 +852,9 @@ namespace Ixtarex.Engine.UI.Controls
             var lastDataIndex = dataIndex;
 
 			// Handle max offset
-            if (Math.Abs(offset) > boundsTracker.ViewSize)
+            if (System.Math.Abs(offset) > boundsTracker.ViewSize)
             {
-                while (Math.Abs(offset) > boundsTracker.ViewSize)
+                while (System.Math.Abs(offset) > boundsTracker.ViewSize)
                 {
                     var newMove = boundsTracker.ViewSize;
                     if (offset < 0) newMove *= -1;
@@ -1241,7 +1241,7 @@ namespace Ixtarex.Engine.UI.Controls
 
 			// A block near the end can be shorter than indexIncrement. Items that are not
 			// displayed are dropped from the returned array.
-			var blockItemCount = Math.Min(indexIncrement, itemCount - index);
+			var blockItemCount = System.Math.Min(indexIncrement, itemCount - index);
 		    DisplayObject[] block = null;
             var notAllItems = false;
 			if (blockItemCount > 0)
@@ -1276,7 +1276,7 @@ namespace Ixtarex.Engine.UI.Controls
         {
             index = GetValidFirstBlockItemIndex(index);
 
-            var blockItemCount = Math.Min(indexIncrement, itemCount - index);
+            var blockItemCount = System.Math.Min(indexIncrement, itemCount - index);
             Rectangle unionBounds = Rectangle.Invalid;
             if (blockItemCount > 0)
             {
@@ -1288,10 +1288,10 @@ namespace Ixtarex.Engine.UI.Controls
                         return Rectangle.Invalid;
                     }
 
-                    unionBounds.Left = Math.Min(item.Left, unionBounds.Left);
-                    unionBounds.Top = Math.Min(item.Top, unionBounds.Top);
-                    unionBounds.Right = Math.Max(item.Right, unionBounds.Right);
-                    unionBounds.Bottom = Math.Max(item.Bottom, unionBounds.Bottom);
+                    unionBounds.Left = System.Math.Min(item.Left, unionBounds.Left);
+                    unionBounds.Top = System.Math.Min(item.Top, unionBounds.Top);
+                    unionBounds.Right = System.Math.Max(item.Right, unionBounds.Right);
+                    unionBounds.Bottom = System.Math.Max(item.Bottom, unionBounds.Bottom);
                 }
             }
 
@@ -1502,7 +1502,7 @@ namespace Ixtarex.Engine.UI.Controls
                 DisplayObject[] insertedItems = null;
 					// The last block at the end may be short. With 10 items and 3 per block, the
 					// block at index 9 holds just 1 item.
-					int positionsToIncrement = toBeginning ? indexIncrement : Math.Min(indexIncrement, itemCount - actualIndex);
+					int positionsToIncrement = toBeginning ? indexIncrement : System.Math.Min(indexIncrement, itemCount - actualIndex);
                 if (positionsToIncrement > 1)
                 {
                     insertedItems = new DisplayObject[positionsToIncrement];
@@ -1609,7 +1609,7 @@ namespace Ixtarex.Engine.UI.Controls
                 if (DebugMode) holder.Graphics.Clear();
                 
                 int positionsToRemove = 0;
-                var itemsToRemove = Math.Min(indexIncrement, items.Count);
+                var itemsToRemove = System.Math.Min(indexIncrement, items.Count);
 					for (int counter = positionsToRemove; counter < itemsToRemove && counter < items.Count; counter++)
 					{
                     firstItemIndex++;
@@ -2029,11 +2029,11 @@ namespace Ixtarex.Engine.UI.Controls
                 var displacement = 0f;
                 if (orientation == Orientation.Vertical)
                 {
-                    displacement = Math.Abs(bounds.Top - InnerBounds.Top);
+                    displacement = System.Math.Abs(bounds.Top - InnerBounds.Top);
                 }
                 else
                 {
-                    displacement = Math.Abs(bounds.Left - InnerBounds.Left);
+                    displacement = System.Math.Abs(bounds.Left - InnerBounds.Left);
                 }
 
                 if (displacement < closestDisplacement)

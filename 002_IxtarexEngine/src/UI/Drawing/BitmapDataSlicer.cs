@@ -95,8 +95,8 @@ namespace Ixtarex.Engine.UI.Drawing
 			if (VCW > H)
 				VCW = H;
 
-			float spaceBetweenHorizontalBorders = Math.Max(0, W - HCW);
-			float spaceBetweenVerticalBorders = Math.Max(0, H - VCW);
+			float spaceBetweenHorizontalBorders = System.Math.Max(0, W - HCW);
+			float spaceBetweenVerticalBorders = System.Math.Max(0, H - VCW);
 			// Ratio of the target centre width to the source centre width. For example, a source
 			// centre of 20 stretched to 60 gives a ratio of 3. A result of 0 is replaced by 1. A
 			// zero-width centre gives NaN or Infinity instead, and those are kept.

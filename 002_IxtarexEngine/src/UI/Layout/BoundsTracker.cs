@@ -544,7 +544,7 @@ namespace Ixtarex.Engine.UI.Layout
 			{
 				// Falls back to proportional estimation: position 250 over size 1000 with 20
 				// blocks gives index 5.
-				result = (int) Math.Round(position / ContentSize * blocksCount);
+				result = (int) System.Math.Round(position / ContentSize * blocksCount);
 			}
 
 			return result;

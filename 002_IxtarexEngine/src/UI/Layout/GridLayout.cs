@@ -113,12 +113,12 @@ namespace Ixtarex.Engine.UI.Layout
 			
 			// A cell width of zero divides to infinity; the cast then yields an undefined count
 			// before the clamp to at least 1.
-			int maxCols = (int)Math.Floor(refBounds.Width / cellW);
-			int maxRows = (int)Math.Floor(refBounds.Height / cellH);
+			int maxCols = (int)System.Math.Floor(refBounds.Width / cellW);
+			int maxRows = (int)System.Math.Floor(refBounds.Height / cellH);
 			// At least one column and row, so cells larger than the bounds still get laid out and
 			// the modulo never divides by zero.
-			maxCols = Math.Max(1, maxCols);
-			maxRows = Math.Max(1, maxRows);
+			maxCols = System.Math.Max(1, maxCols);
+			maxRows = System.Math.Max(1, maxRows);
 			/////////////////////////////////////
 
 			Rectangle anchorRect = new Rectangle();
@@ -129,14 +129,14 @@ namespace Ixtarex.Engine.UI.Layout
 				if (Orientation == GridLayoutOrientation.Vertical)
 				{
 					row = i % maxRows;
-					col = (int)Math.Floor((float)i / maxRows);
+					col = (int)System.Math.Floor((float)i / maxRows);
 				}
 				else
 				{
 					// Horizontal fills rows left to right; items beyond maxRows overflow below the
 					// reference bounds.
 					col = i % maxCols;
-					row = (int)Math.Floor((float)i / maxCols);
+					row = (int)System.Math.Floor((float)i / maxCols);
 				}
 
 				// Determine child coordinate

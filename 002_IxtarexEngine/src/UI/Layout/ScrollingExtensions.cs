@@ -171,7 +171,7 @@ namespace Ixtarex.Engine.UI.Layout
 
 				// Damping grows as the edge goes deeper into the stretch zone: at the midpoint 0.5
 				// the factor is 0.5^4, about 0.06.
-				float softOffset = (float)Quartic.EaseIn(1f - Math.Abs((clampedPosition + currentPositionTowardEnd) / 2f), 0, 1, 1);
+				float softOffset = (float)Quartic.EaseIn(1f - System.Math.Abs((clampedPosition + currentPositionTowardEnd) / 2f), 0, 1, 1);
 
 				float usableOffset = clampedPosition - currentPositionTowardEnd;
 				// Example: range 40, current at 0, future at 20 gives usable 0.5 and soft factor
@@ -184,7 +184,7 @@ namespace Ixtarex.Engine.UI.Layout
 
 		private static float Clamp(this float value, float min, float max)
 		{
-			return Math.Max(Math.Min(value, max), min);
+			return System.Math.Max(System.Math.Min(value, max), min);
 		}
 	}
 }

@@ -27,7 +27,7 @@ namespace Ixtarex.Engine.UI.Sprites
             {
                 // Reads the slicer's width, not base.Width, because the slicer holds the value
                 // that is drawn.
-                if (Math.Round(slicer.Width) == Math.Round(value))
+                if (System.Math.Round(slicer.Width) == System.Math.Round(value))
                 {
                     return;
                 }
@@ -42,7 +42,7 @@ namespace Ixtarex.Engine.UI.Sprites
             get { return base.Height; }
             set
             {
-                if (Math.Round(slicer.Height) == Math.Round(value))
+                if (System.Math.Round(slicer.Height) == System.Math.Round(value))
                 {
                     return;
                 }

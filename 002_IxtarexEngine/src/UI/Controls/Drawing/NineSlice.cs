@@ -460,8 +460,8 @@ namespace Ixtarex.Engine.UI.Controls.Drawing
             sizeX = sizeX > width ? width : sizeX;
             sizeY = sizeY > height ? height : sizeY;
 
-            float centerScaleWidth = Math.Max(0, width - sizeX);
-            float centerScaleHeight = Math.Max(0, height - sizeY);
+            float centerScaleWidth = System.Math.Max(0, width - sizeX);
+            float centerScaleHeight = System.Math.Max(0, height - sizeY);
             // A zero target span for the centre falls back to a scale of 1, so the fill matrix is
             // never built with a zero scale factor. In the example 72 / 2 = 36, and the row scale
             // is 22 / 2 = 11.

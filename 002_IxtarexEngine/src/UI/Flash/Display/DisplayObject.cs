@@ -777,7 +777,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 		[Browsable(false)]
 		public virtual float Width
 		{
-			get { return LocalBounds.Width * Math.Abs(ScaleX); }
+			get { return LocalBounds.Width * System.Math.Abs(ScaleX); }
 			set
 			{
 				// The new width can only be set when the current width is greater than zero;
@@ -794,7 +794,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 		[Browsable(false)]
 		public virtual float Height
 		{
-			get { return LocalBounds.Height * Math.Abs(ScaleY); }
+			get { return LocalBounds.Height * System.Math.Abs(ScaleY); }
 			set
 			{
 				if(Height > 0f)

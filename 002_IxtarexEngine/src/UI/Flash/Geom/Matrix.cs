@@ -83,7 +83,7 @@ namespace Ixtarex.Engine.UI.Flash.Geom {
 
 			public float Length ()
 			{
-				return (float)Math.Sqrt (Dot (this));
+				return (float)System.Math.Sqrt (Dot (this));
 			}
 		}
 		/// <summary>
@@ -297,8 +297,8 @@ namespace Ixtarex.Engine.UI.Flash.Geom {
 		public static Matrix RotationX(float ang)
 		{
 			Matrix R = Matrix.Identity;
-			float s = (float)Math.Sin(ang);
-			float c = (float)Math.Cos(ang);
+			float s = (float)System.Math.Sin(ang);
+			float c = (float)System.Math.Cos(ang);
 			R[1,1] = c;
 			R[1,2] = -s;
 			R[2,1] = s;
@@ -308,8 +308,8 @@ namespace Ixtarex.Engine.UI.Flash.Geom {
 		public static Matrix RotationY(float ang)
 		{
 			Matrix R = Matrix.Identity;
-			float s = (float)Math.Sin(ang);
-			float c = (float)Math.Cos(ang);
+			float s = (float)System.Math.Sin(ang);
+			float c = (float)System.Math.Cos(ang);
 			R[0,0] = c;
 			R[0,2] = s;
 			R[2,0] = -s;
@@ -319,8 +319,8 @@ namespace Ixtarex.Engine.UI.Flash.Geom {
 		public static Matrix RotationZ(float ang)
 		{
 			Matrix R = Matrix.Identity;
-			float s = (float)Math.Sin(ang);
-			float c = (float)Math.Cos(ang);
+			float s = (float)System.Math.Sin(ang);
+			float c = (float)System.Math.Cos(ang);
 			R[0,0] = c;
 			R[0,1] = -s;
 			R[1,0] = s;
@@ -335,19 +335,19 @@ namespace Ixtarex.Engine.UI.Flash.Geom {
 		}
 		public static float Deg2Rad(float deg)
 		{
-			return deg / 180.0f * (float)Math.PI;
+			return deg / 180.0f * (float)System.Math.PI;
 		}
 		public static float Rad2Deg(float rad)
 		{
-			return rad / (float)Math.PI * 180.0f;
+			return rad / (float)System.Math.PI * 180.0f;
 		}
 		public static Vector3 Deg2Rad(Vector3 deg)
 		{
-			return deg / 180.0f * (float)Math.PI;
+			return deg / 180.0f * (float)System.Math.PI;
 		}
 		public static Vector3 Rad2Deg(Vector3 rad)
 		{
-			return rad / (float)Math.PI * 180.0f;
+			return rad / (float)System.Math.PI * 180.0f;
 		}
 		/// <summary>
 		/// Splits the matrix into scale, rotation and translation. This assumes no shear and a
@@ -363,7 +363,7 @@ namespace Ixtarex.Engine.UI.Flash.Geom {
 			Matrix r;
 			r = new Matrix();
 			// Math.Sign returns 0 for a singular matrix, so every scale becomes 0.
-			float SignX = Math.Sign(Determinant());
+			float SignX = System.Math.Sign(Determinant());
 			// Each column's length is the scale on that axis. Dividing the column by it leaves the
 			// pure rotation, which is stored here as a row.
 			Row Row0 = new Row(this[0, 0], this[1, 0], this[2, 0], 0);
@@ -437,9 +437,9 @@ namespace Ixtarex.Engine.UI.Flash.Geom {
 		{
 			return new Vector3
 			{
-				[0] = (float)Math.Atan2(this[2, 1], this[2, 2]),
-				[1] = (float)Math.Atan2(-this[2, 0], Math.Sqrt(this[2, 1] * this[2, 1] + this[2, 2] * this[2, 2])),
-				[2] = -(float)Math.Atan2(this[1, 0], this[0, 0])
+				[0] = (float)System.Math.Atan2(this[2, 1], this[2, 2]),
+				[1] = (float)System.Math.Atan2(-this[2, 0], System.Math.Sqrt(this[2, 1] * this[2, 1] + this[2, 2] * this[2, 2])),
+				[2] = -(float)System.Math.Atan2(this[1, 0], this[0, 0])
 			};
 		}
 		/// <summary>
@@ -476,10 +476,10 @@ namespace Ixtarex.Engine.UI.Flash.Geom {
 			var bl = m * new Vector2(rect.X, rect.Y + rect.Height);
 			var br = m * new Vector2(rect.X + rect.Width, rect.Y + rect.Height);
 		
-			var newx = Math.Min(tl.X,Math.Min(tr.X,Math.Min(bl.X,br.X)));
-			var newy = Math.Min(tl.Y,Math.Min(tr.Y,Math.Min(bl.Y,br.Y)));
-			var newright = Math.Max(tl.X,Math.Max(tr.X,Math.Max(bl.X,br.X)));
-			var newbottom = Math.Max(tl.Y,Math.Max(tr.Y,Math.Max(bl.Y,br.Y)));
+			var newx = System.Math.Min(tl.X,System.Math.Min(tr.X,System.Math.Min(bl.X,br.X)));
+			var newy = System.Math.Min(tl.Y,System.Math.Min(tr.Y,System.Math.Min(bl.Y,br.Y)));
+			var newright = System.Math.Max(tl.X,System.Math.Max(tr.X,System.Math.Max(bl.X,br.X)));
+			var newbottom = System.Math.Max(tl.Y,System.Math.Max(tr.Y,System.Math.Max(bl.Y,br.Y)));
 			return new Rectangle(newx,newy,newright-newx,newbottom-newy);
 		}
 

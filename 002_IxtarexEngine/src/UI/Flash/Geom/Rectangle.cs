@@ -217,10 +217,10 @@ namespace Ixtarex.Engine.UI.Flash.Geom
 
 		public void Expand(float x, float y)
 		{
-			float num = Math.Min(X, x);
-			float num2 = Math.Min(Y, y);
-			float num3 = Math.Max(Right, x);
-			float num4 = Math.Max(Bottom, y);
+			float num = System.Math.Min(X, x);
+			float num2 = System.Math.Min(Y, y);
+			float num3 = System.Math.Max(Right, x);
+			float num4 = System.Math.Max(Bottom, y);
 			this.x = num;
 			this.y = num2;
 			width = num3 - num;
