@@ -145,6 +145,12 @@ namespace Ixtarex.Engine
 		public bool UpdateOnLoad { get; set; }
 
 		/// <summary>
+		/// Whether OnUpdate also runs while the world is paused.
+		/// </summary>
+		[TemplateIgnore(true)]
+		public bool UpdateOnPause { get; set; }
+
+		/// <summary>
 		/// True once OnCreate has run.
 		/// </summary>
 		[TemplateIgnore(true)]

@@ -1,17 +1,12 @@
 using Ixtarex.Aspects;
-using Ixtarex.Collections.Concurrent;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.NativeMessage;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Logs;
-using Ixtarex.Sequences;
-using Ixtarex.Sequences.Tasks;
 using Ixtarex.Templates;
 using Ixtarex.Util;
 using Ixtarex.Util.AsyncPatcher;
-using HarbourSWF;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -449,7 +444,7 @@ namespace Ixtarex.Engine
 
 			UpdateOnPause = true;
 
-			World.AppFocusGained += AppFocusGainedHandler;
+			GameApplication.Instance.AppFocusGained += AppFocusGainedHandler;
 
 			displayContext = FlashEngine.Instance.CreateDisplayContext();
 		}
@@ -497,7 +492,7 @@ namespace Ixtarex.Engine
 			FlashEngine.Instance.ReleaseDisplayContext(displayContext);
 			base.OnDestroy();
 
-			World.AppFocusGained -= AppFocusGainedHandler;
+			GameApplication.Instance.AppFocusGained -= AppFocusGainedHandler;
 		}
 
 		protected internal override void CreateRoot()

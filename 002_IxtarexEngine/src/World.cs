@@ -132,6 +132,11 @@ namespace Ixtarex.Engine
 
 		public GameSynchronizationContext Context => GameApplication.Instance?.Context;
 
+		/// <summary>
+		/// A level is running: playing, paused or stepping, not loading or stopped.
+		/// </summary>
+		public bool IsRunning => playMode == PlayMode.Playing || playMode == PlayMode.PlayingPaused || playMode == PlayMode.PlayingStep;
+
 		public PlayMode PlayMode
 		{
 			get
@@ -564,6 +569,14 @@ namespace Ixtarex.Engine
 			StartPending();
 			if (playMode != PlayMode.Playing && playMode != PlayMode.PlayingStep && playMode != PlayMode.Server)
 			{
+				if (playMode == PlayMode.PlayingPaused)
+				{
+					// Components that must run while paused (the UI, for one) still get OnUpdate.
+					foreach (Component component in Root.AllComponents.Where(x => x.State == Component.LifeState.Started && x.Active && x.UpdateOnPause).ToArray())
+					{
+						component.OnUpdate();
+					}
+				}
 				if (playMode == PlayMode.Loading)
 				{
 					// Components that keep the game alive while a level loads (network links, for
@@ -643,6 +656,10 @@ namespace Ixtarex.Engine
 			foreach (Component component in active)
 			{
 				component.OnRender(renderInfo);
+			}
+			foreach (UIRootComponent component in active.OfType<UIRootComponent>())
+			{
+				component.OnEndRenderLayer(renderInfo);
 			}
 		}
 

@@ -2422,7 +2422,7 @@ NE_API void SWFFile_GetBound(void *self, int id, void *bound)
 NE_API float SWFFile_GetCameraDistance(void *self)
 {
 	NE_KEY("SWFFile.CameraDistance");
-	return (float)ne_get_f(self, k, 0);
+	return (float)ne_get_f(self, k, 1000);
 }
 
 NE_API unsigned char SWFFile_GetEditTextDefinition(void *self, int id, void *data)

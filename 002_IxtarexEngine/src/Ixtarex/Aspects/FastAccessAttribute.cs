@@ -6,7 +6,7 @@ namespace Ixtarex.Aspects
 	/// Marks a field that generated code reads and writes by token (see IFastAccess) rather
 	/// than by reflection.
 	/// </summary>
-	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Field | AttributeTargets.Property)]
 	public class FastAccessAttribute : Attribute
 	{
 	}

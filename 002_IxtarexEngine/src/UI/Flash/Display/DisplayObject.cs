@@ -230,6 +230,16 @@ namespace Ixtarex.Engine.UI.Flash.Display
 
         private static Dictionary<string, Type> mapping = new Dictionary<string, Type>();
 
+        /// <summary>
+        /// The display type of that short name, as templates name it, or null.
+        /// </summary>
+        internal static Type GetTypeByShortName(string name)
+        {
+            Type type;
+            mapping.TryGetValue(name, out type);
+            return type;
+        }
+
         static DisplayObject()
         {
             // Types are mapped by their short name. If two types share a name, the first one found
@@ -1758,6 +1768,27 @@ namespace Ixtarex.Engine.UI.Flash.Display
 		internal virtual bool HandlesOwnFilters()
 		{
 			return false;
+		}
+		#endregion
+
+		#region Fast Access
+		/// <summary>
+		/// The end of the fast access chain (see Ixtarex.Aspects.IFastAccess): no member of
+		/// DisplayObject has a token.
+		/// </summary>
+		protected static int grk(FastTokenKey fastTokenKey, int level)
+		{
+			throw new MissingMemberException(fastTokenKey.TypeKey, fastTokenKey.MemberName);
+		}
+
+		public void SetFastValue(int token, int level, object value)
+		{
+			throw new FastAccessException(token);
+		}
+
+		public object GetFastValue(int token, int level)
+		{
+			throw new FastAccessException(token);
 		}
 		#endregion
 

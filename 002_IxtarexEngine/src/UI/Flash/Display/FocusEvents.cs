@@ -7,3 +7,20 @@ namespace Ixtarex.Engine.UI.Flash.Display
     /// </summary>
     public delegate void FocusEventHandler(object sender, FocusEventArgs e);
 }
+
+namespace Ixtarex.Engine.UI.Flash.Display
+{
+    /// <summary>
+    /// Focus moving in or out of an interactive object.
+    /// </summary>
+    public class FocusEventArgs : Event
+    {
+        public FocusEventArgs(bool bubbles, bool cancelable)
+            : base(bubbles)
+        {
+            Cancelable = cancelable;
+        }
+
+        public bool Cancelable { get; private set; }
+    }
+}

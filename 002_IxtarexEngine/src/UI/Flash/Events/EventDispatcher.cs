@@ -1,0 +1,30 @@
+using System;
+
+namespace Ixtarex.Engine.UI.Flash.Events
+{
+	/// <summary>
+	/// Base of the display list objects: calls the handler that a FunctionDelegate picks out of a
+	/// target, with the target as the event's current target.
+	/// </summary>
+	public abstract class EventDispatcher : IDisposable
+	{
+		internal virtual void DispatchEvent(FunctionDelegate func, object sender, Event e)
+		{
+			MulticastDelegate handler = func(this);
+			if (handler == null)
+				return;
+
+			e.CurrentTarget = this;
+			handler.DynamicInvoke(sender, e);
+		}
+
+		public bool HasListener(FunctionDelegate func)
+		{
+			return func(this) != null;
+		}
+
+		public virtual void Dispose()
+		{
+		}
+	}
+}

@@ -1,0 +1,126 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Ixtarex.Engine.UI.Flash.Filters
+{
+    /// <summary>
+    /// A filter of an SWF placement, as the native file describes it; its bytes go back to the
+    /// engine unchanged when the filtered object is drawn.
+    /// </summary>
+    public class Filter
+    {
+        public enum FilterID
+        {
+            DropShadow,
+            Blur,
+            Glow,
+            Bevel,
+            GradientGlow,
+            Convolution,
+            ColorMatrix,
+            GradientBevel
+        }
+
+        protected FilterData data;
+
+        protected Filter(FilterData data)
+        {
+            this.data = data;
+        }
+
+        public FilterID ID
+        {
+            get { return data.id; }
+        }
+
+        public static Filter Create(FilterData data)
+        {
+            if (data.id == FilterID.Blur)
+                return new BlurFilter(data);
+            return new Filter(data);
+        }
+
+        public byte[] ToByteArray()
+        {
+            return ToBytes(data);
+        }
+
+        protected static byte[] ToBytes<T>(T value) where T : struct
+        {
+            byte[] bytes = new byte[Marshal.SizeOf(typeof(T))];
+            GCHandle handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
+            try
+            {
+                Marshal.StructureToPtr(value, handle.AddrOfPinnedObject(), false);
+            }
+            finally
+            {
+                handle.Free();
+            }
+            return bytes;
+        }
+    }
+
+    /// <summary>
+    /// Sequential layout that must match the native filter description.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct FilterData
+    {
+        public Filter.FilterID id;
+        public float blurX;
+        public float blurY;
+        public int quality;
+        public Color32 color;
+        public float strength;
+        public float angle;
+        public float distance;
+        [MarshalAs(UnmanagedType.U1)]
+        public bool inner;
+        [MarshalAs(UnmanagedType.U1)]
+        public bool knockout;
+    }
+
+    public class BlurFilter : Filter
+    {
+        [StructLayout(LayoutKind.Sequential)]
+        struct BlurParams
+        {
+            public float blurX;
+            public float blurY;
+            public int quality;
+        }
+
+        internal BlurFilter(FilterData data)
+            : base(data)
+        {
+        }
+
+        public float BlurX
+        {
+            get { return data.blurX; }
+        }
+
+        public float BlurY
+        {
+            get { return data.blurY; }
+        }
+
+        public int Quality
+        {
+            get { return data.quality; }
+        }
+
+        /// <summary>
+        /// The blur's own parameters, handed to the engine beside the filter bytes.
+        /// </summary>
+        public byte[] BlurParamsToByteArray()
+        {
+            BlurParams p = new BlurParams();
+            p.blurX = data.blurX;
+            p.blurY = data.blurY;
+            p.quality = data.quality;
+            return ToBytes(p);
+        }
+    }
+}

@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using Ixtarex.Engine;
+using Ixtarex.Engine.UI.Flash.Display;
+using Ixtarex.Engine.UI.Flash.Geom;
+using Xunit;
+
+namespace Tests
+{
+	[Collection("GameApplication")]
+	public class UITests
+	{
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern int NativeStub_RunFrames(int maxFrames, double maxSeconds);
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern void NativeStub_Touch(int phase, float x, float y);
+
+		/// <summary>
+		/// Starts tests/Data/UI/Stage.level through MainLoop and runs its first frame.
+		/// </summary>
+		private static SWFComponent StartStage()
+		{
+			string level = Path.Combine(EngineTests.RepoRoot, "tests", "Data", "UI", "Stage.level");
+			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { Path.Combine(EngineTests.RepoRoot, "001_Game"), "-Level=" + level }, false);
+			NativeStub_RunFrames(1, 0);
+			return application.World.EnumerateActiveComponents<SWFComponent>().Single();
+		}
+
+		/// <summary>
+		/// A sprite taking touches over (0, 0, 100, 50) of its own space; it records what reaches it.
+		/// </summary>
+		private static Sprite AddTarget(SWFComponent swf, float x, string name, List<string> calls)
+		{
+			Sprite sprite = new Sprite { Name = name, X = x, HitRect = new Rectangle(0, 0, 100, 50) };
+			sprite.TouchBegin += (s, e) => calls.Add(name + " " + e.Type + " " + e.LocalPos.X + "," + e.LocalPos.Y + " " + e.StagePos.X + "," + e.StagePos.Y);
+			sprite.TouchTap += (s, e) => calls.Add(name + " " + e.Type);
+			sprite.TouchEnd += (s, e) => calls.Add(name + " " + e.Type);
+			swf.Stage.AddChild(sprite);
+			return sprite;
+		}
+
+		private static void Tap(float x, float y)
+		{
+			NativeStub_Touch(0, x, y);
+			NativeStub_Touch(2, x, y);
+			NativeStub_RunFrames(1, 0);
+		}
+
+		[Fact]
+		public void TouchReachesTheObjectUnderItAndBesideItOnlyTheStage()
+		{
+			SWFComponent swf = StartStage();
+			try
+			{
+				List<string> calls = new List<string>();
+				Sprite left = AddTarget(swf, 10, "left", calls);
+				AddTarget(swf, 200, "right", calls);
+				swf.Stage.CaptureTouchBegin += (s, e) => calls.Add("stage capture " + (e.Target == left));
+				swf.Stage.TouchEnd += (s, e) => calls.Add("stage end " + (e.Target == swf.Stage));
+
+				Tap(50, 30);
+				Assert.Equal(new[] { "stage capture True", "left BEGIN 40,30 50,30", "left TAP", "left END", "stage end False" }, calls);
+
+				calls.Clear();
+				Tap(500, 500);
+				Assert.Equal(new[] { "stage capture False", "stage end True" }, calls);
+
+				calls.Clear();
+				left.MouseEnabled = false;
+				Tap(50, 30);
+				Assert.Equal(new[] { "stage capture False", "stage end True" }, calls);
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+		}
+	}
+}
