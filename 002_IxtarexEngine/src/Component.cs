@@ -176,6 +176,24 @@ namespace Ixtarex.Engine
 		}
 
 		/// <summary>
+		/// A call of this component's [Remote] method (the caller by default), sent with the next
+		/// RPC packet when it must run on the other side.
+		/// </summary>
+		public RemoteCall RemoteCall([CallerMemberName] string methodName = null)
+		{
+			return this.RemoteCall(true, methodName);
+		}
+
+		/// <summary>
+		/// A request of this component's [Remote] method (the caller by default) whose answer is
+		/// awaited when it must run on the other side.
+		/// </summary>
+		public RemoteRequestContext RemoteRequest([CallerMemberName] string methodName = null)
+		{
+			return new RemoteRequestContext(this, methodName, RemoteCallExtensions.MustForward(this, methodName, false));
+		}
+
+		/// <summary>
 		/// Sets the field and raises PropertyChanged when the value differs; returns whether it did.
 		/// </summary>
 		protected bool NotifySet<T>(ref T field, T value, [CallerMemberName] string propertyName = null)

@@ -23,7 +23,12 @@ namespace Ixtarex.Engine
 			Dedicated = 2,
 			Server = Local | Dedicated,
 			Client = 4,
-			Any = Server | Client
+			Any = Server | Client,
+			All = Any,
+			/// <summary>
+			/// The side that owns the synchronization: the server.
+			/// </summary>
+			Owner = Server
 		}
 
 		public RemoteAttribute(Permission caller, Permission executor = Permission.Server, bool reliable = true)
@@ -55,5 +60,10 @@ namespace Ixtarex.Engine
 		public IChannel Channel { get; private set; }
 
 		public Ixtarex.OnlinePlatform.Session Session { get; private set; }
+
+		/// <summary>
+		/// The caller's federation id, from its session.
+		/// </summary>
+		public Ixtarex.OnlinePlatform.Credential? FedId => Session?.FedId;
 	}
 }

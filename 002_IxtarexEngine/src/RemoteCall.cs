@@ -32,7 +32,7 @@ namespace Ixtarex.Engine
 		/// Sends the call: queued calls go with the next RPC packet, after the next
 		/// synchronization; the others at once.
 		/// </summary>
-		public void Invoke(object[] arguments)
+		public void Invoke(params object[] arguments)
 		{
 			SynchronizationComponent synchronization = component.World.GetSynchronization();
 			RPC rpc = new RPC(methodName, component, arguments);
@@ -60,41 +60,9 @@ namespace Ixtarex.Engine
 		}
 	}
 
-	/// <summary>
-	/// A remote call whose caller waits for the other side's answer.
-	/// </summary>
-	public class RemoteRequest
-	{
-		private readonly Component component;
-
-		private readonly string methodName;
-
-		internal RemoteRequest(Component component, string methodName, bool shouldInvoke)
-		{
-			this.component = component;
-			this.methodName = methodName;
-			ShouldInvoke = shouldInvoke;
-		}
-
-		public bool ShouldInvoke { get; private set; }
-
-		/// <summary>
-		/// Sends the call and completes with the other side's result (failing with
-		/// RemoteRequestException, or cancelled, as the other side ended).
-		/// </summary>
-		public Task<object> InvokeAsync(object[] arguments)
-		{
-			SynchronizationComponent synchronization = component.World.GetSynchronization();
-			RemoteRequestContext context = new RemoteRequestContext();
-			uint id = synchronization.AddRequest(context);
-			synchronization.QueueRPC(new RPC("SendRequest", synchronization, new RPC(methodName, component, arguments), id));
-			return context.Task;
-		}
-	}
-
 	public static class RemoteCallExtensions
 	{
-		private static bool MustForward(Component component, string methodName, bool commandToClients)
+		internal static bool MustForward(Component component, string methodName, bool commandToClients)
 		{
 			SynchronizationComponent synchronization = component.World?.GetSynchronization();
 			if (synchronization == null || !synchronization.IsConnected)
@@ -126,11 +94,6 @@ namespace Ixtarex.Engine
 			return new RemoteCall(component, methodName, true, MustForward(component, methodName, true));
 		}
 
-		public static RemoteRequest RemoteRequest(this Component component, string methodName)
-		{
-			return new RemoteRequest(component, methodName, MustForward(component, methodName, false));
-		}
-
 		/// <summary>
 		/// Throws when a call that came over the network was made by a side that the method's
 		/// [Remote] caller permission does not allow.
@@ -152,7 +115,9 @@ namespace Ixtarex.Engine
 	}
 
 	/// <summary>
-	/// A remote request waiting for its answer.
+	/// A remote call whose caller waits for the other side's answer: ShouldInvoke tells whether
+	/// it must run on the other side, InvokeAsync sends it and the request waits here for its
+	/// answer.
 	/// </summary>
 	public class RemoteRequestContext
 	{
@@ -185,7 +150,32 @@ namespace Ixtarex.Engine
 
 		private readonly TaskCompletionSource<object> answer = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
 
+		private readonly Component component;
+
+		private readonly string methodName;
+
+		internal RemoteRequestContext(Component component, string methodName, bool shouldInvoke)
+		{
+			this.component = component;
+			this.methodName = methodName;
+			ShouldInvoke = shouldInvoke;
+		}
+
+		public bool ShouldInvoke { get; private set; }
+
 		public Task<object> Task => answer.Task;
+
+		/// <summary>
+		/// Sends the call and completes with the other side's result (failing with
+		/// RemoteRequestException, or cancelled, as the other side ended).
+		/// </summary>
+		public Task<object> InvokeAsync(params object[] arguments)
+		{
+			SynchronizationComponent synchronization = component.World.GetSynchronization();
+			uint id = synchronization.AddRequest(this);
+			synchronization.QueueRPC(new RPC("SendRequest", synchronization, new RPC(methodName, component, arguments), id));
+			return answer.Task;
+		}
 
 		public void SetResponse(Response response)
 		{
