@@ -25,7 +25,13 @@ namespace Ixtarex.Engine
 		/// <summary>
 		/// Callback members are replaced by the template's.
 		/// </summary>
-		ReplaceCallbacks = 8
+		ReplaceCallbacks = 8,
+		/// <summary>
+		/// With Children or Components (or both), only the template's child game objects or only
+		/// its components are applied; with neither, both are.
+		/// </summary>
+		Children = 16,
+		Components = 32
 	}
 
 	public static class TemplateApplyExtensions
@@ -50,6 +56,8 @@ namespace Ixtarex.Engine
 			{
 				TemplateActivator.ApplyTemplate(new TObject(property.Copy()), gameObject, context);
 			}
+			bool children = (options & (ApplyOptions.Children | ApplyOptions.Components)) == 0 || (options & ApplyOptions.Children) != 0;
+			bool components = (options & (ApplyOptions.Children | ApplyOptions.Components)) == 0 || (options & ApplyOptions.Components) != 0;
 			var seenComponents = new System.Collections.Generic.List<Component>();
 			var seenChildren = new System.Collections.Generic.List<GameObject>();
 			foreach (TObject child in template.ExtendedChildren().OfType<TObject>())
@@ -57,6 +65,10 @@ namespace Ixtarex.Engine
 				string name = child.Name.Value;
 				string typeName = child.ExtendedType;
 				bool isGameObject = string.IsNullOrEmpty(typeName) || typeName == nameof(GameObject);
+				if (isGameObject ? !children : !components)
+				{
+					continue;
+				}
 				if (isGameObject)
 				{
 					GameObject existing = gameObject.GetChildByName(name);
@@ -91,11 +103,11 @@ namespace Ixtarex.Engine
 			}
 			if ((options & ApplyOptions.IgnoreOrphanChildren) == 0)
 			{
-				foreach (Component orphan in gameObject.Components.Except(seenComponents).ToList())
+				foreach (Component orphan in gameObject.Components.Except(seenComponents).Where(x => components).ToList())
 				{
 					gameObject.RemoveComponent(orphan);
 				}
-				foreach (GameObject orphan in gameObject.Children.Except(seenChildren).ToList())
+				foreach (GameObject orphan in gameObject.Children.Except(seenChildren).Where(x => children).ToList())
 				{
 					orphan.Destroy();
 				}

@@ -9,21 +9,4 @@ namespace Ixtarex.Identity
 	public class ProfileManagerComponent : UserComponentManager
 	{
 	}
-
-	/// <summary>
-	/// The main part of a user's profile: the name other players see.
-	/// </summary>
-	[Component("Game/Network/Main Profile", false)]
-	public class MainProfileComponent : Component
-	{
-		public string Alias { get; set; } = "";
-	}
-
-	public static class ProfileManagerExtensions
-	{
-		public static ProfileManagerComponent GetProfileManager(this World world)
-		{
-			return world?.GetGlobalComponent<ProfileManagerComponent>();
-		}
-	}
 }

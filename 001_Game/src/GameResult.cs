@@ -1,0 +1,13 @@
+namespace Game
+{
+    /// <summary>
+    /// How a battle ended for a player.
+    /// </summary>
+    public enum GameResult
+    {
+        WIN,
+        LOSE,
+        DRAW,
+        PLAYER_WIN = WIN
+    }
+}
