@@ -75,12 +75,10 @@ using Ixtarex.Aspects;namespace Game.Gameplay
             }
         }
 
-        /// <summary>
-        /// AIComponent still points at the removed component afterwards.
-        /// </summary>
         public void RemoveAI()
         {
             GameObject.RemoveComponents<GameplayBotAIComponent>();
+            AIComponent = null;
         }
 
     }

@@ -113,15 +113,15 @@ namespace Game
 
         public LoadedData Load(SequencerComponent sequencer, string midiFilePath)
         {
-            Dictionary<string, Player> players = new Dictionary<string, Player>();
-            var defaultPlayer = new Player("player");
+            Dictionary<string, Gameplay.Player> players = new Dictionary<string, Gameplay.Player>();
+            var defaultPlayer = new Gameplay.Player("player");
             DancerInfo defaultDancer = charactersComponent.GetBuiltDancer(charactersComponent.DancersData.First().Id, null);
             defaultPlayer.DancerInfo = defaultDancer;
             players["player"] = defaultPlayer;
             return Load(sequencer, midiFilePath, players);
         }
 
-        public LoadedData Load(SequencerComponent sequencer, string midiFilePath, Dictionary<string , Player> players)
+        public LoadedData Load(SequencerComponent sequencer, string midiFilePath, Dictionary<string , Gameplay.Player> players)
         {
             if(noteToBeatCollection == null)
                 LoadTables();
@@ -146,7 +146,7 @@ namespace Game
             tempoMapManager = new TempoMapManager(currentMidiFile.TimeDivision, TrackChunkUtilities.GetTrackChunks(currentMidiFile).Select(c => c.Events));
         }
 
-        private List<BeatPattern> LoadBeatMap(SequencerComponent sequencer, int channelId, List<BeatAnimation> animations, Dictionary<string, Player> players)
+        private List<BeatPattern> LoadBeatMap(SequencerComponent sequencer, int channelId, List<BeatAnimation> animations, Dictionary<string, Gameplay.Player> players)
         {
             if(charactersComponent == null)
                 charactersComponent = World.SceneComponents.GetComponent<CharactersComponent>();
@@ -187,7 +187,7 @@ namespace Game
                     var notebpm = GetBPM(note);
                     int choreoBeatId = choreographyComponent.GetChoregraphyBeatId(animation.Time.Milliseconds, time.Milliseconds, notebpm);
 
-                    if (choreoBeatId == 0)
+                    if (choreoBeatId == 0 && previousAnimation != null)
                     {
                         animation = previousAnimation;
                         animationId = animation.AnimationId;
@@ -231,10 +231,10 @@ namespace Game
             return beatPatterns;
         }
 
-        private BeatAction CreateBeatActionFromNote(Time time, Game.Gameplay.Choreography.ChoreographyBeatData beatData, int bpm, BeatAnimation animation, Player player )
+        private BeatAction CreateBeatActionFromNote(Time time, Game.Gameplay.Choreography.ChoreographyBeatData beatData, int bpm, BeatAnimation animation, Gameplay.Player player )
         {
             BeatAction beatAction = null;
-            float timefor1BPM = 60000 / bpm;
+            float timefor1BPM = 60000f / bpm;
             List<BeatActionResult> possibleResults = BeatActionResult.DefaultResults;
             if (charactersComponent != null )
                 possibleResults = charactersComponent.GetPossibleResultsForPlayer(player.DancerData.Id, player.Profile);

@@ -250,7 +250,7 @@ namespace Game.Gameplay
             sequencerComponent.OnBeatActionUpdated -= SequencerComponent_OnBeatActionUpdated;
             sequencerComponent.OnEndGame -= SequencerComponent_OnEndGame;
 
-            if (sequencerComponent.Started)
+            if (sequencerComponent.SequencerStarted)
             {
                 sequencerComponent.StopSequencer();
             }

@@ -80,7 +80,7 @@ namespace Game.Gameplay
             sequencerComponent.OnBeatActionUpdated += SequencerComponent_OnBeatActionUpdated;
             sequencerComponent.OnEndGame += SequencerComponent_OnEndGame;
 
-            bool success = sequencerComponent.StartSequencer(MusicIdOverride);
+            sequencerComponent.StartSequencer(MusicIdOverride);
             TriggerOnGameplayStarted();
         }
 

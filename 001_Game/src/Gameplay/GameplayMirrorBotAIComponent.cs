@@ -227,7 +227,7 @@ namespace Game.Gameplay
         {
             // Maximum possible turn score, with every hit counted as Perfect. Example: 8 hits, a
             // Perfect worth 100 and a 50 percentage give a threshold of 400.
-            int totalScore = turnResultsDico.Sum(x => x.Value) * BeatActionResult.Perfect.Score;
+            int totalScore = (turnResultsDico?.Sum(x => x.Value) ?? 0) * BeatActionResult.Perfect.Score;
             Ixtarex.Engine.Database.Table table = Database.Tables[MirrorSwitchToRandomBotTableName];
             int percentageIndex = table.GetFieldIndex("TurnScorePercentage");
             // Only the first row is read. int.Parse throws if the field does not hold an integer.

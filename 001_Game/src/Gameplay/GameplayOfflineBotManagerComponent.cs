@@ -85,7 +85,7 @@ namespace Game.Gameplay
 
         /// <summary>
         /// The bot only gets the per-stage random AI when the current stage names a RandomBotId;
-        /// otherwise its AI is left unchanged.
+        /// otherwise it keeps its template's AI, or plays fully at random without one.
         /// </summary>
         protected void SetBotAI(Player bot)
         {
@@ -94,6 +94,10 @@ namespace Game.Gameplay
             if (!string.IsNullOrEmpty(stageData.RandomBotId))
             {
                 bot.CharacterComponent.SwitchAI(BOT_AI_TYPE.RANDOM_PER_STAGE);
+            }
+            else if (bot.CharacterComponent.AIComponent == null)
+            {
+                bot.CharacterComponent.SwitchAI(BOT_AI_TYPE.RANDOM_FULL);
             }
         }
     }

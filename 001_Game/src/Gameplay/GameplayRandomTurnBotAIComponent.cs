@@ -39,6 +39,8 @@ namespace Game.Gameplay
             Player opponent = gameplayManager.GetPlayer(opponentId);
             int scoreOpponentTurn = opponent.GetScoreByTurn(opponent.CurrentTurn);
             var turnResultsDico = opponent.ResultsHitsCountByTurn.LastOrDefault().Value;
+            if (turnResultsDico == null)
+                return;
             int totalScore = turnResultsDico.Sum(x => x.Value) * BeatActionResult.Perfect.Score;
             // Share of the maximum turn score, counting every hit as Perfect. Example: 600 out of
             // 800 gives 75.

@@ -145,7 +145,7 @@ namespace Game.Gameplay
             
                 // The analytics totals describe whichever side is the local player, winner or
                 // loser.
-                Player targetPlayer = e.Winner.IsPlayer ? e.Winner : e.Loser;
+                Player targetPlayer = e.IsDraw ? gameplayManager.Player : e.Winner.IsPlayer ? e.Winner : e.Loser;
 
                 var targetInputData = targetPlayer.PlayerInputData;
                 var targetActionData = targetPlayer.PlayerActionData;
@@ -183,7 +183,7 @@ namespace Game.Gameplay
                     { "songID", stageListComponents.CurrentMusicId },
                     { "playerCharacterID", charactersComponents.SelectedCharacterId },
                     { "opponentCharacterID", charactersComponents.NextOpponentId },
-                    { "playerWonDuel", e.Winner.IsPlayer },
+                    { "playerWonDuel", e.Winner?.IsPlayer == true },
                     { "matchID", GameplayDuelManagerComponent.MatchID }
                 };
                 // One endDuel event per finished duel; the keys are the names analytics receives,

@@ -83,6 +83,7 @@ namespace Game.Gameplay
         {
             activePatterns = new List<BeatPattern>();
             nextPatternIndex = 0;
+            nextEventIndex = 0;
             ending = false;
 
             SequencerStarted = true;
@@ -542,8 +543,7 @@ namespace Game.Gameplay
 
             beatPatterns = parserLoadedData.BeatPatterns;
 
-            // Appends to the existing event list rather than replacing it. nextEventIndex is not
-            // reset here.
+            beatEvents.Clear();
             beatEvents.AddRange(parserLoadedData.Animations);
             beatEvents.AddRange(parserLoadedData.Switches);
             // Sorted by time because the update loop launches events strictly in list order.
