@@ -1,0 +1,10 @@
+namespace Game.Localization
+{
+    /// <summary>
+    /// DancersList imports this namespace and uses
+    /// none of its types; the marker makes it exist.
+    /// </summary>
+    internal static class NamespaceMarker
+    {
+    }
+}
