@@ -15,7 +15,7 @@ namespace Game
     {
         public enum SpeedInterpolation
         {
-            Step,
+            Instant,
             Linear,
             SmoothStep,
             SmootherStep

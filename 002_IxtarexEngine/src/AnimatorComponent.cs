@@ -157,7 +157,7 @@ namespace Ixtarex.Engine
 					// An empty or null path skips the check and still goes on to load and rebuild
 					// the context; UpdateRootContext then resets the context because the path is
 					// empty.
-					if (!string.IsNullOrEmpty(databasePath) && !TalrolinStream.Exists(databasePath))
+					if (!string.IsNullOrEmpty(databasePath) && !GlfStream.Exists(databasePath))
 					{
 						throw new System.IO.FileNotFoundException(databasePath);
 					}

@@ -13,6 +13,7 @@ namespace Ixtarex.Engine
 	/// and around drawing OnBeforeRender and OnRender; OnActivate/OnDeactivate follow Enabled while
 	/// started; at unload OnStop, then OnDestroy.
 	/// </summary>
+	[System.ComponentModel.TypeConverter(typeof(ObjectReferenceConverter))]
 	public class Component
 	{
 		[Flags]
@@ -104,7 +105,7 @@ namespace Ixtarex.Engine
 		public bool Active => enabled && (GameObject?.Active ?? false);
 
 		[TemplateIgnore(true)]
-		public bool IsStarted => State == LifeState.Started;
+		public bool Started => State == LifeState.Started;
 
 		[TemplateIgnore(true)]
 		public bool IsDestroyed => State == LifeState.Destroyed;
@@ -265,14 +266,46 @@ namespace Ixtarex.Engine
 		{
 		}
 
+		/// <summary>
+		/// Called by the editor each frame, in edit mode as in play mode; the game's own loop never
+		/// calls it.
+		/// </summary>
+		public virtual void OnEditorUpdate()
+		{
+		}
+
+		/// <summary>
+		/// Marks a property of this component as changed from its template, so that saving the
+		/// object keeps the value (see GameObject.SetPropertyOverriden).
+		/// </summary>
+		public void SetPropertyOverriden(string propertyName, bool overriden)
+		{
+			GameObject?.SetPropertyOverriden(this, propertyName, overriden);
+		}
+
+		/// <summary>
+		/// Whether the component exists only for the editor: its Editor flag, an [EditorOnly] type,
+		/// or an editor-only game object.
+		/// </summary>
+		public bool IsEditorOnly()
+		{
+			return GetFlag(FlagsType.Editor) || GetType().IsDefined(typeof(EditorOnlyAttribute), true) || (GameObject?.IsEditorOnly() ?? false);
+		}
+
 		internal void RunCreate()
 		{
 			OnCreate();
 		}
 
+		/// <summary>
+		/// Raised when the component is destroyed, before its OnDestroy.
+		/// </summary>
+		public event Action<Component> Destroying;
+
 		internal void RunDestroy()
 		{
 			cancellation?.Cancel();
+			Destroying?.Invoke(this);
 			OnDestroy();
 		}
 
@@ -293,6 +326,22 @@ namespace Ixtarex.Engine
 		public object GetFastValue(int token, int level)
 		{
 			throw new Ixtarex.Aspects.FastAccessException(token);
+		}
+
+		// The fast access chain under the names that the woven subclasses call it by.
+		protected static int __ne3d4c169e652bd281002979e(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+		{
+			return GetFastAccessToken(fastTokenKey, level);
+		}
+
+		protected void __n93c51a8a61f0a7dde6eca4fe(int token, int level, object value)
+		{
+			SetFastValue(token, level, value);
+		}
+
+		protected object __n7e112281d370f3d69a0cd4d1(int token, int level)
+		{
+			return GetFastValue(token, level);
 		}
 
 		/// <summary>

@@ -493,6 +493,8 @@ namespace Ixtarex.Engine
 			AddSystem<PerformanceOptionSystem>();
 			AddSystem<GraphicsSystem>();
 			AddSystem<ColladaManager>();
+			// Collada files are read as templates of game objects (model instances).
+			// TemplateManager.Default.RegisterReader(".bdae", typeof(ColladaTemplateReader));
 			AddSystem<TemplateSystem>();
 			AddSystem<SequenceSystem>();
 			AddSystem<InputManager>();

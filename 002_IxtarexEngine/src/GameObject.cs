@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.InteropServices;
 using Ixtarex.Templates;
 
 namespace Ixtarex.Engine
@@ -10,7 +11,8 @@ namespace Ixtarex.Engine
 	/// templates by the TemplateSystem; a tree attached under a world's root joins that world, and
 	/// the world runs the lifecycle of its components.
 	/// </summary>
-	public class GameObject : IDisposable
+	[System.ComponentModel.TypeConverter(typeof(ObjectReferenceConverter))]
+	public class GameObject : IDisposable, INativeReference
 	{
 		private readonly List<GameObject> children = new List<GameObject>();
 
@@ -62,6 +64,88 @@ namespace Ixtarex.Engine
 
 		public Quaternion LocalRotation { get; set; } = Quaternion.Identity;
 
+		public Vector3 LocalScale { get; set; } = new Vector3(1, 1, 1);
+
+		/// <summary>
+		/// The scale in the world: the local scale times the parents' ones, axis by axis.
+		/// </summary>
+		public Vector3 AppliedScale
+		{
+			get
+			{
+				Vector3 parentScale = parent == null ? new Vector3(1, 1, 1) : parent.AppliedScale;
+				return new Vector3(LocalScale.X * parentScale.X, LocalScale.Y * parentScale.Y, LocalScale.Z * parentScale.Z);
+			}
+		}
+
+		/// <summary>
+		/// The object's axes in the world.
+		/// </summary>
+		public Vector3 Front => WorldRotation.Rotate(new Vector3(0, 0, 1));
+
+		public Vector3 Up => WorldRotation.Rotate(new Vector3(0, 1, 0));
+
+		public Vector3 Right => WorldRotation.Rotate(new Vector3(1, 0, 0));
+
+		/// <summary>
+		/// A direction given in the object's axes, in the world's axes.
+		/// </summary>
+		public Vector3 RotateObjectToWorld(Vector3 direction)
+		{
+			return WorldRotation.Rotate(direction);
+		}
+
+		/// <summary>
+		/// A world point in the object's space (its position, rotation and scale undone).
+		/// </summary>
+		public Vector3 WorldToObject(Vector3 point)
+		{
+			Vector3 local = WorldRotation.Inverse().Rotate(point - WorldPosition);
+			Vector3 scale = AppliedScale;
+			return new Vector3(local.X / scale.X, local.Y / scale.Y, local.Z / scale.Z);
+		}
+
+		/// <summary>
+		/// WorldToObject on each point, in place.
+		/// </summary>
+		public void WorldToObject(Vector3[] points)
+		{
+			for (int i = 0; i < points.Length; i++)
+			{
+				points[i] = WorldToObject(points[i]);
+			}
+		}
+
+		private int transformUpdateDepth;
+
+		/// <summary>
+		/// Transform writes between this and EndTransformUpdate are one change: TransformChanged
+		/// is raised once, at the last EndTransformUpdate.
+		/// </summary>
+		public void BeginTransformUpdate()
+		{
+			transformUpdateDepth++;
+		}
+
+		public void EndTransformUpdate()
+		{
+			if (--transformUpdateDepth == 0)
+			{
+				TransformChanged?.Invoke(this);
+			}
+		}
+
+		/// <summary>
+		/// Raised at the end of a transform update (see BeginTransformUpdate).
+		/// </summary>
+		public event Action<GameObject> TransformChanged;
+
+		/// <summary>
+		/// Whether the object is kept when a level is saved; objects made by editor tools for
+		/// themselves are not.
+		/// </summary>
+		public bool KeepOnLoad { get; set; } = true;
+
 		/// <summary>
 		/// The position in the world: the local position moved by the parents' transforms.
 		/// </summary>
@@ -98,6 +182,24 @@ namespace Ixtarex.Engine
 
 		public IReadOnlyList<GameObject> Children => children;
 
+		public int ChildrenCount => children.Count;
+
+		/// <summary>
+		/// The parent, its parent and so on up to the world root, nearest first.
+		/// </summary>
+		public IList<GameObject> Parents
+		{
+			get
+			{
+				List<GameObject> parents = new List<GameObject>();
+				for (GameObject p = parent; p != null; p = p.parent)
+				{
+					parents.Add(p);
+				}
+				return parents;
+			}
+		}
+
 		public IReadOnlyList<Component> Components => components;
 
 		/// <summary>
@@ -118,6 +220,26 @@ namespace Ixtarex.Engine
 						yield return component;
 					}
 				}
+			}
+		}
+
+		/// <summary>
+		/// The enabled components of the tree whose game objects are active, depth first.
+		/// </summary>
+		public IEnumerable<Component> AllActiveComponents => AllComponents.Where(x => x.Active);
+
+		/// <summary>
+		/// This object and every descendant that match, depth first.
+		/// </summary>
+		public IEnumerable<GameObject> EnumerateRecursively(Func<GameObject, bool> match)
+		{
+			if (match(this))
+			{
+				yield return this;
+			}
+			foreach (GameObject child in AllChildren.Where(match))
+			{
+				yield return child;
 			}
 		}
 
@@ -166,7 +288,107 @@ namespace Ixtarex.Engine
 		/// </summary>
 		public bool Active => enabled && (Parent?.Active ?? true);
 
-		public bool IsDisposed { get; private set; }
+		/// <summary>
+		/// True once Destroy has run.
+		/// </summary>
+		public bool Destroyed { get; private set; }
+
+		/// <summary>
+		/// Whether the native node is released (see Destroy).
+		/// </summary>
+		public bool IsDisposed()
+		{
+			return Destroyed && self == IntPtr.Zero;
+		}
+
+		public void SetName(string name)
+		{
+			Name = name;
+		}
+
+		/// <summary>
+		/// Whether the object exists only for the editor: one of its components or of its parents'
+		/// is flagged Editor.
+		/// </summary>
+		public bool IsEditorOnly()
+		{
+			return components.Any(x => x.GetFlag(Component.FlagsType.Editor)) || (parent?.IsEditorOnly() ?? false);
+		}
+
+		private readonly HashSet<string> overridenProperties = new HashSet<string>();
+
+		/// <summary>
+		/// Marks a property of the object as changed from its template, so that saving the object
+		/// keeps the value.
+		/// </summary>
+		public void SetPropertyOverriden(string propertyName, bool overriden)
+		{
+			SetPropertyOverriden(null, propertyName, overriden);
+		}
+
+		public void SetPropertyOverriden(Component component, string propertyName, bool overriden)
+		{
+			string key = component == null ? propertyName : component.Name + "." + propertyName;
+			if (overriden)
+			{
+				overridenProperties.Add(key);
+			}
+			else
+			{
+				overridenProperties.Remove(key);
+			}
+		}
+
+		public bool IsPropertyOverriden(Component component, string propertyName)
+		{
+			return overridenProperties.Contains(component == null ? propertyName : component.Name + "." + propertyName);
+		}
+
+		/// <summary>
+		/// The template that declares this object: its template's declared base, followed to the
+		/// end (for an instance of a model, the model file's root).
+		/// </summary>
+		public TNode GetDeclaringTemplate()
+		{
+			TNode node = Template;
+			while (node?.DeclaredBase != null)
+			{
+				node = node.DeclaredBase;
+			}
+			return node;
+		}
+
+		/// <summary>
+		/// An instance of a Collada model: an object declared by the root of a Collada file.
+		/// </summary>
+		public bool IsColladaRoot()
+		{
+			TNode declaring = GetDeclaringTemplate();
+			return declaring != null && declaring.IsRoot && IsColladaFile(declaring.SourceName);
+		}
+
+		/// <summary>
+		/// An object made from a Collada file: an instance or one of the nodes inside it.
+		/// </summary>
+		public bool IsColladaNode()
+		{
+			TNode declaring = GetDeclaringTemplate();
+			return declaring != null && IsColladaFile(declaring.Root.SourceName);
+		}
+
+		/// <summary>
+		/// The component type that a Collada scene node of that type becomes (see
+		/// ColladaTemplateReader).
+		/// </summary>
+		public static Type ComponentTypeFromNodeType(SceneNodeType nodeType)
+		{
+			return GameApplication.Instance.GetSystem<ComponentAssemblies>().GetComponentType(nodeType.ToString());
+		}
+
+		private static bool IsColladaFile(string sourceName)
+		{
+			return sourceName != null && (sourceName.EndsWith(".bdae", StringComparison.OrdinalIgnoreCase) || sourceName.EndsWith(".dae", StringComparison.OrdinalIgnoreCase));
+		}
 
 		/// <summary>
 		/// True for the roots that a world holds directly (scene components, level).
@@ -256,6 +478,37 @@ namespace Ixtarex.Engine
 			return children.FirstOrDefault(x => x.Name == name);
 		}
 
+		/// <summary>
+		/// With recursive, the first descendant of that name, depth first.
+		/// </summary>
+		public GameObject GetChildByName(string name, bool recursive)
+		{
+			return recursive ? AllChildren.FirstOrDefault(x => x.Name == name) : GetChildByName(name);
+		}
+
+		/// <summary>
+		/// Makes a child: from the template when one is given (an empty object otherwise), named,
+		/// placed and turned as given (in world space).
+		/// </summary>
+		public GameObject AddGameObject(TObject template = null, string name = null, Vector3? position = null, Quaternion? rotation = null, CreateOptions options = CreateOptions.None)
+		{
+			GameObject child = template != null ? GameApplication.Instance.GetSystem<TemplateSystem>().CreateGameObject(template, World) : new GameObject();
+			if (name != null)
+			{
+				child.Name = name;
+			}
+			AddGameObject(child);
+			if (position.HasValue)
+			{
+				child.WorldPosition = position.Value;
+			}
+			if (rotation.HasValue)
+			{
+				child.WorldRotation = rotation.Value;
+			}
+			return child;
+		}
+
 		public IEnumerable<GameObject> GetChildrenByName(string name)
 		{
 			return children.Where(x => x.Name == name).ToArray();
@@ -266,7 +519,7 @@ namespace Ixtarex.Engine
 		/// </summary>
 		public void Destroy()
 		{
-			if (IsDisposed)
+			if (Destroyed)
 			{
 				return;
 			}
@@ -278,7 +531,12 @@ namespace Ixtarex.Engine
 			parent?.children.Remove(this);
 			parent = null;
 			SetWorld(null);
-			IsDisposed = true;
+			Destroyed = true;
+			if (self != IntPtr.Zero)
+			{
+				GameObject_Destruct(self);
+				self = IntPtr.Zero;
+			}
 		}
 
 		public void Dispose()
@@ -311,6 +569,34 @@ namespace Ixtarex.Engine
 			foreach (GameObject child in children.ToArray())
 			{
 				child.SetWorld(world);
+			}
+		}
+
+		private IntPtr self;
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern IntPtr GameObject_Construct();
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern void GameObject_Destruct(IntPtr self);
+
+		/// <summary>
+		/// The object's node in the native scene, made the first time it is asked for (an object
+		/// that only the managed side uses has none).
+		/// </summary>
+		IntPtr INativeReference.Self
+		{
+			get
+			{
+				if (self == IntPtr.Zero)
+				{
+					if (Destroyed)
+					{
+						throw new ObjectDisposedException($"Object {Path} is destroyed.");
+					}
+					self = GameObject_Construct();
+				}
+				return self;
 			}
 		}
 

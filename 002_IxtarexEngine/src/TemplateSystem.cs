@@ -90,7 +90,9 @@ namespace Ixtarex.Engine
 
 		public GameObject CreateGameObject(TObject template, World world)
 		{
-			return CreateGameObject(template, world, CreateTemplateContext(world));
+			GameObject gameObject = CreateGameObject(template, world, CreateTemplateContext(world));
+			ObjectReferenceConverter.Resolve(gameObject);
+			return gameObject;
 		}
 
 		private GameObject CreateGameObject(TObject template, World world, TemplateContext context)

@@ -225,8 +225,31 @@ namespace Ixtarex.Engine
 		}
 
 		/// <summary>
-		/// A template context for objects made for this world.
+		/// The group of the components of type T and its subtypes.
 		/// </summary>
+		public ComponentGroup GetGroup<T>()
+		{
+			return GetGroup(t => typeof(T).IsAssignableFrom(t));
+		}
+
+		/// <summary>
+		/// The camera that the world is rendered through (see CameraComponent.OnActivate).
+		/// </summary>
+		public Component MainCamera { get; set; }
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern IntPtr World_GetAnimSystem_private(IntPtr self);
+
+		/// <summary>
+		/// The native animation system that the world's animators run in.
+		/// </summary>
+		public IntPtr GetAnimSystemHandle()
+		{
+			return World_GetAnimSystem_private(((INativeReference)this).Self);
+		}
+
+		/// <summary>
+		/// A template context for objects made for this world.
 		public TemplateContext CreateTemplateContext()
 		{
 			return GameApplication.Instance.GetSystem<TemplateSystem>().CreateTemplateContext(this);

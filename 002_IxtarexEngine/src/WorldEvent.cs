@@ -4,7 +4,7 @@ namespace Ixtarex.Engine
 	/// The key of a world-wide event whose handlers get arguments of type T (see
 	/// World.AddHandler and World.RaiseEvent).
 	/// </summary>
-	public sealed class WorldEvent<T>
+	public class WorldEvent<T>
 	{
 		public string Name { get; private set; }
 

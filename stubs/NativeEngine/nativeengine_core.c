@@ -578,6 +578,61 @@ NE_API int MeshComponent_GetIndexData_private(void *self, int bufferIndex, void 
 
 /* ---- the rest with behaviour of their own ------------------------------------------------- */
 
+/* ---- animators: the part of the animation system that the game waits for ------------------
+ * An animation graph plays a clip when one of its play variables is set true and raises an
+ * event when the clip ends. The stand-in has no graphs and no clips: it keeps, per animator, the
+ * time played of each play variable set true (the clip restarts at each set, stops when the
+ * variable is set false) and, once that time reaches the clip's length, calls the event
+ * callback with the event the graph would raise. A clip lasts the value kept under
+ * "AnimatorComponent.ClipLength#<variable>" or "AnimatorComponent.ClipLength", else
+ * NE_CLIP_MS milliseconds; the animator's global time scale speeds it up. */
+
+#define NE_CLIP_MS 1000.0
+
+typedef void (*ne_anim_event_fn)(const char *eventName);
+
+NE_API void BaseAnimatorComponent_SetEventCallback_private(void *self, void *callback)
+{
+	ne_set_p(self, "BaseAnimatorComponent.EventCallback", callback);
+}
+
+NE_API void BaseAnimatorComponent_Destruct(void *self)
+{
+	ne_set_p(self, "BaseAnimatorComponent.EventCallback", NULL);
+}
+
+static void ne_anim_raise(void *self, const char *eventName)
+{
+	ne_anim_event_fn cb = (ne_anim_event_fn)ne_get_p(self, "BaseAnimatorComponent.EventCallback", NULL);
+	if (cb)
+		cb(eventName);
+}
+
+static double ne_clip_length(void *self, const char *clip)
+{
+	NE_KEY("AnimatorComponent.ClipLength#%s", clip);
+	return ne_get_f(self, k, ne_get_f(self, "AnimatorComponent.ClipLength", NE_CLIP_MS));
+}
+
+/* The event that the game's character graph raises when the clip of a play variable ends:
+   the move and result clips raise their own name, the intro, switch and end clips
+   On<variable>End; NULL for the loops (idle, dances) and the other variables. */
+static const char *ne_graph_end_event(const char *variable, char *buf, size_t n)
+{
+	static const char *own[] = { "Move_1", "Move_2", "Move_3", "Move_4", "Move_5", "Move_6", "Move_7", "Move_8", "Failure", "Success" };
+	static const char *ends[] = { "Intro", "SwitchOn", "SwitchOff", "Victory", "Defeat", "Exhausted" };
+	for (size_t i = 0; i < sizeof own / sizeof *own; i++)
+		if (strcmp(variable, own[i]) == 0)
+			return own[i];
+	for (size_t i = 0; i < sizeof ends / sizeof *ends; i++)
+		if (strcmp(variable, ends[i]) == 0)
+		{
+			snprintf(buf, n, "On%sEnd", ends[i]);
+			return buf;
+		}
+	return NULL;
+}
+
 /* Each variable name gets its own index, in the order first asked for. */
 NE_API int AnimatorComponent_GetVariableIndex(void *self, const char *variableName)
 {
@@ -588,8 +643,86 @@ NE_API int AnimatorComponent_GetVariableIndex(void *self, const char *variableNa
 		idx = ne_get_i(self, "AnimatorComponent.VariableCount", 0);
 		ne_set_i(self, "AnimatorComponent.VariableCount", idx + 1);
 		ne_set_i(self, k, idx);
+		snprintf(k, sizeof k, "AnimatorComponent.VariableName#%lld", idx);
+		ne_set_s(self, k, variableName);
 	}
 	return (int)idx;
+}
+
+NE_API void AnimatorComponent_SetBoolValue(void *self, int idx, unsigned char value)
+{
+	NE_KEY("AnimatorComponent.BoolValue#%d", idx);
+	ne_set_i(self, k, value);
+	snprintf(k, sizeof k, "AnimatorComponent.ClipPlaying#%d", idx);
+	ne_set_i(self, k, value != 0);
+	snprintf(k, sizeof k, "AnimatorComponent.ClipTime#%d", idx);
+	ne_set_f(self, k, 0);
+}
+
+NE_API void AnimatorComponent_Update_private(void *self, float dtMs)
+{
+	double dt = dtMs * ne_get_f(self, "AnimatorComponent.GlobalTimeScale", 1);
+	int n = (int)ne_get_i(self, "AnimatorComponent.VariableCount", 0);
+	for (int idx = 0; idx < n; idx++)
+	{
+		NE_KEY("AnimatorComponent.ClipPlaying#%d", idx);
+		if (!ne_get_i(self, k, 0))
+			continue;
+		char name[256], buf[300];
+		snprintf(k, sizeof k, "AnimatorComponent.VariableName#%d", idx);
+		const char *s = ne_get_p(self, k, NULL);
+		snprintf(name, sizeof name, "%s", s ? s : "");
+		snprintf(k, sizeof k, "AnimatorComponent.ClipTime#%d", idx);
+		double t = ne_get_f(self, k, 0) + dt;
+		ne_set_f(self, k, t);
+		const char *ev = ne_graph_end_event(name, buf, sizeof buf);
+		if (!ev || t < ne_clip_length(self, name))
+			continue;
+		snprintf(k, sizeof k, "AnimatorComponent.ClipPlaying#%d", idx);
+		ne_set_i(self, k, 0);
+		ne_anim_raise(self, ev);
+	}
+}
+
+/* Embedded clips: each clip name gets its own index, in the order first asked for; a clip that
+   ends without looping raises "clipEnd". */
+NE_API int EmbeddedAnimatorComponent_GetClipIndex(void *self, const char *clipName)
+{
+	NE_KEY("EmbeddedAnimatorComponent.ClipIndex#%s", clipName);
+	long long idx = ne_get_i(self, k, -1);
+	if (idx < 0)
+	{
+		idx = ne_get_i(self, "EmbeddedAnimatorComponent.ClipCount", 0);
+		ne_set_i(self, "EmbeddedAnimatorComponent.ClipCount", idx + 1);
+		ne_set_i(self, k, idx);
+	}
+	return (int)idx;
+}
+
+NE_API void EmbeddedAnimatorComponent_SetCurrentClip(void *self, int clip)
+{
+	ne_set_i(self, "EmbeddedAnimatorComponent.CurrentClip", clip);
+	ne_set_f(self, "EmbeddedAnimatorComponent.ClipTime", 0);
+	ne_set_i(self, "EmbeddedAnimatorComponent.ClipEnded", 0);
+}
+
+NE_API int EmbeddedAnimatorComponent_GetCurrentClip(void *self)
+{
+	return (int)ne_get_i(self, "EmbeddedAnimatorComponent.CurrentClip", -1);
+}
+
+NE_API void EmbeddedAnimatorComponent_Update_private(void *self, float dtMs)
+{
+	if (EmbeddedAnimatorComponent_GetCurrentClip(self) < 0 || ne_get_i(self, "EmbeddedAnimatorComponent.ClipEnded", 0))
+		return;
+	double length = ne_get_f(self, "EmbeddedAnimatorComponent.ClipLength", NE_CLIP_MS);
+	double t = ne_get_f(self, "EmbeddedAnimatorComponent.ClipTime", 0) + dtMs;
+	int ended = t >= length && !ne_get_i(self, "EmbeddedAnimatorComponent.Loop", 0);
+	ne_set_f(self, "EmbeddedAnimatorComponent.ClipTime", t >= length && !ended ? t - length : t);
+	if (!ended)
+		return;
+	ne_set_i(self, "EmbeddedAnimatorComponent.ClipEnded", 1);
+	ne_anim_raise(self, "clipEnd");
 }
 
 /* The caller owns the returned string and frees it. */

@@ -425,12 +425,6 @@ NE_API void AnimatorComponent_SetAnimSystem_private(void *self, void *animSystem
 	ne_set_p(self, k, animSystem);
 }
 
-NE_API void AnimatorComponent_SetBoolValue(void *self, int idx, unsigned char value)
-{
-	NE_KEY("AnimatorComponent.BoolValue#%lld", (long long)idx);
-	ne_set_i(self, k, value);
-}
-
 NE_API void AnimatorComponent_SetColorValue(void *self, int idx, void *value)
 {
 	NE_KEY("AnimatorComponent.ColorValue#%lld", (long long)idx);
@@ -489,12 +483,6 @@ NE_API void AnimatorComponent_SetVector3Value(void *self, int idx, void *value)
 {
 	NE_KEY("AnimatorComponent.Vector3Value#%lld", (long long)idx);
 	if (value) ne_put(self, k, value, 12);
-}
-
-NE_API void AnimatorComponent_Update_private(void *self, float dtMs)
-{
-	(void)self;
-	(void)dtMs;
 }
 
 NE_API void CameraComponent_ApplyTransform(void *self, int transformBits)
@@ -807,6 +795,16 @@ NE_API void CameraComponent_WorldToView(void *self, void *worldPosition, void *r
 	(void)ret;
 }
 
+NE_API void ColladaFactory_AddShaderDefine(const char *define)
+{
+	(void)define;
+}
+
+NE_API void ColladaFactory_RemoveShaderDefine(const char *define)
+{
+	(void)define;
+}
+
 NE_API void *ColladaManager_Construct(void)
 {
 	void *h = ne_new();
@@ -884,6 +882,24 @@ NE_API void DeviceEventDispatcherComponent_Destruct(void *self)
 NE_API void DeviceEventDispatcherComponent_ShowEmailAlert_private(void *self)
 {
 	(void)self;
+}
+
+NE_API void *EmbeddedAnimatorComponent_Construct(void)
+{
+	void *h = ne_new();
+	return h;
+}
+
+NE_API unsigned char EmbeddedAnimatorComponent_GetLoop(void *self)
+{
+	NE_KEY("EmbeddedAnimatorComponent.Loop");
+	return (unsigned char)ne_get_i(self, k, 0);
+}
+
+NE_API void EmbeddedAnimatorComponent_SetLoop(void *self, unsigned char loop)
+{
+	NE_KEY("EmbeddedAnimatorComponent.Loop");
+	ne_set_i(self, k, loop);
 }
 
 NE_API void FlashEngine_AddFilter(void *self, void *fParams, void *bParams, int Id)
@@ -1250,6 +1266,17 @@ NE_API void GameApplication_UpdateScreenCaptureGlobalParameter(void *self, void 
 {
 	(void)self;
 	(void)screenCaptureTextureHandle;
+}
+
+NE_API void *GameObject_Construct(void)
+{
+	void *h = ne_new();
+	return h;
+}
+
+NE_API void GameObject_Destruct(void *self)
+{
+	(void)self;
 }
 
 NE_API void *GameOptionManager_Construct(void)
@@ -2564,6 +2591,31 @@ NE_API void SWFFile_load(void *self, const char *fname)
 	(void)fname;
 }
 
+NE_API void SceneNodeComponent_Destruct(void *self)
+{
+	(void)self;
+}
+
+NE_API unsigned char SceneNodeComponent_GetVisible_private(void *self)
+{
+	NE_KEY("SceneNodeComponent.Visible");
+	return (unsigned char)ne_get_i(self, k, 0);
+}
+
+NE_API void SceneNodeComponent_SetTransform_private(void *self, void *position, void *rotation, void *scale)
+{
+	(void)position;
+	(void)rotation;
+	NE_KEY("SceneNodeComponent.Transform");
+	ne_set_p(self, k, scale);
+}
+
+NE_API void SceneNodeComponent_SetVisible_private(void *self, unsigned char visible)
+{
+	NE_KEY("SceneNodeComponent.Visible");
+	ne_set_i(self, k, visible);
+}
+
 NE_API void TrackingHitsComponent_Destruct(void *self)
 {
 	(void)self;
@@ -2765,4 +2817,11 @@ NE_API void *World_Construct(unsigned char headless)
 NE_API void World_Destruct(void *self)
 {
 	(void)self;
+}
+
+NE_API void *World_GetAnimSystem_private(void *self)
+{
+	NE_KEY("World.AnimSystem");
+	void *p = ne_get_p(self, k, NULL);
+	return p ? p : ne_blob(self, k);
 }

@@ -1,6 +1,6 @@
 using System;
 
-namespace Ixtarex.Engine
+namespace Ixtarex.Util
 {
 	/// <summary>
 	/// Marks a component method that the editor and the debug menu offer as an action, under
