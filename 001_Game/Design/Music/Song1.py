@@ -1,6 +1,7 @@
 #!/usr/bin/env python3
-# Writes Battle01.mid, the short battle song, as a standard MIDI file (format 1, 480 ticks per beat,
-# 128 BPM). Run it from this folder after changing the song.
+# Writes 001_Game/Data/Music/Song1.mid, the short battle song that the MusicList rows name, as a
+# standard MIDI file (format 1, 480 ticks per beat, 128 BPM). Run it (python3, standard library only)
+# after changing the song, and commit both files.
 #
 # The channels are those of the Channels sheet (Design/Gameplay.xlsx):
 #   1 Animation: one note per dance move; velocity = move id, note number > 0 = mirrored,
@@ -11,6 +12,7 @@
 #   3 Switching: one note per switch of dancer.
 # Three turns of 8 beats (player, bot, player), the bot's move mirrored, two switches.
 
+import os
 import struct
 
 TICKS = 480
@@ -55,7 +57,8 @@ for turn, start in enumerate((2, 10, 18)):
         switching += note(3, start + 5, 0.25, 60, 100)
 easy += note(2, 2, 0.25, 60, 100)
 
-with open("Battle01.mid", "wb") as f:
+OUTPUT = os.path.join(os.path.dirname(os.path.abspath(__file__)), "..", "..", "Data", "Music", "Song1.mid")
+with open(OUTPUT, "wb") as f:
     f.write(b"MThd" + struct.pack(">IHHH", 6, 1, 4, TICKS))
     for events in (tempo, animation, easy, switching):
         f.write(track(events))
