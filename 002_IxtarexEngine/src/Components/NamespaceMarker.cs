@@ -1,8 +1,8 @@
 namespace Ixtarex.Engine.Components
 {
 	/// <summary>
-	/// The game's MidiParserComponent, GameVssManagerComponent and DancersList import this
-	/// namespace and use none of its types; the marker makes it exist.
+	/// The game (MidiParserComponent, GameVssManagerComponent, DancersList) imports this namespace and uses
+	/// none of its types; the marker makes it exist.
 	/// </summary>
 	internal static class NamespaceMarker
 	{
