@@ -292,9 +292,11 @@ namespace Ixtarex.Engine
 			Write(value, typeof(T), null);
 		}
 
+		/// <summary>
+		/// Appends the bits of the stream, as they are: the reader reads what they hold in line.
+		/// </summary>
 		public void Write(BitStream stream)
 		{
-			WriteInt(stream.length);
 			for (int i = 0; i < stream.length; i += 8)
 			{
 				int count = System.Math.Min(8, stream.length - i);
@@ -392,6 +394,7 @@ namespace Ixtarex.Engine
 			}
 			else if (type == typeof(BitStream))
 			{
+				WriteInt(((BitStream)value).length);
 				Write((BitStream)value);
 			}
 			else if (type == typeof(RPC))

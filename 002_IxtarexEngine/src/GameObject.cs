@@ -169,9 +169,9 @@ namespace Ixtarex.Engine
 		public bool IsDisposed { get; private set; }
 
 		/// <summary>
-		/// True for the roots that a world holds directly (scene components, level).
+		/// True for the root of a world, which holds the scene components and the level.
 		/// </summary>
-		public bool IsSceneRoot => World != null && Parent == World.Root;
+		public bool IsSceneRoot => World != null && this == World.Root;
 
 		/// <summary>
 		/// The names from the world root down, joined by '/'.

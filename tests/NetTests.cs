@@ -1,0 +1,83 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
+using Ixtarex.Engine;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// A synchronized value and a remote request, on the scene components of tests/Data/Net.
+	/// </summary>
+	public class NetProbeComponent : Component
+	{
+		[SyncReliable]
+		public int Value { get; set; }
+
+		[Remote(RemoteAttribute.Permission.Client, RemoteAttribute.Permission.Server, true)]
+		public async Task<string> Ask(string question, CancellationToken ct, RemoteSource source = null)
+		{
+			RemoteRequestContext request = RemoteRequest();
+			if (request.ShouldInvoke)
+			{
+				return (string)await request.InvokeAsync(question, ct);
+			}
+			return $"{question}: {Value} from {(World.IsServer == true ? "the server" : "the client")}";
+		}
+	}
+
+	[Collection("GameApplication")]
+	public class NetTests
+	{
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern int NativeStub_RunFrames(int maxFrames, double maxSeconds);
+
+		private static string NetData => Path.Combine(EngineTests.RepoRoot, "tests", "Data", "Net");
+
+		private static string GameData => Path.Combine(EngineTests.RepoRoot, "001_Game", "Data");
+
+		/// <summary>
+		/// Runs frames until the condition holds or the time is out.
+		/// </summary>
+		private static bool RunUntil(Func<bool> condition, double seconds = 20)
+		{
+			Stopwatch clock = Stopwatch.StartNew();
+			while (!condition())
+			{
+				if (clock.Elapsed.TotalSeconds > seconds)
+				{
+					return false;
+				}
+				NativeStub_RunFrames(1, 0);
+			}
+			return true;
+		}
+
+		[Fact]
+		public void EmbeddedServerSynchronizesAValueAndAnswersARemoteRequest()
+		{
+			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { EngineTests.RepoRoot, $"-DataPaths={NetData};{GameData}", "-Offline" }, false);
+			try
+			{
+				World client = application.World;
+				Assert.True(RunUntil(() => client.GetClient().CurrentClientLink.IsReady));
+				World server = application.Worlds.Single(x => x.IsServer == true);
+				server.SceneComponents.GetComponent<NetProbeComponent>().Value = 42;
+				NetProbeComponent probe = client.SceneComponents.GetComponent<NetProbeComponent>();
+				Assert.True(RunUntil(() => probe.Value == 42));
+
+				Task<string> answer = probe.Ask("value", CancellationToken.None);
+				Assert.True(RunUntil(() => answer.IsCompleted));
+				Assert.Equal("value: 42 from the server", answer.Result);
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+		}
+	}
+}
