@@ -10,8 +10,8 @@ namespace Ixtarex.Engine
 {
 	/// <summary>
 	/// The user's online session. Connect reaches the backend through the federation (the
-	/// environment switcher given by -EnvironmentSwitcherUrl, the game's client id, -DataCenter)
-	/// and opens an anonymous session: the anonymous credential is made once per device and kept
+	/// environment switcher given by -EnvironmentSwitcherUrl, the game's client id, -DataCenter,
+	/// made at creation) and opens an anonymous session: the anonymous credential is made once per device and kept
 	/// in local storage. With -Offline nothing is reached and Session stays null.
 	/// </summary>
 	[Component("Online Platform/Authentication", false)]
@@ -73,6 +73,13 @@ namespace Ixtarex.Engine
 		{
 			base.OnCreate();
 			DeviceInfos = DeviceInfos.FromDevice(GameApplication.Instance.Args.Country);
+			// The online platform is known from the start (online modes authenticate through it
+			// before they look for a room); sessions open on first use.
+			GameApplication.Arguments args = GameApplication.Instance.Args;
+			if (!args.Offline && !string.IsNullOrEmpty(args.EnvironmentSwitcherUrl))
+			{
+				Federation = new Federation(args.ClientId ?? GameApplication.Instance.ClientId, args.EnvironmentSwitcherUrl, args.DataCenter, defaultProtocol: args.DefaultProtocol);
+			}
 		}
 
 		/// <summary>
@@ -80,10 +87,20 @@ namespace Ixtarex.Engine
 		/// </summary>
 		public async Task<ResultWithException> Connect(CancellationToken ct)
 		{
+			ResultWithException result = await OpenAnonymousSession(ct);
+			return result ? Session != null : result;
+		}
+
+		/// <summary>
+		/// Opens the anonymous session unless one is open; the failure is returned (offline, no
+		/// session is opened and that is no failure).
+		/// </summary>
+		public async Task<ResultWithException> OpenAnonymousSession(CancellationToken ct)
+		{
 			try
 			{
-				await OpenAnonymousSession(ct);
-				return Session != null;
+				await OpenSession(AnonymousCredential, null, ct);
+				return Session != null || GameApplication.Instance.Args.Offline;
 			}
 			catch (OperationCanceledException)
 			{
@@ -95,9 +112,20 @@ namespace Ixtarex.Engine
 			}
 		}
 
-		public Task OpenAnonymousSession(CancellationToken ct)
+		/// <summary>
+		/// On a game server, a session that acts for a player: it opens with the super credential
+		/// for that user. Null while the server has no online session of its own (offline).
+		/// </summary>
+		public async Task<Session> OpenSessionForUser(Credential forUser, CancellationToken ct)
 		{
-			return OpenSession(AnonymousCredential, null, ct);
+			ResultWithException opened = await OpenGameServerSession(ct);
+			if (!opened || Session == null)
+			{
+				return null;
+			}
+			GameApplication.Arguments args = GameApplication.Instance.Args;
+			Credential credential = SuperCredential.IsValid ? SuperCredential : Credential.Parse(args.SuperCredential ?? "");
+			return await Federation.OpenSessionForUser(credential, SuperPassword ?? args.SuperPassword, forUser, args.DeviceId ?? PlatformInfo.GetAndroidID(), null, null, ct);
 		}
 
 		/// <summary>
@@ -145,11 +173,7 @@ namespace Ixtarex.Engine
 			}
 			if (Federation == null)
 			{
-				if (string.IsNullOrEmpty(args.EnvironmentSwitcherUrl))
-				{
-					throw new ConnectionException("No online platform: -EnvironmentSwitcherUrl is not given.");
-				}
-				Federation = new Federation(args.ClientId ?? GameApplication.Instance.ClientId, args.EnvironmentSwitcherUrl, args.DataCenter, defaultProtocol: args.DefaultProtocol);
+				throw new ConnectionException("No online platform: -EnvironmentSwitcherUrl is not given.");
 			}
 			Dictionary<string, object> deviceArgs = new Dictionary<string, object>
 			{

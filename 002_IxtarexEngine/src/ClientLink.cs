@@ -197,6 +197,8 @@ namespace Ixtarex.Engine
 			{
 				request["fedId"] = (string)session.FedId;
 			}
+			Connection.Session = session;
+			await Connection.PostProcessControlMessage(Connection.RequestName.Handshake, request, ct);
 			System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
 			JObject response = await Connection.Request("handshake", request, ct);
 			RTT = watch.ElapsedMilliseconds;

@@ -37,6 +37,16 @@ namespace Ixtarex.Engine
 			Notification
 		}
 
+		/// <summary>
+		/// The control requests that handlers may be registered for; the action sent is the
+		/// name in lower case.
+		/// </summary>
+		public enum RequestName
+		{
+			Handshake,
+			HandShake = Handshake
+		}
+
 		public delegate void StateChangedHandler(object sender, ConnectionState oldState, ConnectionState newState);
 
 		public class DataReceivedEventArgs : EventArgs
@@ -112,6 +122,10 @@ namespace Ixtarex.Engine
 
 		private readonly CancellationTokenSource cancellation = new CancellationTokenSource();
 
+		private readonly Dictionary<RequestName, List<Func<Connection, JObject, JObject, CancellationToken, Task<bool>>>> controlMessageDelegates = new Dictionary<RequestName, List<Func<Connection, JObject, JObject, CancellationToken, Task<bool>>>>();
+
+		private readonly Dictionary<RequestName, List<Func<Connection, JObject, CancellationToken, Task<bool>>>> postProcessorDelegates = new Dictionary<RequestName, List<Func<Connection, JObject, CancellationToken, Task<bool>>>>();
+
 		private uint nextRequestId;
 
 		private ConnectionState state;
@@ -157,6 +171,17 @@ namespace Ixtarex.Engine
 		/// The server's clock less this one's, from the handshake.
 		/// </summary>
 		public TimeSpan? ServerTimeOffset { get; set; }
+
+		/// <summary>
+		/// The server's clock (UTC) by the offset of the handshake; null before it.
+		/// </summary>
+		public DateTime? ServerTime => ServerTimeOffset.HasValue ? DateTime.UtcNow + ServerTimeOffset.Value : (DateTime?)null;
+
+		/// <summary>
+		/// The online session that acts for the peer's user: on a server, the session opened
+		/// for the user at the handshake; on a client, its own.
+		/// </summary>
+		public Ixtarex.OnlinePlatform.Session Session { get; set; }
 
 		public IControlMessagePostProcessor PostProcessor { get; set; }
 
@@ -282,6 +307,85 @@ namespace Ixtarex.Engine
 			{
 				PostProcessor.PostProcessControlMessage(this, new ControlMessageData(message), CancellationToken).FireAndForgetTask();
 			}
+		}
+
+		/// <summary>
+		/// A handler of a received request of that name: it reads the request, fills the reply
+		/// and returns false to refuse the request.
+		/// </summary>
+		public void RegisterControlMessageDelegate(RequestName name, Func<Connection, JObject, JObject, CancellationToken, Task<bool>> handler)
+		{
+			if (!controlMessageDelegates.TryGetValue(name, out var handlers))
+			{
+				controlMessageDelegates[name] = handlers = new List<Func<Connection, JObject, JObject, CancellationToken, Task<bool>>>();
+			}
+			handlers.Add(handler);
+		}
+
+		public void UnRegisterControlMessageDelegate(RequestName name, Func<Connection, JObject, JObject, CancellationToken, Task<bool>> handler)
+		{
+			if (controlMessageDelegates.TryGetValue(name, out var handlers))
+			{
+				handlers.Remove(handler);
+			}
+		}
+
+		/// <summary>
+		/// A handler of the message that this side sends for a request of that name once it is
+		/// made (the request on the side that asks, the reply on the side that answers): it may
+		/// add to it, and returns false to drop it.
+		/// </summary>
+		public void RegisterControlMessagePostProcessorDelegate(RequestName name, Func<Connection, JObject, CancellationToken, Task<bool>> handler)
+		{
+			if (!postProcessorDelegates.TryGetValue(name, out var handlers))
+			{
+				postProcessorDelegates[name] = handlers = new List<Func<Connection, JObject, CancellationToken, Task<bool>>>();
+			}
+			handlers.Add(handler);
+		}
+
+		public void UnRegisterControlMessagePostProcessorDelegate(RequestName name, Func<Connection, JObject, CancellationToken, Task<bool>> handler)
+		{
+			if (postProcessorDelegates.TryGetValue(name, out var handlers))
+			{
+				handlers.Remove(handler);
+			}
+		}
+
+		/// <summary>
+		/// Runs the handlers of a received request in their order; false as soon as one refuses.
+		/// </summary>
+		public async Task<bool> HandleControlMessage(RequestName name, JObject request, JObject reply, CancellationToken ct)
+		{
+			if (controlMessageDelegates.TryGetValue(name, out var handlers))
+			{
+				foreach (var handler in handlers.ToArray())
+				{
+					if (!await handler(this, request, reply, ct))
+					{
+						return false;
+					}
+				}
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// Runs the post processors of a message about to be sent; false as soon as one drops it.
+		/// </summary>
+		public async Task<bool> PostProcessControlMessage(RequestName name, JObject message, CancellationToken ct)
+		{
+			if (postProcessorDelegates.TryGetValue(name, out var handlers))
+			{
+				foreach (var handler in handlers.ToArray())
+				{
+					if (!await handler(this, message, ct))
+					{
+						return false;
+					}
+				}
+			}
+			return true;
 		}
 
 		/// <summary>

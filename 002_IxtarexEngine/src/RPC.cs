@@ -108,7 +108,7 @@ namespace Ixtarex.Engine
 			{
 				return;
 			}
-			object result = Invoke(channel != null ? new RemoteSource(channel) : null);
+			object result = Invoke(channel != null ? new RemoteSource(channel, channel.Connection?.Session) : null);
 			(result as Task)?.FireAndForgetTask();
 		}
 

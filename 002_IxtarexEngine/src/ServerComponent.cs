@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
 using Ixtarex.Util;
 using Newtonsoft.Json.Linq;
 
@@ -35,6 +37,11 @@ namespace Ixtarex.Engine
 		public bool IsConnected => Connections.Any(x => x.IsConnected);
 
 		public event EventHandler<Connection.DataReceivedEventArgs> DataReceived;
+
+		/// <summary>
+		/// Raised when a client connects, before its handshake.
+		/// </summary>
+		public event EventHandler<Connection> ConnectionAdded;
 
 		public event EventHandler<Connection> ClosingConnection;
 
@@ -83,6 +90,7 @@ namespace Ixtarex.Engine
 				connection.StateChanged += Connection_StateChanged;
 				Connections.Add(connection);
 				OnConnectionAdded(connection);
+				ConnectionAdded?.Invoke(this, connection);
 			}
 			foreach (Connection connection in Connections.ToArray())
 			{
@@ -124,14 +132,7 @@ namespace Ixtarex.Engine
 			switch ((string)message["action"])
 			{
 			case "handshake":
-				connection.FedId = (string)message["fedId"] ?? (string)message["credential"];
-				connection.Respond(message, new JObject
-				{
-					["clientId"] = GameApplication.Instance.ClientId,
-					["dlcSlot"] = GameApplication.Instance.DlcSlot,
-					["fedId"] = connection.FedId,
-					["serverTime"] = System.DateTime.UtcNow
-				});
+				HandleHandshake(connection, message, connection.CancellationToken).FireAndForgetTask();
 				break;
 			case "ping":
 			case "lifesign":
@@ -151,6 +152,31 @@ namespace Ixtarex.Engine
 				connection.Close();
 				break;
 			}
+		}
+
+		/// <summary>
+		/// Takes the client's user: opens the session that acts for it (when this server has an
+		/// online session), runs the handshake handlers and answers with the server's client id,
+		/// slot and time.
+		/// </summary>
+		private async Task HandleHandshake(Connection connection, JObject message, CancellationToken ct)
+		{
+			connection.FedId = (string)message["fedId"] ?? (string)message["credential"];
+			AuthenticationComponent authentication = World.GetAuthentication();
+			if (authentication != null && !string.IsNullOrEmpty(connection.FedId))
+			{
+				connection.Session = await authentication.OpenSessionForUser(connection.FedId, ct);
+			}
+			JObject reply = new JObject
+			{
+				["clientId"] = GameApplication.Instance.ClientId,
+				["dlcSlot"] = GameApplication.Instance.DlcSlot,
+				["fedId"] = connection.FedId,
+				["serverTime"] = System.DateTime.UtcNow
+			};
+			bool accepted = await connection.HandleControlMessage(Connection.RequestName.Handshake, message, reply, ct)
+				&& await connection.PostProcessControlMessage(Connection.RequestName.Handshake, reply, ct);
+			connection.Respond(message, reply, accepted);
 		}
 
 		public int Send(ArraySegment<byte> segment, TransportProtocol transportProtocol, Connection connection)

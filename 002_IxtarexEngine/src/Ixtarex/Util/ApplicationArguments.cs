@@ -10,7 +10,9 @@ namespace Ixtarex.Util
 	/// Fills an arguments object from a command line. An option "-Name=value" (or "--Name=value",
 	/// or "/Name=value" when it holds no other '/') sets the public field or property of that name, case ignored; "-Name" alone
 	/// sets a bool to true; every other value is positional and goes, in order, to the string[]
-	/// field named Args. Unknown options are kept as positional values.
+	/// field named Args. Unknown options are kept as positional values. A piece that does not
+	/// begin with '-' right after a "-Name=value" option is the rest of that value, after a ':'
+	/// (the launcher cuts its arguments on ':', so "-Url=http://host:80" comes as three pieces).
 	/// </summary>
 	public static class ApplicationArguments
 	{
@@ -24,12 +26,25 @@ namespace Ixtarex.Util
 			T result = new T();
 			object boxed = result;
 			List<string> positional = new List<string>();
+			List<string> pieces = new List<string>();
 			foreach (string argument in arguments)
 			{
 				if (string.IsNullOrEmpty(argument))
 				{
 					continue;
 				}
+				string previous = pieces.Count > 0 ? pieces[pieces.Count - 1] : null;
+				if (previous != null && previous.StartsWith("-") && previous.Contains("=") && !argument.StartsWith("-"))
+				{
+					pieces[pieces.Count - 1] = previous + ":" + argument;
+				}
+				else
+				{
+					pieces.Add(argument);
+				}
+			}
+			foreach (string argument in pieces)
+			{
 				if (!TrySetOption(boxed, argument))
 				{
 					positional.Add(argument);
