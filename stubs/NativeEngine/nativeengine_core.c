@@ -31,6 +31,12 @@
  *       touch-pad callback that InputManager registered (InputManager_RegisterInputCallbacks)
  *       with type Touchpad_Began / Touchpad_Moved / Touchpad_Ended (216 / 217 / 218), pad
  *       index 0, pointer id 0, force 1. Does nothing when no callback is registered.
+ *
+ *   void NativeStub_Key(int key)
+ *       One press and release of a device key (an InputManager.Key value, such as Back for the
+ *       Android back button): calls the keyboard callback that InputManager registered with
+ *       type Key_Pressed, then Key_Released (204 / 205). Does nothing when no callback is
+ *       registered.
  */
 #include "nativeengine.h"
 
@@ -449,6 +455,15 @@ NE_API void NativeStub_Touch(int phase, float x, float y)
 	if (phase < 0 || phase > 2 || !ne_input.touch)
 		return;
 	ne_input.touch(216 + (unsigned)phase, 0, 0, 1.0f, (short)x, (short)y);
+}
+
+NE_API void NativeStub_Key(int key)
+{
+	if (!ne_input.key)
+		return;
+	ne_input.key(204, 0, key, 0, key);
+	if (ne_input.key)
+		ne_input.key(205, 0, key, 0, key);
 }
 
 /* ---- watchdog: timers that call the time-out callback when not kept alive in time --------- */

@@ -225,7 +225,7 @@ namespace UserInterface.Root
         public void ExitGameplay()
         {
             this.Stage?.World.LevelComponents.GetComponent<Game.Gameplay.GameplayVssManagerComponent>()?.StopMusic();
-            this.GetComponent<MainSWFComponent>()?.GoToMainMenu(Game.Gameplay.Components.Menus.MenuLevel.MenuName.MENU_HOME);
+            this.GetComponent<MainSWFComponent>()?.GoToMainMenu(Game.Gameplay.Components.Menus.MenuLevel.MenuName.Main);
         }
 
         /// <summary>

@@ -167,9 +167,9 @@ namespace UserInterface.Root
 		{
 			switch (menuName)
 			{
-				case MenuLevel.MenuName.MainMenu:
+				case MenuLevel.MenuName.Main:
 					break;
-				case MenuLevel.MenuName.LevelSelection:
+				case MenuLevel.MenuName.StageSelection:
 					MenuStack.Push(typeof(Controls.Menus.MainMenu));
 					MenuStack.Push(typeof(Controls.Menus.StageSelection));
 					return true;

@@ -7,7 +7,7 @@ using Ixtarex.Engine;
 using static Ixtarex.Engine.UI.Layout.LayoutExtensions;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.OnlinePlatform.Leaderboard;
+using static Ixtarex.OnlinePlatform.Leaderboard;
 using UserInterface.Controls.Buttons.Base;
 using Ixtarex.OnlinePlatform;
 using Ixtarex.Engine.UI.Flash.Text;

@@ -157,9 +157,9 @@ namespace UserInterface.Controls.Buttons
         /// Stays subscribed until a profile reports a best score above zero, then unsubscribes and
         /// shows it once.
         /// </summary>
-        void OnComponentAdded(ComponentListItemArgs e)
+        void OnComponentAdded(Ixtarex.Engine.Component e)
         {
-            if( e.Component is PlayerProfileComponent)
+            if( e is PlayerProfileComponent)
             {
                 int bestScore = GetBestScore();
 

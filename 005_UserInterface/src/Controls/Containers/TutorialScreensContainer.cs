@@ -84,7 +84,7 @@ namespace UserInterface.Controls.Containers
 
             if ( !NextStep() ){
                 // After the last page the tutorial leaves for the main menu.
-                this.GetComponent<MainSWFComponent>()?.GoToMainMenu(MenuLevel.MenuName.MainMenu);
+                this.GetComponent<MainSWFComponent>()?.GoToMainMenu(MenuLevel.MenuName.Main);
             }
         }
 

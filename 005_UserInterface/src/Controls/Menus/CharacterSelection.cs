@@ -302,10 +302,10 @@ namespace UserInterface.Controls.Menus
 			Sprite[] statClips = new Sprite[] { CharacterDetailsContainer.GetChildByName("CharacterStatClip0") as Sprite,
 												CharacterDetailsContainer.GetChildByName("CharacterStatClip1") as Sprite,
 												CharacterDetailsContainer.GetChildByName("CharacterStatClip2") as Sprite };
-			//BaseSkill, Stamina, EventStatistic
-			DancerStats.StatType[] statTypes = new DancerStats.StatType[] { DancerStats.StatType.BaseSkill,
-																			DancerStats.StatType.Stamina,
-																			DancerStats.StatType.EventStatistic };
+			//READINESS, STAMINA, SCORING_AREA
+			DancerStats.StatType[] statTypes = new DancerStats.StatType[] { DancerStats.StatType.READINESS,
+																			DancerStats.StatType.STAMINA,
+																			DancerStats.StatType.SCORING_AREA };
 
 			for(int i = 0; i < statClips.Length; ++i)
 			{

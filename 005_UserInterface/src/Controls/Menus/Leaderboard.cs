@@ -13,7 +13,7 @@ using UserInterface.Controls.Buttons.Base;
 using UserInterface.GameExtensions;
 using System.Collections.Generic;
 using UserInterface.Controls.Buttons;
-using Ixtarex.OnlinePlatform.Leaderboard;
+using static Ixtarex.OnlinePlatform.Leaderboard;
 using Game;
 using Game.Player;
 using Ixtarex.Engine.UI.Data.List;
@@ -67,7 +67,7 @@ namespace UserInterface.Controls.Menus
 
 			// args[0] is the stage key, used both for the leaderboard request and for the stage
 			// lookup; the list fills in asynchronously through OnLeaderboard.
-			LeaderboardsComponent?.GetLeaderboard(OnLeaderboard, args[0] as string);
+			LeaderboardsComponent?.GetLeaderboard(OnLeaderboard, args[0] as string, LeaderboardsComponent.RequestMethod.Top);
 
 			StageData = this.GetComponent<global::Game.StageListComponent>()?.GetStageData(args[0] as string);
 

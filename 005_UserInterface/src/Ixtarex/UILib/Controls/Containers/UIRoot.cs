@@ -89,10 +89,10 @@ namespace Ixtarex.UILib.Controls.Containers
         /// </summary>
         private bool OnInput(InputEvent inputEvent)
         {
-            if (inputEvent.type == InputEventType.KEYBOARD_INPUT_EVENT_TYPE)
+            if (inputEvent.type == InputManager.InputEventType.Key_Pressed)
             {
                 var droidBackKey = (KeyboardEvent)inputEvent;
-                if(droidBackKey.key == InputManager.Key.AK_BACK)
+                if(droidBackKey.key == InputManager.Key.Back)
                 {
                     return OnBackButton();
                 }
