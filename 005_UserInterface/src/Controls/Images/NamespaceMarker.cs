@@ -1,0 +1,10 @@
+namespace UserInterface.Controls.Images
+{
+    /// <summary>
+    /// DebugLayer imports this namespace and uses
+    /// none of its types; the marker makes it exist.
+    /// </summary>
+    internal static class NamespaceMarker
+    {
+    }
+}

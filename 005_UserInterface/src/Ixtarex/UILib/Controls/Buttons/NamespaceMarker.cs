@@ -1,0 +1,10 @@
+namespace Ixtarex.UILib.Controls.Buttons
+{
+    /// <summary>
+    /// HUD and Leaderboard import this namespace and use
+    /// none of its types; the marker makes it exist.
+    /// </summary>
+    internal static class NamespaceMarker
+    {
+    }
+}

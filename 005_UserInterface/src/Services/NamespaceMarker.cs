@@ -1,0 +1,10 @@
+namespace UserInterface.Services
+{
+    /// <summary>
+    /// RootGameplay and RootMainSWF import this namespace and use
+    /// none of its types; the marker makes it exist.
+    /// </summary>
+    internal static class NamespaceMarker
+    {
+    }
+}
