@@ -795,6 +795,67 @@ NE_API void CameraComponent_WorldToView(void *self, void *worldPosition, void *r
 	(void)ret;
 }
 
+NE_API void *ColladaDatabaseNode_GetChild(void *node, int index)
+{
+	(void)node;
+	NE_KEY("ColladaDatabaseNode.Child#%lld", (long long)index);
+	void *p = ne_get_p(NULL, k, NULL);
+	return p ? p : ne_blob(NULL, k);
+}
+
+NE_API int ColladaDatabaseNode_GetChildCount(void *node)
+{
+	(void)node;
+	NE_KEY("ColladaDatabaseNode.ChildCount");
+	return (int)ne_get_i(NULL, k, 0);
+}
+
+NE_API void *ColladaDatabaseNode_GetName(void *node)
+{
+	(void)node;
+	NE_KEY("ColladaDatabaseNode.Name");
+	void *p = ne_get_p(NULL, k, NULL);
+	return p ? p : ne_blob(NULL, k);
+}
+
+NE_API int ColladaDatabaseNode_GetType(void *node)
+{
+	(void)node;
+	NE_KEY("ColladaDatabaseNode.Type");
+	return (int)ne_get_i(NULL, k, 0);
+}
+
+NE_API void *ColladaDatabaseNode_GetUID(void *node)
+{
+	(void)node;
+	NE_KEY("ColladaDatabaseNode.UID");
+	void *p = ne_get_p(NULL, k, NULL);
+	return p ? p : ne_blob(NULL, k);
+}
+
+NE_API void *ColladaDatabase_GetMaterial(void *database, const char *uid)
+{
+	(void)database;
+	NE_KEY("ColladaDatabase.Material#%s", uid);
+	void *p = ne_get_p(NULL, k, NULL);
+	return p ? p : ne_blob(NULL, k);
+}
+
+NE_API void *ColladaDatabase_GetNode(void *database, int index)
+{
+	(void)database;
+	NE_KEY("ColladaDatabase.Node#%lld", (long long)index);
+	void *p = ne_get_p(NULL, k, NULL);
+	return p ? p : ne_blob(NULL, k);
+}
+
+NE_API int ColladaDatabase_GetNodeCount(void *database)
+{
+	(void)database;
+	NE_KEY("ColladaDatabase.NodeCount");
+	return (int)ne_get_i(NULL, k, 0);
+}
+
 NE_API void ColladaFactory_AddShaderDefine(const char *define)
 {
 	(void)define;
@@ -865,6 +926,36 @@ NE_API void ColladaManager_ReleaseDatabase0(void *self, const char *fileName, un
 	(void)self;
 	(void)fileName;
 	(void)forceRemoveFromCache;
+}
+
+NE_API void *ColladaMaterial_GetBaseColor(void *material)
+{
+	(void)material;
+	NE_KEY("ColladaMaterial.BaseColor");
+	void *p = ne_get_p(NULL, k, NULL);
+	return p ? p : ne_blob(NULL, k);
+}
+
+NE_API void *ColladaMaterial_GetName(void *material)
+{
+	(void)material;
+	NE_KEY("ColladaMaterial.Name");
+	void *p = ne_get_p(NULL, k, NULL);
+	return p ? p : ne_blob(NULL, k);
+}
+
+NE_API unsigned char ColladaMaterial_IsAlpha(void *material)
+{
+	(void)material;
+	NE_KEY("ColladaMaterial.Alpha");
+	return (unsigned char)ne_get_i(NULL, k, 0);
+}
+
+NE_API unsigned char ColladaMaterial_IsDefault(void *material)
+{
+	(void)material;
+	NE_KEY("ColladaMaterial.Default");
+	return (unsigned char)ne_get_i(NULL, k, 0);
 }
 
 NE_API void *DeviceEventDispatcherComponent_Construct(void *showTextAlertCallback)
