@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using Ixtarex.Engine;
+using Ixtarex.Engine.UI.Animation;
+using Ixtarex.Engine.UI.Animation.Plugin;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Xunit;
@@ -72,6 +74,58 @@ namespace Tests
 				left.MouseEnabled = false;
 				Tap(50, 30);
 				Assert.Equal(new[] { "stage capture False", "stage end True" }, calls);
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+		}
+
+		[Fact]
+		public void TweenMovesAPropertyToItsEndOverFramesAndCompletesOnce()
+		{
+			SWFComponent swf = StartStage();
+			try
+			{
+				Sprite sprite = new Sprite();
+				swf.Stage.AddChild(sprite);
+				int completed = 0;
+				Tween tween = Tween.To(sprite, 500f, new { x = 50f });
+				tween.Complete += (sender) => completed++;
+				Assert.Equal(0f, sprite.X);
+
+				List<float> values = new List<float>();
+				for (int frame = 0; frame < 100000 && tween.IsRunning(); frame++)
+				{
+					NativeStub_RunFrames(1, 0);
+					values.Add(sprite.X);
+				}
+
+				Assert.Contains(values, x => x > 0 && x < 50);
+				Assert.Equal(values.OrderBy(x => x), values);
+				Assert.Equal(50f, sprite.X);
+				Assert.Equal(1, completed);
+				Assert.False(tween.IsRunning());
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+		}
+
+		[Fact]
+		public void KilledTweenJumpsToItsEndAndAutoAlphaHidesAtZero()
+		{
+			StartStage();
+			try
+			{
+				AutoAlphaPlugin.Activate();
+				Sprite sprite = new Sprite();
+				Tween tween = Tween.To(sprite, 10000f, new { AutoAlpha = 0f, y = 20f });
+				tween.Kill(true);
+				Assert.Equal(20f, sprite.Y);
+				Assert.Equal(0f, sprite.Alpha);
+				Assert.False(sprite.Visible);
 			}
 			finally
 			{

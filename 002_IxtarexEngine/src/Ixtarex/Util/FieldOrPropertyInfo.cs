@@ -22,9 +22,20 @@ namespace Ixtarex.Util
 			}
 		}
 
+		private readonly string name;
+
+		/// <summary>
+		/// Name is the member's own name unless another is given (the name it was asked for,
+		/// when looked up ignoring case).
+		/// </summary>
+		public FieldOrPropertyInfo(MemberInfo member, string name) : this(member)
+		{
+			this.name = name;
+		}
+
 		public MemberInfo Member => (MemberInfo)fieldInfo ?? property;
 
-		public string Name => Member.Name;
+		public string Name => name ?? Member.Name;
 
 		public Type FieldOrPropertyType => fieldInfo?.FieldType ?? property.PropertyType;
 

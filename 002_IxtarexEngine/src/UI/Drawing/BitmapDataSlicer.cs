@@ -66,7 +66,7 @@ namespace Ixtarex.Engine.UI.Drawing
 			resizedHeight = height;
 		}
 
-		public void Update(Graphics graphics)
+		public void Update(Flash.Display.Graphics graphics)
 		{
 			graphics.Clear();
 			if (BitmapData == null) return;

@@ -1,8 +1,6 @@
 using System;
 using System.ComponentModel;
 
-using Ixtarex.Linq;
-using Ixtarex.Utils.Runtime;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;

@@ -286,22 +286,22 @@ namespace Ixtarex.Engine.UI.Sprites
                     ((NineSliceSprite)this).Height = (float)value;
                     break;
                 case -1 ^ 8:
-                    base.BitmapData = (Ixtarex.Engine.UI.Flash.Display.BitmapData)value;
+                    this.BitmapData = (Ixtarex.Engine.UI.Flash.Display.BitmapData)value;
                     break;
                 case -1 ^ 9:
-                    base.ImagePath = (string)value;
+                    this.ImagePath = (string)value;
                     break;
                 case -1 ^ 10:
-                    base.BorderTop = (float)value;
+                    this.BorderTop = (float)value;
                     break;
                 case -1 ^ 11:
-                    base.BorderRight = (float)value;
+                    this.BorderRight = (float)value;
                     break;
                 case -1 ^ 12:
-                    base.BorderBottom = (float)value;
+                    this.BorderBottom = (float)value;
                     break;
                 case -1 ^ 13:
-                    base.BorderLeft = (float)value;
+                    this.BorderLeft = (float)value;
                     break;
                 // Any token this class did not hand out ends here.
                 default:
@@ -332,17 +332,17 @@ namespace Ixtarex.Engine.UI.Sprites
                 case -1 ^ 7:
                     return ((NineSliceSprite)this).Height;
                 case -1 ^ 8:
-                    return base.BitmapData;
+                    return this.BitmapData;
                 case -1 ^ 9:
-                    return base.ImagePath;
+                    return this.ImagePath;
                 case -1 ^ 10:
-                    return base.BorderTop;
+                    return this.BorderTop;
                 case -1 ^ 11:
-                    return base.BorderRight;
+                    return this.BorderRight;
                 case -1 ^ 12:
-                    return base.BorderBottom;
+                    return this.BorderBottom;
                 case -1 ^ 13:
-                    return base.BorderLeft;
+                    return this.BorderLeft;
                 default:
                     throw new Ixtarex.Aspects.FastAccessException(token);
             }

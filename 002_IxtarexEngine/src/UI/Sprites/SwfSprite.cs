@@ -79,10 +79,10 @@ namespace Ixtarex.Engine.UI.Sprites
                     this.path = (string)value;
                     break;
                 case -1 ^ 2:
-                    base.Path = (string)value;
+                    this.Path = (string)value;
                     break;
                 case -1 ^ 3:
-                    base.Swf = (Ixtarex.Engine.UI.Flash.Display.DisplayObject)value;
+                    this.Swf = (Ixtarex.Engine.UI.Flash.Display.DisplayObject)value;
                     break;
                 default:
                     throw new Ixtarex.Aspects.FastAccessException(token);
@@ -100,9 +100,9 @@ namespace Ixtarex.Engine.UI.Sprites
                 case -1 ^ 1:
                     return this.path;
                 case -1 ^ 2:
-                    return base.Path;
+                    return this.Path;
                 case -1 ^ 3:
-                    return base.Swf;
+                    return this.Swf;
                 default:
                     throw new Ixtarex.Aspects.FastAccessException(token);
             }

@@ -134,9 +134,10 @@ namespace Ixtarex.Engine.UI.Flash.Display
             }
         }
 
-        public void EnableAntiAliasing(bool enable)
+        public bool EnableAntiAliasing
         {
-            native.enableAntiAliasing(enable);
+            get { return native.isEnabledAntiAliasing(); }
+            set { native.enableAntiAliasing(value); }
         }
 
         /// <summary>

@@ -10,7 +10,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
     /// </summary>
     public class Timer
     {
-        long accumulated;
+        double accumulated;
         Stopwatch clock = new Stopwatch();
 
         public event EventHandler Tick;
@@ -47,6 +47,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 
         /// <summary>
         /// At most one Tick per call: a long frame gives one Tick that reports the whole time.
+        /// Frames shorter than a millisecond add up until the interval is reached.
         /// </summary>
         internal void Update(Time deltaTime)
         {
@@ -55,7 +56,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 
             if (UseGameTime)
             {
-                accumulated += (long)deltaTime.Milliseconds;
+                accumulated += deltaTime.Milliseconds;
             }
             else
             {
@@ -65,8 +66,9 @@ namespace Ixtarex.Engine.UI.Flash.Display
 
             if (accumulated >= Interval)
             {
-                ElapsedMillisecondsSinceLastTick = accumulated;
-                accumulated = 0;
+                // Whole milliseconds are reported; the fraction is kept for the next Tick.
+                ElapsedMillisecondsSinceLastTick = (long)accumulated;
+                accumulated -= ElapsedMillisecondsSinceLastTick;
                 Tick?.Invoke(this, EventArgs.Empty);
             }
         }
