@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Plugin;
+using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Xunit;
@@ -32,16 +33,16 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// A sprite taking touches over (0, 0, 100, 50) of its own space; it records what reaches it.
+		/// A button taking touches over (0, 0, 100, 50) of its own space; it records what reaches it.
 		/// </summary>
-		private static Sprite AddTarget(SWFComponent swf, float x, string name, List<string> calls)
+		private static Button AddTarget(SWFComponent swf, float x, string name, List<string> calls)
 		{
-			Sprite sprite = new Sprite { Name = name, X = x, HitRect = new Rectangle(0, 0, 100, 50) };
-			sprite.TouchBegin += (s, e) => calls.Add(name + " " + e.Type + " " + e.LocalPos.X + "," + e.LocalPos.Y + " " + e.StagePos.X + "," + e.StagePos.Y);
-			sprite.TouchTap += (s, e) => calls.Add(name + " " + e.Type);
-			sprite.TouchEnd += (s, e) => calls.Add(name + " " + e.Type);
-			swf.Stage.AddChild(sprite);
-			return sprite;
+			Button button = new Button { Name = name, X = x, HitRect = new Rectangle(0, 0, 100, 50) };
+			button.TouchBegin += (s, e) => calls.Add(name + " " + e.Type + " " + e.LocalPos.X + "," + e.LocalPos.Y + " " + e.StagePos.X + "," + e.StagePos.Y);
+			button.TouchTap += (s, e) => calls.Add(name + " " + e.Type);
+			button.TouchEnd += (s, e) => calls.Add(name + " " + e.Type);
+			swf.Stage.AddChild(button);
+			return button;
 		}
 
 		private static void Tap(float x, float y)
@@ -58,7 +59,7 @@ namespace Tests
 			try
 			{
 				List<string> calls = new List<string>();
-				Sprite left = AddTarget(swf, 10, "left", calls);
+				Button left = AddTarget(swf, 10, "left", calls);
 				AddTarget(swf, 200, "right", calls);
 				swf.Stage.CaptureTouchBegin += (s, e) => calls.Add("stage capture " + (e.Target == left));
 				swf.Stage.TouchEnd += (s, e) => calls.Add("stage end " + (e.Target == swf.Stage));

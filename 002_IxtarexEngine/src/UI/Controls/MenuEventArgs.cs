@@ -17,3 +17,22 @@ namespace Ixtarex.Engine.UI.Controls
 
     public delegate void MenuStackEventHandler(object sender, MenuEventArgs e);
 }
+
+namespace Ixtarex.Engine.UI.Controls
+{
+    /// <summary>
+    /// What happened in a menu stack, and to which menu.
+    /// </summary>
+    public class MenuEventArgs : System.EventArgs
+    {
+        public MenuEventArgs(MenuEvent menuEvent, Menu menu)
+        {
+            Event = menuEvent;
+            Menu = menu;
+        }
+
+        public MenuEvent Event { get; private set; }
+
+        public Menu Menu { get; private set; }
+    }
+}

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.Animation.Tween;
+using static Ixtarex.Engine.UI.Animation.Tween;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Logs;

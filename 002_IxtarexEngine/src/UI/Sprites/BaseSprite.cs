@@ -108,11 +108,4 @@ namespace Ixtarex.Engine.UI.Sprites
 
         public string Path { get; set; }
     }
-
-    public class ImageLoadingResult : LoadingResult
-    {
-        public ImageLoadingResult(bool success) : base(success)
-        {
-        }
-    }
 }

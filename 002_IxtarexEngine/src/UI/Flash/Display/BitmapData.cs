@@ -97,6 +97,11 @@ namespace Ixtarex.Engine.UI.Flash.Display
             FlashEngine.Instance.QueueDirtyBitmapData(this);
         }
 
+        public void Draw(DisplayObject displayObject)
+        {
+            Draw(displayObject, Matrix.Identity);
+        }
+
         internal void RenderList()
         {
             native.RenderList();
