@@ -72,7 +72,7 @@ namespace Ixtarex.Engine.UI.Controls
         #endregion
 
         [Browsable(false)]
-        public Tween.EaseDelegate ScrollEase { get; set; } = Easing.Quintic.EaseOut;
+        public Tween.EaseDelegate ScrollEase { get; set; } = Animation.Easing.Quintic.EaseOut;
 
         [Category("Configuration - Scroll")]
         public float AutoScrollDuration { get; set; } = 1000;
