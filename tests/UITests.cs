@@ -22,12 +22,13 @@ namespace Tests
 		private static extern void NativeStub_Touch(int phase, float x, float y);
 
 		/// <summary>
-		/// Starts tests/Data/UI/Stage.level through MainLoop and runs its first frame.
+		/// Starts a level of tests/Data/UI (also a data folder) through MainLoop and runs its first frame.
 		/// </summary>
-		private static SWFComponent StartStage()
+		private static SWFComponent StartStage(string levelName = "Stage.level")
 		{
-			string level = Path.Combine(EngineTests.RepoRoot, "tests", "Data", "UI", "Stage.level");
-			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { Path.Combine(EngineTests.RepoRoot, "001_Game"), "-Level=" + level }, false);
+			string data = Path.Combine(EngineTests.RepoRoot, "tests", "Data", "UI");
+			string dataPaths = "-DataPaths=" + Path.Combine(EngineTests.RepoRoot, "001_Game", "Data") + ";" + data;
+			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { Path.Combine(EngineTests.RepoRoot, "001_Game"), dataPaths, "-Level=" + Path.Combine(data, levelName) }, false);
 			NativeStub_RunFrames(1, 0);
 			return application.World.EnumerateActiveComponents<SWFComponent>().Single();
 		}
@@ -127,6 +128,27 @@ namespace Tests
 				Assert.Equal(20f, sprite.Y);
 				Assert.Equal(0f, sprite.Alpha);
 				Assert.False(sprite.Visible);
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+		}
+
+		[Fact]
+		public void RootIsBuiltFromTheUiLayoutTheComponentNamesAndTakesTouches()
+		{
+			SWFComponent swf = StartStage("RootFromFile.level");
+			try
+			{
+				Assert.IsType<Sprite>(swf.Root);
+				Assert.Same(swf.Stage, swf.Root.Parent);
+				Button ok = Assert.IsType<Button>(swf.Root.GetChildByName("OkButton"));
+				int taps = 0;
+				ok.TouchTap += (s, e) => taps++;
+
+				Tap(50, 30);
+				Assert.Equal(1, taps);
 			}
 			finally
 			{

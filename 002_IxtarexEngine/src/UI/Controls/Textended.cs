@@ -1,0 +1,69 @@
+using System;
+using System.ComponentModel;
+using Ixtarex.Engine.UI.Flash.Text;
+
+namespace Ixtarex.Engine.UI.Controls
+{
+    /// <summary>
+    /// A text field whose text can be a localization string id: on stage, StringID is looked up
+    /// in the world's localization (again at each language change); Text sets plain text.
+    /// </summary>
+    public class Textended : Textfield, ILocalized
+    {
+        string stringID;
+
+        public Textended()
+        {
+            AddedToStage += OnAddedToStage;
+            RemovedFromStage += OnRemovedFromStage;
+        }
+
+        [Category("Text")]
+        public string StringID
+        {
+            get { return stringID; }
+            set
+            {
+                stringID = value;
+                RefreshText();
+            }
+        }
+
+        /// <summary>
+        /// A string id without a translation shows as itself.
+        /// </summary>
+        public void RefreshText()
+        {
+            if (stringID == null)
+                return;
+
+            if (Stage == null)
+            {
+                Text = stringID;
+                return;
+            }
+
+            Text = Stage.World?.GetLocalization()?.FormatString(new LocId(stringID)) ?? stringID;
+        }
+
+        void OnAddedToStage(object sender, EventArgs e)
+        {
+            LocalizationComponent localization = Stage.World?.GetLocalization();
+            if (localization != null)
+                localization.LanguageChanged += OnLanguageChanged;
+            RefreshText();
+        }
+
+        void OnRemovedFromStage(object sender, EventArgs e)
+        {
+            LocalizationComponent localization = Stage.World?.GetLocalization();
+            if (localization != null)
+                localization.LanguageChanged -= OnLanguageChanged;
+        }
+
+        void OnLanguageChanged(Culture? from, Culture to)
+        {
+            RefreshText();
+        }
+    }
+}
