@@ -149,7 +149,7 @@ namespace Game
                             StopTraveling();
                             break;
                         }
-                        continue;
+                        if (IsPlaying) continue;
                     }
                     break;
                 }

@@ -77,7 +77,7 @@ namespace Game
                 {
                     // The next keyframe's interpolation mode decides how the segment leading into
                     // it is drawn.
-                    if (Camera.Keyframes[i + 1].PositionInterpolation != PositionInterpolations.Linear)
+                    if (Camera.Keyframes[i + 1].PositionInterpolation != TravelingCameraKeyframeComponent.SpeedInterpolation.Linear)
                     {
                         for (int n = 0; n < NumSegments; n++)
                         {

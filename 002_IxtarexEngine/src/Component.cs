@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using System.Linq;
 using System.Reflection;
 using Ixtarex.Templates;
 
@@ -53,11 +54,21 @@ namespace Ixtarex.Engine
 		/// </summary>
 		internal bool Activated { get; set; }
 
-		[TemplateIgnore(true)]
-		public GameObject GameObject { get; internal set; }
+		/// <summary>
+		/// The game object that a component made now is for (see GameObject.AddComponent and
+		/// TemplateSystem): constructors may already use their GameObject and World.
+		/// </summary>
+		[ThreadStatic]
+		internal static GameObject ConstructingGameObject;
 
 		[TemplateIgnore(true)]
-		public World World => GameObject?.World;
+		public GameObject GameObject { get; internal set; } = ConstructingGameObject;
+
+		/// <summary>
+		/// The game object's world; while a template tree is made, the world it is made for.
+		/// </summary>
+		[TemplateIgnore(true)]
+		public World World => GameObject?.World ?? TemplateSystem.BuildingWorld;
 
 		/// <summary>
 		/// The template the component was built from; null for one made in code.
@@ -188,6 +199,20 @@ namespace Ixtarex.Engine
 			field = value;
 			RaisePropertyChanged(propertyName);
 			return true;
+		}
+
+		/// <summary>
+		/// Sets the name; with unique, a number is added when another component of the game
+		/// object has that name already ("Material", "Material1", ...).
+		/// </summary>
+		public void SetName(string name, bool unique)
+		{
+			string newName = name;
+			for (int i = 1; unique && GameObject != null && GameObject.Components.Any(x => x != this && x.Name == newName); i++)
+			{
+				newName = name + i;
+			}
+			Name = newName;
 		}
 
 		public bool GetFlag(FlagsType flag)
@@ -329,6 +354,34 @@ namespace Ixtarex.Engine
 		}
 
 		// The fast access chain under the names that the woven subclasses call it by.
+		protected static int FastToken__Generated20180607143521(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+		{
+			return GetFastAccessToken(fastTokenKey, level);
+		}
+
+		/// <summary>
+		/// Writes the member; true when it was written (then the caller ends the access).
+		/// </summary>
+		protected bool FastWrite__Generated20180607143521(int token, int level, object value)
+		{
+			SetFastValue(token, level, value);
+			return true;
+		}
+
+		protected object FastRead__Generated20180607143521(int token, int level)
+		{
+			return GetFastValue(token, level);
+		}
+
+		/// <summary>
+		/// Called after a member is written through fast access: raises PropertyChanged with the
+		/// token as the property name.
+		/// </summary>
+		protected void __EndAccess__(int token, object value)
+		{
+			RaisePropertyChanged("#" + token);
+		}
+
 		protected static int __ne3d4c169e652bd281002979e(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
 		{
 			return GetFastAccessToken(fastTokenKey, level);

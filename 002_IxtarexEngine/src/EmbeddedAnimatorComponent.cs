@@ -64,7 +64,7 @@ namespace Ixtarex.Engine
 		public override void OnUpdate()
 		{
 			base.OnUpdate();
-			FakeUpdate((float)(World.DeltaTime * 1000));
+			FakeUpdate(World.DeltaTime.Milliseconds);
 		}
 
 		/// <summary>

@@ -494,7 +494,7 @@ namespace Ixtarex.Engine
 			AddSystem<GraphicsSystem>();
 			AddSystem<ColladaManager>();
 			// Collada files are read as templates of game objects (model instances).
-			// TemplateManager.Default.RegisterReader(".bdae", typeof(ColladaTemplateReader));
+			TemplateManager.Default.RegisterReader(".bdae", typeof(ColladaTemplateReader));
 			AddSystem<TemplateSystem>();
 			AddSystem<SequenceSystem>();
 			AddSystem<InputManager>();

@@ -81,11 +81,11 @@ namespace Ixtarex.Engine
 		/// <summary>
 		/// The object's axes in the world.
 		/// </summary>
-		public Vector3 Front => WorldRotation.Rotate(new Vector3(0, 0, 1));
+		public Vector3 Front => WorldRotation.Rotate(Vector3.Front);
 
-		public Vector3 Up => WorldRotation.Rotate(new Vector3(0, 1, 0));
+		public Vector3 Up => WorldRotation.Rotate(Vector3.Up);
 
-		public Vector3 Right => WorldRotation.Rotate(new Vector3(1, 0, 0));
+		public Vector3 Right => WorldRotation.Rotate(Vector3.Right);
 
 		/// <summary>
 		/// A direction given in the object's axes, in the world's axes.
@@ -307,12 +307,46 @@ namespace Ixtarex.Engine
 		}
 
 		/// <summary>
-		/// Whether the object exists only for the editor: one of its components or of its parents'
-		/// is flagged Editor.
+		/// Whether the object exists only for the editor: it, one of its components, or one of its
+		/// parents is flagged Editor.
 		/// </summary>
 		public bool IsEditorOnly()
 		{
-			return components.Any(x => x.GetFlag(Component.FlagsType.Editor)) || (parent?.IsEditorOnly() ?? false);
+			return GetFlag(FlagsType.Editor) || components.Any(x => x.GetFlag(Component.FlagsType.Editor)) || (parent?.IsEditorOnly() ?? false);
+		}
+
+		[Flags]
+		public enum FlagsType
+		{
+			None = 0,
+			/// <summary>
+			/// The object exists only for the editor (gizmos, editor cameras).
+			/// </summary>
+			Editor = 1
+		}
+
+		private FlagsType flags;
+
+		public bool GetFlag(FlagsType flag)
+		{
+			return (flags & flag) == flag;
+		}
+
+		public void SetFlag(FlagsType flag, bool value)
+		{
+			flags = value ? (flags | flag) : (flags & ~flag);
+		}
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern void GameObject_SetColladaMaterial(IntPtr self, string name, IntPtr material);
+
+		/// <summary>
+		/// On a Collada instance, draws the model's material of that name (every material with a
+		/// null name) with the given material.
+		/// </summary>
+		public void SetColladaMaterial(string name, Material material)
+		{
+			GameObject_SetColladaMaterial(((INativeReference)this).Self, name, material.Handle);
 		}
 
 		private readonly HashSet<string> overridenProperties = new HashSet<string>();
@@ -419,12 +453,29 @@ namespace Ixtarex.Engine
 
 		public Component AddComponent(Type type)
 		{
-			return AddComponent((Component)Activator.CreateInstance(type, true));
+			return AddComponent(Construct(() => (Component)Activator.CreateInstance(type, true)));
 		}
 
 		public T AddComponent<T>() where T : Component, new()
 		{
-			return (T)AddComponent(new T());
+			return (T)AddComponent(Construct(() => new T()));
+		}
+
+		/// <summary>
+		/// Makes a component for this object (its constructor sees this object as its GameObject).
+		/// </summary>
+		internal Component Construct(Func<Component> constructor)
+		{
+			GameObject former = Component.ConstructingGameObject;
+			Component.ConstructingGameObject = this;
+			try
+			{
+				return constructor();
+			}
+			finally
+			{
+				Component.ConstructingGameObject = former;
+			}
 		}
 
 		/// <summary>
@@ -433,7 +484,7 @@ namespace Ixtarex.Engine
 		/// </summary>
 		public Component AddComponent(Component component)
 		{
-			if (component.GameObject != null)
+			if ((component.GameObject != null && component.GameObject != this) || components.Contains(component))
 			{
 				throw new InvalidOperationException($"Component {component.Name} already belongs to {component.GameObject.Path}.");
 			}

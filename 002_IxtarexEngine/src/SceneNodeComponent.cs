@@ -32,6 +32,9 @@ namespace Ixtarex.Engine
 		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
 		private extern static void SceneNodeComponent_SetTransform_private(IntPtr self, IntPtr position, IntPtr rotation, IntPtr scale);
 
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private extern static void SceneNodeComponent_GetWorldBoundingBox(IntPtr self, IntPtr ret);
+
 		#endregion
 
 		/// <summary>
@@ -61,6 +64,25 @@ namespace Ixtarex.Engine
 			get { return SceneNodeComponent_GetVisible_private(((INativeReference)this).Self); }
 			set { SceneNodeComponent_SetVisible_private(((INativeReference)this).Self, value); }
 		}
+
+		/// <summary>
+		/// The box that the native node and its children take in the world.
+		/// </summary>
+		[Templates.TemplateIgnore(true)]
+		public unsafe AxisBox3 WorldBoundingBox
+		{
+			get
+			{
+				AxisBox3 result = default(AxisBox3);
+				SceneNodeComponent_GetWorldBoundingBox(Self, (IntPtr)(&result));
+				return result;
+			}
+		}
+
+		/// <summary>
+		/// The native node.
+		/// </summary>
+		protected IntPtr Self => ((INativeReference)this).Self;
 
 		public override void OnActivate()
 		{
@@ -106,6 +128,11 @@ namespace Ixtarex.Engine
 		protected static int etr(FastTokenKey fastTokenKey, int level)
 		{
 			return __ne3d4c169e652bd281002979e(fastTokenKey, level);
+		}
+
+		protected static int GetIndex(FastTokenKey fastTokenKey, int level)
+		{
+			return GetFastAccessToken(fastTokenKey, level);
 		}
 
 		#endregion

@@ -88,11 +88,28 @@ namespace Ixtarex.Engine
 			return template;
 		}
 
+		[System.ThreadStatic]
+		private static World buildingWorld;
+
+		/// <summary>
+		/// The world that the tree being made (CreateGameObject) is for.
+		/// </summary>
+		internal static World BuildingWorld => buildingWorld;
+
 		public GameObject CreateGameObject(TObject template, World world)
 		{
-			GameObject gameObject = CreateGameObject(template, world, CreateTemplateContext(world));
-			ObjectReferenceConverter.Resolve(gameObject);
-			return gameObject;
+			World former = buildingWorld;
+			buildingWorld = world;
+			try
+			{
+				GameObject gameObject = CreateGameObject(template, world, CreateTemplateContext(world));
+				ObjectReferenceConverter.Resolve(gameObject);
+				return gameObject;
+			}
+			finally
+			{
+				buildingWorld = former;
+			}
 		}
 
 		private GameObject CreateGameObject(TObject template, World world, TemplateContext context)
@@ -119,7 +136,7 @@ namespace Ixtarex.Engine
 				{
 					continue;
 				}
-				Component component = (Component)TemplateActivator.CreateInstance(child, type, context);
+				Component component = gameObject.Construct(() => (Component)TemplateActivator.CreateInstance(child, type, context));
 				component.Name = child.Name.Value;
 				component.Template = child;
 				gameObject.AddComponent(component);

@@ -133,6 +133,14 @@ namespace Ixtarex.Engine
 			return a * f;
 		}
 
+		/// <summary>
+		/// Axis by axis (a scale applied to a vector).
+		/// </summary>
+		public static Vector3 operator *(Vector3 a, Vector3 b)
+		{
+			return new Vector3(a.X * b.X, a.Y * b.Y, a.Z * b.Z);
+		}
+
 		public static Vector3 operator /(Vector3 a, float f)
 		{
 			return new Vector3(a.X / f, a.Y / f, a.Z / f);

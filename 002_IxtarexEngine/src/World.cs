@@ -225,6 +225,23 @@ namespace Ixtarex.Engine
 		}
 
 		/// <summary>
+		/// The group of the components whose type overrides that virtual method of Component
+		/// (OnBeforeRender...).
+		/// </summary>
+		public ComponentGroup GetGroup(System.Reflection.MethodInfo method)
+		{
+			return GetGroup(t => t.GetMethod(method.Name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, method.GetParameters().Select(x => x.ParameterType).ToArray(), null)?.DeclaringType != method.DeclaringType);
+		}
+
+		/// <summary>
+		/// The shadow map component of the world, null without one.
+		/// </summary>
+		public ShadowMapComponent GetShadowMap()
+		{
+			return GetGlobalComponent<ShadowMapComponent>();
+		}
+
+		/// <summary>
 		/// The group of the components of type T and its subtypes.
 		/// </summary>
 		public ComponentGroup GetGroup<T>()
@@ -235,7 +252,7 @@ namespace Ixtarex.Engine
 		/// <summary>
 		/// The camera that the world is rendered through (see CameraComponent.OnActivate).
 		/// </summary>
-		public Component MainCamera { get; set; }
+		public CameraComponent MainCamera { get; set; }
 
 		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
 		private static extern IntPtr World_GetAnimSystem_private(IntPtr self);

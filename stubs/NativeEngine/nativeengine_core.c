@@ -770,3 +770,58 @@ NE_API void GameView_GetSize(void *self, void *ret)
 	if (ret)
 		memcpy(ret, size, sizeof size);
 }
+
+/* ---- materials: the parameters are numbered per material in the order first asked for (any
+   name is a parameter of a material read from a file); the global ones only once added ------ */
+
+static int ne_name_index(const void *h, const char *cls, const char *name, int create)
+{
+	NE_KEY("%s.Index#%s", cls, name ? name : "");
+	long long idx = ne_get_i(h, k, -1);
+	if (idx < 0 && create)
+	{
+		char count[128];
+		snprintf(count, sizeof count, "%s.Count", cls);
+		idx = ne_get_i(h, count, 0);
+		ne_set_i(h, count, idx + 1);
+		ne_set_i(h, k, idx);
+	}
+	return (int)idx;
+}
+
+NE_API void *Material_FromFile(const char *fileName, const char *technique)
+{
+	void *h = ne_new();
+	ne_set_s(h, "Material.FileName", fileName);
+	ne_set_s(h, "Material.CurrentTechnique", technique);
+	return h;
+}
+
+NE_API void *Material_Clone(void *self, unsigned char copyParameters)
+{
+	(void)copyParameters;
+	void *h = ne_new();
+	ne_set_s(h, "Material.FileName", ne_get_p(self, "Material.FileName", NULL));
+	ne_set_s(h, "Material.CurrentTechnique", ne_get_p(self, "Material.CurrentTechnique", NULL));
+	return h;
+}
+
+NE_API int Material_GetParameterId(void *self, const char *name)
+{
+	return ne_name_index(self, "Material.Parameter", name, 1);
+}
+
+NE_API int Material_GetGlobalParameterId(const char *name)
+{
+	return ne_name_index(NULL, "Material.Parameter", name, 0);
+}
+
+NE_API int Material_AddGlobalParameter(const char *name, int type, int count)
+{
+	int id = ne_name_index(NULL, "Material.Parameter", name, 1);
+	NE_KEY("Material.ParameterType#%d", id);
+	ne_set_i(NULL, k, type);
+	snprintf(k, sizeof k, "Material.ParameterCount#%d", id);
+	ne_set_i(NULL, k, count);
+	return id;
+}

@@ -485,6 +485,13 @@ NE_API void AnimatorComponent_SetVector3Value(void *self, int idx, void *value)
 	if (value) ne_put(self, k, value, 12);
 }
 
+NE_API void *BasicMaterial_Construct(int states)
+{
+	void *h = ne_new();
+	ne_set_i(h, "BasicMaterial.states", states);
+	return h;
+}
+
 NE_API void CameraComponent_ApplyTransform(void *self, int transformBits)
 {
 	(void)self;
@@ -795,6 +802,67 @@ NE_API void CameraComponent_WorldToView(void *self, void *worldPosition, void *r
 	(void)ret;
 }
 
+NE_API void *ColladaDatabaseNode_GetChild(void *node, int index)
+{
+	(void)node;
+	NE_KEY("ColladaDatabaseNode.Child#%lld", (long long)index);
+	void *p = ne_get_p(NULL, k, NULL);
+	return p ? p : ne_blob(NULL, k);
+}
+
+NE_API int ColladaDatabaseNode_GetChildCount(void *node)
+{
+	(void)node;
+	NE_KEY("ColladaDatabaseNode.ChildCount");
+	return (int)ne_get_i(NULL, k, 0);
+}
+
+NE_API void *ColladaDatabaseNode_GetName(void *node)
+{
+	(void)node;
+	NE_KEY("ColladaDatabaseNode.Name");
+	void *p = ne_get_p(NULL, k, NULL);
+	return p ? p : ne_blob(NULL, k);
+}
+
+NE_API int ColladaDatabaseNode_GetType(void *node)
+{
+	(void)node;
+	NE_KEY("ColladaDatabaseNode.Type");
+	return (int)ne_get_i(NULL, k, 0);
+}
+
+NE_API void *ColladaDatabaseNode_GetUID(void *node)
+{
+	(void)node;
+	NE_KEY("ColladaDatabaseNode.UID");
+	void *p = ne_get_p(NULL, k, NULL);
+	return p ? p : ne_blob(NULL, k);
+}
+
+NE_API void *ColladaDatabase_GetMaterial(void *database, const char *uid)
+{
+	(void)database;
+	NE_KEY("ColladaDatabase.Material#%s", uid);
+	void *p = ne_get_p(NULL, k, NULL);
+	return p ? p : ne_blob(NULL, k);
+}
+
+NE_API void *ColladaDatabase_GetNode(void *database, int index)
+{
+	(void)database;
+	NE_KEY("ColladaDatabase.Node#%lld", (long long)index);
+	void *p = ne_get_p(NULL, k, NULL);
+	return p ? p : ne_blob(NULL, k);
+}
+
+NE_API int ColladaDatabase_GetNodeCount(void *database)
+{
+	(void)database;
+	NE_KEY("ColladaDatabase.NodeCount");
+	return (int)ne_get_i(NULL, k, 0);
+}
+
 NE_API void ColladaFactory_AddShaderDefine(const char *define)
 {
 	(void)define;
@@ -865,6 +933,36 @@ NE_API void ColladaManager_ReleaseDatabase0(void *self, const char *fileName, un
 	(void)self;
 	(void)fileName;
 	(void)forceRemoveFromCache;
+}
+
+NE_API void *ColladaMaterial_GetBaseColor(void *material)
+{
+	(void)material;
+	NE_KEY("ColladaMaterial.BaseColor");
+	void *p = ne_get_p(NULL, k, NULL);
+	return p ? p : ne_blob(NULL, k);
+}
+
+NE_API void *ColladaMaterial_GetName(void *material)
+{
+	(void)material;
+	NE_KEY("ColladaMaterial.Name");
+	void *p = ne_get_p(NULL, k, NULL);
+	return p ? p : ne_blob(NULL, k);
+}
+
+NE_API unsigned char ColladaMaterial_IsAlpha(void *material)
+{
+	(void)material;
+	NE_KEY("ColladaMaterial.Alpha");
+	return (unsigned char)ne_get_i(NULL, k, 0);
+}
+
+NE_API unsigned char ColladaMaterial_IsDefault(void *material)
+{
+	(void)material;
+	NE_KEY("ColladaMaterial.Default");
+	return (unsigned char)ne_get_i(NULL, k, 0);
 }
 
 NE_API void *DeviceEventDispatcherComponent_Construct(void *showTextAlertCallback)
@@ -1277,6 +1375,12 @@ NE_API void *GameObject_Construct(void)
 NE_API void GameObject_Destruct(void *self)
 {
 	(void)self;
+}
+
+NE_API void GameObject_SetColladaMaterial(void *self, const char *name, void *material)
+{
+	NE_KEY("GameObject.ColladaMaterial#%s", name);
+	ne_set_p(self, k, material);
 }
 
 NE_API void *GameOptionManager_Construct(void)
@@ -1701,6 +1805,269 @@ NE_API void Logger_SetLogFunction(void *function)
 {
 	NE_KEY("Logger.LogFunction");
 	ne_set_p(NULL, k, function);
+}
+
+NE_API void Material_CopyFrom(void *self, void *other)
+{
+	(void)self;
+	(void)other;
+}
+
+NE_API void Material_Drop(void *self)
+{
+	(void)self;
+}
+
+NE_API int Material_GetBlendMode(void *self)
+{
+	NE_KEY("Material.BlendMode");
+	return (int)ne_get_i(self, k, 0);
+}
+
+NE_API void Material_GetColorValue(void *self, int id, void *ret)
+{
+	NE_KEY("Material.ColorValue#%lld", (long long)id);
+	if (ret) ne_take(self, k, ret, 16);
+}
+
+NE_API int Material_GetCullMode(void *self)
+{
+	NE_KEY("Material.CullMode");
+	return (int)ne_get_i(self, k, 0);
+}
+
+NE_API void *Material_GetCurrentTechnique(void *self)
+{
+	NE_KEY("Material.CurrentTechnique");
+	return ne_get_p(self, k, NULL);
+}
+
+NE_API unsigned char Material_GetDepthTestEnabled(void *self)
+{
+	NE_KEY("Material.DepthTestEnabled");
+	return (unsigned char)ne_get_i(self, k, 0);
+}
+
+NE_API unsigned char Material_GetDepthWriteEnabled(void *self)
+{
+	NE_KEY("Material.DepthWriteEnabled");
+	return (unsigned char)ne_get_i(self, k, 0);
+}
+
+NE_API void *Material_GetFileName(void *self)
+{
+	NE_KEY("Material.FileName");
+	void *p = ne_get_p(self, k, NULL);
+	return p ? p : ne_blob(self, k);
+}
+
+NE_API float Material_GetFloatValue(void *self, int id)
+{
+	NE_KEY("Material.FloatValue#%lld", (long long)id);
+	return (float)ne_get_f(self, k, 0);
+}
+
+NE_API int Material_GetIntValue(void *self, int id)
+{
+	NE_KEY("Material.IntValue#%lld", (long long)id);
+	return (int)ne_get_i(self, k, 0);
+}
+
+NE_API ne_Matrix4 Material_GetMatrix4Value(void *self, int id)
+{
+	NE_KEY("Material.Matrix4Value#%lld", (long long)id);
+	ne_Matrix4 r;
+	memset(&r, 0, sizeof r);
+	ne_take(self, k, &r, sizeof r);
+	return r;
+}
+
+NE_API void *Material_GetName(void *self)
+{
+	NE_KEY("Material.Name");
+	void *p = ne_get_p(self, k, NULL);
+	return p ? p : ne_blob(self, k);
+}
+
+NE_API void *Material_GetParameterMetadata(void *self, int id, const char *key)
+{
+	NE_KEY("Material.ParameterMetadata#%lld#%s", (long long)id, key);
+	void *p = ne_get_p(self, k, NULL);
+	return p ? p : ne_blob(self, k);
+}
+
+NE_API int Material_GetParameterType(void *self, int id)
+{
+	NE_KEY("Material.ParameterType#%lld", (long long)id);
+	return (int)ne_get_i(self, k, 0);
+}
+
+NE_API unsigned char Material_GetSortByMaterial(void *self)
+{
+	NE_KEY("Material.SortByMaterial");
+	return (unsigned char)ne_get_i(self, k, 0);
+}
+
+NE_API int Material_GetStencil(void *self)
+{
+	NE_KEY("Material.Stencil");
+	return (int)ne_get_i(self, k, 0);
+}
+
+NE_API int Material_GetTechniqueCount(void *self)
+{
+	NE_KEY("Material.TechniqueCount");
+	return (int)ne_get_i(self, k, 0);
+}
+
+NE_API void *Material_GetTechniqueName(void *self, int index)
+{
+	NE_KEY("Material.TechniqueName#%lld", (long long)index);
+	void *p = ne_get_p(self, k, NULL);
+	return p ? p : ne_blob(self, k);
+}
+
+NE_API int Material_GetTechniqueParameterCount(void *self)
+{
+	NE_KEY("Material.TechniqueParameterCount");
+	return (int)ne_get_i(self, k, 0);
+}
+
+NE_API void *Material_GetTechniqueParameterName(void *self, int index)
+{
+	NE_KEY("Material.TechniqueParameterName#%lld", (long long)index);
+	void *p = ne_get_p(self, k, NULL);
+	return p ? p : ne_blob(self, k);
+}
+
+NE_API void *Material_GetTextureValue(void *self, int id)
+{
+	NE_KEY("Material.TextureValue#%lld", (long long)id);
+	return ne_get_p(self, k, NULL);
+}
+
+NE_API void Material_GetVector2Value(void *self, int id, void *ret)
+{
+	NE_KEY("Material.Vector2Value#%lld", (long long)id);
+	if (ret) ne_take(self, k, ret, 8);
+}
+
+NE_API void Material_GetVector3Value(void *self, int id, void *ret)
+{
+	NE_KEY("Material.Vector3Value#%lld", (long long)id);
+	if (ret) ne_take(self, k, ret, 12);
+}
+
+NE_API ne_Vector4 Material_GetVector4Value(void *self, int id)
+{
+	NE_KEY("Material.Vector4Value#%lld", (long long)id);
+	ne_Vector4 r;
+	memset(&r, 0, sizeof r);
+	ne_take(self, k, &r, sizeof r);
+	return r;
+}
+
+NE_API void Material_Grab(void *self)
+{
+	(void)self;
+}
+
+NE_API void Material_SetArrayValue(void *self, int id, void *values, int count, int valueSize)
+{
+	(void)values;
+	(void)count;
+	NE_KEY("Material.ArrayValue#%lld", (long long)id);
+	ne_set_i(self, k, valueSize);
+}
+
+NE_API void Material_SetBlendMode(void *self, int value)
+{
+	NE_KEY("Material.BlendMode");
+	ne_set_i(self, k, value);
+}
+
+NE_API void Material_SetColorValue(void *self, int id, void *value)
+{
+	NE_KEY("Material.ColorValue#%lld", (long long)id);
+	if (value) ne_put(self, k, value, 16);
+}
+
+NE_API void Material_SetCullMode(void *self, int value)
+{
+	NE_KEY("Material.CullMode");
+	ne_set_i(self, k, value);
+}
+
+NE_API void Material_SetCurrentTechnique(void *self, const char *technique)
+{
+	NE_KEY("Material.CurrentTechnique");
+	ne_set_s(self, k, technique);
+}
+
+NE_API void Material_SetDepthTestEnabled(void *self, unsigned char value)
+{
+	NE_KEY("Material.DepthTestEnabled");
+	ne_set_i(self, k, value);
+}
+
+NE_API void Material_SetDepthWriteEnabled(void *self, unsigned char value)
+{
+	NE_KEY("Material.DepthWriteEnabled");
+	ne_set_i(self, k, value);
+}
+
+NE_API void Material_SetFloatValue(void *self, int id, float value)
+{
+	NE_KEY("Material.FloatValue#%lld", (long long)id);
+	ne_set_f(self, k, value);
+}
+
+NE_API void Material_SetIntValue(void *self, int id, int value)
+{
+	NE_KEY("Material.IntValue#%lld", (long long)id);
+	ne_set_i(self, k, value);
+}
+
+NE_API void Material_SetMatrix4Value(void *self, int id, ne_Matrix4 value)
+{
+	NE_KEY("Material.Matrix4Value#%lld", (long long)id);
+	ne_put(self, k, &value, sizeof value);
+}
+
+NE_API void Material_SetSortByMaterial(void *self, unsigned char value)
+{
+	NE_KEY("Material.SortByMaterial");
+	ne_set_i(self, k, value);
+}
+
+NE_API void Material_SetStencil(void *self, int value)
+{
+	NE_KEY("Material.Stencil");
+	ne_set_i(self, k, value);
+}
+
+NE_API void Material_SetTextureValue(void *self, int id, void *texture)
+{
+	NE_KEY("Material.TextureValue#%lld", (long long)id);
+	ne_set_p(self, k, texture);
+}
+
+NE_API void Material_SetVector2Value(void *self, int id, void *value)
+{
+	NE_KEY("Material.Vector2Value#%lld", (long long)id);
+	if (value) ne_put(self, k, value, 8);
+}
+
+NE_API void Material_SetVector3Value(void *self, int id, void *value)
+{
+	NE_KEY("Material.Vector3Value#%lld", (long long)id);
+	if (value) ne_put(self, k, value, 12);
+}
+
+NE_API void Material_SetVector4Value(void *self, int id, ne_Vector4 value)
+{
+	NE_KEY("Material.Vector4Value#%lld", (long long)id);
+	ne_put(self, k, &value, sizeof value);
 }
 
 NE_API void MeshComponent_AttachSkeleton(void *self, void *skeletonRoot)
@@ -2602,6 +2969,12 @@ NE_API unsigned char SceneNodeComponent_GetVisible_private(void *self)
 	return (unsigned char)ne_get_i(self, k, 0);
 }
 
+NE_API void SceneNodeComponent_GetWorldBoundingBox(void *self, void *ret)
+{
+	(void)self;
+	(void)ret;
+}
+
 NE_API void SceneNodeComponent_SetTransform_private(void *self, void *position, void *rotation, void *scale)
 {
 	(void)position;
@@ -2614,6 +2987,97 @@ NE_API void SceneNodeComponent_SetVisible_private(void *self, unsigned char visi
 {
 	NE_KEY("SceneNodeComponent.Visible");
 	ne_set_i(self, k, visible);
+}
+
+NE_API unsigned char Texture2DArray_IsSupported(void)
+{
+	NE_KEY("Texture2DArray.Supported");
+	return (unsigned char)ne_get_i(NULL, k, 0);
+}
+
+NE_API void *Texture2D_Create(int width, int height, int format)
+{
+	void *h = ne_new();
+	ne_set_i(h, "Texture2D.width", width);
+	ne_set_i(h, "Texture2D.height", height);
+	ne_set_i(h, "Texture2D.format", format);
+	return h;
+}
+
+NE_API void Texture2D_SetPixels(void *self, void *pixels, int size)
+{
+	(void)pixels;
+	NE_KEY("Texture2D.Pixels");
+	ne_set_i(self, k, size);
+}
+
+NE_API void *TextureCube_FromSolidColor(void *color)
+{
+	(void)color;
+	NE_KEY("TextureCube.FromSolidColor");
+	void *p = ne_get_p(NULL, k, NULL);
+	return p ? p : ne_blob(NULL, k);
+}
+
+NE_API void Texture_Destruct(void *self)
+{
+	(void)self;
+}
+
+NE_API void *Texture_FromFile(const char *fileName, int options)
+{
+	(void)options;
+	NE_KEY("Texture.FromFile#%s", fileName);
+	void *p = ne_get_p(NULL, k, NULL);
+	return p ? p : ne_blob(NULL, k);
+}
+
+NE_API int Texture_GetFilter(void *self)
+{
+	NE_KEY("Texture.Filter");
+	return (int)ne_get_i(self, k, 0);
+}
+
+NE_API int Texture_GetFormat(void *self)
+{
+	NE_KEY("Texture.Format");
+	return (int)ne_get_i(self, k, 0);
+}
+
+NE_API int Texture_GetHeight(void *self)
+{
+	NE_KEY("Texture.Height");
+	return (int)ne_get_i(self, k, 0);
+}
+
+NE_API int Texture_GetWidth(void *self)
+{
+	NE_KEY("Texture.Width");
+	return (int)ne_get_i(self, k, 0);
+}
+
+NE_API int Texture_GetWrapMode(void *self)
+{
+	NE_KEY("Texture.WrapMode");
+	return (int)ne_get_i(self, k, 0);
+}
+
+NE_API void Texture_Reload(void *self, const char *fileName)
+{
+	(void)self;
+	(void)fileName;
+}
+
+NE_API void Texture_SetFilter(void *self, int filter)
+{
+	NE_KEY("Texture.Filter");
+	ne_set_i(self, k, filter);
+}
+
+NE_API void Texture_SetWrapMode(void *self, int wrapMode)
+{
+	NE_KEY("Texture.WrapMode");
+	ne_set_i(self, k, wrapMode);
 }
 
 NE_API void TrackingHitsComponent_Destruct(void *self)
@@ -2788,6 +3252,22 @@ NE_API void TrackingManager_Update_private(void *self, float dt)
 {
 	(void)self;
 	(void)dt;
+}
+
+NE_API void VertexDescriptor_AddAttribute(void *self, int attribute, int type, int valueCount, int offset)
+{
+	(void)self;
+	(void)attribute;
+	(void)type;
+	(void)valueCount;
+	(void)offset;
+}
+
+NE_API void *VertexDescriptor_Construct(int stride)
+{
+	void *h = ne_new();
+	ne_set_i(h, "VertexDescriptor.stride", stride);
+	return h;
 }
 
 NE_API void *Watchdog_Construct(void)

@@ -1,0 +1,53 @@
+// The native engine's own enums, as its functions take them.
+namespace glitch.video
+{
+	/// <summary>
+	/// Vertex attribute slots of the native renderer, numbered as Ixtarex.Engine.VertexAttributes.
+	/// </summary>
+	public enum E_VERTEX_ATTRIBUTE
+	{
+		EVA_POSITION = 0,
+		EVA_TEXCOORD0 = 1,
+		EVA_NORMAL = 17,
+		EVA_COLOR0 = 18,
+		EVA_COLOR1 = 19,
+		EVA_COUNT = 32
+	}
+}
+
+namespace glitch.scene
+{
+	/// <summary>
+	/// How the native scene culls a node: never, by its box, or by its box or sphere against the
+	/// camera's frustum.
+	/// </summary>
+	public enum E_CULLING_TYPE
+	{
+		EAC_OFF = 0,
+		EAC_BOX,
+		EAC_FRUSTUM_BOX,
+		EAC_FRUSTUM_SPHERE
+	}
+}
+
+namespace glitch.collada
+{
+	/// <summary>
+	/// An animation channel of a Collada file.
+	/// </summary>
+	public class SChannel
+	{
+		/// <summary>
+		/// What a channel animates.
+		/// </summary>
+		public enum Type
+		{
+			Translation = 0,
+			Rotation,
+			Scale,
+			Visibility,
+			Weight,
+			Other
+		}
+	}
+}
