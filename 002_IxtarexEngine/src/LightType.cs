@@ -14,6 +14,7 @@ namespace Ixtarex.Engine
         /// <summary>
         /// Has no position, only a direction.
         /// </summary>
-        Directional
+        Directional,
+        Area
     }
 }

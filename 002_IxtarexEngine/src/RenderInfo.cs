@@ -14,11 +14,17 @@ namespace Ixtarex.Engine
 		/// </summary>
 		public bool Clear { get; private set; }
 
+		/// <summary>
+		/// The camera the pass is drawn through: the world's main camera.
+		/// </summary>
+		public CameraComponent Camera { get; private set; }
+
 		public RenderInfo(World world, RenderFilter filter, bool clear)
 		{
 			World = world;
 			Filter = filter;
 			Clear = clear;
+			Camera = world.MainCamera;
 		}
 	}
 }

@@ -455,17 +455,17 @@ namespace Ixtarex.Engine
                 case 13: this.material = (Material)value; break;
                 case 14: this.technique = (SpriteTechnique)value; break;
                 case 15: this.materialFilename = (string)value; break;
-                case 16: base.Size = (Vector2)value; break;
-                case 17: base.Color = (Color32)value; break;
-                case 18: base.TextureName = (string)value; break;
-                case 19: base.UseSRGB = (bool)value; break;
-                case 20: base.Opacity = (float)value; break;
-                case 21: base.FaceCamera = (bool)value; break;
-                case 22: base.Orientation = (Angle)value; break;
-                case 23: base.CenterOriented = (bool)value; break;
-                case 24: base.FlareFactor = (float)value; break;
-                case 25: base.DepthTestEnabled = (bool)value; break;
-                case 26: base.Technique = (SpriteTechnique)value; break;
+                case 16: this.Size = (Vector2)value; break;
+                case 17: this.Color = (Color32)value; break;
+                case 18: this.TextureName = (string)value; break;
+                case 19: this.UseSRGB = (bool)value; break;
+                case 20: this.Opacity = (float)value; break;
+                case 21: this.FaceCamera = (bool)value; break;
+                case 22: this.Orientation = (Angle)value; break;
+                case 23: this.CenterOriented = (bool)value; break;
+                case 24: this.FlareFactor = (float)value; break;
+                case 25: this.DepthTestEnabled = (bool)value; break;
+                case 26: this.Technique = (SpriteTechnique)value; break;
                 default: throw new FastAccessException(token);
             }
         }
@@ -493,17 +493,17 @@ namespace Ixtarex.Engine
                 case 13: return (object)this.material;
                 case 14: return (object)this.technique;
                 case 15: return (object)this.materialFilename;
-                case 16: return (object)base.Size;
-                case 17: return (object)base.Color;
-                case 18: return (object)base.TextureName;
-                case 19: return (object)base.UseSRGB;
-                case 20: return (object)base.Opacity;
-                case 21: return (object)base.FaceCamera;
-                case 22: return (object)base.Orientation;
-                case 23: return (object)base.CenterOriented;
-                case 24: return (object)base.FlareFactor;
-                case 25: return (object)base.DepthTestEnabled;
-                case 26: return (object)base.Technique;
+                case 16: return (object)this.Size;
+                case 17: return (object)this.Color;
+                case 18: return (object)this.TextureName;
+                case 19: return (object)this.UseSRGB;
+                case 20: return (object)this.Opacity;
+                case 21: return (object)this.FaceCamera;
+                case 22: return (object)this.Orientation;
+                case 23: return (object)this.CenterOriented;
+                case 24: return (object)this.FlareFactor;
+                case 25: return (object)this.DepthTestEnabled;
+                case 26: return (object)this.Technique;
                 default: throw new FastAccessException(token);
             }
         }
@@ -548,10 +548,10 @@ namespace Ixtarex.Engine
                     [new FastTokenKey(@"[Ixtarex.Engine.dll]Ixtarex.Engine.SpriteComponent", @"Technique")] = 26,
                 };
             int token;
-            // A key not in this class's map is passed on to MeshComponent.bah with level + 1, so a
+            // A key not in this class's map is passed on to MeshComponent.GetIndex with level + 1, so a
             // name declared on a base class resolves to that class's token tagged with its depth.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-                token = MeshComponent.bah(fastTokenKey, level + 1);
+                token = MeshComponent.GetIndex(fastTokenKey, level + 1);
             else
                 token |= level << 24;
             return token;

@@ -322,6 +322,15 @@ namespace Ixtarex.Engine
 		}
 
 		/// <summary>
+		/// Every active component of type T, scene components first; Ordered gives them in the
+		/// order of the tree (as EnumerateActiveComponents does anyway).
+		/// </summary>
+		public IEnumerable<T> EnumerateActiveComponents<T>(ComponentGroupOptions options) where T : class
+		{
+			return EnumerateActiveComponents<T>();
+		}
+
+		/// <summary>
 		/// Every active component of type T, scene components first.
 		/// </summary>
 		public IEnumerable<T> EnumerateActiveComponents<T>() where T : class

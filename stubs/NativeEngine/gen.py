@@ -11,7 +11,7 @@ INTS = {'int': 'int', 'Int32': 'int', 'uint': 'unsigned', 'UInt32': 'unsigned', 
         'long': 'long long', 'Int64': 'long long', 'ulong': 'unsigned long long', 'UInt64': 'unsigned long long', 'byte': 'unsigned char'}
 # Bytes behind an IntPtr that points at a struct value (Vector2, Vector3, Quaternion, Color).
 SIZES = {'ClearColor': 16, 'ProjectionOffset': 8, 'GlyphTextureCacheSize': 8, 'BitmapTextureCacheSize': 8,
-         'Vector2Value': 8, 'Vector3Value': 12, 'QuaternionValue': 16, 'ColorValue': 16}
+         'Vector2Value': 8, 'Vector3Value': 12, 'QuaternionValue': 16, 'ColorValue': 16, 'LightColor': 16}
 # Properties whose setter and getter do not share a Set/Get name.
 ALIAS = {'InputManager_ShowCursor': 'CursorVisible', 'InputManager_IsCursorVisible': 'CursorVisible',
          'ColladaManager_KeepInCache': 'CacheActivated', 'ColladaManager_IsCacheActivated': 'CacheActivated',

@@ -1783,6 +1783,114 @@ NE_API void InputManager_UpdateGamepadState(void *self)
 	(void)self;
 }
 
+NE_API void *LightComponent_Construct(void)
+{
+	void *h = ne_new();
+	return h;
+}
+
+NE_API float LightComponent_GetAreaHeight(void *self)
+{
+	NE_KEY("LightComponent.AreaHeight");
+	return (float)ne_get_f(self, k, 0);
+}
+
+NE_API float LightComponent_GetAreaWidth(void *self)
+{
+	NE_KEY("LightComponent.AreaWidth");
+	return (float)ne_get_f(self, k, 0);
+}
+
+NE_API float LightComponent_GetConeAngle(void *self)
+{
+	NE_KEY("LightComponent.ConeAngle");
+	return (float)ne_get_f(self, k, 0);
+}
+
+NE_API float LightComponent_GetInnerConeAngle(void *self)
+{
+	NE_KEY("LightComponent.InnerConeAngle");
+	return (float)ne_get_f(self, k, 0);
+}
+
+NE_API void LightComponent_GetLightColor(void *self, void *ret)
+{
+	NE_KEY("LightComponent.LightColor");
+	if (ret) ne_take(self, k, ret, 16);
+}
+
+NE_API float LightComponent_GetLightIntensity(void *self)
+{
+	NE_KEY("LightComponent.LightIntensity");
+	return (float)ne_get_f(self, k, 0);
+}
+
+NE_API float LightComponent_GetLightRadius(void *self)
+{
+	NE_KEY("LightComponent.LightRadius");
+	return (float)ne_get_f(self, k, 0);
+}
+
+NE_API float LightComponent_GetPointRadius(void *self)
+{
+	NE_KEY("LightComponent.PointRadius");
+	return (float)ne_get_f(self, k, 0);
+}
+
+NE_API void LightComponent_SetAreaHeight(void *self, float value)
+{
+	NE_KEY("LightComponent.AreaHeight");
+	ne_set_f(self, k, value);
+}
+
+NE_API void LightComponent_SetAreaWidth(void *self, float value)
+{
+	NE_KEY("LightComponent.AreaWidth");
+	ne_set_f(self, k, value);
+}
+
+NE_API void LightComponent_SetConeAngle(void *self, float degrees)
+{
+	NE_KEY("LightComponent.ConeAngle");
+	ne_set_f(self, k, degrees);
+}
+
+NE_API void LightComponent_SetInnerConeAngle(void *self, float degrees)
+{
+	NE_KEY("LightComponent.InnerConeAngle");
+	ne_set_f(self, k, degrees);
+}
+
+NE_API void LightComponent_SetLightColor(void *self, void *color)
+{
+	NE_KEY("LightComponent.LightColor");
+	if (color) ne_put(self, k, color, 16);
+}
+
+NE_API void LightComponent_SetLightIntensity(void *self, float value)
+{
+	NE_KEY("LightComponent.LightIntensity");
+	ne_set_f(self, k, value);
+}
+
+NE_API void LightComponent_SetLightRadius(void *self, float value)
+{
+	NE_KEY("LightComponent.LightRadius");
+	ne_set_f(self, k, value);
+}
+
+NE_API void LightComponent_SetLightType_private(void *self, int type)
+{
+	NE_KEY("LightComponent.LightType");
+	ne_set_i(self, k, type);
+}
+
+NE_API void LightComponent_SetPointRadius(void *self, float value)
+{
+	NE_KEY("LightComponent.PointRadius");
+	ne_set_f(self, k, value);
+}
+
 NE_API void *LocalizationComponent_Construct(void)
 {
 	void *h = ne_new();

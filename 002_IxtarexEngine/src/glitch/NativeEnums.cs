@@ -18,15 +18,19 @@ namespace glitch.video
 namespace glitch.scene
 {
 	/// <summary>
-	/// How the native scene culls a node: never, by its box, or by its box or sphere against the
-	/// camera's frustum.
+	/// How the native scene culls a node: never, by its box, by its box or sphere against the
+	/// camera's frustum, or always.
 	/// </summary>
 	public enum E_CULLING_TYPE
 	{
 		EAC_OFF = 0,
 		EAC_BOX,
 		EAC_FRUSTUM_BOX,
-		EAC_FRUSTUM_SPHERE
+		EAC_FRUSTUM_SPHERE,
+		/// <summary>
+		/// Culled always: the node is not drawn.
+		/// </summary>
+		EAC_ALWAYS_FAIL
 	}
 }
 

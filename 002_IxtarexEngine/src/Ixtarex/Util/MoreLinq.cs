@@ -43,28 +43,28 @@ namespace Ixtarex.Util
 		}
 
 		/// <summary>
-		/// The count smallest items by the comparison, smallest first (the rest is not sorted).
+		/// The count greatest items by the comparison, greatest first (the rest is not sorted).
 		/// </summary>
 		public static IEnumerable<T> PartialSort<T>(this IEnumerable<T> items, int count, Comparison<T> comparison)
 		{
-			List<T> smallest = new List<T>(count + 1);
+			List<T> greatest = new List<T>(count + 1);
 			foreach (T item in items)
 			{
-				int index = smallest.Count;
-				while (index > 0 && comparison(item, smallest[index - 1]) < 0)
+				int index = greatest.Count;
+				while (index > 0 && comparison(item, greatest[index - 1]) > 0)
 				{
 					index--;
 				}
 				if (index < count)
 				{
-					smallest.Insert(index, item);
-					if (smallest.Count > count)
+					greatest.Insert(index, item);
+					if (greatest.Count > count)
 					{
-						smallest.RemoveAt(count);
+						greatest.RemoveAt(count);
 					}
 				}
 			}
-			return smallest;
+			return greatest;
 		}
 	}
 }
