@@ -186,7 +186,7 @@ namespace Game
 			animationBinder = GetComponent<AnimationBinderComponent>();
 			if (animationBinder == null)
 			{
-				CLog.LogError("No AnimationBinderComponent found on character, please add one.");
+				Ixtarex.Log.Error("No AnimationBinderComponent found on character, please add one.");
 			}
 		}
 

@@ -11,7 +11,7 @@ using Ixtarex.Aspects;
 
 namespace Ixtarex.Engine
 {
-    [Ixtarex.Templates.Component("Animation/Animation Binder")]
+    [Ixtarex.Engine.Component("Animation/Animation Binder")]
     public class AnimationBinderComponent : BaseAnimatorComponent, IAnimator, IBakeable, ICinematicPlayable
     {
         private List<string> filenames = new List<string>();

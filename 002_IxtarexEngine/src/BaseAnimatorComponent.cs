@@ -43,6 +43,17 @@ namespace Ixtarex.Engine
 		protected abstract void ConstructNative();
 
 		/// <summary>
+		/// The game object's path and the component's name: "Root/Level/Dancer:Animator".
+		/// </summary>
+		[Templates.TemplateIgnore(true)]
+		public string Path => GameObject?.Path + ":" + Name;
+
+		/// <summary>
+		/// The native animator.
+		/// </summary>
+		protected IntPtr Self => ((INativeReference)this).Self;
+
+		/// <summary>
 		/// Raised, with this component as sender, for each event of the animation.
 		/// </summary>
 		public event EventHandler<AnimatorEventArgs> EventHandlers;

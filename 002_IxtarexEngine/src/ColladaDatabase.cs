@@ -19,6 +19,24 @@ namespace Ixtarex.Engine
 		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
 		private static extern IntPtr ColladaDatabase_GetMaterial(IntPtr database, string uid);
 
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern int ColladaDatabase_GetAnimationClipCount(IntPtr database);
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern IntPtr ColladaDatabase_GetAnimationClip(IntPtr database, int index);
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern IntPtr ColladaDatabase_ConstructAnimatorPackage(string fileName, string packageId);
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern IntPtr ColladaDatabase_ConstructAnimator(string fileName);
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern IntPtr ColladaDatabase_ConstructScene(string fileName, IntPtr world);
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern void ColladaDatabase_ReleaseScene(IntPtr scene);
+
 		private ColladaDatabase(IntPtr handle, string fileName)
 		{
 			Handle = handle;
@@ -53,6 +71,49 @@ namespace Ixtarex.Engine
 					yield return new ColladaDatabaseNode(ColladaDatabase_GetNode(Handle, i));
 				}
 			}
+		}
+
+		/// <summary>
+		/// The number of animation clips in the file.
+		/// </summary>
+		public int GetAnimationClipCount()
+		{
+			return ColladaDatabase_GetAnimationClipCount(Handle);
+		}
+
+		public string GetAnimationClip(int index)
+		{
+			return Marshal.PtrToStringAnsi(ColladaDatabase_GetAnimationClip(Handle, index));
+		}
+
+		/// <summary>
+		/// An animator of the animation package of that id (the file's current one without) in
+		/// the file; IntPtr.Zero when it has none.
+		/// </summary>
+		public static IntPtr ConstructAnimatorPackacge(string fileName, string packageId = null)
+		{
+			return ColladaDatabase_ConstructAnimatorPackage(fileName, packageId);
+		}
+
+		/// <summary>
+		/// An animator of all the animation clips of the file; IntPtr.Zero when it has none.
+		/// </summary>
+		public static IntPtr ConstructAnimator(string fileName)
+		{
+			return ColladaDatabase_ConstructAnimator(fileName);
+		}
+
+		/// <summary>
+		/// The native scene of the file, built in the world; release it with ReleaseScene.
+		/// </summary>
+		public static IntPtr ConstructScene(string fileName, World world)
+		{
+			return ColladaDatabase_ConstructScene(fileName, ((INativeReference)world).Self);
+		}
+
+		public static void ReleaseScene(IntPtr scene)
+		{
+			ColladaDatabase_ReleaseScene(scene);
 		}
 
 		public ColladaMaterial GetMaterial(string uid)

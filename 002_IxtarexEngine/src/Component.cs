@@ -119,7 +119,7 @@ namespace Ixtarex.Engine
 		public bool Started => State == LifeState.Started;
 
 		[TemplateIgnore(true)]
-		public bool IsDestroyed => State == LifeState.Destroyed;
+		public bool Destroyed => State == LifeState.Destroyed;
 
 		public delegate void PropertyChangedDelegate(Component sender, string propertyName);
 
@@ -299,13 +299,35 @@ namespace Ixtarex.Engine
 		{
 		}
 
+		private readonly System.Collections.Generic.HashSet<TName> templateOverrides = new System.Collections.Generic.HashSet<TName>();
+
 		/// <summary>
-		/// Marks a property of this component as changed from its template, so that saving the
-		/// object keeps the value (see GameObject.SetPropertyOverriden).
+		/// Marks a member of this component as changed from its template, so that saving the
+		/// object keeps the value.
+		/// </summary>
+		public void SetTemplateOverride(TName name, bool value)
+		{
+			if (value)
+			{
+				templateOverrides.Add(name);
+			}
+			else
+			{
+				templateOverrides.Remove(name);
+			}
+		}
+
+		public bool GetTemplateOverride(TName name)
+		{
+			return templateOverrides.Contains(name);
+		}
+
+		/// <summary>
+		/// SetTemplateOverride of the property of that name.
 		/// </summary>
 		public void SetPropertyOverriden(string propertyName, bool overriden)
 		{
-			GameObject?.SetPropertyOverriden(this, propertyName, overriden);
+			SetTemplateOverride(TName.PropertyName(propertyName), overriden);
 		}
 
 		/// <summary>

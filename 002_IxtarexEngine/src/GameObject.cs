@@ -246,18 +246,17 @@ namespace Ixtarex.Engine
 		/// <summary>
 		/// Every descendant, depth first, this object excluded.
 		/// </summary>
-		public IEnumerable<GameObject> AllChildren
+		public IReadOnlyList<GameObject> AllChildren
 		{
 			get
 			{
-				foreach (GameObject child in children.ToArray())
+				List<GameObject> all = new List<GameObject>();
+				foreach (GameObject child in children)
 				{
-					yield return child;
-					foreach (GameObject grandChild in child.AllChildren)
-					{
-						yield return grandChild;
-					}
+					all.Add(child);
+					all.AddRange(child.AllChildren);
 				}
+				return all;
 			}
 		}
 
@@ -337,6 +336,30 @@ namespace Ixtarex.Engine
 			flags = value ? (flags | flag) : (flags & ~flag);
 		}
 
+		private string nodeId;
+
+		/// <summary>
+		/// The id of the object's node in a Collada scene that animations find it by: its name
+		/// and "-node" unless set.
+		/// </summary>
+		public string NodeId
+		{
+			get { return nodeId ?? Name + "-node"; }
+			set { nodeId = value; }
+		}
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern void GameObject_BindToExistingSceneNode(IntPtr self, IntPtr sceneNode, [MarshalAs(UnmanagedType.U1)] bool takeChildren);
+
+		/// <summary>
+		/// Makes a node of a native scene the object's node; with takeChildren, its children
+		/// become the children of the object's node.
+		/// </summary>
+		public void BindToExistingSceneNode(IntPtr sceneNode, bool takeChildren)
+		{
+			GameObject_BindToExistingSceneNode(((INativeReference)this).Self, sceneNode, takeChildren);
+		}
+
 		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
 		private static extern void GameObject_SetColladaMaterial(IntPtr self, string name, IntPtr material);
 
@@ -357,25 +380,19 @@ namespace Ixtarex.Engine
 		/// </summary>
 		public void SetPropertyOverriden(string propertyName, bool overriden)
 		{
-			SetPropertyOverriden(null, propertyName, overriden);
-		}
-
-		public void SetPropertyOverriden(Component component, string propertyName, bool overriden)
-		{
-			string key = component == null ? propertyName : component.Name + "." + propertyName;
 			if (overriden)
 			{
-				overridenProperties.Add(key);
+				overridenProperties.Add(propertyName);
 			}
 			else
 			{
-				overridenProperties.Remove(key);
+				overridenProperties.Remove(propertyName);
 			}
 		}
 
-		public bool IsPropertyOverriden(Component component, string propertyName)
+		public bool IsPropertyOverriden(string propertyName)
 		{
-			return overridenProperties.Contains(component == null ? propertyName : component.Name + "." + propertyName);
+			return overridenProperties.Contains(propertyName);
 		}
 
 		/// <summary>

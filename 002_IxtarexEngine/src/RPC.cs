@@ -30,7 +30,7 @@ namespace Ixtarex.Engine
 		/// <summary>
 		/// The component to run on; null once it is destroyed (or when it could not be found).
 		/// </summary>
-		public Component Component => component != null && !component.IsDestroyed ? component : null;
+		public Component Component => component != null && !component.Destroyed ? component : null;
 
 		public object[] Arguments { get; private set; }
 

@@ -185,6 +185,21 @@ NE_API unsigned char AnimationBinderComponent_WillReachEndAnimation(void *self, 
 	return (unsigned char)ne_get_i(self, k, 0);
 }
 
+NE_API void AnimationDictionary_AddClip(void *self, const char *name, int libraryIndex, int clipIndex)
+{
+	(void)self;
+	(void)name;
+	(void)libraryIndex;
+	(void)clipIndex;
+}
+
+NE_API void *AnimationDictionary_Construct(void *animationSet)
+{
+	void *h = ne_new();
+	ne_set_p(h, "AnimationDictionary.animationSet", animationSet);
+	return h;
+}
+
 NE_API void AnimationSet_AddAnimationLibrary_private(void *animationSet, void *animationDatabase)
 {
 	(void)animationSet;
@@ -840,6 +855,44 @@ NE_API void *ColladaDatabaseNode_GetUID(void *node)
 	return p ? p : ne_blob(NULL, k);
 }
 
+NE_API void *ColladaDatabase_ConstructAnimator(const char *fileName)
+{
+	void *h = ne_new();
+	ne_set_s(h, "ColladaDatabase.fileName", fileName);
+	return h;
+}
+
+NE_API void *ColladaDatabase_ConstructAnimatorPackage(const char *fileName, const char *packageId)
+{
+	void *h = ne_new();
+	ne_set_s(h, "ColladaDatabase.fileName", fileName);
+	ne_set_s(h, "ColladaDatabase.packageId", packageId);
+	return h;
+}
+
+NE_API void *ColladaDatabase_ConstructScene(const char *fileName, void *world)
+{
+	void *h = ne_new();
+	ne_set_s(h, "ColladaDatabase.fileName", fileName);
+	ne_set_p(h, "ColladaDatabase.world", world);
+	return h;
+}
+
+NE_API void *ColladaDatabase_GetAnimationClip(void *database, int index)
+{
+	(void)database;
+	NE_KEY("ColladaDatabase.AnimationClip#%lld", (long long)index);
+	void *p = ne_get_p(NULL, k, NULL);
+	return p ? p : ne_blob(NULL, k);
+}
+
+NE_API int ColladaDatabase_GetAnimationClipCount(void *database)
+{
+	(void)database;
+	NE_KEY("ColladaDatabase.AnimationClipCount");
+	return (int)ne_get_i(NULL, k, 0);
+}
+
 NE_API void *ColladaDatabase_GetMaterial(void *database, const char *uid)
 {
 	(void)database;
@@ -861,6 +914,11 @@ NE_API int ColladaDatabase_GetNodeCount(void *database)
 	(void)database;
 	NE_KEY("ColladaDatabase.NodeCount");
 	return (int)ne_get_i(NULL, k, 0);
+}
+
+NE_API void ColladaDatabase_ReleaseScene(void *scene)
+{
+	(void)scene;
 }
 
 NE_API void ColladaFactory_AddShaderDefine(const char *define)
@@ -1366,6 +1424,13 @@ NE_API void GameApplication_UpdateScreenCaptureGlobalParameter(void *self, void 
 	(void)screenCaptureTextureHandle;
 }
 
+NE_API void GameObject_BindToExistingSceneNode(void *self, void *sceneNode, unsigned char takeChildren)
+{
+	(void)self;
+	(void)sceneNode;
+	(void)takeChildren;
+}
+
 NE_API void *GameObject_Construct(void)
 {
 	void *h = ne_new();
@@ -1709,6 +1774,12 @@ NE_API void HapticComponent_TriggerFeedback_private(void *self, int generator, i
 	(void)type;
 }
 
+NE_API void *IBLProbeComponent_Construct(void)
+{
+	void *h = ne_new();
+	return h;
+}
+
 NE_API void InputManager_ClearKeyboard(void *self)
 {
 	(void)self;
@@ -1781,6 +1852,18 @@ NE_API void InputManager_ShowCursor(void *self, unsigned char show)
 NE_API void InputManager_UpdateGamepadState(void *self)
 {
 	(void)self;
+}
+
+NE_API unsigned char IrrFactory_GetSkipColladaRootNodeChildren(void)
+{
+	NE_KEY("IrrFactory.SkipColladaRootNodeChildren");
+	return (unsigned char)ne_get_i(NULL, k, 0);
+}
+
+NE_API void IrrFactory_SetSkipColladaRootNodeChildren(unsigned char skip)
+{
+	NE_KEY("IrrFactory.SkipColladaRootNodeChildren");
+	ne_set_i(NULL, k, skip);
 }
 
 NE_API void *LightComponent_Construct(void)
