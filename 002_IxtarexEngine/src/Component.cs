@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using System.Linq;
 using System.Reflection;
 using Ixtarex.Templates;
 
@@ -53,11 +54,21 @@ namespace Ixtarex.Engine
 		/// </summary>
 		internal bool Activated { get; set; }
 
-		[TemplateIgnore(true)]
-		public GameObject GameObject { get; internal set; }
+		/// <summary>
+		/// The game object that a component made now is for (see GameObject.AddComponent and
+		/// TemplateSystem): constructors may already use their GameObject and World.
+		/// </summary>
+		[ThreadStatic]
+		internal static GameObject ConstructingGameObject;
 
 		[TemplateIgnore(true)]
-		public World World => GameObject?.World;
+		public GameObject GameObject { get; internal set; } = ConstructingGameObject;
+
+		/// <summary>
+		/// The game object's world; while a template tree is made, the world it is made for.
+		/// </summary>
+		[TemplateIgnore(true)]
+		public World World => GameObject?.World ?? TemplateSystem.BuildingWorld;
 
 		/// <summary>
 		/// The template the component was built from; null for one made in code.
@@ -108,7 +119,7 @@ namespace Ixtarex.Engine
 		public bool Started => State == LifeState.Started;
 
 		[TemplateIgnore(true)]
-		public bool IsDestroyed => State == LifeState.Destroyed;
+		public bool Destroyed => State == LifeState.Destroyed;
 
 		public delegate void PropertyChangedDelegate(Component sender, string propertyName);
 
@@ -214,6 +225,20 @@ namespace Ixtarex.Engine
 			return true;
 		}
 
+		/// <summary>
+		/// Sets the name; with unique, a number is added when another component of the game
+		/// object has that name already ("Material", "Material1", ...).
+		/// </summary>
+		public void SetName(string name, bool unique)
+		{
+			string newName = name;
+			for (int i = 1; unique && GameObject != null && GameObject.Components.Any(x => x != this && x.Name == newName); i++)
+			{
+				newName = name + i;
+			}
+			Name = newName;
+		}
+
 		public bool GetFlag(FlagsType flag)
 		{
 			return (flags & flag) == flag;
@@ -298,13 +323,35 @@ namespace Ixtarex.Engine
 		{
 		}
 
+		private readonly System.Collections.Generic.HashSet<TName> templateOverrides = new System.Collections.Generic.HashSet<TName>();
+
 		/// <summary>
-		/// Marks a property of this component as changed from its template, so that saving the
-		/// object keeps the value (see GameObject.SetPropertyOverriden).
+		/// Marks a member of this component as changed from its template, so that saving the
+		/// object keeps the value.
+		/// </summary>
+		public void SetTemplateOverride(TName name, bool value)
+		{
+			if (value)
+			{
+				templateOverrides.Add(name);
+			}
+			else
+			{
+				templateOverrides.Remove(name);
+			}
+		}
+
+		public bool GetTemplateOverride(TName name)
+		{
+			return templateOverrides.Contains(name);
+		}
+
+		/// <summary>
+		/// SetTemplateOverride of the property of that name.
 		/// </summary>
 		public void SetPropertyOverriden(string propertyName, bool overriden)
 		{
-			GameObject?.SetPropertyOverriden(this, propertyName, overriden);
+			SetTemplateOverride(TName.PropertyName(propertyName), overriden);
 		}
 
 		/// <summary>
@@ -353,6 +400,34 @@ namespace Ixtarex.Engine
 		}
 
 		// The fast access chain under the names that the woven subclasses call it by.
+		protected static int FastToken__Generated20180607143521(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+		{
+			return GetFastAccessToken(fastTokenKey, level);
+		}
+
+		/// <summary>
+		/// Writes the member; true when it was written (then the caller ends the access).
+		/// </summary>
+		protected bool FastWrite__Generated20180607143521(int token, int level, object value)
+		{
+			SetFastValue(token, level, value);
+			return true;
+		}
+
+		protected object FastRead__Generated20180607143521(int token, int level)
+		{
+			return GetFastValue(token, level);
+		}
+
+		/// <summary>
+		/// Called after a member is written through fast access: raises PropertyChanged with the
+		/// token as the property name.
+		/// </summary>
+		protected void __EndAccess__(int token, object value)
+		{
+			RaisePropertyChanged("#" + token);
+		}
+
 		protected static int __ne3d4c169e652bd281002979e(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
 		{
 			return GetFastAccessToken(fastTokenKey, level);
