@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
 using Ixtarex.Templates;
 
 namespace Ixtarex.Engine
@@ -461,6 +463,17 @@ namespace Ixtarex.Engine
 			component.GameObject = null;
 		}
 
+		/// <summary>
+		/// Removes every component of type T (see RemoveComponent).
+		/// </summary>
+		public void RemoveComponents<T>() where T : class
+		{
+			foreach (Component component in components.OfType<T>().Cast<Component>().ToArray())
+			{
+				RemoveComponent(component);
+			}
+		}
+
 		public GameObject AddGameObject(GameObject child)
 		{
 			if (child.parent != null)
@@ -507,6 +520,25 @@ namespace Ixtarex.Engine
 				child.WorldRotation = rotation.Value;
 			}
 			return child;
+		}
+
+		/// <summary>
+		/// Makes a child from the template file of that path (relative to the data path).
+		/// </summary>
+		public GameObject AddGameObjectFromFile(string fileName)
+		{
+			return AddGameObject(TemplateSystem.LoadTemplate(fileName));
+		}
+
+		/// <summary>
+		/// AddGameObject from the template file of that path, read off the update thread; the child
+		/// is made where the caller resumes.
+		/// </summary>
+		public async Task<GameObject> AddGameObjectFromFileAsync(string fileName, string name, Vector3? position, Quaternion? rotation, CreateOptions options, CancellationToken ct)
+		{
+			TObject template = await Task.Run(() => TemplateSystem.LoadTemplate(fileName), ct);
+			ct.ThrowIfCancellationRequested();
+			return AddGameObject(template, name, position, rotation, options);
 		}
 
 		public IEnumerable<GameObject> GetChildrenByName(string name)
