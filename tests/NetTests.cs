@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// A synchronized value and a remote request, on the scene components of tests/Data/Net.
+	/// A synchronized value and a remote request (tests/Data/Net/Probe.level).
 	/// </summary>
 	public class NetProbeComponent : Component
 	{
@@ -60,15 +60,17 @@ namespace Tests
 		[Fact]
 		public void EmbeddedServerSynchronizesAValueAndAnswersARemoteRequest()
 		{
-			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { EngineTests.RepoRoot, $"-DataPaths={NetData};{GameData}", "-Offline" }, false);
+			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { EngineTests.RepoRoot, $"-DataPaths={NetData};{GameData}", "-Level=Probe.level", "-Offline" }, false);
 			try
 			{
 				World client = application.World;
 				Assert.True(RunUntil(() => client.GetClient().CurrentClientLink.IsReady));
 				World server = application.Worlds.Single(x => x.IsServer == true);
-				server.SceneComponents.GetComponent<NetProbeComponent>().Value = 42;
-				NetProbeComponent probe = client.SceneComponents.GetComponent<NetProbeComponent>();
-				Assert.True(RunUntil(() => probe.Value == 42));
+				server.LevelComponents.GetComponent<NetProbeComponent>().Value = 42;
+				// The client loads the server's level again as it learns it, so its probe is looked
+				// up each time.
+				Assert.True(RunUntil(() => client.LevelComponents?.GetComponent<NetProbeComponent>()?.Value == 42));
+				NetProbeComponent probe = client.LevelComponents.GetComponent<NetProbeComponent>();
 
 				Task<string> answer = probe.Ask("value", CancellationToken.None);
 				Assert.True(RunUntil(() => answer.IsCompleted));

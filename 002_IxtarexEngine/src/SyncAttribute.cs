@@ -17,21 +17,26 @@ namespace Ixtarex.Engine
 			/// </summary>
 			Manual,
 			/// <summary>
-			/// Dirty when the component raises PropertyChanged for the member.
+			/// Dirty when the component raises PropertyChanged for the member (NotifySet).
 			/// </summary>
-			Notification,
+			NotifySet,
 			/// <summary>
 			/// Dirty when the member's value (an INotifyPropertyChanged) raises PropertyChanged.
 			/// </summary>
-			PropertyChanged
+			PropertyChanged,
+			/// <summary>
+			/// Dirty when the value's serialized form differs from the last one sent: members
+			/// that tell nothing of their changes (plain properties).
+			/// </summary>
+			StreamCompare
 		}
 
-		public SyncAttribute(bool reliable = false, int bits = -1, DirtyAttributeMode dirtyMode = DirtyAttributeMode.Notification, bool useStreamCompare = false)
+		public SyncAttribute(bool reliable = false, int bits = -1, DirtyAttributeMode dirtyMode = DirtyAttributeMode.StreamCompare, bool useStreamCompare = false)
 		{
 			Reliable = reliable;
 			Bits = bits > 0 ? bits : (int?)null;
 			DirtyMode = dirtyMode;
-			UseStreamCompare = useStreamCompare;
+			UseStreamCompare = useStreamCompare || dirtyMode == DirtyAttributeMode.StreamCompare;
 		}
 
 		public bool Reliable { get; private set; }

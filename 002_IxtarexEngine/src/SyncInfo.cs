@@ -80,7 +80,7 @@ namespace Ixtarex.Engine
 
 		public IEnumerable<SyncMemberInfo> SyncManually => SyncMembers.Where(x => x.SyncAttribute.Reliable && x.SyncAttribute.DirtyMode == SyncAttribute.DirtyAttributeMode.Manual);
 
-		public IEnumerable<SyncMemberInfo> SyncByNotification => SyncMembers.Where(x => x.SyncAttribute.Reliable && x.SyncAttribute.DirtyMode == SyncAttribute.DirtyAttributeMode.Notification);
+		public IEnumerable<SyncMemberInfo> SyncByNotification => SyncMembers.Where(x => x.SyncAttribute.Reliable && x.SyncAttribute.DirtyMode == SyncAttribute.DirtyAttributeMode.NotifySet);
 
 		public IEnumerable<SyncMemberInfo> SyncByPropertyChanged => SyncMembers.Where(x => x.SyncAttribute.Reliable && x.SyncAttribute.DirtyMode == SyncAttribute.DirtyAttributeMode.PropertyChanged);
 
