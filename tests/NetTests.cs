@@ -2,10 +2,13 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Ixtarex.Engine;
+using Ixtarex.Network;
 using Xunit;
 
 namespace Tests
@@ -55,6 +58,68 @@ namespace Tests
 				NativeStub_RunFrames(1, 0);
 			}
 			return true;
+		}
+
+		private static int FreePort()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		/// <summary>
+		/// The program started as game server (AndroidHost --standalone, from the tests' output
+		/// folder), once it listens.
+		/// </summary>
+		private static Process StartGameServer(string arguments)
+		{
+			string host = Path.Combine(AppContext.BaseDirectory, "AndroidHost.dll");
+			string dotnet = Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet";
+			Process process = Process.Start(new ProcessStartInfo(dotnet, $"\"{host}\" --standalone \"{arguments}\"")
+			{
+				RedirectStandardOutput = true,
+				UseShellExecute = false,
+			});
+			string line;
+			while ((line = process.StandardOutput.ReadLine()) != null && !line.Contains("Game server listening"))
+			{
+			}
+			Assert.NotNull(line);
+			// Keeps draining its log so the server never blocks on a full pipe.
+			process.StandardOutput.ReadToEndAsync();
+			return process;
+		}
+
+		[Fact]
+		public void QuickLaunchFindsTheGameServerThatOpensASessionForTheClient()
+		{
+			int port = FreePort();
+			using (OnlineServerFixture backend = new OnlineServerFixture($"--game-server 127.0.0.1:{port}"))
+			using (Process server = StartGameServer($"-DataPaths={NetData};{GameData}:-Server:-Headless:-Port={port}:-SuperCredential=gameapi:server:-SuperPassword=pw:-EnvironmentSwitcherUrl={backend.EnvironmentSwitcher}"))
+			{
+				try
+				{
+					GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { EngineTests.RepoRoot, $"-DataPaths={NetData};{GameData}", "-ClientMode=QuickLaunch", $"-EnvironmentSwitcherUrl={backend.EnvironmentSwitcher}" }, false);
+					try
+					{
+						ClientLink link = application.World.GetClient().CurrentClientLink;
+						Assert.True(RunUntil(() => link.IsReady));
+						Assert.Equal(port, link.Room.Port);
+						Assert.Equal((string)application.World.GetAuthentication().FedId, link.Connection.FedId);
+						Assert.NotNull(application.World.GetServerTime());
+					}
+					finally
+					{
+						GameApplication.Destroy();
+					}
+				}
+				finally
+				{
+					server.Kill();
+				}
+			}
 		}
 
 		[Fact]

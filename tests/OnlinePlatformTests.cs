@@ -21,7 +21,12 @@ namespace Tests
     {
         readonly Process process;
 
-        public OnlineServerFixture()
+        public OnlineServerFixture() : this("")
+        {
+        }
+
+        /// <param name="options">The stand-in's options after its port ("--game-server host:port").</param>
+        internal OnlineServerFixture(string options)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -39,7 +44,7 @@ namespace Tests
             string server = Path.Combine(root.FullName, "stubs", "OnlineServer", "bin", configuration, "net10.0", "OnlineServer.dll");
 
             string dotnet = Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet";
-            process = Process.Start(new ProcessStartInfo(dotnet, $"\"{server}\" {port}")
+            process = Process.Start(new ProcessStartInfo(dotnet, $"\"{server}\" {port} {options}")
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,

@@ -1101,6 +1101,11 @@ namespace Ixtarex.Engine
 				}
 				World.LoadLevel(args, default(CancellationToken));
 			}
+			else if (arguments.Server)
+			{
+				// A game server plays without a level until a client has its level loaded there.
+				World.PlayMode = PlayMode.Server;
+			}
 			AppPreferences.LoadPreferences();
 			// Replaces any pool made lazily by LoadingThreadPool during construction; the getter's
 			// 8-thread pool is used only if the field is still null.
