@@ -69,7 +69,7 @@ namespace Ixtarex.OnlinePlatform
             Language = language;
             OriginalMessage = originalMessage;
             Message = (string)data?["message"] ?? originalMessage;
-            HasProfanity = (bool?)data?["has_profanity"] ?? false;
+            HasBadWords = (bool?)data?["has_profanity"] ?? false;
         }
 
         public string Language { get; }
@@ -78,6 +78,6 @@ namespace Ixtarex.OnlinePlatform
 
         public string Message { get; }
 
-        public bool HasProfanity { get; }
+        public bool HasBadWords { get; }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http.Headers;
@@ -186,15 +187,19 @@ namespace Ixtarex.OnlinePlatform
         /// <summary>A request to join a clan that waits for an owner.</summary>
         public class RequestedClan
         {
-            public RequestedClan(string id, string requestId)
+            public RequestedClan(string id, string requestId, DateTime? created = null)
             {
                 Id = id;
                 RequestId = requestId;
+                Created = created ?? DateTime.UtcNow;
             }
 
             public string Id { get; }
 
             public string RequestId { get; }
+
+            /// <summary>When the request was made (UTC).</summary>
+            public DateTime Created { get; }
         }
 
         public StandardProfile(Profile profile, string key) : base(profile, key)
@@ -222,9 +227,9 @@ namespace Ixtarex.OnlinePlatform
             get
             {
                 var pending = JsonProfile?["pending_clan"] as JObject;
-                return pending != null ? new RequestedClan((string)pending["id"], (string)pending["request_id"]) : null;
+                return pending != null ? new RequestedClan((string)pending["id"], (string)pending["request_id"], (DateTime?)pending["created"]) : null;
             }
-            set => Set("pending_clan", value != null ? new JObject { ["id"] = value.Id, ["request_id"] = value.RequestId } : null);
+            set => Set("pending_clan", value != null ? new JObject { ["id"] = value.Id, ["request_id"] = value.RequestId, ["created"] = value.Created } : null);
         }
 
         void Set(string field, JToken value)
