@@ -2,16 +2,19 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Ixtarex.Engine;
+using Ixtarex.Network;
 using Xunit;
 
 namespace Tests
 {
 	/// <summary>
-	/// A synchronized value and a remote request, on the scene components of tests/Data/Net.
+	/// A synchronized value and a remote request (tests/Data/Net/Probe.level).
 	/// </summary>
 	public class NetProbeComponent : Component
 	{
@@ -57,18 +60,82 @@ namespace Tests
 			return true;
 		}
 
+		private static int FreePort()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		/// <summary>
+		/// The program started as game server (AndroidHost --standalone, from the tests' output
+		/// folder), once it listens.
+		/// </summary>
+		private static Process StartGameServer(string arguments)
+		{
+			string host = Path.Combine(AppContext.BaseDirectory, "AndroidHost.dll");
+			string dotnet = Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet";
+			Process process = Process.Start(new ProcessStartInfo(dotnet, $"\"{host}\" --standalone \"{arguments}\"")
+			{
+				RedirectStandardOutput = true,
+				UseShellExecute = false,
+			});
+			string line;
+			while ((line = process.StandardOutput.ReadLine()) != null && !line.Contains("Game server listening"))
+			{
+			}
+			Assert.NotNull(line);
+			// Keeps draining its log so the server never blocks on a full pipe.
+			process.StandardOutput.ReadToEndAsync();
+			return process;
+		}
+
+		[Fact]
+		public void QuickLaunchFindsTheGameServerThatOpensASessionForTheClient()
+		{
+			int port = FreePort();
+			using (OnlineServerFixture backend = new OnlineServerFixture($"--game-server 127.0.0.1:{port}"))
+			using (Process server = StartGameServer($"-DataPaths={NetData};{GameData}:-Server:-Headless:-Port={port}:-SuperCredential=gameapi:server:-SuperPassword=pw:-EnvironmentSwitcherUrl={backend.EnvironmentSwitcher}"))
+			{
+				try
+				{
+					GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { EngineTests.RepoRoot, $"-DataPaths={NetData};{GameData}", "-ClientMode=QuickLaunch", $"-EnvironmentSwitcherUrl={backend.EnvironmentSwitcher}" }, false);
+					try
+					{
+						ClientLink link = application.World.GetClient().CurrentClientLink;
+						Assert.True(RunUntil(() => link.IsReady));
+						Assert.Equal(port, link.Room.Port);
+						Assert.Equal((string)application.World.GetAuthentication().FedId, link.Connection.FedId);
+						Assert.NotNull(application.World.GetServerTime());
+					}
+					finally
+					{
+						GameApplication.Destroy();
+					}
+				}
+				finally
+				{
+					server.Kill();
+				}
+			}
+		}
+
 		[Fact]
 		public void EmbeddedServerSynchronizesAValueAndAnswersARemoteRequest()
 		{
-			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { EngineTests.RepoRoot, $"-DataPaths={NetData};{GameData}", "-Offline" }, false);
+			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { EngineTests.RepoRoot, $"-DataPaths={NetData};{GameData}", "-Level=Probe.level", "-Offline" }, false);
 			try
 			{
 				World client = application.World;
 				Assert.True(RunUntil(() => client.GetClient().CurrentClientLink.IsReady));
 				World server = application.Worlds.Single(x => x.IsServer == true);
-				server.SceneComponents.GetComponent<NetProbeComponent>().Value = 42;
-				NetProbeComponent probe = client.SceneComponents.GetComponent<NetProbeComponent>();
-				Assert.True(RunUntil(() => probe.Value == 42));
+				server.LevelComponents.GetComponent<NetProbeComponent>().Value = 42;
+				// The client loads the server's level again as it learns it, so its probe is looked
+				// up each time.
+				Assert.True(RunUntil(() => client.LevelComponents?.GetComponent<NetProbeComponent>()?.Value == 42));
+				NetProbeComponent probe = client.LevelComponents.GetComponent<NetProbeComponent>();
 
 				Task<string> answer = probe.Ask("value", CancellationToken.None);
 				Assert.True(RunUntil(() => answer.IsCompleted));
