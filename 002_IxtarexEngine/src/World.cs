@@ -161,6 +161,21 @@ namespace Ixtarex.Engine
 		/// </summary>
 		public event EventHandler LoadingScene;
 
+		public class LoadingEventArgs : EventArgs
+		{
+			public string LevelPath { get; private set; }
+
+			public LoadingEventArgs(string levelPath)
+			{
+				LevelPath = levelPath;
+			}
+		}
+
+		/// <summary>
+		/// Raised when a level has loaded and its components have started.
+		/// </summary>
+		public event EventHandler<LoadingEventArgs> LoadedScene;
+
 		/// <summary>
 		/// Raised when the application comes back to the foreground.
 		/// </summary>
@@ -332,6 +347,7 @@ namespace Ixtarex.Engine
 			ct.ThrowIfCancellationRequested();
 			StartPending();
 			PlayMode = IsServer == true ? PlayMode.Server : PlayMode.Playing;
+			LoadedScene?.Invoke(this, new LoadingEventArgs(args.LevelPath));
 		}
 
 		public void LoadLevelFromFile(string levelPath, CancellationToken ct = default(CancellationToken))
