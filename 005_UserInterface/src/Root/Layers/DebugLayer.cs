@@ -41,7 +41,7 @@ namespace UserInterface.Root.Layers
 
             // The &= can only hide the button: it stays hidden if Init hid it, and is hidden now
             // if the switch has turned off.
-            FileBrowserMenuButton.Visible &= Controls.Menus.Debug.DebugSwitches.ShowFileBrowserButton;
+            FileBrowserMenuButton.Visible &= DebugSwitches.ShowFileBrowserButton;
 		}
 
 		protected override void OnRemovedFromStage(object sender, System.EventArgs e)
@@ -63,7 +63,7 @@ namespace UserInterface.Root.Layers
             FileBrowserMenuButton = new DebugButton { Name = "FileBrowserMenuButton", Label = "BROWSE" };
 			AddChild(FileBrowserMenuButton);
 			FileBrowserMenuButton.SetAnchors(VerticalAnchor.Top, 0, HorizontalAnchor.Centre, 0);
-            FileBrowserMenuButton.Visible = Controls.Menus.Debug.DebugSwitches.ShowFileBrowserButton;
+            FileBrowserMenuButton.Visible = DebugSwitches.ShowFileBrowserButton;
 			
 			AddChild(DisplayObject.Create<DebugDynamicMenu>());
 		}
@@ -72,7 +72,7 @@ namespace UserInterface.Root.Layers
 		{
             // The switch is re-read on every tap, so toggling it takes effect at the next tap
             // anywhere on the layer.
-            FileBrowserMenuButton.Visible = Controls.Menus.Debug.DebugSwitches.ShowFileBrowserButton;
+            FileBrowserMenuButton.Visible = DebugSwitches.ShowFileBrowserButton;
 			MenuStack menuStack = this.GetMenusStack();
 
 			if (touchEvent.Target == DebugMenuButton)
