@@ -14,6 +14,11 @@ namespace Ixtarex.Engine
 		/// </summary>
 		public bool Clear { get; private set; }
 
+		/// <summary>
+		/// The camera the pass is drawn through: the world's main camera.
+		/// </summary>
+		public CameraComponent Camera { get; private set; }
+
 		public RenderInfo(World world, RenderFilter filter, bool clear)
 		{
 			World = world;
@@ -23,6 +28,7 @@ namespace Ixtarex.Engine
 			Width = RenderTarget.ScreenRenderTarget.Width;
 			Height = RenderTarget.ScreenRenderTarget.Height;
 			MenuVisible = true;
+			Camera = world.MainCamera;
 		}
 
 		public int Width { get; set; }
