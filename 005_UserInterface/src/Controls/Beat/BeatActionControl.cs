@@ -699,19 +699,19 @@ namespace UserInterface.Controls.Beat
 			this.ShowStars(this.result.Score);
 
 			this.SwfFXLoader.Visible = true;
-			// None, Bomb and TooEarly all play the miss effect; any type not listed, Perfect
+			// None, Miss and Bad all play the miss effect; any type not listed, Perfect
 			// included, falls through to the perfect effect.
 			switch (this.result.Type)
 			{
-				case BeatActionResult.ResultType.None:
-				case BeatActionResult.ResultType.Bomb:
-				case BeatActionResult.ResultType.TooEarly:
+				case BeatActionResult.ResultType.NONE:
+				case BeatActionResult.ResultType.MISS:
+				case BeatActionResult.ResultType.BAD:
 					this.FXClip.GotoAndPlay("miss");
 					break;
-				case BeatActionResult.ResultType.Good:
+				case BeatActionResult.ResultType.GOOD:
 					this.FXClip.GotoAndPlay("good");
 					break;
-				case BeatActionResult.ResultType.Great:
+				case BeatActionResult.ResultType.GREAT:
 					this.FXClip.GotoAndPlay("great");
 					break;
 				default:
@@ -1157,17 +1157,17 @@ namespace UserInterface.Controls.Beat
 				// since the time has passed anyway...
 				switch (this.result.Type)
 				{
-					case BeatActionResult.ResultType.Perfect:
+					case BeatActionResult.ResultType.PERFECT:
 						perfectClip.Visible = false;
 						Colorize.ClearColorTransform(perfectClip);
 						perfectClip.Alpha = 1f;
 						break;
-					case BeatActionResult.ResultType.Great:
+					case BeatActionResult.ResultType.GREAT:
 						greatClip.Visible = false;
 						Colorize.ClearColorTransform(greatClip);
 						greatClip.Alpha = 1f;
 						break;
-					case BeatActionResult.ResultType.Good:
+					case BeatActionResult.ResultType.GOOD:
 						goodClip.Visible = false;
 						Colorize.ClearColorTransform(goodClip);
 						goodClip.Alpha = 1f;

@@ -318,11 +318,11 @@ namespace UserInterface.Controls.Beat
 
 			switch (beatPattern.CurrentAction.Type)
 			{
-				case BeatAction.BeatType.Hold:
+				case BeatAction.BeatType.HOLD:
 					control = beatPool.GetObject(typeof(BeatActionHoldControl));
 					break;
 
-				case BeatAction.BeatType.Swipe:
+				case BeatAction.BeatType.SWIPE:
 					control = beatPool.GetObject(typeof(BeatActionSwipeControl));
 					(control as BeatActionSwipeControl).Angle = (beatPattern.CurrentAction as BeatSwipe).TargetAngle;
 					break;

@@ -170,7 +170,7 @@ namespace UserInterface.Controls.Menus
 
         void ShowResult(global::Game.Gameplay.BeatActionResult result)
         {
-            if (result.Type != BeatActionResultType.NoAction)
+            if (result.Type != global::Game.Gameplay.BeatActionResult.ResultType.NONE)
             {
                 // A fresh result box is made per result and added only when it reports that it has
                 // something to show.

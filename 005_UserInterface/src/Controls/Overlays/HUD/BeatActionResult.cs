@@ -44,13 +44,13 @@ namespace UserInterface.Controls.Overlays.HUD
             // returned.
             switch (result)
             {
-                case Game.Gameplay.BeatActionResult.ResultType.Perfect:
+                case Game.Gameplay.BeatActionResult.ResultType.PERFECT:
                     ResultSprite = ResultPerfectSprite;
                     break;
-                case Game.Gameplay.BeatActionResult.ResultType.Great:
+                case Game.Gameplay.BeatActionResult.ResultType.GREAT:
                     ResultSprite = ResultGreatSprite;
                     break;
-                case Game.Gameplay.BeatActionResult.ResultType.Good:
+                case Game.Gameplay.BeatActionResult.ResultType.GOOD:
                     ResultSprite = ResultGoodSprite;
                     break;
             }
