@@ -175,7 +175,7 @@ namespace Ixtarex.Engine.UI.Flash
         public int clipDepth;
         public Matrix matrix;
         public ColorTransform colorTransform;
-        public BlendMode blendMode;
+        public Display.BlendMode blendMode;
         [MarshalAs(UnmanagedType.LPStr)]
         public string name;
         public int filterCount;
