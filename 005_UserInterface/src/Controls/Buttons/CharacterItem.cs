@@ -7,7 +7,7 @@ using static Ixtarex.Engine.UI.Layout.LayoutExtensions;
 using Ixtarex.Engine.UI.Input;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Animation.Tween;
+using static Ixtarex.Engine.UI.Animation.Tween;
 using Ixtarex.Engine.UI.Controls.Sprites;
 using Ixtarex.Engine.UI.Layout;
 using UserInterface.Controls.Buttons.Base;

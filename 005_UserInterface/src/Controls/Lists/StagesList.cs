@@ -13,7 +13,7 @@ using Ixtarex.Engine.UI.Flash.Filters;
 
 using static Ixtarex.Engine.UI.Layout.LayoutExtensions;
 using Ixtarex.Engine.UI.Controls.List;
-using Ixtarex.Engine.UI.Animation.Tween;
+using static Ixtarex.Engine.UI.Animation.Tween;
 using Ixtarex.Engine.UI.Animation.Easing;
 using Ixtarex.Engine.UI.Data.List;
 using Ixtarex.Engine.UI.Input;

@@ -20,7 +20,7 @@ namespace UserInterface.Controls.Sprites
 			int token;
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
 			{
-				token = BaseSprite.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				token = BaseSprite.__Accessor(fastTokenKey, level + 1);
 			}
 			else
 			{
@@ -41,7 +41,7 @@ namespace UserInterface.Controls.Sprites
 		{
 			// Level 0 is this class, which has no own fast values; higher levels are passed to the
 			// base with the level decreased by one.
-			if (level != 0) base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+			if (level != 0) base.SetFastValue(token, level - 1, value);
 			else
 				switch (token)
 				{
@@ -55,7 +55,7 @@ namespace UserInterface.Controls.Sprites
 
 			int fastToken;
 			object result = default;
-			if (level != 0) result = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+			if (level != 0) result = base.GetFastValue(token, level - 1);
 			else
 				fastToken = token;
 

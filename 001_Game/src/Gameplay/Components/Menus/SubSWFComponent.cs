@@ -107,7 +107,7 @@ namespace Game.Gameplay.Components.Menus
             TryAddingRootToMainStage();
         }
 
-        private void OnNewComponent(ComponentListItemArgs e)
+        private void OnNewComponent(Component e)
         {
             TryAddingRootToMainStage();
         }

@@ -27,5 +27,6 @@ namespace Ixtarex.Engine.UI.Flash.Display
         /// None is the last value and not 0; Normal is 0, the default.
         /// </summary>
         None,
+        BrightnessAdd,
     }
 }

@@ -37,6 +37,8 @@ namespace Ixtarex.Engine.UI.Flash.Filters
         {
             if (data.id == FilterID.Blur)
                 return new BlurFilter(data);
+            if (data.id == FilterID.ColorMatrix)
+                return new ColorMatrixFilter(data);
             return new Filter(data);
         }
 
@@ -79,6 +81,11 @@ namespace Ixtarex.Engine.UI.Flash.Filters
         public bool inner;
         [MarshalAs(UnmanagedType.U1)]
         public bool knockout;
+        /// <summary>
+        /// The 4 by 5 matrix of a colour matrix filter, row by row (R, G, B, A, offset).
+        /// </summary>
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 20)]
+        public float[] matrix;
     }
 
     public class BlurFilter : Filter
@@ -121,6 +128,44 @@ namespace Ixtarex.Engine.UI.Flash.Filters
             p.blurY = data.blurY;
             p.quality = data.quality;
             return ToBytes(p);
+        }
+    }
+
+    /// <summary>
+    /// Mixes the channels through a 4 by 5 matrix.
+    /// </summary>
+    public class ColorMatrixFilter : Filter
+    {
+        /// <summary>
+        /// Luminance weights of red, green and blue.
+        /// </summary>
+        const float LumR = 0.3086f;
+        const float LumG = 0.6094f;
+        const float LumB = 0.0820f;
+
+        internal ColorMatrixFilter(FilterData data)
+            : base(data)
+        {
+        }
+
+        /// <summary>
+        /// The saturation matrix: s = 1 is the identity, s = 0 gives each pixel its luminance.
+        /// </summary>
+        public static ColorMatrixFilter Saturation(float s)
+        {
+            float r = (1 - s) * LumR;
+            float g = (1 - s) * LumG;
+            float b = (1 - s) * LumB;
+            FilterData data = new FilterData();
+            data.id = FilterID.ColorMatrix;
+            data.matrix = new float[]
+            {
+                r + s, g, b, 0, 0,
+                r, g + s, b, 0, 0,
+                r, g, b + s, 0, 0,
+                0, 0, 0, 1, 0
+            };
+            return new ColorMatrixFilter(data);
         }
     }
 }
