@@ -338,7 +338,7 @@ namespace Ixtarex.Engine
                                                                   targetHeight,
                                                                   PostProcessManager.RenderTargetPixelFormat,
                                                                   i == 0 ? DepthFormat.D24S8 : DepthFormat.D24,
-                                                                  (HasDepthTexture && i == 0) ? RenderTargetOptions.UseTexture : RenderTargetOptions.None);
+                                                                  (HasDepthTexture && i == 0) ? RenderTargetOptions.DepthTexture : RenderTargetOptions.None);
                     if (i != 0)
                     {
                         targets[i].ShareDepthFrom(targets[0]);

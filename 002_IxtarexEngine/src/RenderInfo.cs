@@ -1,3 +1,5 @@
+using System;
+
 namespace Ixtarex.Engine
 {
 	/// <summary>
@@ -5,26 +7,60 @@ namespace Ixtarex.Engine
 	/// </summary>
 	public class RenderInfo
 	{
-		public World World { get; private set; }
+		public World World { get; internal set; }
 
-		public RenderFilter Filter { get; private set; }
+		public RenderFilter Filter { get; internal set; }
 
 		/// <summary>
 		/// Whether the pass clears the target first.
 		/// </summary>
-		public bool Clear { get; private set; }
+		public bool Clear { get; internal set; }
 
 		/// <summary>
-		/// The camera the pass is drawn through: the world's main camera.
+		/// The camera the pass is drawn through (the world's main camera unless a view sets one).
 		/// </summary>
-		public CameraComponent Camera { get; private set; }
+		public CameraComponent Camera { get; set; }
 
+		/// <summary>
+		/// The view drawn: IntPtr.Zero for the screen, else the native id of an editor view.
+		/// </summary>
+		public IntPtr ViewId { get; set; }
+
+		/// <summary>
+		/// The size of the view, in pixels.
+		/// </summary>
+		public int Width { get; set; }
+
+		public int Height { get; set; }
+
+		public bool DebugVisible { get; set; }
+
+		public bool EditorVisible { get; set; }
+
+		public bool MenuVisible { get; set; } = true;
+
+		public bool IsEditorView { get; set; }
+
+		public bool PostProcessVisible { get; set; } = true;
+
+		/// <summary>
+		/// A pass of a view, filled in by the view (see GameView.Render).
+		/// </summary>
+		public RenderInfo()
+		{
+		}
+
+		/// <summary>
+		/// A pass of the world on the screen through its main camera.
+		/// </summary>
 		public RenderInfo(World world, RenderFilter filter, bool clear)
 		{
 			World = world;
 			Filter = filter;
 			Clear = clear;
 			Camera = world.MainCamera;
+			Width = RenderTarget.ScreenRenderTarget.Width;
+			Height = RenderTarget.ScreenRenderTarget.Height;
 		}
 	}
 }

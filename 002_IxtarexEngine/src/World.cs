@@ -675,30 +675,107 @@ namespace Ixtarex.Engine
 		}
 
 		/// <summary>
+		/// The layers of a render pass, in the order they are drawn; the post-process chain runs
+		/// the post-processes of a layer once the layers before it are drawn.
+		/// </summary>
+		public enum RenderLayer
+		{
+			Scene = 0,
+			Deferred = 1,
+			Transparent = 2,
+			PostProcess = 3,
+			Menu = 4
+		}
+
+		/// <summary>
+		/// What a render pass drew (RenderStats of a GameView).
+		/// </summary>
+		public struct RenderStatsType
+		{
+			public int ComponentCount;
+
+			public Profiler.SceneStats SceneStats;
+		}
+
+		/// <summary>
+		/// Raised with the layer (a RenderLayer value) before and after each layer of a render pass
+		/// is drawn.
+		/// </summary>
+		public static event Action<int> BeginRenderLayer;
+
+		public static event Action<int> EndRenderLayer;
+
+		/// <summary>
+		/// The render pass being drawn, or the last one drawn.
+		/// </summary>
+		public RenderInfo RenderInfo { get; private set; }
+
+		/// <summary>
+		/// The post-processes of the world's views (see PostProcessChain), made with the first pass
+		/// that post-processes.
+		/// </summary>
+		public PostProcessManager PostProcessManager { get; private set; }
+
+		/// <summary>
 		/// OnBeforeRender then OnRender on every active started component.
 		/// </summary>
 		public void Render(RenderFilter filter, bool clear)
 		{
+			Render(new RenderInfo(this, filter, clear), filter, true);
+		}
+
+		/// <summary>
+		/// Draws a pass: OnBeforeRender on every active started component, then each layer in turn
+		/// (OnRender on its components: those of IRenderLayerable that have the layer, the others
+		/// in the Scene layer; the Deferred layer only with an IDeferredRenderer), between
+		/// BeginRenderLayer and EndRenderLayer; with the PostProcess filter, inside the
+		/// post-process chain of the pass's view.
+		/// </summary>
+		public RenderStatsType Render(RenderInfo renderInfo, RenderFilter filter, bool mainView)
+		{
 			if (Disposed)
 			{
-				return;
+				return default(RenderStatsType);
 			}
-			RenderInfo renderInfo = new RenderInfo(this, filter, clear);
+			renderInfo.World = this;
+			renderInfo.Filter = filter;
+			renderInfo.Clear = (filter & RenderFilter.ClearColor) != 0;
+			RenderInfo = renderInfo;
 			Component[] active = Root.AllComponents.Where(x => x.State == Component.LifeState.Started && x.Active).ToArray();
 			foreach (Component component in active)
 			{
 				component.OnBeforeRender(renderInfo);
 			}
-			foreach (Component component in active)
+			bool postProcess = (filter & RenderFilter.PostProcess) != 0 && renderInfo.PostProcessVisible && !Headless;
+			if (postProcess)
 			{
-				component.OnRender(renderInfo);
+				PostProcessManager = PostProcessManager ?? new PostProcessManager();
+				PostProcessManager.OnBeginPostProcess(this);
 			}
+			bool deferred = active.OfType<IDeferredRenderer>().Any();
+			foreach (RenderLayer layer in Enum.GetValues(typeof(RenderLayer)))
+			{
+				if (layer == RenderLayer.Deferred && !deferred)
+				{
+					continue;
+				}
+				BeginRenderLayer?.Invoke((int)layer);
+				foreach (Component component in active)
+				{
+					if (component is IRenderLayerable layerable ? layerable.HasEffectiveRenderLayer((int)layer) : layer == RenderLayer.Scene)
+					{
+						component.OnRender(renderInfo);
+					}
+				}
+				EndRenderLayer?.Invoke((int)layer);
+			}
+			if (postProcess)
+			{
+				PostProcessManager.OnEndPostProcess(this);
+			}
+			return new RenderStatsType { ComponentCount = active.Length, SceneStats = GameApplication.Instance?.UpdateSceneStats() ?? default(Profiler.SceneStats) };
 		}
 
-		/// <summary>
-		/// Render on the render thread (GameApplication's RenderContext); the task ends when the
-		/// render has run.
-		/// </summary>
 		public Task RenderAsync(RenderFilter filter, bool clear)
 		{
 			TaskCompletionSource<bool> done = new TaskCompletionSource<bool>();
@@ -734,6 +811,8 @@ namespace Ixtarex.Engine
 			UnloadLevel();
 			RemoveTree(Root);
 			SceneComponents = null;
+			PostProcessManager?.Dispose();
+			PostProcessManager = null;
 			Disposed = true;
 			cancellation.Cancel();
 			if (self != IntPtr.Zero)
@@ -748,5 +827,16 @@ namespace Ixtarex.Engine
 
 		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
 		private static extern void World_Destruct(IntPtr self);
+	}
+}
+
+namespace Ixtarex.Engine
+{
+	public static class RenderLayerExtensions
+	{
+		public static int ToInt(this World.RenderLayer layer)
+		{
+			return (int)layer;
+		}
 	}
 }

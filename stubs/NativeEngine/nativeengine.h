@@ -23,7 +23,7 @@
 /* Layouts of the structs passed or returned by value. */
 typedef struct { float m[16]; } ne_Matrix4;
 typedef struct { float x, y, z, w; } ne_Vector4;
-typedef struct { int values[8]; } ne_SceneStats;
+typedef struct { int drawCalls, triangles, visibleNodes, totalNodes; } ne_SceneStats;
 typedef struct { float matrix[16]; float colorTransform[8]; } ne_RenderNativeData;
 typedef struct { int characterID; float matrix[16]; float colorTransform[8]; } ne_RenderShapeData;
 typedef struct { void *handle; } ne_GlitchVertexDescriptor;

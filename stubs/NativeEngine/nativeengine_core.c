@@ -825,3 +825,48 @@ NE_API int Material_AddGlobalParameter(const char *name, int type, int count)
 	ne_set_i(NULL, k, count);
 	return id;
 }
+
+/* ---- render targets: each keeps its size and has a color texture of that size; the screen
+   is the device's ------------------------------------------------------------------------- */
+
+static void *ne_target(int width, int height)
+{
+	void *h = ne_new();
+	ne_set_i(h, "RenderTarget.Width", width);
+	ne_set_i(h, "RenderTarget.Height", height);
+	void *texture = ne_new();
+	ne_set_i(texture, "Texture.Width", width);
+	ne_set_i(texture, "Texture.Height", height);
+	ne_set_p(h, "RenderTarget.ColorTexture", texture);
+	return h;
+}
+
+NE_API void *RenderTarget_Construct(int width, int height, int pixelFormat, int depthFormat, int options)
+{
+	void *h = ne_target(width, height);
+	ne_set_i(ne_get_p(h, "RenderTarget.ColorTexture", NULL), "Texture.Format", pixelFormat);
+	(void)depthFormat;
+	(void)options;
+	return h;
+}
+
+NE_API void *RenderTarget_ConstructFromTarget(void *source, int face, int mipLevel, unsigned char withDepth)
+{
+	(void)face;
+	(void)withDepth;
+	return ne_target((int)ne_get_i(source, "RenderTarget.Width", 0) >> mipLevel, (int)ne_get_i(source, "RenderTarget.Height", 0) >> mipLevel);
+}
+
+NE_API void *RenderTarget_ConstructAntialiased(void *resolveTarget, int setting)
+{
+	(void)setting;
+	return ne_target((int)ne_get_i(resolveTarget, "RenderTarget.Width", 0), (int)ne_get_i(resolveTarget, "RenderTarget.Height", 0));
+}
+
+NE_API void *RenderTarget_GetScreen(void)
+{
+	static void *screen;
+	if (!screen)
+		screen = ne_target(NE_SCREEN_W, NE_SCREEN_H);
+	return screen;
+}

@@ -2959,6 +2959,49 @@ NE_API void ProcessBufferHeap_SetSize(unsigned bytes)
 	ne_set_i(NULL, k, bytes);
 }
 
+NE_API void RenderTarget_BlitTexture(void *self, void *texture, void *material, int options)
+{
+	(void)self;
+	(void)texture;
+	(void)material;
+	(void)options;
+}
+
+NE_API void RenderTarget_Destruct(void *self)
+{
+	(void)self;
+}
+
+NE_API void *RenderTarget_GetColorTexture(void *self)
+{
+	NE_KEY("RenderTarget.ColorTexture");
+	void *p = ne_get_p(self, k, NULL);
+	return p ? p : ne_blob(self, k);
+}
+
+NE_API int RenderTarget_GetHeight(void *self)
+{
+	NE_KEY("RenderTarget.Height");
+	return (int)ne_get_i(self, k, 0);
+}
+
+NE_API int RenderTarget_GetWidth(void *self)
+{
+	NE_KEY("RenderTarget.Width");
+	return (int)ne_get_i(self, k, 0);
+}
+
+NE_API void RenderTarget_SetFullViewport(void *self)
+{
+	(void)self;
+}
+
+NE_API void RenderTarget_ShareDepthFrom(void *self, void *other)
+{
+	(void)self;
+	(void)other;
+}
+
 NE_API void SWFFile_BeginPreRender(void *self)
 {
 	(void)self;

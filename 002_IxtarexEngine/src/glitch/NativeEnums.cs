@@ -13,6 +13,17 @@ namespace glitch.video
 		EVA_COLOR1 = 19,
 		EVA_COUNT = 32
 	}
+
+	/// <summary>
+	/// Features that a video driver may have (see PostProcessManager.QueryFeature).
+	/// </summary>
+	public enum E_VIDEO_DRIVER_FEATURE
+	{
+		EVDF_RENDER_TO_TARGET = 0,
+		EVDF_MULTISAMPLING,
+		EVDF_DEPTH_TEXTURE,
+		EVDF_HALF_FLOAT_RENDER_TARGET
+	}
 }
 
 namespace glitch.scene
