@@ -234,6 +234,59 @@ namespace Ixtarex.Engine
 		}
 
 		/// <summary>
+		/// Where the line meets the active box colliders (LegacyAxisBoxColliderComponent) of the
+		/// layers in the mask, nearest first.
+		/// </summary>
+		public IEnumerable<CollisionResult> CollideAllWithLine(Line3 line, CollisionMask mask)
+		{
+			List<CollisionResult> results = new List<CollisionResult>();
+			foreach (LegacyAxisBoxColliderComponent collider in EnumerateActiveComponents<LegacyAxisBoxColliderComponent>())
+			{
+				if (((int)mask & (1 << (int)collider.CollisionLayer)) == 0)
+				{
+					continue;
+				}
+				// The line is taken into the collider's space, where the box is axis aligned: the
+				// slabs of the three axes give the part of the line inside the box.
+				GameObject go = collider.GameObject;
+				Vector3 start = go.WorldToObject(line.Start);
+				Vector3 delta = go.WorldToObject(line.End) - start;
+				float enter = 0, exit = 1;
+				float[] s = { start.X, start.Y, start.Z }, d = { delta.X, delta.Y, delta.Z };
+				float[] min = { collider.AxisBox.MinEdge.X, collider.AxisBox.MinEdge.Y, collider.AxisBox.MinEdge.Z };
+				float[] max = { collider.AxisBox.MaxEdge.X, collider.AxisBox.MaxEdge.Y, collider.AxisBox.MaxEdge.Z };
+				for (int axis = 0; axis < 3 && enter <= exit; axis++)
+				{
+					if (System.Math.Abs(d[axis]) < 1e-12f)
+					{
+						if (s[axis] < min[axis] || s[axis] > max[axis])
+						{
+							exit = -1;
+						}
+						continue;
+					}
+					float t0 = (min[axis] - s[axis]) / d[axis], t1 = (max[axis] - s[axis]) / d[axis];
+					enter = System.Math.Max(enter, System.Math.Min(t0, t1));
+					exit = System.Math.Min(exit, System.Math.Max(t0, t1));
+				}
+				if (enter <= exit)
+				{
+					Vector3 position = line.Start + (line.End - line.Start) * enter;
+					results.Add(new CollisionResult { Collider = collider, Position = position, Distance = (position - line.Start).Length });
+				}
+			}
+			return results.OrderBy(x => x.Distance).ToList();
+		}
+
+		/// <summary>
+		/// The nearest of CollideAllWithLine, null when the line meets nothing.
+		/// </summary>
+		public CollisionResult CollideClosestWithLine(Line3 line, CollisionMask mask)
+		{
+			return CollideAllWithLine(line, mask).FirstOrDefault();
+		}
+
+		/// <summary>
 		/// The shadow map component of the world, null without one.
 		/// </summary>
 		public ShadowMapComponent GetShadowMap()
