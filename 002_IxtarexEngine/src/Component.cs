@@ -427,6 +427,11 @@ namespace Ixtarex.Engine
 			return GetFastAccessToken(fastTokenKey, level);
 		}
 
+		protected static int bvo(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+		{
+			return GetFastAccessToken(fastTokenKey, level);
+		}
+
 		protected void __n93c51a8a61f0a7dde6eca4fe(int token, int level, object value)
 		{
 			SetFastValue(token, level, value);

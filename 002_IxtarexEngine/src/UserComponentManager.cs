@@ -94,6 +94,13 @@ namespace Ixtarex.Engine
 		/// The token the device's push service gave; empty until it gives one.
 		/// </summary>
 		public string DeviceToken { get; set; } = "";
+
+		/// <summary>
+		/// The platform's notification system, given by the platform's notification module;
+		/// null where the platform has none.
+		/// </summary>
+		[Ixtarex.Templates.TemplateIgnore(true)]
+		public Notifications.INotificationSystem System { get; set; }
 	}
 
 	public static class UserComponentExtensions

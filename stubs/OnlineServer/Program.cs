@@ -9,7 +9,8 @@
 //
 // Paths: /config/{clientId}/datacenters, /config/{clientId}/datacenters/{dc}/urls,
 // /pandora/locate/{service}, then /{service}/... as written in 003_IxtarexOnlinePlatform's *Api
-// classes. Chat, assets, ban tool, game portal and social events are not served (404).
+// classes; tracking hits at /marketing_site/redir/... Chat, assets, ban tool, game portal and social
+// events are not served (404).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -337,6 +338,7 @@ namespace OnlineServer
                 case "profanity": Authenticate(call); return Profanity(call);
                 case "crm": Authenticate(call); return Crm(call);
                 case "matchmaker": Authenticate(call); return Matchmaker(call);
+                case "marketing_site": return MarketingSite(call);
             }
             throw new HttpError(HttpStatusCode.NotFound, $"service {s[0]} is not served by the stand-in");
         }
@@ -1350,6 +1352,45 @@ namespace OnlineServer
                 return Answer.Json(CrmConfig);
             }
             throw NotFound(call.Path(0));
+        }
+
+        // ---------------------------------------------------------------- marketing site
+
+        readonly List<JObject> hits = new List<JObject>();
+
+        /// <summary>
+        /// Tracking hits: the launch page (redir/iphoneloading.php, a resume when "resume" is set)
+        /// and the redirect page of links (redir/). Each hit is kept; the answer tells what was
+        /// counted: the kind, the game, the offline launches and resumes it reports, and how many
+        /// hits of that kind came from that device.
+        /// </summary>
+        Answer MarketingSite(Call call)
+        {
+            string path = call.Path(1);
+            string kind;
+            if (path == "redir/iphoneloading.php")
+            {
+                kind = call["resume"] == "1" ? "resume" : "launch";
+            }
+            else if (path == "redir" || path == "redir/")
+            {
+                kind = call["t"] ?? call["ctg"] ?? "link";
+            }
+            else
+            {
+                throw NotFound(call.Path(0));
+            }
+            var hit = new JObject { ["kind"] = kind, ["game"] = call["game"], ["udid"] = call["udid"] };
+            hits.Add(hit);
+            string offline = call["offline"] ?? "";
+            return Answer.Json(new JObject
+            {
+                ["kind"] = kind,
+                ["game"] = call["game"],
+                ["offline_launches"] = offline.Split('#', StringSplitOptions.RemoveEmptyEntries).Count(x => !x.EndsWith("F")),
+                ["offline_resumes"] = offline.Split('#', StringSplitOptions.RemoveEmptyEntries).Count(x => x.EndsWith("F")),
+                ["count"] = hits.Count(x => (string)x["kind"] == kind && (string)x["udid"] == call["udid"]),
+            });
         }
 
         // ---------------------------------------------------------------- matchmaker

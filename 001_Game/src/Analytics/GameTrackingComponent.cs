@@ -12,7 +12,7 @@ namespace Game.Analytics
     /// event tracked while nobody listens is lost.
     /// </summary>
     [Component("Game/Analytics/GameTracking", false)]
-    public class GameTrackingComponent : Component
+    public class GameTrackingComponent : TrackingComponent
     {
         /// <summary>
         /// One tracked event: its name and its parameters, as the game passed them.
