@@ -396,6 +396,14 @@ namespace Ixtarex.Engine
 		}
 
 		/// <summary>
+		/// SetPropertyOverriden of the member that the name gives.
+		/// </summary>
+		public void SetTemplateOverride(TName name, bool value)
+		{
+			SetPropertyOverriden(name.Value, value);
+		}
+
+		/// <summary>
 		/// The template that declares this object: its template's declared base, followed to the
 		/// end (for an instance of a model, the model file's root).
 		/// </summary>
@@ -442,9 +450,9 @@ namespace Ixtarex.Engine
 		}
 
 		/// <summary>
-		/// True for the roots that a world holds directly (scene components, level).
+		/// True for the root of a world, which holds the scene components and the level.
 		/// </summary>
-		public bool IsSceneRoot => World != null && Parent == World.Root;
+		public bool IsSceneRoot => World != null && this == World.Root;
 
 		/// <summary>
 		/// The names from the world root down, joined by '/'.
