@@ -165,46 +165,4 @@ namespace Ixtarex.Engine
 
 		protected void SetAreaHeight(float value) { LightComponent_SetAreaHeight(Self, value); }
 	}
-
-	/// <summary>
-	/// A light from a sphere of PointRadius, in every direction.
-	/// </summary>
-	[Ixtarex.Sequences.Scriptable]
-	[Component("Graphics/Lighting/Point Light")]
-	public class PointLightComponent : LightComponent
-	{
-		public PointLightComponent() : this(IntPtr.Zero) { }
-
-		public PointLightComponent(IntPtr sceneNode) : base(sceneNode)
-		{
-			SetLightType_private(LightType.Point);
-		}
-
-		[Category("Point Light")]
-		public float PointRadius
-		{
-			get { return GetPointRadius(); }
-			set { SetPointRadius(value); }
-		}
-	}
-
-	/// <summary>
-	/// A light from infinitely far, along the object's down axis; it reaches everywhere alike.
-	/// </summary>
-	[Ixtarex.Sequences.Scriptable]
-	[Component("Graphics/Lighting/Directional Light")]
-	public class DirectionalLightComponent : LightComponent
-	{
-		public DirectionalLightComponent() : this(IntPtr.Zero) { }
-
-		public DirectionalLightComponent(IntPtr sceneNode) : base(sceneNode)
-		{
-			SetLightType_private(LightType.Directional);
-		}
-
-		public override float Contribution(Vector3 position)
-		{
-			return LightIntensity;
-		}
-	}
 }
