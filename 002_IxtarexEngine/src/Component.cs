@@ -62,7 +62,18 @@ namespace Ixtarex.Engine
 		internal static GameObject ConstructingGameObject;
 
 		[TemplateIgnore(true)]
-		public GameObject GameObject { get; internal set; } = ConstructingGameObject;
+		public GameObject GameObject { get; internal set; } = TakeConstructingGameObject();
+
+		/// <summary>
+		/// Only the component being made takes the game object: components that its constructor
+		/// makes in turn have none.
+		/// </summary>
+		private static GameObject TakeConstructingGameObject()
+		{
+			GameObject gameObject = ConstructingGameObject;
+			ConstructingGameObject = null;
+			return gameObject;
+		}
 
 		/// <summary>
 		/// The game object's world; while a template tree is made, the world it is made for.
