@@ -10,7 +10,11 @@
  *   - keeps the callbacks it is given and calls them where the native engine would: the
  *     application's update callback from the frame loop below, InputManager's input callbacks
  *     for touches, mouse and key events, the keyboard visibility callbacks, the watchdog's
- *     time-out callback.
+ *     time-out callback, and an animator's event callback: it plays the part of the animation
+ *     graphs that the game waits for (a clip started by a play variable raises its end event
+ *     after the clip's length, see "animators" below);
+ *   - numbers material parameters by name, and gives render targets and their color textures
+ *     their sizes (the screen's is NE_SCREEN_W x NE_SCREEN_H).
  * nativeengine_core.c holds the value store and the functions with behaviour of their own;
  * nativeengine_gen.c (written by gen.py from the C# declarations) holds one short function for
  * every other import. When DllImports are added, re-run: python3 gen.py (in this folder).
