@@ -69,11 +69,11 @@ namespace Ixtarex.Engine
 			Root.SetWorldRoot(this);
 			if (!string.IsNullOrEmpty(sceneComponentsFile))
 			{
-				SceneComponents = AddTree(TemplateSystem.LoadTemplate(sceneComponentsFile), "SceneComponents");
+				AddTree(TemplateSystem.LoadTemplate(sceneComponentsFile), "SceneComponents", x => SceneComponents = x);
 			}
 			else
 			{
-				SceneComponents = AddTree(null, "SceneComponents");
+				AddTree(null, "SceneComponents", x => SceneComponents = x);
 			}
 		}
 
@@ -349,7 +349,7 @@ namespace Ixtarex.Engine
 			PlayMode = PlayMode.Loading;
 			UnloadLevel();
 			CurrentLevelPath = args.LevelPath;
-			LevelComponents = AddTree(args.Template, "Level");
+			AddTree(args.Template, "Level", x => LevelComponents = x);
 			ct.ThrowIfCancellationRequested();
 			StartPending();
 			PlayMode = IsServer == true ? PlayMode.Server : PlayMode.Playing;
@@ -381,7 +381,11 @@ namespace Ixtarex.Engine
 			CurrentLevelPath = null;
 		}
 
-		private GameObject AddTree(TObject template, string defaultName)
+		/// <summary>
+		/// Makes the tree and joins it under the root; join names it (as SceneComponents or
+		/// LevelComponents) before its components are created, since they look each other up there.
+		/// </summary>
+		private void AddTree(TObject template, string defaultName, Action<GameObject> join)
 		{
 			batchDepth++;
 			GameObject tree;
@@ -393,6 +397,7 @@ namespace Ixtarex.Engine
 					tree.Name = defaultName;
 				}
 				Root.AddGameObject(tree);
+				join(tree);
 			}
 			finally
 			{
@@ -415,7 +420,6 @@ namespace Ixtarex.Engine
 			{
 				AnyComponentAdded?.Invoke(component);
 			}
-			return tree;
 		}
 
 		private void RemoveTree(GameObject tree)

@@ -96,11 +96,11 @@ namespace Game.Player
                 MusicData player = List.FirstOrDefault(x => x.MusicId == musicId);
                 if (player != null)
                 {
-                    if (e.Winner.IsPlayer)
+                    if (e.Winner?.IsPlayer == true)
                     {
                         player.Wins += 1;    
                     } 
-                    else if (e.Loser.IsPlayer)
+                    else if (e.Loser?.IsPlayer == true)
                     {
                         player.Losses += 1;
                     }
