@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Plugin;
+using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Xunit;
@@ -21,27 +22,28 @@ namespace Tests
 		private static extern void NativeStub_Touch(int phase, float x, float y);
 
 		/// <summary>
-		/// Starts tests/Data/UI/Stage.level through MainLoop and runs its first frame.
+		/// Starts a level of tests/Data/UI (also a data folder) through MainLoop and runs its first frame.
 		/// </summary>
-		private static SWFComponent StartStage()
+		private static SWFComponent StartStage(string levelName = "Stage.level")
 		{
-			string level = Path.Combine(EngineTests.RepoRoot, "tests", "Data", "UI", "Stage.level");
-			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { Path.Combine(EngineTests.RepoRoot, "001_Game"), "-Level=" + level }, false);
+			string data = Path.Combine(EngineTests.RepoRoot, "tests", "Data", "UI");
+			string dataPaths = "-DataPaths=" + Path.Combine(EngineTests.RepoRoot, "001_Game", "Data") + ";" + data;
+			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { Path.Combine(EngineTests.RepoRoot, "001_Game"), dataPaths, "-Level=" + Path.Combine(data, levelName) }, false);
 			NativeStub_RunFrames(1, 0);
 			return application.World.EnumerateActiveComponents<SWFComponent>().Single();
 		}
 
 		/// <summary>
-		/// A sprite taking touches over (0, 0, 100, 50) of its own space; it records what reaches it.
+		/// A button taking touches over (0, 0, 100, 50) of its own space; it records what reaches it.
 		/// </summary>
-		private static Sprite AddTarget(SWFComponent swf, float x, string name, List<string> calls)
+		private static Button AddTarget(SWFComponent swf, float x, string name, List<string> calls)
 		{
-			Sprite sprite = new Sprite { Name = name, X = x, HitRect = new Rectangle(0, 0, 100, 50) };
-			sprite.TouchBegin += (s, e) => calls.Add(name + " " + e.Type + " " + e.LocalPos.X + "," + e.LocalPos.Y + " " + e.StagePos.X + "," + e.StagePos.Y);
-			sprite.TouchTap += (s, e) => calls.Add(name + " " + e.Type);
-			sprite.TouchEnd += (s, e) => calls.Add(name + " " + e.Type);
-			swf.Stage.AddChild(sprite);
-			return sprite;
+			Button button = new Button { Name = name, X = x, HitRect = new Rectangle(0, 0, 100, 50) };
+			button.TouchBegin += (s, e) => calls.Add(name + " " + e.Type + " " + e.LocalPos.X + "," + e.LocalPos.Y + " " + e.StagePos.X + "," + e.StagePos.Y);
+			button.TouchTap += (s, e) => calls.Add(name + " " + e.Type);
+			button.TouchEnd += (s, e) => calls.Add(name + " " + e.Type);
+			swf.Stage.AddChild(button);
+			return button;
 		}
 
 		private static void Tap(float x, float y)
@@ -58,7 +60,7 @@ namespace Tests
 			try
 			{
 				List<string> calls = new List<string>();
-				Sprite left = AddTarget(swf, 10, "left", calls);
+				Button left = AddTarget(swf, 10, "left", calls);
 				AddTarget(swf, 200, "right", calls);
 				swf.Stage.CaptureTouchBegin += (s, e) => calls.Add("stage capture " + (e.Target == left));
 				swf.Stage.TouchEnd += (s, e) => calls.Add("stage end " + (e.Target == swf.Stage));
@@ -126,6 +128,27 @@ namespace Tests
 				Assert.Equal(20f, sprite.Y);
 				Assert.Equal(0f, sprite.Alpha);
 				Assert.False(sprite.Visible);
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+		}
+
+		[Fact]
+		public void RootIsBuiltFromTheUiLayoutTheComponentNamesAndTakesTouches()
+		{
+			SWFComponent swf = StartStage("RootFromFile.level");
+			try
+			{
+				Assert.IsType<Sprite>(swf.Root);
+				Assert.Same(swf.Stage, swf.Root.Parent);
+				Button ok = Assert.IsType<Button>(swf.Root.GetChildByName("OkButton"));
+				int taps = 0;
+				ok.TouchTap += (s, e) => taps++;
+
+				Tap(50, 30);
+				Assert.Equal(1, taps);
 			}
 			finally
 			{
