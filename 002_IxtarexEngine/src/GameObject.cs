@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
 using Ixtarex.Templates;
 
 namespace Ixtarex.Engine
@@ -81,11 +83,11 @@ namespace Ixtarex.Engine
 		/// <summary>
 		/// The object's axes in the world.
 		/// </summary>
-		public Vector3 Front => WorldRotation.Rotate(new Vector3(0, 0, 1));
+		public Vector3 Front => WorldRotation.Rotate(Vector3.Front);
 
-		public Vector3 Up => WorldRotation.Rotate(new Vector3(0, 1, 0));
+		public Vector3 Up => WorldRotation.Rotate(Vector3.Up);
 
-		public Vector3 Right => WorldRotation.Rotate(new Vector3(1, 0, 0));
+		public Vector3 Right => WorldRotation.Rotate(Vector3.Right);
 
 		/// <summary>
 		/// A direction given in the object's axes, in the world's axes.
@@ -246,18 +248,17 @@ namespace Ixtarex.Engine
 		/// <summary>
 		/// Every descendant, depth first, this object excluded.
 		/// </summary>
-		public IEnumerable<GameObject> AllChildren
+		public IReadOnlyList<GameObject> AllChildren
 		{
 			get
 			{
-				foreach (GameObject child in children.ToArray())
+				List<GameObject> all = new List<GameObject>();
+				foreach (GameObject child in children)
 				{
-					yield return child;
-					foreach (GameObject grandChild in child.AllChildren)
-					{
-						yield return grandChild;
-					}
+					all.Add(child);
+					all.AddRange(child.AllChildren);
 				}
+				return all;
 			}
 		}
 
@@ -307,12 +308,70 @@ namespace Ixtarex.Engine
 		}
 
 		/// <summary>
-		/// Whether the object exists only for the editor: one of its components or of its parents'
-		/// is flagged Editor.
+		/// Whether the object exists only for the editor: it, one of its components, or one of its
+		/// parents is flagged Editor.
 		/// </summary>
 		public bool IsEditorOnly()
 		{
-			return components.Any(x => x.GetFlag(Component.FlagsType.Editor)) || (parent?.IsEditorOnly() ?? false);
+			return GetFlag(FlagsType.Editor) || components.Any(x => x.GetFlag(Component.FlagsType.Editor)) || (parent?.IsEditorOnly() ?? false);
+		}
+
+		[Flags]
+		public enum FlagsType
+		{
+			None = 0,
+			/// <summary>
+			/// The object exists only for the editor (gizmos, editor cameras).
+			/// </summary>
+			Editor = 1
+		}
+
+		private FlagsType flags;
+
+		public bool GetFlag(FlagsType flag)
+		{
+			return (flags & flag) == flag;
+		}
+
+		public void SetFlag(FlagsType flag, bool value)
+		{
+			flags = value ? (flags | flag) : (flags & ~flag);
+		}
+
+		private string nodeId;
+
+		/// <summary>
+		/// The id of the object's node in a Collada scene that animations find it by: its name
+		/// and "-node" unless set.
+		/// </summary>
+		public string NodeId
+		{
+			get { return nodeId ?? Name + "-node"; }
+			set { nodeId = value; }
+		}
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern void GameObject_BindToExistingSceneNode(IntPtr self, IntPtr sceneNode, [MarshalAs(UnmanagedType.U1)] bool takeChildren);
+
+		/// <summary>
+		/// Makes a node of a native scene the object's node; with takeChildren, its children
+		/// become the children of the object's node.
+		/// </summary>
+		public void BindToExistingSceneNode(IntPtr sceneNode, bool takeChildren)
+		{
+			GameObject_BindToExistingSceneNode(((INativeReference)this).Self, sceneNode, takeChildren);
+		}
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern void GameObject_SetColladaMaterial(IntPtr self, string name, IntPtr material);
+
+		/// <summary>
+		/// On a Collada instance, draws the model's material of that name (every material with a
+		/// null name) with the given material.
+		/// </summary>
+		public void SetColladaMaterial(string name, Material material)
+		{
+			GameObject_SetColladaMaterial(((INativeReference)this).Self, name, material.Handle);
 		}
 
 		private readonly HashSet<string> overridenProperties = new HashSet<string>();
@@ -323,25 +382,19 @@ namespace Ixtarex.Engine
 		/// </summary>
 		public void SetPropertyOverriden(string propertyName, bool overriden)
 		{
-			SetPropertyOverriden(null, propertyName, overriden);
-		}
-
-		public void SetPropertyOverriden(Component component, string propertyName, bool overriden)
-		{
-			string key = component == null ? propertyName : component.Name + "." + propertyName;
 			if (overriden)
 			{
-				overridenProperties.Add(key);
+				overridenProperties.Add(propertyName);
 			}
 			else
 			{
-				overridenProperties.Remove(key);
+				overridenProperties.Remove(propertyName);
 			}
 		}
 
-		public bool IsPropertyOverriden(Component component, string propertyName)
+		public bool IsPropertyOverriden(string propertyName)
 		{
-			return overridenProperties.Contains(component == null ? propertyName : component.Name + "." + propertyName);
+			return overridenProperties.Contains(propertyName);
 		}
 
 		/// <summary>
@@ -419,12 +472,29 @@ namespace Ixtarex.Engine
 
 		public Component AddComponent(Type type)
 		{
-			return AddComponent((Component)Activator.CreateInstance(type, true));
+			return AddComponent(Construct(() => (Component)Activator.CreateInstance(type, true)));
 		}
 
 		public T AddComponent<T>() where T : Component, new()
 		{
-			return (T)AddComponent(new T());
+			return (T)AddComponent(Construct(() => new T()));
+		}
+
+		/// <summary>
+		/// Makes a component for this object (its constructor sees this object as its GameObject).
+		/// </summary>
+		internal Component Construct(Func<Component> constructor)
+		{
+			GameObject former = Component.ConstructingGameObject;
+			Component.ConstructingGameObject = this;
+			try
+			{
+				return constructor();
+			}
+			finally
+			{
+				Component.ConstructingGameObject = former;
+			}
 		}
 
 		/// <summary>
@@ -433,7 +503,7 @@ namespace Ixtarex.Engine
 		/// </summary>
 		public Component AddComponent(Component component)
 		{
-			if (component.GameObject != null)
+			if ((component.GameObject != null && component.GameObject != this) || components.Contains(component))
 			{
 				throw new InvalidOperationException($"Component {component.Name} already belongs to {component.GameObject.Path}.");
 			}
@@ -459,6 +529,17 @@ namespace Ixtarex.Engine
 			World?.OnComponentRemoving(component);
 			components.Remove(component);
 			component.GameObject = null;
+		}
+
+		/// <summary>
+		/// Removes every component of type T (see RemoveComponent).
+		/// </summary>
+		public void RemoveComponents<T>() where T : class
+		{
+			foreach (Component component in components.OfType<T>().Cast<Component>().ToArray())
+			{
+				RemoveComponent(component);
+			}
 		}
 
 		public GameObject AddGameObject(GameObject child)
@@ -507,6 +588,25 @@ namespace Ixtarex.Engine
 				child.WorldRotation = rotation.Value;
 			}
 			return child;
+		}
+
+		/// <summary>
+		/// Makes a child from the template file of that path (relative to the data path).
+		/// </summary>
+		public GameObject AddGameObjectFromFile(string fileName)
+		{
+			return AddGameObject(TemplateSystem.LoadTemplate(fileName));
+		}
+
+		/// <summary>
+		/// AddGameObject from the template file of that path, read off the update thread; the child
+		/// is made where the caller resumes.
+		/// </summary>
+		public async Task<GameObject> AddGameObjectFromFileAsync(string fileName, string name, Vector3? position, Quaternion? rotation, CreateOptions options, CancellationToken ct)
+		{
+			TObject template = await Task.Run(() => TemplateSystem.LoadTemplate(fileName), ct);
+			ct.ThrowIfCancellationRequested();
+			return AddGameObject(template, name, position, rotation, options);
 		}
 
 		public IEnumerable<GameObject> GetChildrenByName(string name)

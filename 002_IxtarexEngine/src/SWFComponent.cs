@@ -581,7 +581,7 @@ namespace Ixtarex.Engine
 
 							if (stage != null)
 							{
-								DisplayParams displayParams = new DisplayParams(Matrix.Identity, ColorTransform.Identity, BlendMode.Normal, false, displayCallbackList, DisplayMode.Normal);
+								DisplayParams displayParams = new DisplayParams(Matrix.Identity, ColorTransform.Identity, UI.Flash.Display.BlendMode.Normal, false, displayCallbackList, DisplayMode.Normal);
 								stage.Display(displayParams);
 							}
 
