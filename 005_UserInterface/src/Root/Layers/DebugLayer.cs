@@ -81,9 +81,9 @@ namespace UserInterface.Root.Layers
 				{
 					// Each button toggles its menu: push when absent, otherwise pop the top menu,
 					// which may not be that menu if others were pushed over it.
-					if (menuStack.GetMenuByType(typeof(DebugMenu)) == null)
+					if (menuStack.GetMenuByType(typeof(Controls.Menus.Debug.DebugMenu)) == null)
 					{
-						menuStack.Push(typeof(DebugMenu));
+						menuStack.Push(typeof(Controls.Menus.Debug.DebugMenu));
 					}
 					else
 					{
