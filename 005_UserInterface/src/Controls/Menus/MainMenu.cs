@@ -15,7 +15,7 @@ namespace UserInterface.Controls.Menus
 	[UIAsset("./Menus/Templates/Menus/MainMenu.ui")]
 	public class MainMenu : BaseMenu
 	{
-		private BaseButton PlayButton;
+		public BaseButton PlayButton => GetChildByName("PlayButton") as BaseButton;
 
 		public MainMenu()
 		{

@@ -22,7 +22,7 @@ namespace UserInterface.Controls.Menus
 	[UIAsset("./Menus/Templates/Menus/StageSelection.ui")]
 	public class StageSelection : BaseMenu
 	{
-		private StagesList StagesList;
+		public StagesList StagesList => GetChildByName("StagesList") as StagesList;
 
 		public StageListComponent StageListComponent => this.GetComponent<StageListComponent>();
 

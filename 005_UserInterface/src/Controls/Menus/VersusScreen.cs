@@ -21,8 +21,9 @@ namespace UserInterface.Controls.Menus
 	{
 		public const float LoadDelay = 2000;
 
-		private Textended OpponentNameField;
-		private BaseButton BackButton;
+		public Textended OpponentNameField => GetChildByName("OpponentNameField") as Textended;
+
+		public BaseButton BackButton => GetChildByName("BackButton") as BaseButton;
 
 		private double timeBeforeLoading;
 
