@@ -7,6 +7,7 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Controls.List;
+using Ixtarex.Engine.UI.Utils;
 using Ixtarex.Engine.Math;
 using Ixtarex.Aspects;
 using Ixtarex.Templates;

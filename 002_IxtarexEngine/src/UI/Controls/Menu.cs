@@ -55,6 +55,11 @@ namespace Ixtarex.Engine.UI.Controls
             return GetViewByType(type);
         }
 
+        public T GetMenuByType<T>() where T : Menu
+        {
+            return GetViewByType(typeof(T)) as T;
+        }
+
         protected override void OnChange(Menu view, ViewsStackActionArgs<Menu>.ActionType action)
         {
             base.OnChange(view, action);

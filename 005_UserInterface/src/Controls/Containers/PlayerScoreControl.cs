@@ -14,7 +14,7 @@ namespace UserInterface.Controls.Containers
     /// Result card for one player; the named sprite and text fields are bound from the UI template,
     /// so they are non-null only after it loads.
     /// </summary>
-    [UIAsset("./Menus/Templates/Controls/Containers/PlayerScoreControl.ui")]
+    [Ixtarex.Aspects.UIAsset("./Menus/Templates/Controls/Containers/PlayerScoreControl.ui")]
     public class PlayerScoreControl : ContainerControl, IListDataHandler<Player>
     {
         private Player player = null;

@@ -22,8 +22,8 @@ using Game.Gameplay;
 
 namespace UserInterface.Controls.Menus
 {
-    [UIDesignerAttribute("D:\\Jenkins\\workspace\\DanceOff_release\\based553\\UserInterface\\Controls\\Menus\\HUD.cs", "", 21)]
-    [UIAssetAttribute("./Menus/Templates/HUD.ui")]
+    [Ixtarex.Aspects.UIDesignerAttribute("D:\\Jenkins\\workspace\\DanceOff_release\\based553\\UserInterface\\Controls\\Menus\\HUD.cs", "", 21)]
+    [Ixtarex.Aspects.UIAssetAttribute("./Menus/Templates/HUD.ui")]
     public class HUD : UILayer
     {
         #region Desginer Variables

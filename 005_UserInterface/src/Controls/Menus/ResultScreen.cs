@@ -1,5 +1,6 @@
 using System;
 using Game.Gameplay;
+using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Controls;
 using UserInterface.Controls.Buttons.Base;
 using UserInterface.Controls.Containers;

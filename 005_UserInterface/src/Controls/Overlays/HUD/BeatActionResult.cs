@@ -1,6 +1,7 @@
 using CSToUIGlueCore;
 using Game.Gameplay;
 using Ixtarex.Engine.UI.Animation;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
@@ -10,7 +11,7 @@ using UserInterface.Events;
 
 namespace UserInterface.Controls.Overlays.HUD
 {
-    [UIAsset("./Menus/Templates/Controls/Overlays/HUD/BeatActionResult.ui")]
+    [Ixtarex.Aspects.UIAsset("./Menus/Templates/Controls/Overlays/HUD/BeatActionResult.ui")]
     public class BeatActionResult : Control
     {
         ImageSprite ResultPerfectSprite;

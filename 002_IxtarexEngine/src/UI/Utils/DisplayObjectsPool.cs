@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Util;
 
-namespace Ixtarex.Engine.UI.Controls
+namespace Ixtarex.Engine.UI.Utils
 {
     /// <summary>
     /// Keeps freed display objects per type and hands them out again instead of building new ones.

@@ -1,0 +1,9 @@
+namespace UserInterface.Controls.Menus.Popups.Content
+{
+	/// <summary>
+	/// RootGameplay imports this namespace and uses none of its types; the marker makes it exist.
+	/// </summary>
+	internal static class NamespaceMarker
+	{
+	}
+}
