@@ -5,7 +5,6 @@ namespace UserInterface.Controls.Beat
 	using Ixtarex.Engine.Math;
 	using Ixtarex.Engine.UI;
 	using Ixtarex.Engine.UI.Animation;
-	using Easing = Ixtarex.Engine.UI.Animation.Easing;
 	using Ixtarex.Engine.UI.Controls;
 	using Ixtarex.Engine.UI.Flash.Display;
 	using Ixtarex.Engine.UI.Flash.Filters;

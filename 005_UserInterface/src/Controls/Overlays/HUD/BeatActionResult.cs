@@ -1,7 +1,6 @@
 using CSToUIGlueCore;
 using Game.Gameplay;
 using Ixtarex.Engine.UI.Animation;
-using Easing = Ixtarex.Engine.UI.Animation.Easing;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
