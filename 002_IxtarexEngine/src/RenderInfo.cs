@@ -59,15 +59,9 @@ namespace Ixtarex.Engine
 			Filter = filter;
 			Clear = clear;
 			Camera = world.MainCamera;
-			// The world's own render is the screen's, with the menus shown.
+			// The world's own render is the screen's.
 			Width = RenderTarget.ScreenRenderTarget.Width;
 			Height = RenderTarget.ScreenRenderTarget.Height;
-			MenuVisible = true;
 		}
-
-		/// <summary>
-		/// Whether the UI (SWFComponent stages) is drawn in this pass.
-		/// </summary>
-		public bool MenuVisible { get; set; }
 	}
 }
