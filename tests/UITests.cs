@@ -155,5 +155,50 @@ namespace Tests
 				GameApplication.Destroy();
 			}
 		}
+
+		private class FirstMenu : Menu
+		{
+		}
+
+		private class SecondMenu : Menu
+		{
+			public readonly List<string> Calls = new List<string>();
+
+			public override void OnPush(ViewsStackActionArgs<Menu> actionArgs, params object[] args) => Calls.Add("push " + args.Length);
+
+			public override void OnFocusIn(ViewsStackActionArgs<Menu> actionArgs) => Calls.Add("in");
+
+			public override void OnFocusOut(ViewsStackActionArgs<Menu> actionArgs) => Calls.Add("out");
+
+			public override void OnPop(ViewsStackActionArgs<Menu> actionArgs) => Calls.Add("pop");
+		}
+
+		[Fact]
+		public void MenuStackShowsTheTopMenuInItsContainerAndTellsEachStep()
+		{
+			SWFComponent swf = StartStage();
+			try
+			{
+				MenuStack stack = new MenuStack { DefaultContainer = swf.Stage };
+				List<string> events = new List<string>();
+				stack.StackChanged += (sender, e) => events.Add(e.Event + " " + e.Menu.GetType().Name);
+
+				Menu first = stack.Push(typeof(FirstMenu));
+				Assert.Same(first, stack.Push(typeof(FirstMenu)));
+				SecondMenu second = (SecondMenu)stack.Push(typeof(SecondMenu), 7);
+				Assert.Equal(2, stack.Count);
+				Assert.Same(swf.Stage, second.Parent);
+
+				stack.Switch(typeof(FirstMenu));
+				Assert.Same(first, stack.Top);
+				Assert.Null(second.Parent);
+				Assert.Equal(new[] { "push 1", "in", "out", "pop" }, second.Calls);
+				Assert.Equal(new[] { "Push FirstMenu", "Push SecondMenu", "Pop SecondMenu" }, events);
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+		}
 	}
 }
