@@ -133,9 +133,10 @@ namespace Ixtarex.Engine
 		public GameSynchronizationContext Context => GameApplication.Instance?.Context;
 
 		/// <summary>
-		/// A level is running: playing, paused or stepping, not loading or stopped.
+		/// A level is running: playing (also as the server), paused or stepping; not loading or
+		/// stopped.
 		/// </summary>
-		public bool IsRunning => playMode == PlayMode.Playing || playMode == PlayMode.PlayingPaused || playMode == PlayMode.PlayingStep;
+		public bool IsRunning => playMode == PlayMode.Playing || playMode == PlayMode.PlayingPaused || playMode == PlayMode.PlayingStep || playMode == PlayMode.Server;
 
 		public PlayMode PlayMode
 		{
@@ -160,6 +161,11 @@ namespace Ixtarex.Engine
 		/// Raised when a level starts loading, before the current one is unloaded.
 		/// </summary>
 		public event EventHandler LoadingScene;
+
+		/// <summary>
+		/// Raised once a level is loaded and started.
+		/// </summary>
+		public event EventHandler<LoadingEventArgs> LoadedScene;
 
 		/// <summary>
 		/// Raised when the application comes back to the foreground.
@@ -309,6 +315,7 @@ namespace Ixtarex.Engine
 			ct.ThrowIfCancellationRequested();
 			StartPending();
 			PlayMode = IsServer == true ? PlayMode.Server : PlayMode.Playing;
+			LoadedScene?.Invoke(this, new LoadingEventArgs(args.LevelPath));
 		}
 
 		public void LoadLevelFromFile(string levelPath, CancellationToken ct = default(CancellationToken))

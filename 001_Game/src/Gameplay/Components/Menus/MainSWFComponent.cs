@@ -1,7 +1,7 @@
 using System;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.World;
+using static Ixtarex.Engine.World;
 using Ixtarex.Util;
 
 namespace Game.Gameplay.Components.Menus
