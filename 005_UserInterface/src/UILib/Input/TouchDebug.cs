@@ -80,11 +80,11 @@ namespace UserInterface.UILib.Input
             }
 
             // Only down and up change the pressed state; other event types just move the marker.
-            if (touchEvent.Type == TouchEventArgs.TouchType.TOUCH_DOWN)
+            if (touchEvent.Type == TouchEventArgs.TouchType.BEGIN)
             {
                 display.IsDown = true;
             }
-            else if (touchEvent.Type == TouchEventArgs.TouchType.TOUCH_UP)
+            else if (touchEvent.Type == TouchEventArgs.TouchType.END)
             {
                 display.IsDown = false;
             }

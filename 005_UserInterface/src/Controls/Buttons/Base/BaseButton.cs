@@ -1,5 +1,6 @@
 using System;
 using Ixtarex.Engine.UI.Animation;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 
