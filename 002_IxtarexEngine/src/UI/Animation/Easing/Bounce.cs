@@ -1,28 +1,28 @@
 namespace Ixtarex.Engine.UI.Animation.Easing
 {
-	/// <summary>
-	/// An ease that bounces against the end value. Every method takes the time t, the start value b, the change c and
-	/// the duration d, and returns the value at t.
-	/// </summary>
-	public static class Bounce
-	{
-		public static double EaseIn(double t, double b, double c, double d)
-		{
-			return c - EaseOut(d - t, 0, c, d) + b;
-		}
+    /// <summary>
+    /// An ease that bounces against the end value. Every method takes the time t, the start value b, the change c and
+    /// the duration d, and returns the value at t.
+    /// </summary>
+    public static class Bounce
+    {
+        public static double EaseIn(double t, double b, double c, double d)
+        {
+            return c - EaseOut(d - t, 0, c, d) + b;
+        }
 
-		public static double EaseOut(double t, double b, double c, double d)
-		{
-			if ((t /= d) < (1 / 2.75)) return c * (7.5625 * t * t) + b;
-			if (t < (2 / 2.75)) return c * (7.5625 * (t -= (1.5 / 2.75)) * t + .75) + b;
-			if (t < (2.5 / 2.75)) return c * (7.5625 * (t -= (2.25 / 2.75)) * t + .9375) + b;
-			return c * (7.5625 * (t -= (2.625 / 2.75)) * t + .984375) + b;
-		}
+        public static double EaseOut(double t, double b, double c, double d)
+        {
+            if ((t /= d) < (1 / 2.75)) return c * (7.5625 * t * t) + b;
+            if (t < (2 / 2.75)) return c * (7.5625 * (t -= (1.5 / 2.75)) * t + .75) + b;
+            if (t < (2.5 / 2.75)) return c * (7.5625 * (t -= (2.25 / 2.75)) * t + .9375) + b;
+            return c * (7.5625 * (t -= (2.625 / 2.75)) * t + .984375) + b;
+        }
 
-		public static double EaseInOut(double t, double b, double c, double d)
-		{
-			if (t < d / 2) return EaseIn(t * 2, 0, c, d) * .5 + b;
-			return EaseOut(t * 2 - d, 0, c, d) * .5 + c * .5 + b;
-		}
-	}
+        public static double EaseInOut(double t, double b, double c, double d)
+        {
+            if (t < d / 2) return EaseIn(t * 2, 0, c, d) * .5 + b;
+            return EaseOut(t * 2 - d, 0, c, d) * .5 + c * .5 + b;
+        }
+    }
 }

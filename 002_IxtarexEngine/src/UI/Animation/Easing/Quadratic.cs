@@ -1,25 +1,25 @@
 namespace Ixtarex.Engine.UI.Animation.Easing
 {
-	/// <summary>
-	/// An ease that follows t squared. Every method takes the time t, the start value b, the change c and
-	/// the duration d, and returns the value at t.
-	/// </summary>
-	public static class Quadratic
-	{
-		public static double EaseIn(double t, double b, double c, double d)
-		{
-			return c * (t /= d) * t + b;
-		}
+    /// <summary>
+    /// An ease that follows t squared. Every method takes the time t, the start value b, the change c and
+    /// the duration d, and returns the value at t.
+    /// </summary>
+    public static class Quadratic
+    {
+        public static double EaseIn(double t, double b, double c, double d)
+        {
+            return c * (t /= d) * t + b;
+        }
 
-		public static double EaseOut(double t, double b, double c, double d)
-		{
-			return -c * (t /= d) * (t - 2) + b;
-		}
+        public static double EaseOut(double t, double b, double c, double d)
+        {
+            return -c * (t /= d) * (t - 2) + b;
+        }
 
-		public static double EaseInOut(double t, double b, double c, double d)
-		{
-			if ((t /= d / 2) < 1) return c / 2 * t * t + b;
-			return -c / 2 * ((--t) * (t - 2) - 1) + b;
-		}
-	}
+        public static double EaseInOut(double t, double b, double c, double d)
+        {
+            if ((t /= d / 2) < 1) return c / 2 * t * t + b;
+            return -c / 2 * ((--t) * (t - 2) - 1) + b;
+        }
+    }
 }

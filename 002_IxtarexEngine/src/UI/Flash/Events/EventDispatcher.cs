@@ -1,4 +1,6 @@
 using System;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 
 namespace Ixtarex.Engine.UI.Flash.Events
 {
@@ -15,7 +17,15 @@ namespace Ixtarex.Engine.UI.Flash.Events
 				return;
 
 			e.CurrentTarget = this;
-			handler.DynamicInvoke(sender, e);
+			try
+			{
+				handler.DynamicInvoke(sender, e);
+			}
+			catch (TargetInvocationException ex)
+			{
+				// The handler's own exception goes on, not the reflection wrapper.
+				ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+			}
 		}
 
 		public bool HasListener(FunctionDelegate func)
