@@ -133,9 +133,10 @@ namespace Ixtarex.Engine
 		public GameSynchronizationContext Context => GameApplication.Instance?.Context;
 
 		/// <summary>
-		/// A level is running: playing, paused or stepping, not loading or stopped.
+		/// A level is running: playing (also as the server), paused or stepping; not loading or
+		/// stopped.
 		/// </summary>
-		public bool IsRunning => playMode == PlayMode.Playing || playMode == PlayMode.PlayingPaused || playMode == PlayMode.PlayingStep;
+		public bool IsRunning => playMode == PlayMode.Playing || playMode == PlayMode.PlayingPaused || playMode == PlayMode.PlayingStep || playMode == PlayMode.Server;
 
 		public PlayMode PlayMode
 		{
@@ -173,6 +174,11 @@ namespace Ixtarex.Engine
 
 		/// <summary>
 		/// Raised when a level has loaded and its components have started.
+		/// </summary>
+		public event EventHandler<LoadingEventArgs> LoadedScene;
+
+		/// <summary>
+		/// Raised once a level is loaded and started.
 		/// </summary>
 		public event EventHandler<LoadingEventArgs> LoadedScene;
 
