@@ -25,11 +25,11 @@ namespace Game
         /// </summary>
         public float UpdateVictoryHistory(Game.Gameplay.GameplayEndedEventArgs e)
         {
-            if(e.Winner.IsPlayer)
+            if(e.Winner?.IsPlayer == true)
             {
                 TimesWon++;
             }
-            else if (e.Loser.IsPlayer)
+            else if (e.Loser?.IsPlayer == true)
             {
                 TimesLost++;
             }

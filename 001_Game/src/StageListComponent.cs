@@ -193,7 +193,7 @@ namespace Game
 
         private void LoadLevelCall(string levelPath, CancellationToken ct, RemoteSource source = null)
         {
-            LoadingStageId = levelPath;
+            LoadingStageId = GetStageDataByLevel(levelPath)?.Id;
 
             var call = this.RemoteCall();
             if (call.ShouldInvoke)

@@ -18,6 +18,29 @@ namespace Ixtarex.Engine
 
 		public void OnCreate()
 		{
+			TemplateContext.AddDefaultConverter(new GameObjectConverter());
+		}
+
+		/// <summary>
+		/// Writes a game object (TObject.FromObject) as CreateTemplate does and reads one as
+		/// CreateGameObject does, in the context's world.
+		/// </summary>
+		private class GameObjectConverter : ITemplateConverter
+		{
+			public bool CanConvert(System.Type type)
+			{
+				return typeof(GameObject).IsAssignableFrom(type);
+			}
+
+			public object ToObject(TObject template, System.Type type, TemplateContext context)
+			{
+				return GameApplication.Instance.GetSystem<TemplateSystem>().CreateGameObject(template, context["World"] as World);
+			}
+
+			public TNode ToTemplate(object instance, TemplateContext context)
+			{
+				return GameApplication.Instance.GetSystem<TemplateSystem>().CreateTemplate((GameObject)instance);
+			}
 		}
 
 		public void OnUpdate(double dt)

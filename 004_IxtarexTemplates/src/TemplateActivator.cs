@@ -116,9 +116,42 @@ namespace Ixtarex.Templates
         public static void ApplyProperties(TObject template, object instance, TemplateContext context, bool replaceLists)
         {
             context = context ?? new TemplateContext();
+            var dictionary = instance as IDictionary;
             foreach (var property in template.ExtendedProperties())
             {
-                SetMember(instance, property, context, replaceLists);
+                if (dictionary != null)
+                {
+                    SetEntry(dictionary, property, context);
+                }
+                else
+                {
+                    SetMember(instance, property, context, replaceLists);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The key and value types of a dictionary (object for a dictionary that is not generic).
+        /// </summary>
+        static Type[] DictionaryTypes(Type type)
+        {
+            var generic = type.GetInterfaces().Concat(new[] { type }).FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IDictionary<,>));
+            return generic != null ? generic.GetGenericArguments() : new[] { typeof(object), typeof(object) };
+        }
+
+        /// <summary>
+        /// A property of a dictionary's template is an entry: its name is the key.
+        /// </summary>
+        static void SetEntry(IDictionary dictionary, TNode node, TemplateContext context)
+        {
+            var types = DictionaryTypes(dictionary.GetType());
+            try
+            {
+                dictionary[TValue.ConvertValue(node.Name.Value, types[0])] = ToValue(node, types[1], context);
+            }
+            catch (Exception e) when (!(e is TemplateException))
+            {
+                throw new TemplateException(string.Format("Cannot set '{0}': {1}", node.Path, e.Message), e);
             }
         }
 
@@ -359,6 +392,21 @@ namespace Ixtarex.Templates
                 && typeConverter.CanConvertTo(typeof(string)) && typeConverter.CanConvertFrom(typeof(string)))
             {
                 return new TValue(typeConverter.ConvertToInvariantString(value));
+            }
+            var dictionary = value as IDictionary;
+            if (dictionary != null)
+            {
+                // Each entry is a property named after its key.
+                var valueType = DictionaryTypes(type)[1];
+                var entries = new TObject();
+                foreach (DictionaryEntry entry in dictionary)
+                {
+                    var entryNode = ToNode(entry.Value, valueType, context, visited, depth + 1);
+                    if (entryNode == null) return null;
+                    entryNode.Name = TName.PropertyName(Convert.ToString(entry.Key, CultureInfo.InvariantCulture));
+                    entries.Add(entryNode, false);
+                }
+                return entries;
             }
             var enumerable = value as IEnumerable;
             if (enumerable != null)

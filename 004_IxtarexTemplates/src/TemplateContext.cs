@@ -17,6 +17,8 @@ namespace Ixtarex.Templates
 
         static readonly Dictionary<string, Type> typeCache = new Dictionary<string, Type>();
 
+        static readonly List<ITemplateConverter> defaultConverters = new List<ITemplateConverter>();
+
         public TemplateContext() : this(true) { }
 
         /// <param name="ignoreUnknownMembers">When true, a property in the template that the created
@@ -65,11 +67,30 @@ namespace Ixtarex.Templates
         }
 
         /// <summary>
-        /// Returns the first converter added that handles <paramref name="type"/>, or null.
+        /// Adds a converter that every context uses after its own (a library adds those of its
+        /// types, once).
+        /// </summary>
+        public static void AddDefaultConverter(ITemplateConverter converter)
+        {
+            lock (defaultConverters)
+            {
+                if (!defaultConverters.Any(c => c.GetType() == converter.GetType()))
+                {
+                    defaultConverters.Add(converter);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Returns the first converter added that handles <paramref name="type"/>, else the first
+        /// default converter that does, or null.
         /// </summary>
         public ITemplateConverter GetConverter(Type type)
         {
-            return converters.FirstOrDefault(c => c.CanConvert(type));
+            lock (defaultConverters)
+            {
+                return converters.FirstOrDefault(c => c.CanConvert(type)) ?? defaultConverters.FirstOrDefault(c => c.CanConvert(type));
+            }
         }
 
         /// <summary>

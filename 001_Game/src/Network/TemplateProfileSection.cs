@@ -26,8 +26,7 @@ namespace Game.Network
         protected override string ProfileString { get; set; }
 
         /// <summary>
-        /// JsonProfile always reads as null, so any code that indexes it, such as the Update path
-        /// in SaveImplementation, gets no field values from it.
+        /// JsonProfile always reads as null; the fields are read from ProfileString.
         /// </summary>
         public override JObject JsonProfile
         {
@@ -117,7 +116,7 @@ namespace Game.Network
 
                 foreach(var field in fields)
                 {
-                    json[field] = JsonProfile[field];
+                    json[field] = JObject.Parse(ProfileString)[field];
                 }
 
                 profile = json.ToCompactString();

@@ -96,11 +96,11 @@ namespace Game.Player
                 MusicData player = List.FirstOrDefault(x => x.MusicId == musicId);
                 if (player != null)
                 {
-                    if (e.Winner.IsPlayer)
+                    if (e.Winner?.IsPlayer == true)
                     {
                         player.Wins += 1;    
                     } 
-                    else if (e.Loser.IsPlayer)
+                    else if (e.Loser?.IsPlayer == true)
                     {
                         player.Losses += 1;
                     }
@@ -381,7 +381,7 @@ namespace Game.Player
                 bestScore = score;
             }
 
-            int trophies = result == GameResult.PLAYER_WIN ? stageDBData.WinTrophies : stageDBData.LossTrophies;
+            int trophies = result == GameResult.PLAYER_WIN ? stageDBData.WinTrophies : result == GameResult.DRAW ? 0 : stageDBData.LossTrophies;
             var stageProfile = StagesData[stageDBData.Id];
             stageProfile.SetScoreIfBest(musicId, bestScore);
             AddTrophies(stageId, musicId, trophies);
