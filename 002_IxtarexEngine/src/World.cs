@@ -69,11 +69,11 @@ namespace Ixtarex.Engine
 			Root.SetWorldRoot(this);
 			if (!string.IsNullOrEmpty(sceneComponentsFile))
 			{
-				SceneComponents = AddTree(TemplateSystem.LoadTemplate(sceneComponentsFile), "SceneComponents");
+				AddTree(TemplateSystem.LoadTemplate(sceneComponentsFile), "SceneComponents", x => SceneComponents = x);
 			}
 			else
 			{
-				SceneComponents = AddTree(null, "SceneComponents");
+				AddTree(null, "SceneComponents", x => SceneComponents = x);
 			}
 		}
 
@@ -225,8 +225,48 @@ namespace Ixtarex.Engine
 		}
 
 		/// <summary>
-		/// A template context for objects made for this world.
+		/// The group of the components whose type overrides that virtual method of Component
+		/// (OnBeforeRender...).
 		/// </summary>
+		public ComponentGroup GetGroup(System.Reflection.MethodInfo method)
+		{
+			return GetGroup(t => t.GetMethod(method.Name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, method.GetParameters().Select(x => x.ParameterType).ToArray(), null)?.DeclaringType != method.DeclaringType);
+		}
+
+		/// <summary>
+		/// The shadow map component of the world, null without one.
+		/// </summary>
+		public ShadowMapComponent GetShadowMap()
+		{
+			return GetGlobalComponent<ShadowMapComponent>();
+		}
+
+		/// <summary>
+		/// The group of the components of type T and its subtypes.
+		/// </summary>
+		public ComponentGroup GetGroup<T>()
+		{
+			return GetGroup(t => typeof(T).IsAssignableFrom(t));
+		}
+
+		/// <summary>
+		/// The camera that the world is rendered through (see CameraComponent.OnActivate).
+		/// </summary>
+		public CameraComponent MainCamera { get; set; }
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern IntPtr World_GetAnimSystem_private(IntPtr self);
+
+		/// <summary>
+		/// The native animation system that the world's animators run in.
+		/// </summary>
+		public IntPtr GetAnimSystemHandle()
+		{
+			return World_GetAnimSystem_private(((INativeReference)this).Self);
+		}
+
+		/// <summary>
+		/// A template context for objects made for this world.
 		public TemplateContext CreateTemplateContext()
 		{
 			return GameApplication.Instance.GetSystem<TemplateSystem>().CreateTemplateContext(this);
@@ -282,6 +322,15 @@ namespace Ixtarex.Engine
 		}
 
 		/// <summary>
+		/// Every active component of type T, scene components first; Ordered gives them in the
+		/// order of the tree (as EnumerateActiveComponents does anyway).
+		/// </summary>
+		public IEnumerable<T> EnumerateActiveComponents<T>(ComponentGroupOptions options) where T : class
+		{
+			return EnumerateActiveComponents<T>();
+		}
+
+		/// <summary>
 		/// Every active component of type T, scene components first.
 		/// </summary>
 		public IEnumerable<T> EnumerateActiveComponents<T>() where T : class
@@ -300,7 +349,7 @@ namespace Ixtarex.Engine
 			PlayMode = PlayMode.Loading;
 			UnloadLevel();
 			CurrentLevelPath = args.LevelPath;
-			LevelComponents = AddTree(args.Template, "Level");
+			AddTree(args.Template, "Level", x => LevelComponents = x);
 			ct.ThrowIfCancellationRequested();
 			StartPending();
 			PlayMode = IsServer == true ? PlayMode.Server : PlayMode.Playing;
@@ -332,7 +381,11 @@ namespace Ixtarex.Engine
 			CurrentLevelPath = null;
 		}
 
-		private GameObject AddTree(TObject template, string defaultName)
+		/// <summary>
+		/// Makes the tree and joins it under the root; join names it (as SceneComponents or
+		/// LevelComponents) before its components are created, since they look each other up there.
+		/// </summary>
+		private void AddTree(TObject template, string defaultName, Action<GameObject> join)
 		{
 			batchDepth++;
 			GameObject tree;
@@ -344,6 +397,7 @@ namespace Ixtarex.Engine
 					tree.Name = defaultName;
 				}
 				Root.AddGameObject(tree);
+				join(tree);
 			}
 			finally
 			{
@@ -366,7 +420,6 @@ namespace Ixtarex.Engine
 			{
 				AnyComponentAdded?.Invoke(component);
 			}
-			return tree;
 		}
 
 		private void RemoveTree(GameObject tree)
