@@ -382,7 +382,7 @@ namespace Ixtarex.Engine
         /// <summary>
         /// Gets the length of the clip that is currently playing in the current <see cref="AnimationBinderComponent"/>.
         /// </summary>
-        [Ixtarex.Sequences.Scriptable]
+        [Sequences.Scriptable]
         public float CurrentClipLength => AnimationBinderComponent_GetCurrentClipLength(Self);
 
         /// <summary>
