@@ -1,0 +1,150 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
+using Ixtarex.Engine;
+using Ixtarex.Network;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// A synchronized value and a remote request (tests/Data/Net/Probe.level).
+	/// </summary>
+	public class NetProbeComponent : Component
+	{
+		[SyncReliable]
+		public int Value { get; set; }
+
+		[Remote(RemoteAttribute.Permission.Client, RemoteAttribute.Permission.Server, true)]
+		public async Task<string> Ask(string question, CancellationToken ct, RemoteSource source = null)
+		{
+			RemoteRequestContext request = RemoteRequest();
+			if (request.ShouldInvoke)
+			{
+				return (string)await request.InvokeAsync(question, ct);
+			}
+			return $"{question}: {Value} from {(World.IsServer == true ? "the server" : "the client")}";
+		}
+	}
+
+	[Collection("GameApplication")]
+	public class NetTests
+	{
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern int NativeStub_RunFrames(int maxFrames, double maxSeconds);
+
+		private static string NetData => Path.Combine(EngineTests.RepoRoot, "tests", "Data", "Net");
+
+		private static string GameData => Path.Combine(EngineTests.RepoRoot, "001_Game", "Data");
+
+		/// <summary>
+		/// Runs frames until the condition holds or the time is out.
+		/// </summary>
+		private static bool RunUntil(Func<bool> condition, double seconds = 20)
+		{
+			Stopwatch clock = Stopwatch.StartNew();
+			while (!condition())
+			{
+				if (clock.Elapsed.TotalSeconds > seconds)
+				{
+					return false;
+				}
+				NativeStub_RunFrames(1, 0);
+			}
+			return true;
+		}
+
+		private static int FreePort()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		/// <summary>
+		/// The program started as game server (AndroidHost --standalone, from the tests' output
+		/// folder), once it listens.
+		/// </summary>
+		private static Process StartGameServer(string arguments)
+		{
+			string host = Path.Combine(AppContext.BaseDirectory, "AndroidHost.dll");
+			string dotnet = Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet";
+			Process process = Process.Start(new ProcessStartInfo(dotnet, $"\"{host}\" --standalone \"{arguments}\"")
+			{
+				RedirectStandardOutput = true,
+				UseShellExecute = false,
+			});
+			string line;
+			while ((line = process.StandardOutput.ReadLine()) != null && !line.Contains("Game server listening"))
+			{
+			}
+			Assert.NotNull(line);
+			// Keeps draining its log so the server never blocks on a full pipe.
+			process.StandardOutput.ReadToEndAsync();
+			return process;
+		}
+
+		[Fact]
+		public void QuickLaunchFindsTheGameServerThatOpensASessionForTheClient()
+		{
+			int port = FreePort();
+			using (OnlineServerFixture backend = new OnlineServerFixture($"--game-server 127.0.0.1:{port}"))
+			using (Process server = StartGameServer($"-DataPaths={NetData};{GameData}:-Server:-Headless:-Port={port}:-SuperCredential=gameapi:server:-SuperPassword=pw:-EnvironmentSwitcherUrl={backend.EnvironmentSwitcher}"))
+			{
+				try
+				{
+					GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { EngineTests.RepoRoot, $"-DataPaths={NetData};{GameData}", "-ClientMode=QuickLaunch", $"-EnvironmentSwitcherUrl={backend.EnvironmentSwitcher}" }, false);
+					try
+					{
+						ClientLink link = application.World.GetClient().CurrentClientLink;
+						Assert.True(RunUntil(() => link.IsReady));
+						Assert.Equal(port, link.Room.Port);
+						Assert.Equal((string)application.World.GetAuthentication().FedId, link.Connection.FedId);
+						Assert.NotNull(application.World.GetServerTime());
+					}
+					finally
+					{
+						GameApplication.Destroy();
+					}
+				}
+				finally
+				{
+					server.Kill();
+				}
+			}
+		}
+
+		[Fact]
+		public void EmbeddedServerSynchronizesAValueAndAnswersARemoteRequest()
+		{
+			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { EngineTests.RepoRoot, $"-DataPaths={NetData};{GameData}", "-Level=Probe.level", "-Offline" }, false);
+			try
+			{
+				World client = application.World;
+				Assert.True(RunUntil(() => client.GetClient().CurrentClientLink.IsReady));
+				World server = application.Worlds.Single(x => x.IsServer == true);
+				server.LevelComponents.GetComponent<NetProbeComponent>().Value = 42;
+				// The client loads the server's level again as it learns it, so its probe is looked
+				// up each time.
+				Assert.True(RunUntil(() => client.LevelComponents?.GetComponent<NetProbeComponent>()?.Value == 42));
+				NetProbeComponent probe = client.LevelComponents.GetComponent<NetProbeComponent>();
+
+				Task<string> answer = probe.Ask("value", CancellationToken.None);
+				Assert.True(RunUntil(() => answer.IsCompleted));
+				Assert.Equal("value: 42 from the server", answer.Result);
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+		}
+	}
+}
