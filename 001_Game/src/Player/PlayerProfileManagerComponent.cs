@@ -1,0 +1,80 @@
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using Game.Network;
+using Ixtarex.Engine;
+using Ixtarex.Identity;
+using Ixtarex.OnlinePlatform;
+
+namespace Game.Player
+{
+    /// <summary>
+    /// The players' profiles. A profile object is made from the default profile template (unless
+    /// UserTemplate names another); LoadPlayerProfile then sets on it the game profile saved
+    /// before. The local player's is Credential.Me, a server keeps each player's by FedId.
+    /// </summary>
+    [Component("Game/Network/Player Profile Manager", false)]
+    public class PlayerProfileManagerComponent : ProfileManagerComponent
+    {
+        private readonly Dictionary<Credential, TaskCompletionSource<bool>> loaded = new Dictionary<Credential, TaskCompletionSource<bool>>();
+
+        public override GameObject GetProfileGameObject(Credential credential)
+        {
+            if (string.IsNullOrEmpty(UserTemplate))
+            {
+                UserTemplate = TemplateProfileSection.DefaultTemplate;
+            }
+            return base.GetProfileGameObject(credential);
+        }
+
+        /// <summary>
+        /// Loads the game profile of the session's user into the user's profile object, raises
+        /// ProfileLoaded and returns the object.
+        /// </summary>
+        public async Task<GameObject> LoadPlayerProfile(Session session, CancellationToken ct)
+        {
+            Credential credential = World.IsServer() ? session.FedId : Credential.Me;
+            GameObject profileObject = GetProfileGameObject(credential);
+            PlayerProfileComponent profile = profileObject.GetComponent<PlayerProfileComponent>();
+
+            TemplateProfileSection section = await session.GetService<StorageService>().GetProfile(session.FedId).GetGameProfile<TemplateProfileSection>(ct);
+            ct.ThrowIfCancellationRequested();
+            section.ToGameObject(profileObject);
+
+            profile.FedId = session.FedId;
+            profile.Session = session;
+            profile.GameProfileSection = section;
+
+            GetLoaded(credential).TrySetResult(true);
+            World.RaiseEvent(ProfileComponent.ProfileLoaded, new ProfileComponent.ProfileEventArgs(profile));
+            return profileObject;
+        }
+
+        /// <summary>
+        /// Waits until the local player's profile is loaded.
+        /// </summary>
+        public override async Task<T> GetUserComponentAsync<T>(CancellationToken ct)
+        {
+            var wait = new TaskCompletionSource<bool>();
+            using (ct.Register(() => wait.TrySetCanceled()))
+            {
+                await await Task.WhenAny(GetLoaded(Credential.Me).Task, wait.Task);
+            }
+            return GetUserComponent<T>();
+        }
+
+        private TaskCompletionSource<bool> GetLoaded(Credential credential)
+        {
+            lock (loaded)
+            {
+                TaskCompletionSource<bool> source;
+                if (!loaded.TryGetValue(credential, out source))
+                {
+                    source = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+                    loaded[credential] = source;
+                }
+                return source;
+            }
+        }
+    }
+}
