@@ -36,6 +36,14 @@ namespace Ixtarex.Engine
 		}
 
 		/// <summary>
+		/// The client's online session; null while it has none.
+		/// </summary>
+		public static Ixtarex.OnlinePlatform.Session Session(this ClientComponent client)
+		{
+			return client?.Authentication?.Session;
+		}
+
+		/// <summary>
 		/// The modes that need the online platform (a session) to find their server.
 		/// </summary>
 		public static bool IsOnlineMode(ClientComponent.ClientMode mode)
