@@ -21,7 +21,7 @@ namespace UserInterface.Assets.Sprites
             this.AddChild(img);
             // The same image as the idle sprite; the brighter hover look comes only from this
             // blend mode.
-            BlendMode = BlendMode.Add;
+            BlendMode = BlendMode.BrightnessAdd;
         }
 
     }
