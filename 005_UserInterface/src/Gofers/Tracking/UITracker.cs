@@ -152,6 +152,7 @@ namespace UserInterface.Gofers.Tracking
 
             if (DebugSwitches.LogUITrackingEvents)
             {
+                Ixtarex.Log.Info(eventId, "UITracker");
             }
         }
     }

@@ -1,8 +1,8 @@
 namespace UserInterface.Controls.Menus.Debug
 {
 	/// <summary>
-	/// Switches of the debug build, read by the screens each time they are used; all are off in a
-	/// normal run.
+	/// Switches of the debug build, read by the screens each time they are used. Only the log of the
+	/// UI tracking events (menus pushed and popped, touches on named objects) is on.
 	/// </summary>
 	public static class DebugSwitches
 	{
@@ -18,7 +18,7 @@ namespace UserInterface.Controls.Menus.Debug
 		public static bool ListAllLevelsInStageSelection = false;
 		public static bool UnlockAllStages = false;
 
-		public static bool LogUITrackingEvents = false;
+		public static bool LogUITrackingEvents = true;
 		public static bool ShowFileBrowserButton = false;
 	}
 }
