@@ -9,7 +9,6 @@ namespace Game.Utilities.Extensions
     using Game.Utils;
     using Ixtarex.Templates;
     using Ixtarex.Util;
-    using Ixtarex.Engine.App;
     using Math = System.Math;
     using System.Globalization;
     using System.Linq;
