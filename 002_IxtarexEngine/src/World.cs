@@ -162,21 +162,6 @@ namespace Ixtarex.Engine
 		/// </summary>
 		public event EventHandler LoadingScene;
 
-		public class LoadingEventArgs : EventArgs
-		{
-			public string LevelPath { get; private set; }
-
-			public LoadingEventArgs(string levelPath)
-			{
-				LevelPath = levelPath;
-			}
-		}
-
-		/// <summary>
-		/// Raised when a level has loaded and its components have started.
-		/// </summary>
-		public event EventHandler<LoadingEventArgs> LoadedScene;
-
 		/// <summary>
 		/// Raised once a level is loaded and started.
 		/// </summary>
