@@ -3,7 +3,7 @@ using UserInterface.Controls.Menus.Base;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Controls.Drawing;
+using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Input;
