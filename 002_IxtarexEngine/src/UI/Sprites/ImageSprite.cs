@@ -41,6 +41,11 @@ namespace Ixtarex.Engine.UI.Sprites
             }
         }
 
+        /// <summary>
+        /// The bitmap that shows the picture.
+        /// </summary>
+        protected Bitmap Bitmap => bitmap;
+
         [Category("Image")]
         public Rectangle ImageBounds
         {

@@ -48,12 +48,12 @@ namespace UserInterface.Controls.Menus.Debug.UITests {
             List.ItemTap += OnItemTap;
             List.ItemDistance += OnDistanceSet;
             // CellWidth and CellHeight 0.5 are ratios, giving two columns and two rows in view.
-            List.Layout = new GridLayout { HSpacing = 5, VSpacing = 5, VAnchor = VerticalAnchor.Stretch, HAnchor = HorizontalAnchor.Stretch, Orientation = GridLayout.GridLayoutOrientation.Row, CellWidth = 0.5f, CellHeight = 0.5f };
+            List.Layout = new GridLayout { HSpacing = 5, VSpacing = 5, VAnchor = VerticalAnchor.Stretch, HAnchor = HorizontalAnchor.Stretch, Orientation = GridLayout.GridLayoutOrientation.Horizontal, CellWidth = 0.5f, CellHeight = 0.5f };
             AddChild( List );
 
             // Add image (NOTE: coords are by pixel, not ratio! So always use real width/height
             ImageSprite = new ImageLoader( "./Menus/Textures/icon/icon_checkmark.png", new Rectangle( 0, 0, 128, 128 ) );
-            ImageSprite.ScaleMode = ImageLoader.ScaleModes.Fit;
+            ImageSprite.ScaleMode = ImageLoader.ScaleModes.SHOW_ALL;
             ImageSprite.X = 100;
             ImageSprite.Y = 100;
             AddChild( ImageSprite );
@@ -61,7 +61,7 @@ namespace UserInterface.Controls.Menus.Debug.UITests {
             // Add image #2
             ImageSprite2 = new ImageLoader( "./Menus/Textures/bg/bg_yellow_square.png", new Rectangle( 0, 0, 128, 128 ) );
             ImageSprite2.DoneLoading += ImageSprite2_LoadingComplete;
-            ImageSprite2.ScaleMode = ImageLoader.ScaleModes.Fit;
+            ImageSprite2.ScaleMode = ImageLoader.ScaleModes.SHOW_ALL;
             ImageSprite2.X = 600;
             ImageSprite2.Y = 100;
             ImageSprite2.Alpha = 1;
