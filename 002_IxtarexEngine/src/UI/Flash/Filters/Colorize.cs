@@ -3,46 +3,55 @@ using Ixtarex.Engine.UI.Flash.Geom;
 
 namespace Ixtarex.Engine.UI.Flash.Filters
 {
-	/// <summary>
-	/// Colours a display object through its colour transform; the object's alpha (held in the same
-	/// transform) is kept.
-	/// </summary>
-	public static class Colorize
-	{
-		/// <summary>
-		/// Mixes the colour over the object, as much as the colour's alpha says: alpha 0 leaves it
-		/// as it is, 255 paints it in the colour.
-		/// </summary>
-		public static void Tint(DisplayObject obj, Color32 color)
-		{
-			if (obj == null)
-			{
-				return;
-			}
+    /// <summary>
+    /// Colour effects on display objects: a tint through the colour transform, and saturation
+    /// through a colour matrix filter.
+    /// </summary>
+    public static class Colorize
+    {
+        /// <summary>
+        /// Takes the tint off, keeping the object's alpha.
+        /// </summary>
+        public static void ClearColorTransform(this DisplayObject obj)
+        {
+            float alpha = obj.Alpha;
+            obj.ColorTransform = ColorTransform.Identity;
+            obj.Alpha = alpha;
+        }
 
-			float amount = color.A / 255f;
-			ColorTransform transform = obj.ColorTransform;
-			transform.red = new Vector2(1f - amount, color.R * amount);
-			transform.green = new Vector2(1f - amount, color.G * amount);
-			transform.blue = new Vector2(1f - amount, color.B * amount);
-			obj.ColorTransform = transform;
-		}
+        /// <summary>
+        /// Blends every channel toward the colour by the colour's alpha: A = 255 replaces the
+        /// colours, A = 0x40 moves them a quarter of the way. The object's alpha is kept.
+        /// </summary>
+        public static void Tint(this DisplayObject obj, Color32 color)
+        {
+            float amount = color.A / 255f;
+            ColorTransform transform = obj.ColorTransform;
+            transform.red = new Vector2(1 - amount, color.R * amount);
+            transform.green = new Vector2(1 - amount, color.G * amount);
+            transform.blue = new Vector2(1 - amount, color.B * amount);
+            obj.ColorTransform = transform;
+        }
 
-		/// <summary>
-		/// 1 gives the object's own colours, 0 a flat grey: the colours are drawn toward the middle
-		/// grey as the saturation falls.
-		/// </summary>
-		public static void SetSaturation(DisplayObject obj, float saturation)
-		{
-			Tint(obj, new Color32(128, 128, 128, (byte)((1f - System.Math.Max(0f, System.Math.Min(saturation, 1f))) * 255f)));
-		}
+        /// <summary>
+        /// 1 shows the colours as they are, 0 in greys; other filters of the object are kept.
+        /// </summary>
+        public static void SetSaturation(this DisplayObject obj, float saturation)
+        {
+            System.Collections.Generic.List<Filter> filters = new System.Collections.Generic.List<Filter>();
+            foreach (Filter filter in obj.Filters)
+            {
+                if (filter.ID != Filter.FilterID.ColorMatrix)
+                    filters.Add(filter);
+            }
+            if (saturation != 1f)
+                filters.Add(ColorMatrixFilter.Saturation(saturation));
+            obj.Filters = filters.ToArray();
+        }
 
-		/// <summary>
-		/// Takes back a tint or a saturation change.
-		/// </summary>
-		public static void ClearColorTransform(DisplayObject obj)
-		{
-			Tint(obj, new Color32(0, 0, 0, 0));
-		}
-	}
+        public static void Desaturate(this DisplayObject obj)
+        {
+            obj.SetSaturation(0f);
+        }
+    }
 }
