@@ -10,7 +10,7 @@ using UserInterface.Events;
 
 namespace UserInterface.Controls.Overlays.HUD
 {
-    [Ixtarex.Aspects.UIAsset("./Menus/Templates/Controls/Overlays/HUD/BeatActionResult.ui")]
+    [UIAsset("./Menus/Templates/Controls/Overlays/HUD/BeatActionResult.ui")]
     public class BeatActionResult : Control
     {
         ImageSprite ResultPerfectSprite;
