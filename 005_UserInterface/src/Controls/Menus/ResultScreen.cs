@@ -39,6 +39,25 @@ namespace UserInterface.Controls.Menus
 		{
 		}
 
+		/// <summary>
+		/// The two cards are built from their own layout, the player's on the left and the
+		/// opponent's on the right.
+		/// </summary>
+		protected override void InitChildren()
+		{
+			base.InitChildren();
+
+			PlayerScore = Create<PlayerScoreControl>();
+			PlayerScore.X = 40;
+			PlayerScore.Y = 500;
+			AddChild(PlayerScore);
+
+			OpponentScore = Create<PlayerScoreControl>();
+			OpponentScore.X = 580;
+			OpponentScore.Y = 500;
+			AddChild(OpponentScore);
+		}
+
 		public override void OnPush(ViewsStackActionArgs<Menu> actionArgs, params object[] args)
 		{
 			base.OnPush(actionArgs, args);
