@@ -133,9 +133,10 @@ namespace Ixtarex.Engine
 		public GameSynchronizationContext Context => GameApplication.Instance?.Context;
 
 		/// <summary>
-		/// A level is running: playing, paused or stepping, not loading or stopped.
+		/// A level is running: playing (also as the server), paused or stepping; not loading or
+		/// stopped.
 		/// </summary>
-		public bool IsRunning => playMode == PlayMode.Playing || playMode == PlayMode.PlayingPaused || playMode == PlayMode.PlayingStep;
+		public bool IsRunning => playMode == PlayMode.Playing || playMode == PlayMode.PlayingPaused || playMode == PlayMode.PlayingStep || playMode == PlayMode.Server;
 
 		public PlayMode PlayMode
 		{
@@ -161,18 +162,8 @@ namespace Ixtarex.Engine
 		/// </summary>
 		public event EventHandler LoadingScene;
 
-		public class LoadingEventArgs : EventArgs
-		{
-			public string LevelPath { get; private set; }
-
-			public LoadingEventArgs(string levelPath)
-			{
-				LevelPath = levelPath;
-			}
-		}
-
 		/// <summary>
-		/// Raised when a level has loaded and its components have started.
+		/// Raised once a level is loaded and started.
 		/// </summary>
 		public event EventHandler<LoadingEventArgs> LoadedScene;
 
