@@ -1,6 +1,5 @@
 using System;
 using Ixtarex.Engine.UI.Animation;
-using Easing = Ixtarex.Engine.UI.Animation.Easing;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 
