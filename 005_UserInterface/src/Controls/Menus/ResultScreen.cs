@@ -1,6 +1,6 @@
 using System;
 using Game.Gameplay;
-using Ixtarex.Aspects;
+using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Controls;
 using UserInterface.Controls.Buttons.Base;
 using UserInterface.Controls.Containers;
@@ -37,6 +37,25 @@ namespace UserInterface.Controls.Menus
 
 		public ResultScreen()
 		{
+		}
+
+		/// <summary>
+		/// The two cards are built from their own layout, the player's on the left and the
+		/// opponent's on the right.
+		/// </summary>
+		protected override void InitChildren()
+		{
+			base.InitChildren();
+
+			PlayerScore = Create<PlayerScoreControl>();
+			PlayerScore.X = 40;
+			PlayerScore.Y = 500;
+			AddChild(PlayerScore);
+
+			OpponentScore = Create<PlayerScoreControl>();
+			OpponentScore.X = 580;
+			OpponentScore.Y = 500;
+			AddChild(OpponentScore);
 		}
 
 		public override void OnPush(ViewsStackActionArgs<Menu> actionArgs, params object[] args)
