@@ -60,6 +60,7 @@ namespace Tests
 				NativeStub_RunFrames(1, 0);
 				Thread.Sleep(5);
 			}
+			Assert.True(task.IsCompleted);
 			return task.Result;
 		}
 
