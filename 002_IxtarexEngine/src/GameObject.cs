@@ -398,6 +398,14 @@ namespace Ixtarex.Engine
 		}
 
 		/// <summary>
+		/// SetPropertyOverriden of the member that the name gives.
+		/// </summary>
+		public void SetTemplateOverride(TName name, bool value)
+		{
+			SetPropertyOverriden(name.Value, value);
+		}
+
+		/// <summary>
 		/// The template that declares this object: its template's declared base, followed to the
 		/// end (for an instance of a model, the model file's root).
 		/// </summary>
