@@ -137,6 +137,22 @@ namespace Ixtarex.Engine.UI.Controls
         }
 
         /// <summary>
+        /// Shows the control; a subclass may animate its coming in.
+        /// </summary>
+        public virtual void Show()
+        {
+            Visible = true;
+        }
+
+        /// <summary>
+        /// Hides the control; a subclass may animate its going out.
+        /// </summary>
+        public virtual void Hide()
+        {
+            Visible = false;
+        }
+
+        /// <summary>
         /// Aligns this control by its anchors in AnchorBounds (in AnchorReference's space, or the
         /// parent's) or else in the parent's bounds, then lays out the child controls and sprites.
         /// </summary>

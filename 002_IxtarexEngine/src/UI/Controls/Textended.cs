@@ -18,6 +18,12 @@ namespace Ixtarex.Engine.UI.Controls
             RemovedFromStage += OnRemovedFromStage;
         }
 
+        /// <summary>
+        /// What becomes of a text longer than its field.
+        /// </summary>
+        [Category("Text")]
+        public AntiSpillType AntiSpillType { get; set; }
+
         [Category("Text")]
         public string StringID
         {
@@ -65,5 +71,15 @@ namespace Ixtarex.Engine.UI.Controls
         {
             RefreshText();
         }
+    }
+
+    /// <summary>
+    /// What becomes of a text longer than its field: nothing (it spills over), or it is cut with
+    /// an ellipsis.
+    /// </summary>
+    public enum AntiSpillType
+    {
+        None,
+        TruncateAndEllipsis
     }
 }

@@ -125,6 +125,14 @@ namespace Ixtarex.Engine.UI.Layout
 		}
 
 		/// <summary>
+		/// Lines the objects up in a row, spacing apart, in the middle of the bounds.
+		/// </summary>
+		public static void Distribute(this IEnumerable<DisplayObject> objs, Rectangle bounds, float spacing)
+		{
+			objs.Distribute(bounds, VerticalAnchor.Middle, 0f, false, HorizontalAnchor.Center, spacing, false);
+		}
+
+		/// <summary>
 		/// Lines the objects up: in a row, hSpacing apart, when a horizontal anchor is given,
 		/// otherwise in a column, vSpacing apart (with the auto flag, spread over the bounds
 		/// instead). The line is then placed against the bounds by both anchors, OUTSIDE_TOP

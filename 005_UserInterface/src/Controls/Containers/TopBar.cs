@@ -123,7 +123,7 @@ namespace UserInterface.Controls.Containers
                     {
                         Ease = Easing.Quintic.EaseOut
                     },
-                    to: new { Alpha = 1 });
+                    toValues: new { Alpha = 1 });
 
                 var profileComponent = Stage?.World?.GetProfileComponent();
                 if (profileComponent != null)

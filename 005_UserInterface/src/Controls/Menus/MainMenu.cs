@@ -1,4 +1,4 @@
-using Ixtarex.Aspects;
+using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Controls;
 using UserInterface.Controls.Buttons.Base;
 using UserInterface.Controls.Menus.Base;

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Game;
-using Ixtarex.Aspects;
+using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using UserInterface.Controls.Buttons;

@@ -1,7 +1,7 @@
 using System;
 using Game;
 using Game.Gameplay;
-using Ixtarex.Aspects;
+using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Controls;
 using UserInterface.Controls.Buttons.Base;
 using UserInterface.Controls.Menus.Base;

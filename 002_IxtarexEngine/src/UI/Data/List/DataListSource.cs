@@ -40,6 +40,14 @@ namespace Ixtarex.Engine.UI.Data.List
             return items[index];
         }
 
+        /// <summary>
+        /// The index of the item, -1 when it is not in the list.
+        /// </summary>
+        public int IndexOf(T item)
+        {
+            return items.IndexOf(item);
+        }
+
         public void Add(T item)
         {
             items.Add(item);

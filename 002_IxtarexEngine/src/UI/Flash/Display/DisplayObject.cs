@@ -1790,6 +1790,21 @@ namespace Ixtarex.Engine.UI.Flash.Display
 		{
 			throw new FastAccessException(token);
 		}
+
+		protected static int __ne3d4c169e652bd281002979e(FastTokenKey fastTokenKey, int level)
+		{
+			return grk(fastTokenKey, level);
+		}
+
+		protected void __n93c51a8a61f0a7dde6eca4fe(int token, int level, object value)
+		{
+			SetFastValue(token, level, value);
+		}
+
+		protected object __n7e112281d370f3d69a0cd4d1(int token, int level)
+		{
+			return GetFastValue(token, level);
+		}
 		#endregion
 
 		#region Inner Property Changed
