@@ -58,22 +58,9 @@ namespace Ixtarex.Engine
 			World = world;
 			Filter = filter;
 			Clear = clear;
-			// The world's own render is the screen's, with the menus shown.
-			Width = RenderTarget.ScreenRenderTarget.Width;
-			Height = RenderTarget.ScreenRenderTarget.Height;
-			MenuVisible = true;
 			Camera = world.MainCamera;
 			Width = RenderTarget.ScreenRenderTarget.Width;
 			Height = RenderTarget.ScreenRenderTarget.Height;
 		}
-
-		public int Width { get; set; }
-
-		public int Height { get; set; }
-
-		/// <summary>
-		/// Whether the UI (SWFComponent stages) is drawn in this pass.
-		/// </summary>
-		public bool MenuVisible { get; set; }
 	}
 }
