@@ -1,0 +1,10 @@
+namespace Ixtarex.Engine.UI.Display
+{
+	/// <summary>
+	/// PlayersExtensions (005) imports this namespace and uses none of its types; the marker makes
+	/// it exist.
+	/// </summary>
+	internal static class NamespaceMarker
+	{
+	}
+}
