@@ -1,0 +1,551 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
+using Game;
+using Game.Gameplay;
+using Game.Player;
+using Ixtarex.Engine;
+using Xunit;
+using Player = Game.Gameplay.Player;
+
+namespace Tests
+{
+	/// <summary>
+	/// Plays the part of the beat controls of the game's screens (005 BeatActionControl, not in the
+	/// build yet): a touch on a cue goes to the sequencer as OnTouchBegin, OnTouchUpdate on every
+	/// frame while held, and OnTouchEnd; the bots' simulated input of each started action is
+	/// replayed the same way. A cue is a 100 px square around the point where it was pressed.
+	/// </summary>
+	internal sealed class BeatControls
+	{
+		private const float CueHalfSize = 50;
+
+		private readonly SequencerComponent sequencer;
+
+		private readonly Dictionary<BeatAction, (int TouchId, Vector2 Position)> held = new Dictionary<BeatAction, (int, Vector2)>();
+
+		public BeatControls(GameplayManagerComponent manager, SequencerComponent sequencer)
+		{
+			this.sequencer = sequencer;
+			manager.OnBeatActionUpdated += (sender, e) =>
+			{
+				BeatAction action = e.BeatActionEvent.Action;
+				if (e.BeatActionEvent.IsStarting)
+				{
+					action.OnSimulateInputPress += (s, a) => Press(action, -1, a.Offset);
+					action.OnSimulateInputMove += (s, a) => Move(action, held.TryGetValue(action, out var touch) ? touch.Position + a.Offset : a.Offset);
+					action.OnSimulateInputRelease += (s, a) => Release(action, held.TryGetValue(action, out var touch) ? touch.Position + a.Offset : a.Offset);
+				}
+			};
+		}
+
+		private static BeatActionControlEventArgs Args(BeatAction action, int touchId, Vector2 position)
+		{
+			bool over = System.Math.Abs(position.X) <= CueHalfSize && System.Math.Abs(position.Y) <= CueHalfSize;
+			return new BeatActionControlEventArgs(action.Id, position, position, over) { TouchID = touchId };
+		}
+
+		public void Press(BeatAction action, int touchId, Vector2 position)
+		{
+			held[action] = (touchId, position);
+			sequencer.OnTouchBegin(action.Id, Args(action, touchId, position));
+		}
+
+		public void Move(BeatAction action, Vector2 position)
+		{
+			int touchId = held[action].TouchId;
+			held[action] = (touchId, position);
+			sequencer.OnTouchUpdate(action.Id, Args(action, touchId, position));
+		}
+
+		public void Release(BeatAction action, Vector2 position)
+		{
+			int touchId = held[action].TouchId;
+			held.Remove(action);
+			sequencer.OnTouchEnd(action.Id, Args(action, touchId, position));
+		}
+
+		/// <summary>
+		/// The per-frame update of every held touch.
+		/// </summary>
+		public void Tick()
+		{
+			foreach (var touch in held.ToList())
+			{
+				sequencer.OnTouchUpdate(touch.Key.Id, Args(touch.Key, touch.Value.TouchId, touch.Value.Position));
+			}
+		}
+	}
+
+	/// <summary>
+	/// A battle on the shipped Stage1 level, started the way the menus start one: the game boots
+	/// through MainLoop, the stage's song is picked, the player's dancer chosen (the bot is the
+	/// other playable dancer), the stage loaded and, once the gameplay is ready, started (as the
+	/// gameplay screen does).
+	/// </summary>
+	internal sealed class Battle : IDisposable
+	{
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern int NativeStub_RunFrames(int maxFrames, double maxSeconds);
+
+		public readonly List<(BeatAction Action, BeatActionResult Result, float Ms)> Ended = new List<(BeatAction, BeatActionResult, float)>();
+
+		public readonly List<BeatActionResult> Updates = new List<BeatActionResult>();
+
+		public GameplayEndedEventArgs End;
+
+		public Battle(bool start = true)
+		{
+			MainLoop.Start(MainLoop.ModeType.Standalone, new[] { Path.Combine(EngineTests.RepoRoot, "001_Game") }, false);
+			try
+			{
+				World = GameApplication.Instance.World;
+				RunUntil(() => World.GetProfileComponent() != null, "the profile");
+				Profile = World.GetProfileComponent();
+				var stages = World.SceneComponents.GetComponent<StageListComponent>();
+				var characters = World.SceneComponents.GetComponent<CharactersComponent>();
+				Wait(stages.GenerateMusicForStageToServer("Stage1", CancellationToken.None));
+				Wait(characters.SelectCharacterAsync("Blue01", CancellationToken.None));
+				stages.LoadStage("Stage1");
+				Manager = World.LevelComponents.GetComponent<GameplayOfflineBotManagerComponent>();
+				Sequencer = World.LevelComponents.GetComponent<SequencerComponent>();
+				Scoring = World.LevelComponents.GetComponent<ScoringComponent>();
+				RunUntil(() => Manager.IsReady, "the gameplay ready");
+				Human = Manager.Player;
+				Bot = Manager.Opponent;
+				Controls = new BeatControls(Manager, Sequencer);
+				Manager.OnBeatActionUpdated += (s, e) => Updates.Add(e.BeatActionEvent.Result);
+				Manager.OnBeatActionEnded += (s, e) => Ended.Add((e.BeatActionEvent.Action, e.BeatActionEvent.Result, Now));
+				Manager.OnGameplayEnded += (s, e) => End = e;
+				if (start)
+				{
+					Manager.Start();
+				}
+			}
+			catch
+			{
+				GameApplication.Destroy();
+				throw;
+			}
+		}
+
+		public World World { get; }
+
+		public PlayerProfileComponent Profile { get; }
+
+		public GameplayOfflineBotManagerComponent Manager { get; }
+
+		public SequencerComponent Sequencer { get; }
+
+		public ScoringComponent Scoring { get; }
+
+		public Player Human { get; }
+
+		public Player Bot { get; }
+
+		public BeatControls Controls { get; }
+
+		public float Now => Sequencer.CurrentTime.Milliseconds;
+
+		/// <summary>
+		/// The actions of a player, in time order.
+		/// </summary>
+		public List<BeatAction> Actions(Player player) => Sequencer.BeatPatterns.SelectMany(x => x.Actions).Where(x => x.PlayerId == player.Id).OrderBy(x => x.Time.Milliseconds).ToList();
+
+		/// <summary>
+		/// Runs frames (the beat controls updating held touches after each) until the condition holds.
+		/// </summary>
+		public void RunUntil(Func<bool> condition, string what, double seconds = 30)
+		{
+			DateTime limit = DateTime.UtcNow.AddSeconds(seconds);
+			while (!condition())
+			{
+				Assert.True(DateTime.UtcNow < limit, "Timed out waiting for " + what);
+				NativeStub_RunFrames(1, 0);
+				Controls?.Tick();
+			}
+		}
+
+		public void RunUntilTime(float ms) => RunUntil(() => Now >= ms, ms + " ms");
+
+		private void Wait(Task task)
+		{
+			RunUntil(() => task.IsCompleted, "a task");
+			task.GetAwaiter().GetResult();
+		}
+
+		public void Dispose()
+		{
+			GameApplication.Destroy();
+		}
+	}
+
+	[Collection("GameApplication")]
+	public class BattleTests
+	{
+		private static readonly Vector2 Cue = new Vector2(0, 0);
+
+		/// <summary>
+		/// Channels 1 to 3 of Music/Song1.mid (Channels sheet): three moves of 8 beats at 128 BPM,
+		/// the second mirrored; a tap, a hold of one beat and a 30° swipe on beats 1, 2 and 4 of each
+		/// move (the note on the first move's own start makes none); switches on beat 5 of the first two.
+		/// </summary>
+		[Fact]
+		public void TheSongGivesThePatternsAndSwitchesOfItsChannels()
+		{
+			using (var battle = new Battle(start: false))
+			{
+				const float beat = 60000f / 128;
+				foreach (Player player in new[] { battle.Human, battle.Bot })
+				{
+					List<BeatAction> actions = battle.Actions(player);
+					Assert.Equal(9, actions.Count);
+					for (int turn = 0; turn < 3; turn++)
+					{
+						float start = (2 + 8 * turn) * beat;
+						BeatAction[] move = actions.Skip(3 * turn).Take(3).ToArray();
+						Assert.Equal(new[] { BeatAction.BeatType.HIT, BeatAction.BeatType.HOLD, BeatAction.BeatType.SWIPE }, move.Select(x => x.Type));
+						Assert.Equal(new[] { start + beat, start + 2 * beat, start + 4 * beat }, move.Select(x => x.Time.Milliseconds), new FloatComparer(0.5f));
+						Assert.Equal(beat, ((BeatHold)move[1]).HoldDuration, 3);
+						Assert.Equal(turn == 1 ? -150 : -30, ((BeatSwipe)move[2]).TargetAngle, 3);
+						Assert.Equal(turn == 1, move[2].Animation.IsMirror);
+					}
+				}
+				Assert.Equal(new[] { 7 * beat, 15 * beat }, battle.Sequencer.BeatEvents.OfType<BeatSwitch>().Select(x => x.Time.Milliseconds), new FloatComparer(0.5f));
+				Assert.Equal(2, battle.Sequencer.GetSwitchesMaxCount());
+
+				battle.Manager.Restart();
+				Assert.Equal(2, battle.Sequencer.BeatEvents.OfType<BeatSwitch>().Count());
+			}
+		}
+
+		/// <summary>
+		/// The player's first tap, touched this late after its beat: the window holding the offset
+		/// (Blue01's ScoringArea: Perfect ±50, Great ±100, Good ±150 ms; the level's Bad ±250 ms)
+		/// gives the result, and its score (the level's Ranges) goes to the player.
+		/// </summary>
+		[Theory]
+		[InlineData(5, BeatActionResult.ResultType.PERFECT, 100)]
+		[InlineData(75, BeatActionResult.ResultType.GREAT, 75)]
+		[InlineData(125, BeatActionResult.ResultType.GOOD, 50)]
+		[InlineData(200, BeatActionResult.ResultType.BAD, 25)]
+		public void ATapIsGradedByTheWindowOfItsOffset(float offset, BeatActionResult.ResultType result, int score)
+		{
+			using (var battle = new Battle())
+			{
+				BeatAction tap = battle.Actions(battle.Human)[0];
+				battle.RunUntilTime(tap.Time.Milliseconds + offset);
+				battle.Controls.Press(tap, 1, Cue);
+				battle.Controls.Release(tap, Cue);
+				Assert.Equal(result, battle.Ended.Single(x => x.Action == tap).Result.Type);
+				Assert.Equal(score, battle.Scoring.GetScore(battle.Human.Id));
+			}
+		}
+
+		/// <summary>
+		/// A tap left alone misses once its fail time has passed, and the miss costs the stage's
+		/// StaminaLoss_Miss.
+		/// </summary>
+		[Fact]
+		public void AnUntouchedBeatMissesAtItsFailTimeAndCostsStamina()
+		{
+			using (var battle = new Battle())
+			{
+				BeatAction tap = battle.Actions(battle.Human)[0];
+				float stamina = battle.Human.Stamina;
+				battle.RunUntil(() => battle.Ended.Any(x => x.Action == tap), "the miss");
+				var miss = battle.Ended.Single(x => x.Action == tap);
+				Assert.Equal(BeatActionResult.ResultType.MISS, miss.Result.Type);
+				Assert.True(miss.Ms > tap.FailTime.Milliseconds);
+				Assert.Equal(stamina - 10, battle.Human.Stamina);
+			}
+		}
+
+		/// <summary>
+		/// The player's first hold, pressed on its beat: held for its length it pays the level's
+		/// HoldScoreRefreshValue every HoldScoreRefreshTimeMs, then its start grade; lifted early it
+		/// fails.
+		/// </summary>
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void AHoldPaysWhileHeldAndFailsWhenLifted(bool lift)
+		{
+			using (var battle = new Battle())
+			{
+				BeatHold hold = (BeatHold)battle.Actions(battle.Human)[1];
+				battle.RunUntilTime(hold.Time.Milliseconds);
+				battle.Controls.Press(hold, 1, Cue);
+				battle.RunUntil(() => lift ? battle.Now > hold.Time.Milliseconds + 250 : battle.Ended.Any(x => x.Action == hold), "the hold");
+				battle.Controls.Release(hold, Cue);
+				var end = battle.Ended.Single(x => x.Action == hold);
+				int ticks = battle.Updates.Count(x => x != null && x.Score == 5);
+				if (lift)
+				{
+					Assert.Equal(BeatActionResult.ResultType.MISS, end.Result.Type);
+					Assert.InRange(ticks, 1, 2);
+					return;
+				}
+				Assert.Equal(BeatActionResult.ResultType.PERFECT, end.Result.Type);
+				Assert.True(end.Ms >= hold.Time.Milliseconds + hold.HoldDuration);
+				Assert.InRange(ticks, 3, 4);
+				Assert.Equal(100 + 5 * ticks, battle.Scoring.GetScore(battle.Human.Id));
+			}
+		}
+
+		/// <summary>
+		/// The player's first swipe (its cue at -30°), begun on its beat: a drag of the level's
+		/// SwipeMinLength or more along the cue gives the start grade; released shorter, or still
+		/// short after SwipeMaxDurationMs, it fails.
+		/// </summary>
+		[Theory]
+		[InlineData(100f, 0f, BeatActionResult.ResultType.PERFECT)]
+		[InlineData(40f, 0f, BeatActionResult.ResultType.MISS)]
+		[InlineData(100f, 250f, BeatActionResult.ResultType.MISS)]
+		public void ASwipeTooShortOrTooSlowFails(float length, float delay, BeatActionResult.ResultType result)
+		{
+			using (var battle = new Battle())
+			{
+				BeatSwipe swipe = (BeatSwipe)battle.Actions(battle.Human)[2];
+				Vector2 drag = swipe.targetAngleVector * length;
+				battle.RunUntilTime(swipe.Time.Milliseconds - 40);
+				battle.Controls.Press(swipe, 1, Cue);
+				battle.Controls.Move(swipe, Cue);
+				battle.RunUntil(() => battle.Now > swipe.Time.Milliseconds - 40 + delay || battle.Ended.Any(x => x.Action == swipe), "the drag");
+				if (!battle.Ended.Any(x => x.Action == swipe))
+				{
+					battle.Controls.Release(swipe, Cue + drag);
+				}
+				var end = battle.Ended.Single(x => x.Action == swipe);
+				Assert.Equal(result, end.Result.Type);
+				Assert.True(end.Ms < swipe.FailTime.Milliseconds);
+			}
+		}
+
+		/// <summary>
+		/// Stamina first: after a perfect tap the player, down to one miss of stamina, misses the
+		/// hold and loses to the bot, which has no score.
+		/// </summary>
+		[Fact]
+		public void AtStaminaZeroThePlayerWithoutStaminaLoses()
+		{
+			using (var battle = new Battle())
+			{
+				List<BeatAction> actions = battle.Actions(battle.Human);
+				battle.RunUntilTime(actions[0].Time.Milliseconds);
+				battle.Controls.Press(actions[0], 1, Cue);
+				battle.Controls.Release(actions[0], Cue);
+				battle.Human.Stamina = 10;
+				battle.RunUntil(() => battle.End != null, "the end");
+				Assert.Equal(100, battle.Scoring.GetScore(battle.Human.Id));
+				Assert.Equal(0, battle.Scoring.GetScore(battle.Bot.Id));
+				Assert.Same(battle.Bot, battle.End.Winner);
+				Assert.Equal(0, battle.Human.Stamina);
+			}
+		}
+
+		/// <summary>
+		/// The whole song: the player taps, holds and swipes every beat on time, the bot plays its
+		/// turn (Stage1's Easy row: good or great), the last pattern ends the battle, the higher
+		/// score wins and the stage's WinTrophies go to the player's profile.
+		/// </summary>
+		[Fact]
+		public void AtTheLastPatternTheHigherScoreWinsAndTheTrophiesGoToTheProfile()
+		{
+			using (var battle = new Battle())
+			{
+				int trophies = battle.Profile.Trophies;
+				foreach (BeatAction action in battle.Actions(battle.Human).Where((x, i) => i / 3 != 1))
+				{
+					battle.RunUntilTime(action.Time.Milliseconds);
+					battle.Controls.Press(action, 1, Cue);
+					if (action is BeatSwipe swipe)
+					{
+						battle.Controls.Move(swipe, Cue);
+						battle.Controls.Move(swipe, Cue + swipe.targetAngleVector * 100);
+					}
+					battle.RunUntil(() => battle.Ended.Any(x => x.Action == action), action.Type.ToString());
+					battle.Controls.Release(action, Cue);
+				}
+				battle.RunUntil(() => battle.End != null, "the end");
+				Assert.Equal(3, battle.Ended.Count(x => x.Action.PlayerId == battle.Bot.Id));
+				Assert.True(battle.Scoring.GetScore(battle.Human.Id) > battle.Scoring.GetScore(battle.Bot.Id));
+				Assert.Same(battle.Human, battle.End.Winner);
+				Assert.Equal(trophies + 30, battle.Profile.Trophies);
+			}
+		}
+
+		/// <summary>
+		/// Equal scores are a draw: no winner, and the end of the battle (scoring, profile) goes
+		/// through without one.
+		/// </summary>
+		[Fact]
+		public void EqualScoresAreADraw()
+		{
+			using (var battle = new Battle())
+			{
+				battle.Manager.VerbDraw();
+				battle.RunUntil(() => battle.End != null, "the end");
+				Assert.True(battle.End.IsDraw);
+			}
+		}
+
+		/// <summary>
+		/// The presses the bot's AI has planned for the bot's actions, graded as the game grades
+		/// a press at that time (a press after the fail time misses).
+		/// </summary>
+		private static List<BeatActionResult.ResultType> Plan(Battle battle)
+		{
+			GameplayBotAIComponent ai = battle.Bot.CharacterComponent.AIComponent;
+			foreach (BeatAction action in battle.Actions(battle.Bot).Take(3))
+			{
+				ai.RegisterActionToExecute(action);
+			}
+			var planned = (List<GameplayBotAIComponent.ActionTimeInfo>)typeof(GameplayBotAIComponent).GetField("actionsToDo", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ai);
+			Assert.Equal(3, planned.Count);
+			return planned.Select(x => x.Time > x.Action.FailTime ? BeatActionResult.ResultType.MISS : x.Action.GetBestResult(x.Time).Type).ToList();
+		}
+
+		private static void AddTurn(Player player, params BeatActionResult.ResultType[] results)
+		{
+			foreach (var result in results)
+			{
+				player.AddResult(new BeatActionResult(result), BeatAction.BeatType.HIT);
+			}
+		}
+
+		/// <summary>
+		/// Random full: each press falls between the action's activate time and its beat.
+		/// </summary>
+		[Fact]
+		public void TheFullRandomBotPressesBetweenActivationAndTheBeat()
+		{
+			using (var battle = new Battle(start: false))
+			{
+				battle.Bot.CharacterComponent.SwitchAI(BOT_AI_TYPE.RANDOM_FULL);
+				GameplayBotAIComponent ai = battle.Bot.CharacterComponent.AIComponent;
+				Assert.IsType<GameplayRandomBotAIComponent>(ai);
+				Assert.All(Plan(battle), x => Assert.Contains(x, new[] { BeatActionResult.ResultType.GOOD, BeatActionResult.ResultType.GREAT, BeatActionResult.ResultType.PERFECT }));
+				var planned = (List<GameplayBotAIComponent.ActionTimeInfo>)typeof(GameplayBotAIComponent).GetField("actionsToDo", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ai);
+				Assert.All(planned, x => Assert.InRange(x.Time.Milliseconds, x.Action.ActivateTime.Milliseconds, x.Action.Time.Milliseconds));
+			}
+		}
+
+		/// <summary>
+		/// Random per stage: Stage1 names the Easy row of RandomBot_Chances_PerDifficulty, whose
+		/// only weights are on good and great.
+		/// </summary>
+		[Fact]
+		public void ThePerStageBotPlansFromItsStagesWeights()
+		{
+			using (var battle = new Battle(start: false))
+			{
+				Assert.Equal(BOT_AI_TYPE.RANDOM_PER_STAGE, battle.Bot.CharacterComponent.AIComponent.BotType);
+				Assert.All(Plan(battle), x => Assert.Contains(x, new[] { BeatActionResult.ResultType.GOOD, BeatActionResult.ResultType.GREAT }));
+			}
+		}
+
+		/// <summary>
+		/// Random per turn: at its first turn, with no turn of the player's to go by, it plays fully
+		/// at random; switched in after a turn of 300 of 400 (75 %), it plays the row of the highest
+		/// threshold reached (RandomBot_Chances_PerTurn: 0, 50, 80), Mid: good only.
+		/// </summary>
+		[Fact]
+		public void ThePerTurnBotPlansByTheOpponentsScoreShare()
+		{
+			using (var battle = new Battle(start: false))
+			{
+				battle.Bot.CharacterComponent.SwitchAI(BOT_AI_TYPE.RANDOM_PER_TURN);
+				battle.RunUntil(() => battle.Bot.CharacterComponent.AIComponent.BotType == BOT_AI_TYPE.RANDOM_PER_TURN, "the AI's start");
+				AddTurn(battle.Human, BeatActionResult.ResultType.PERFECT, BeatActionResult.ResultType.PERFECT, BeatActionResult.ResultType.GREAT, BeatActionResult.ResultType.BAD);
+				battle.Manager.OnCharacterSwitched(battle.Manager, new CharacterSwitchEventArgs(battle.Bot, battle.Human, 1, 1));
+				Assert.All(Plan(battle), x => Assert.Equal(BeatActionResult.ResultType.GOOD, x));
+			}
+		}
+
+		/// <summary>
+		/// Mirror: at its first turn, with no turn of the player's to copy, it hands over to per
+		/// turn; switched in after three perfects (300, the player's score) it replays them with
+		/// one downgraded (MirrorPointsDiffRangePerTurn 1..1) without getting level with the
+		/// player; after a turn at or under MirrorSwitchToRandomBot's 50 % it hands over again.
+		/// </summary>
+		[Fact]
+		public void TheMirrorBotCopiesDowngradesAndSwitchesToPerTurn()
+		{
+			using (var battle = new Battle(start: false))
+			{
+				GameplayCharacterComponent bot = battle.Bot.CharacterComponent;
+				bot.SwitchAI(BOT_AI_TYPE.MIRROR);
+				battle.Manager.OnCharacterSwitched(battle.Manager, new CharacterSwitchEventArgs(battle.Bot, battle.Human, 1, 1));
+				Assert.IsType<GameplayRandomTurnBotAIComponent>(bot.AIComponent);
+
+				bot.SwitchAI(BOT_AI_TYPE.MIRROR);
+				AddTurn(battle.Human, BeatActionResult.ResultType.PERFECT, BeatActionResult.ResultType.PERFECT, BeatActionResult.ResultType.PERFECT);
+				battle.Scoring.AddScore(battle.Human.Id, 300);
+				battle.Manager.OnCharacterSwitched(battle.Manager, new CharacterSwitchEventArgs(battle.Bot, battle.Human, 1, 1));
+				Assert.Equal(new[] { BeatActionResult.ResultType.GREAT, BeatActionResult.ResultType.PERFECT, BeatActionResult.ResultType.PERFECT }, Plan(battle).OrderBy(x => x));
+
+				battle.Human.CurrentTurn = 1;
+				AddTurn(battle.Human, BeatActionResult.ResultType.BAD, BeatActionResult.ResultType.BAD, BeatActionResult.ResultType.BAD);
+				battle.Manager.OnCharacterSwitched(battle.Manager, new CharacterSwitchEventArgs(battle.Bot, battle.Human, 2, 0));
+				Assert.IsType<GameplayRandomTurnBotAIComponent>(bot.AIComponent);
+			}
+		}
+
+		/// <summary>
+		/// The hint of a beat type shows until the player's TutoSuccessCountsToDisable successes
+		/// and shows again after TutoMissCountsToEnable misses; the bot's results do not count.
+		/// </summary>
+		[Fact]
+		public void TheTutorialHintHidesAfterSuccessesAndShowsAfterMisses()
+		{
+			using (var battle = new Battle(start: false))
+			{
+				TutoComponent tuto = battle.World.LevelComponents.GetComponent<TutoComponent>();
+				GameplaySettingsComponent settings = battle.Manager.GameplaySettings;
+				BeatAction tap = battle.Actions(battle.Human)[0];
+				BeatAction botTap = battle.Actions(battle.Bot)[0];
+				botTap.User = UserType.BOT;
+				var ended = (EventHandler<BeatActionGameplayEventArgs>)typeof(GameplayManagerComponent).GetField("OnBeatActionEnded", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(battle.Manager);
+				void End(BeatAction action, BeatActionResult.ResultType result, int count)
+				{
+					for (int i = 0; i < count; i++)
+					{
+						ended(battle.Manager, new BeatActionGameplayEventArgs(new BeatActionEventArgs(action.Pattern, action, new BeatActionResult(result)), battle.Human));
+					}
+				}
+
+				Assert.False(tuto.ShouldShowHint(botTap));
+				End(tap, BeatActionResult.ResultType.PERFECT, settings.TutoSuccessCountsToDisable - 1);
+				End(botTap, BeatActionResult.ResultType.PERFECT, settings.TutoSuccessCountsToDisable);
+				Assert.True(tuto.ShouldShowHint(tap));
+				End(tap, BeatActionResult.ResultType.GOOD, 1);
+				Assert.False(tuto.ShouldShowHint(tap));
+				End(tap, BeatActionResult.ResultType.MISS, settings.TutoMissCountsToEnable - 1);
+				End(botTap, BeatActionResult.ResultType.MISS, settings.TutoMissCountsToEnable);
+				Assert.False(tuto.ShouldShowHint(tap));
+				End(tap, BeatActionResult.ResultType.BAD, 1);
+				Assert.True(tuto.ShouldShowHint(tap));
+			}
+		}
+	}
+
+	internal class FloatComparer : IEqualityComparer<float>
+	{
+		private readonly float tolerance;
+
+		public FloatComparer(float tolerance)
+		{
+			this.tolerance = tolerance;
+		}
+
+		public bool Equals(float x, float y) => System.Math.Abs(x - y) <= tolerance;
+
+		public int GetHashCode(float obj) => 0;
+	}
+}
