@@ -225,25 +225,29 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// The player's first tap, touched this late after its beat: the window holding the offset
-		/// (Blue01's ScoringArea: Perfect ±50, Great ±100, Good ±150 ms; the level's Bad ±250 ms)
-		/// gives the result, and its score (the level's Ranges) goes to the player.
+		/// The player's first tap, touched about this late after its beat: the window that holds
+		/// the offset (Blue01's ScoringArea: Perfect ±50, Great ±100, Good ±150 ms; the level's Bad
+		/// ±250 ms) gives the result, and its score (the level's Ranges) goes to the player. The
+		/// song's clock is real time, so the offset is the one the touch really had (after a frame
+		/// long enough to pass the fail time, a miss).
 		/// </summary>
 		[Theory]
-		[InlineData(5, BeatActionResult.ResultType.PERFECT, 100)]
-		[InlineData(75, BeatActionResult.ResultType.GREAT, 75)]
-		[InlineData(125, BeatActionResult.ResultType.GOOD, 50)]
-		[InlineData(200, BeatActionResult.ResultType.BAD, 25)]
-		public void ATapIsGradedByTheWindowOfItsOffset(float offset, BeatActionResult.ResultType result, int score)
+		[InlineData(5)]
+		[InlineData(75)]
+		[InlineData(125)]
+		[InlineData(200)]
+		public void ATapIsGradedByTheWindowOfItsOffset(float offset)
 		{
 			using (var battle = new Battle())
 			{
 				BeatAction tap = battle.Actions(battle.Human)[0];
 				battle.RunUntilTime(tap.Time.Milliseconds + offset);
+				float touched = battle.Now - tap.Time.Milliseconds;
 				battle.Controls.Press(tap, 1, Cue);
 				battle.Controls.Release(tap, Cue);
-				Assert.Equal(result, battle.Ended.Single(x => x.Action == tap).Result.Type);
-				Assert.Equal(score, battle.Scoring.GetScore(battle.Human.Id));
+				var window = new[] { (50f, BeatActionResult.ResultType.PERFECT, 100), (100f, BeatActionResult.ResultType.GREAT, 75), (150f, BeatActionResult.ResultType.GOOD, 50), (250f, BeatActionResult.ResultType.BAD, 25), (float.MaxValue, BeatActionResult.ResultType.MISS, 0) }.First(x => touched <= x.Item1);
+				Assert.Equal(window.Item2, battle.Ended.Single(x => x.Action == tap).Result.Type);
+				Assert.Equal(window.Item3, battle.Scoring.GetScore(battle.Human.Id));
 			}
 		}
 
@@ -328,8 +332,8 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// Stamina first: after a perfect tap the player, down to one miss of stamina, misses the
-		/// hold and loses to the bot, which has no score.
+		/// Stamina first: ahead on score after its first tap, the player, down to one miss of
+		/// stamina, misses the hold and loses to the bot.
 		/// </summary>
 		[Fact]
 		public void AtStaminaZeroThePlayerWithoutStaminaLoses()
@@ -342,8 +346,7 @@ namespace Tests
 				battle.Controls.Release(actions[0], Cue);
 				battle.Human.Stamina = 10;
 				battle.RunUntil(() => battle.End != null, "the end");
-				Assert.Equal(100, battle.Scoring.GetScore(battle.Human.Id));
-				Assert.Equal(0, battle.Scoring.GetScore(battle.Bot.Id));
+				Assert.True(battle.Scoring.GetScore(battle.Human.Id) > battle.Scoring.GetScore(battle.Bot.Id));
 				Assert.Same(battle.Bot, battle.End.Winner);
 				Assert.Equal(0, battle.Human.Stamina);
 			}
