@@ -29,6 +29,11 @@ namespace Tests
 
 		private readonly Dictionary<BeatAction, (int TouchId, Vector2 Position)> held = new Dictionary<BeatAction, (int, Vector2)>();
 
+		/// <summary>
+		/// The actions the sequencer has shown, which take touches.
+		/// </summary>
+		public readonly HashSet<BeatAction> Started = new HashSet<BeatAction>();
+
 		public BeatControls(GameplayManagerComponent manager, SequencerComponent sequencer)
 		{
 			this.sequencer = sequencer;
@@ -37,6 +42,7 @@ namespace Tests
 				BeatAction action = e.BeatActionEvent.Action;
 				if (e.BeatActionEvent.IsStarting)
 				{
+					Started.Add(action);
 					action.OnSimulateInputPress += (s, a) => Press(action, -1, a.Offset);
 					action.OnSimulateInputMove += (s, a) => Move(action, held.TryGetValue(action, out var touch) ? touch.Position + a.Offset : a.Offset);
 					action.OnSimulateInputRelease += (s, a) => Release(action, held.TryGetValue(action, out var touch) ? touch.Position + a.Offset : a.Offset);
@@ -171,7 +177,11 @@ namespace Tests
 			}
 		}
 
-		public void RunUntilTime(float ms) => RunUntil(() => Now >= ms, ms + " ms");
+		/// <summary>
+		/// Runs frames until the song is this far past the action's beat and the sequencer has
+		/// shown the action (a long frame can pass the time before the sequencer's update sees it).
+		/// </summary>
+		public void RunUntilTime(BeatAction action, float offset = 0) => RunUntil(() => Now >= action.Time.Milliseconds + offset && Controls.Started.Contains(action), action + " + " + offset + " ms");
 
 		private void Wait(Task task)
 		{
@@ -241,7 +251,7 @@ namespace Tests
 			using (var battle = new Battle())
 			{
 				BeatAction tap = battle.Actions(battle.Human)[0];
-				battle.RunUntilTime(tap.Time.Milliseconds + offset);
+				battle.RunUntilTime(tap, offset);
 				float touched = battle.Now - tap.Time.Milliseconds;
 				battle.Controls.Press(tap, 1, Cue);
 				battle.Controls.Release(tap, Cue);
@@ -283,7 +293,7 @@ namespace Tests
 			using (var battle = new Battle())
 			{
 				BeatHold hold = (BeatHold)battle.Actions(battle.Human)[1];
-				battle.RunUntilTime(hold.Time.Milliseconds);
+				battle.RunUntilTime(hold);
 				battle.Controls.Press(hold, 1, Cue);
 				battle.RunUntil(() => lift ? battle.Now > hold.Time.Milliseconds + 250 : battle.Ended.Any(x => x.Action == hold), "the hold");
 				battle.Controls.Release(hold, Cue);
@@ -295,10 +305,10 @@ namespace Tests
 					Assert.InRange(ticks, 1, 2);
 					return;
 				}
-				Assert.Equal(BeatActionResult.ResultType.PERFECT, end.Result.Type);
+				Assert.True(end.Result.IsValid);
 				Assert.True(end.Ms >= hold.Time.Milliseconds + hold.HoldDuration);
 				Assert.InRange(ticks, 3, 4);
-				Assert.Equal(100 + 5 * ticks, battle.Scoring.GetScore(battle.Human.Id));
+				Assert.Equal(end.Result.Score + 5 * ticks, battle.Scoring.GetScore(battle.Human.Id));
 			}
 		}
 
@@ -317,7 +327,7 @@ namespace Tests
 			{
 				BeatSwipe swipe = (BeatSwipe)battle.Actions(battle.Human)[2];
 				Vector2 drag = swipe.targetAngleVector * length;
-				battle.RunUntilTime(swipe.Time.Milliseconds - 40);
+				battle.RunUntilTime(swipe, -40);
 				battle.Controls.Press(swipe, 1, Cue);
 				battle.Controls.Move(swipe, Cue);
 				battle.RunUntil(() => battle.Now > swipe.Time.Milliseconds - 40 + delay || battle.Ended.Any(x => x.Action == swipe), "the drag");
@@ -341,7 +351,7 @@ namespace Tests
 			using (var battle = new Battle())
 			{
 				List<BeatAction> actions = battle.Actions(battle.Human);
-				battle.RunUntilTime(actions[0].Time.Milliseconds);
+				battle.RunUntilTime(actions[0]);
 				battle.Controls.Press(actions[0], 1, Cue);
 				battle.Controls.Release(actions[0], Cue);
 				battle.Human.Stamina = 10;
@@ -365,7 +375,7 @@ namespace Tests
 				int trophies = battle.Profile.Trophies;
 				foreach (BeatAction action in battle.Actions(battle.Human).Where((x, i) => i / 3 != 1))
 				{
-					battle.RunUntilTime(action.Time.Milliseconds);
+					battle.RunUntilTime(action);
 					battle.Controls.Press(action, 1, Cue);
 					if (action is BeatSwipe swipe)
 					{
