@@ -105,7 +105,7 @@ namespace Tests
 
 		public GameplayEndedEventArgs End;
 
-		public Battle(bool start = true)
+		public Battle(bool start = true, Action<StageData> stage = null)
 		{
 			MainLoop.Start(MainLoop.ModeType.Standalone, new[] { Path.Combine(EngineTests.RepoRoot, "001_Game") }, false);
 			try
@@ -117,6 +117,7 @@ namespace Tests
 				var characters = World.SceneComponents.GetComponent<CharactersComponent>();
 				Wait(stages.GenerateMusicForStageToServer("Stage1", CancellationToken.None));
 				Wait(characters.SelectCharacterAsync("Blue01", CancellationToken.None));
+				stage?.Invoke(stages.GetStageData("Stage1"));
 				stages.LoadStage("Stage1");
 				Manager = World.LevelComponents.GetComponent<GameplayOfflineBotManagerComponent>();
 				Sequencer = World.LevelComponents.GetComponent<SequencerComponent>();
@@ -446,6 +447,19 @@ namespace Tests
 				Assert.All(Plan(battle), x => Assert.Contains(x, new[] { BeatActionResult.ResultType.GOOD, BeatActionResult.ResultType.GREAT, BeatActionResult.ResultType.PERFECT }));
 				var planned = (List<GameplayBotAIComponent.ActionTimeInfo>)typeof(GameplayBotAIComponent).GetField("actionsToDo", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ai);
 				Assert.All(planned, x => Assert.InRange(x.Time.Milliseconds, x.Action.ActivateTime.Milliseconds, x.Action.Time.Milliseconds));
+			}
+		}
+
+		/// <summary>
+		/// On a stage that names no random bot row, the bot, whose dancer template has no AI of its
+		/// own, plays fully at random.
+		/// </summary>
+		[Fact]
+		public void ABotWithoutAnAIPlaysFullyAtRandom()
+		{
+			using (var battle = new Battle(start: false, stage: x => x.RandomBotId = null))
+			{
+				Assert.Equal(BOT_AI_TYPE.RANDOM_FULL, battle.Bot.CharacterComponent.AIComponent.BotType);
 			}
 		}
 
