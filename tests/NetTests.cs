@@ -9,6 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Ixtarex.Engine;
 using Ixtarex.Network;
+using Ixtarex.OnlinePlatform;
 using Xunit;
 
 namespace Tests
@@ -120,6 +121,48 @@ namespace Tests
 					server.Kill();
 				}
 			}
+		}
+
+		[Fact]
+		public void ClanCreatedThroughTheGameIsFoundBySearchAndJoinedByASecondPlayer()
+		{
+			using (OnlineServerFixture backend = new OnlineServerFixture())
+			{
+				GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { EngineTests.RepoRoot, $"-DataPaths={NetData};{GameData}", "-Level=Clan.level", "-ClientMode=Offline", $"-EnvironmentSwitcherUrl={backend.EnvironmentSwitcher}" }, false);
+				try
+				{
+					World world = application.World;
+					ClanComponent clans = world.LevelComponents.GetComponent<ClanComponent>();
+					Assert.True(Wait(world.GetAuthentication().OpenAnonymousSession(CancellationToken.None)).Result);
+					Assert.True(RunUntil(() => clans.IsInitialized));
+
+					Assert.Equal(ClanOperationResult.Success, Wait(clans.CreateClan(CancellationToken.None, "Night Steppers", "Clan", "Dance all night")).Result);
+					Clan found = Wait(clans.SearchClans(CancellationToken.None, "Clan", "Steppers")).Result.Single();
+					Assert.Equal(clans.Clan.Id, found.Id);
+
+					using (Federation federation = new Federation("garronia-test", backend.EnvironmentSwitcher))
+					{
+						Session second = Wait(federation.OpenSession(new Credential(CredentialType.anonymous, Guid.NewGuid().ToString("N")), "pw", "device-2")).Result;
+						Assert.True(Wait(second.GetService<ClanService>().JoinClan(CancellationToken.None, found.Id)).Result.IsSuccessStatusCode);
+						Clan joined = Wait(second.GetService<ClanService>().GetClan(CancellationToken.None, found.Id, true)).Result;
+						Assert.True(joined.IsInClan(second.FedId));
+						Assert.True(joined.IsInClan(world.GetAuthentication().FedId));
+					}
+				}
+				finally
+				{
+					GameApplication.Destroy();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Runs frames until the task is done.
+		/// </summary>
+		private static Task<T> Wait<T>(Task<T> task)
+		{
+			Assert.True(RunUntil(() => task.IsCompleted));
+			return task;
 		}
 
 		[Fact]
