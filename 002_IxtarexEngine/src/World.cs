@@ -132,6 +132,12 @@ namespace Ixtarex.Engine
 
 		public GameSynchronizationContext Context => GameApplication.Instance?.Context;
 
+		/// <summary>
+		/// A level is running: playing (also as the server), paused or stepping; not loading or
+		/// stopped.
+		/// </summary>
+		public bool IsRunning => playMode == PlayMode.Playing || playMode == PlayMode.PlayingPaused || playMode == PlayMode.PlayingStep || playMode == PlayMode.Server;
+
 		public PlayMode PlayMode
 		{
 			get
@@ -155,6 +161,11 @@ namespace Ixtarex.Engine
 		/// Raised when a level starts loading, before the current one is unloaded.
 		/// </summary>
 		public event EventHandler LoadingScene;
+
+		/// <summary>
+		/// Raised once a level is loaded and started.
+		/// </summary>
+		public event EventHandler<LoadingEventArgs> LoadedScene;
 
 		/// <summary>
 		/// Raised when the application comes back to the foreground.
@@ -406,6 +417,7 @@ namespace Ixtarex.Engine
 			ct.ThrowIfCancellationRequested();
 			StartPending();
 			PlayMode = IsServer == true ? PlayMode.Server : PlayMode.Playing;
+			LoadedScene?.Invoke(this, new LoadingEventArgs(args.LevelPath));
 		}
 
 		public void LoadLevelFromFile(string levelPath, CancellationToken ct = default(CancellationToken))
@@ -670,6 +682,14 @@ namespace Ixtarex.Engine
 			StartPending();
 			if (playMode != PlayMode.Playing && playMode != PlayMode.PlayingStep && playMode != PlayMode.Server)
 			{
+				if (playMode == PlayMode.PlayingPaused)
+				{
+					// Components that must run while paused (the UI, for one) still get OnUpdate.
+					foreach (Component component in Root.AllComponents.Where(x => x.State == Component.LifeState.Started && x.Active && x.UpdateOnPause).ToArray())
+					{
+						component.OnUpdate();
+					}
+				}
 				if (playMode == PlayMode.Loading)
 				{
 					// Components that keep the game alive while a level loads (network links, for
@@ -829,6 +849,10 @@ namespace Ixtarex.Engine
 			if (postProcess)
 			{
 				PostProcessManager.OnEndPostProcess(this);
+			}
+			foreach (UIRootComponent component in active.OfType<UIRootComponent>())
+			{
+				component.OnEndRenderLayer(renderInfo);
 			}
 			return new RenderStatsType { ComponentCount = active.Length, SceneStats = GameApplication.Instance?.UpdateSceneStats() ?? default(Profiler.SceneStats) };
 		}
