@@ -348,7 +348,7 @@ namespace Game.Network
             var data = new byte[] {4, 5, 6, 7, 8, 9 };
 
             var segment = new ArraySegment<byte>(data);
-            SendToSS(segment, TransportProtocol.Tcp);
+            SendToSS(segment, TransportProtocol.Reliable);
         }
         public int SendToSS(ArraySegment<byte> segment, TransportProtocol transportProtocol)
         {
@@ -373,7 +373,7 @@ namespace Game.Network
 
             ct.ThrowIfCancellationRequested();
 
-            link.Room = await GetRoom(link, ct: ct);
+            link.Room = await GetRoom(link, null, ct: ct);
             if (link.Room == null || !link.Room.IsValid)
                 throw new ConnectionException($"Failed to obtain a valid room: {link.Room}");
 

@@ -38,7 +38,7 @@ namespace Game.Network
             if (profile != null)
             {
                 // save asynchronously
-                profile.SaveProfile().FireAndForgetTask();
+                profile.SaveProfile();
             }
 
             base.OnConnectionClosed(connection);
