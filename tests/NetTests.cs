@@ -10,6 +10,8 @@ using System.Threading.Tasks;
 using Ixtarex.Engine;
 using Ixtarex.Network;
 using Ixtarex.OnlinePlatform;
+using Game;
+using Game.Player;
 using Xunit;
 
 namespace Tests
@@ -81,6 +83,7 @@ namespace Tests
 			Process process = Process.Start(new ProcessStartInfo(dotnet, $"\"{host}\" --standalone \"{arguments}\"")
 			{
 				RedirectStandardOutput = true,
+				RedirectStandardError = true,
 				UseShellExecute = false,
 			});
 			string line;
@@ -90,6 +93,7 @@ namespace Tests
 			Assert.NotNull(line);
 			// Keeps draining its log so the server never blocks on a full pipe.
 			process.StandardOutput.ReadToEndAsync();
+			process.StandardError.ReadToEndAsync();
 			return process;
 		}
 
@@ -98,7 +102,7 @@ namespace Tests
 		{
 			int port = FreePort();
 			using (OnlineServerFixture backend = new OnlineServerFixture($"--game-server 127.0.0.1:{port}"))
-			using (Process server = StartGameServer($"-DataPaths={NetData};{GameData}:-Server:-Headless:-Port={port}:-SuperCredential=gameapi:server:-SuperPassword=pw:-EnvironmentSwitcherUrl={backend.EnvironmentSwitcher}"))
+			using (Process server = StartGameServer($"-DataPaths={NetData};{GameData}:-GameAssembliesFile=GameAssemblies.txt:-Server:-Headless:-Port={port}:-SuperCredential=gameapi:server:-SuperPassword=pw:-EnvironmentSwitcherUrl={backend.EnvironmentSwitcher}"))
 			{
 				try
 				{
@@ -110,6 +114,15 @@ namespace Tests
 						Assert.Equal(port, link.Room.Port);
 						Assert.Equal((string)application.World.GetAuthentication().FedId, link.Connection.FedId);
 						Assert.NotNull(application.World.GetServerTime());
+
+						// A leaderboard read by a connected client runs on the server, with the
+						// session that the server opened for that client.
+						Session session = application.World.GetAuthentication().Session;
+						Wait(PostScore(session.GetService<LeaderboardService>().GetLeaderboard("Stage1"), 700));
+						LeaderboardsComponent.LeaderboardRequestResponse top = null;
+						application.World.GetGlobalComponent<LeaderboardsComponent>().GetLeaderboard(x => top = x, "Stage1", LeaderboardsComponent.RequestMethod.Top);
+						Assert.True(RunUntil(() => top != null));
+						Assert.Equal(session.FedId, top.Data.myEntry.Credential);
 					}
 					finally
 					{
@@ -154,6 +167,51 @@ namespace Tests
 					GameApplication.Destroy();
 				}
 			}
+		}
+
+		[Fact]
+		public void BestScorePostedByTheProfileIsReadBackFromTheLeaderboard()
+		{
+			using (OnlineServerFixture backend = new OnlineServerFixture())
+			{
+				GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { EngineTests.RepoRoot, $"-DataPaths={Path.Combine(NetData, "Leaderboards")};{GameData}", $"-EnvironmentSwitcherUrl={backend.EnvironmentSwitcher}" }, false);
+				try
+				{
+					World world = application.World;
+					AuthenticationComponent authentication = world.GetAuthentication();
+					Assert.True(Wait(authentication.OpenAnonymousSession(CancellationToken.None)).Result);
+					PlayerProfileManagerComponent profiles = (PlayerProfileManagerComponent)world.GetProfileManager();
+					PlayerProfileComponent profile = Wait(profiles.LoadPlayerProfile(authentication.Session, CancellationToken.None)).Result.GetComponent<PlayerProfileComponent>();
+
+					profile.PostScore("Stage1", 500);
+					LeaderboardsComponent leaderboards = world.GetGlobalComponent<LeaderboardsComponent>();
+					LeaderboardsComponent.LeaderboardRequestResponse top = null;
+					Assert.True(RunUntil(() =>
+					{
+						leaderboards.GetLeaderboard(x => top = x, "Stage1", LeaderboardsComponent.RequestMethod.Top);
+						NativeStub_RunFrames(5, 0);
+						return top?.Data?.entries.Count > 0;
+					}));
+					Assert.Equal(LeaderboardsComponent.LeaderboardRequestResponse.RequestStatus.Success, top.Status);
+					Assert.Equal("500", top.Data.entries[0].Score);
+					Assert.Equal(authentication.FedId, top.Data.entries[0].Credential);
+
+					LeaderboardsComponent.LeaderboardRequestResponse aroundMe = null;
+					leaderboards.GetLeaderboard(x => aroundMe = x, "Stage1", LeaderboardsComponent.RequestMethod.AroundMe);
+					Assert.True(RunUntil(() => aroundMe != null));
+					Assert.Equal("500", aroundMe.Data.myEntry.Score);
+				}
+				finally
+				{
+					GameApplication.Destroy();
+				}
+			}
+		}
+
+		private static async Task<bool> PostScore(Leaderboard leaderboard, int score)
+		{
+			await leaderboard.PostScore(score);
+			return true;
 		}
 
 		/// <summary>

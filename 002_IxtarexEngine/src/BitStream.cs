@@ -38,7 +38,8 @@ namespace Ixtarex.Engine
 	/// integers in 32 or 64 bits (or in the bits asked for), float and double as their IEEE bits,
 	/// strings and byte arrays as a length and bytes, enums as integers, types by name, game
 	/// objects and components by network id, RPCs, bit streams, lists and dictionaries item by
-	/// item; any other value as its JSON text. Reading reads the same types in the same order.
+	/// item; any other value as its JSON text (a value held as another type, an object, with its
+	/// type's name). Reading reads the same types in the same order.
 	/// </summary>
 	public class BitStream
 	{
@@ -85,6 +86,30 @@ namespace Ixtarex.Engine
 				return true;
 			}
 		}
+
+		/// <summary>
+		/// Names the type of a value held in a member of another declared type (an object),
+		/// by the names that TypeID reads back.
+		/// </summary>
+		private class TypeIDBinder : Newtonsoft.Json.Serialization.ISerializationBinder
+		{
+			public Type BindToType(string assemblyName, string typeName)
+			{
+				return TypeID.Resolve(typeName);
+			}
+
+			public void BindToName(Type serializedType, out string assemblyName, out string typeName)
+			{
+				assemblyName = null;
+				typeName = TypeID.GetName(serializedType);
+			}
+		}
+
+		private static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings
+		{
+			TypeNameHandling = TypeNameHandling.Auto,
+			SerializationBinder = new TypeIDBinder()
+		};
 
 		private byte[] buffer = new byte[64];
 
@@ -453,7 +478,7 @@ namespace Ixtarex.Engine
 			}
 			else
 			{
-				WriteBytes(value == null ? null : Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(value, type, null)));
+				WriteBytes(value == null ? null : Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(value, type, JsonSettings)));
 			}
 		}
 
@@ -621,7 +646,7 @@ namespace Ixtarex.Engine
 				return collection;
 			}
 			byte[] json = ReadBytes();
-			return json == null ? null : JsonConvert.DeserializeObject(Encoding.UTF8.GetString(json), type);
+			return json == null ? null : JsonConvert.DeserializeObject(Encoding.UTF8.GetString(json), type, JsonSettings);
 		}
 
 		private void WriteBytes(byte[] bytes)

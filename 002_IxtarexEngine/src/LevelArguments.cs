@@ -14,10 +14,15 @@ namespace Ixtarex.Engine
 
 		/// <summary>
 		/// Reads the level template now, so a path that cannot be read fails here with the
-		/// template reader's error.
+		/// template reader's error. No path is the empty level (a game server that has loaded
+		/// none yet).
 		/// </summary>
 		public static LevelArguments FromFile(string levelPath)
 		{
+			if (string.IsNullOrEmpty(levelPath))
+			{
+				return new LevelArguments();
+			}
 			return new LevelArguments
 			{
 				LevelPath = levelPath,

@@ -113,11 +113,12 @@ namespace Ixtarex.Engine
 		}
 
 		/// <summary>
-		/// Runs the call here and gives its result, awaiting a method that returns a task.
+		/// Runs the call here and gives its result, awaiting a method that returns a task; source
+		/// tells where a request came from.
 		/// </summary>
-		public async Task<object> ExecuteAsync()
+		public async Task<object> ExecuteAsync(RemoteSource source = null)
 		{
-			object result = Invoke(null);
+			object result = Invoke(source);
 			if (result is Task task)
 			{
 				await task;

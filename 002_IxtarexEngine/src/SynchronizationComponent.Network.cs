@@ -645,7 +645,7 @@ namespace Ixtarex.Engine
 			{
 				if (rpc.Component != null)
 				{
-					responseValue = await rpc.ExecuteAsync();
+					responseValue = await rpc.ExecuteAsync(source);
 					result = RemoteRequestContext.Response.ResponseCode.Success;
 				}
 				else
