@@ -1,4 +1,5 @@
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Ixtarex.Engine;
 using UserInterface.Menus.Debug;
@@ -6,6 +7,19 @@ using Xunit;
 
 namespace Tests
 {
+	/// <summary>
+	/// As the launcher does before the engine starts: the screens' assembly is loaded, so the display
+	/// types are known by their short names (RootMeta in the shipped first level) in every test.
+	/// </summary>
+	internal static class UserInterfaceLoad
+	{
+		[ModuleInitializer]
+		internal static void Load()
+		{
+			RuntimeHelpers.RunClassConstructor(typeof(UserInterface.UserInterfaceDll).TypeHandle);
+		}
+	}
+
 	/// <summary>
 	/// The menus screens through the real roots on the shipped levels (001_Game/Data).
 	/// </summary>
