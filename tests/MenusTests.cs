@@ -1,8 +1,22 @@
+using System;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
+using Game.Gameplay.Components.Menus;
+using Game.Player;
 using Ixtarex.Engine;
+using Ixtarex.Engine.UI.Controls;
+using Ixtarex.Engine.UI.Flash.Display;
+using Ixtarex.Engine.UI.Flash.Geom;
+using UserInterface.Controls.Containers;
+using UserInterface.Controls.Menus;
+using UserInterface.Controls.Menus.Base;
+using UserInterface.Controls.Menus.Popups;
 using UserInterface.Menus.Debug;
+using UserInterface.Root;
 using Xunit;
 
 namespace Tests
@@ -21,19 +35,103 @@ namespace Tests
 	}
 
 	/// <summary>
-	/// The menus screens through the real roots on the shipped levels (001_Game/Data).
+	/// The menus through the real roots on the shipped data (001_Game/Data): the first level's
+	/// MainSWFComponent stage holding RootMeta, touched where the screen shows them.
 	/// </summary>
 	[Collection("GameApplication")]
-	public class MenusTests
+	public class MenusTests : IClassFixture<OnlineServerFixture>
 	{
 		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
 		private static extern int NativeStub_RunFrames(int maxFrames, double maxSeconds);
 
-		private static GameApplication Boot()
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern void NativeStub_Touch(int phase, float x, float y);
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern void NativeStub_Key(int key);
+
+		private readonly OnlineServerFixture server;
+
+		private readonly CancellationToken ct = new CancellationTokenSource(TimeSpan.FromSeconds(60)).Token;
+
+		public MenusTests(OnlineServerFixture server)
 		{
-			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { Path.Combine(EngineTests.RepoRoot, "001_Game") }, false);
-			NativeStub_RunFrames(1, 0);
+			this.server = server;
+		}
+
+		/// <summary>
+		/// Starts the game on its data in a fresh save folder and runs its first frames.
+		/// </summary>
+		private GameApplication Boot()
+		{
+			string root = Path.Combine(Path.GetTempPath(), "MenusTests-" + Guid.NewGuid().ToString("N"));
+			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { root, "-DataPaths=" + Path.Combine(EngineTests.RepoRoot, "001_Game", "Data"), "-EnvironmentSwitcherUrl=" + server.EnvironmentSwitcher }, false);
+			NativeStub_RunFrames(2, 0);
 			return application;
+		}
+
+		private static void Stop()
+		{
+			string saves = GlfStream.SavePath;
+			GameApplication.Destroy();
+			Directory.Delete(saves, true);
+		}
+
+		/// <summary>
+		/// Runs frames (the game's continuations run in them) until the condition holds.
+		/// </summary>
+		private static void RunUntil(Func<bool> condition)
+		{
+			for (int i = 0; i < 1000 && !condition(); i++)
+			{
+				NativeStub_RunFrames(1, 0);
+				Thread.Sleep(5);
+			}
+		}
+
+		/// <summary>
+		/// As the game client does offline: the anonymous session, then the player's profile.
+		/// </summary>
+		private PlayerProfileComponent LoadProfile(World world)
+		{
+			AuthenticationComponent auth = world.GetAuthentication();
+			Task session = auth.Connect(ct);
+			RunUntil(() => session.IsCompleted);
+			Task profile = ((PlayerProfileManagerComponent)world.GetProfileManager()).LoadPlayerProfile(auth.Session, ct);
+			RunUntil(() => profile.IsCompleted);
+			return world.GetProfileComponent();
+		}
+
+		private static RootMeta Meta => GameApplication.Instance.World.EnumerateActiveComponents<SubSWFComponent>().Select(c => c.Root).OfType<RootMeta>().Single();
+
+		/// <summary>
+		/// Touches the middle of the object's touch area on the screen and runs a frame.
+		/// </summary>
+		private static void Tap(InteractiveObject target)
+		{
+			Rectangle area = target.LocalToGlobal(target.HitRect);
+			NativeStub_Touch(0, area.Center.X, area.Center.Y);
+			NativeStub_Touch(2, area.Center.X, area.Center.Y);
+			NativeStub_RunFrames(1, 0);
+		}
+
+		[Fact]
+		public void BootShowsTheMainMenuWithTheProfilesTrophies()
+		{
+			GameApplication application = Boot();
+			try
+			{
+				PlayerProfileComponent profile = LoadProfile(application.World);
+				profile.Trophies = 42;
+				TopBar topBar = (TopBar)Meta.GetChildByName("TopBar");
+				topBar.Update();
+				Assert.IsType<MainMenu>(Meta.MenuStack.Top);
+				Assert.Equal("42", ((Textended)((DisplayObjectContainer)topBar.GetChildByName("TrophiesCount")).GetChildByName("Count")).Text);
+			}
+			finally
+			{
+				Stop();
+			}
 		}
 
 		[Fact]
@@ -47,7 +145,7 @@ namespace Tests
 			}
 			finally
 			{
-				GameApplication.Destroy();
+				Stop();
 			}
 		}
 	}
