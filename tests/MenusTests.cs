@@ -15,6 +15,7 @@ using UserInterface.Controls.Containers;
 using UserInterface.Controls.Menus;
 using UserInterface.Controls.Menus.Base;
 using UserInterface.Controls.Menus.Popups;
+using UserInterface.Gofers;
 using UserInterface.Menus.Debug;
 using UserInterface.Root;
 using Xunit;
@@ -62,9 +63,9 @@ namespace Tests
 		/// <summary>
 		/// Starts the game on its data in a fresh save folder and runs its first frames.
 		/// </summary>
-		private GameApplication Boot()
+		private GameApplication Boot(string root = null)
 		{
-			string root = Path.Combine(Path.GetTempPath(), "MenusTests-" + Guid.NewGuid().ToString("N"));
+			root = root ?? Path.Combine(Path.GetTempPath(), "MenusTests-" + Guid.NewGuid().ToString("N"));
 			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { root, "-DataPaths=" + Path.Combine(EngineTests.RepoRoot, "001_Game", "Data"), "-EnvironmentSwitcherUrl=" + server.EnvironmentSwitcher }, false);
 			NativeStub_RunFrames(2, 0);
 			return application;
@@ -116,17 +117,85 @@ namespace Tests
 		}
 
 		[Fact]
-		public void BootShowsTheMainMenuWithTheProfilesTrophies()
+		public void BootShowsTheMainMenuWithTheSavedProfilesTrophies()
+		{
+			string root = Path.Combine(Path.GetTempPath(), "MenusTests-" + Guid.NewGuid().ToString("N"));
+			GameApplication application = Boot(root);
+			LoadProfile(application.World).SetScore("Stage1", "Song1", 1200, Game.GameResult.WIN);
+			GameApplication.Destroy();
+
+			application = Boot(root);
+			try
+			{
+				LoadProfile(application.World);
+				NativeStub_RunFrames(2, 0);
+				Assert.IsType<MainMenu>(Meta.MenuStack.Top);
+				DisplayObjectContainer trophies = (DisplayObjectContainer)((DisplayObjectContainer)Meta.GetChildByName("TopBar")).GetChildByName("TrophiesCount");
+				Assert.Equal("30", ((Textended)trophies.GetChildByName("Count")).Text);
+			}
+			finally
+			{
+				Stop();
+			}
+		}
+
+		[Fact]
+		public void PlayLeadsToTheDisplayedStagesWhereALockedOneDoesNotOpen()
+		{
+			GameApplication application = Boot();
+			try
+			{
+				LoadProfile(application.World);
+				Tap(((MainMenu)Meta.MenuStack.Top).PlayButton);
+				StageSelection selection = Assert.IsType<StageSelection>(Meta.MenuStack.Top);
+				Assert.Equal(3, selection.StagesList.DataSource.Count);
+
+				Tap((InteractiveObject)selection.StagesList.GetItemByDataIndex(2));
+				Assert.Same(selection, Meta.MenuStack.Top);
+			}
+			finally
+			{
+				Stop();
+			}
+		}
+
+		private static UserInterface.Gofers.Flow.PopupStack Popups => Meta.GetGofer<UserInterface.Gofers.Flow.PopupStack>();
+
+		[Fact]
+		public void LegalNoticeShowsOnTheMainMenuUntilAccepted()
 		{
 			GameApplication application = Boot();
 			try
 			{
 				PlayerProfileComponent profile = LoadProfile(application.World);
-				profile.Trophies = 42;
-				TopBar topBar = (TopBar)Meta.GetChildByName("TopBar");
-				topBar.Update();
+				Disclaimer disclaimer = Assert.IsType<Disclaimer>(Popups.Top);
+				Tap(disclaimer.YesButton);
+				Assert.Equal(1, profile.Popups.LegalPopupSeen);
+				Assert.Equal(0, Popups.Count);
+
+				Tap(((MainMenu)Meta.MenuStack.Top).PlayButton);
+				NativeStub_Key((int)InputManager.Key.Back);
 				Assert.IsType<MainMenu>(Meta.MenuStack.Top);
-				Assert.Equal("42", ((Textended)((DisplayObjectContainer)topBar.GetChildByName("TrophiesCount")).GetChildByName("Count")).Text);
+				Assert.Equal(0, Popups.Count);
+			}
+			finally
+			{
+				Stop();
+			}
+		}
+
+		[Fact]
+		public void BackOnTheMainMenuAsksToQuitAndYesExits()
+		{
+			GameApplication application = Boot();
+			try
+			{
+				LoadProfile(application.World);
+				Tap(((Disclaimer)Popups.Top).YesButton);
+				NativeStub_Key((int)InputManager.Key.Back);
+				Prompt prompt = Assert.IsType<Prompt>(Popups.Top);
+				Tap(prompt.YesButton);
+				Assert.Equal(0, NativeStub_RunFrames(1, 0));
 			}
 			finally
 			{
