@@ -128,9 +128,9 @@ namespace Tests
 			try
 			{
 				LoadProfile(application.World);
-				NativeStub_RunFrames(2, 0);
 				Assert.IsType<MainMenu>(Meta.MenuStack.Top);
 				DisplayObjectContainer trophies = (DisplayObjectContainer)((DisplayObjectContainer)Meta.GetChildByName("TopBar")).GetChildByName("TrophiesCount");
+				RunUntil(() => ((Textended)trophies.GetChildByName("Count")).Text == "30");
 				Assert.Equal("30", ((Textended)trophies.GetChildByName("Count")).Text);
 			}
 			finally
