@@ -185,6 +185,31 @@ namespace Tests
 		}
 
 		[Fact]
+		public void RateUsShowsFromItsTrophiesUntilAnswered()
+		{
+			GameApplication application = Boot();
+			try
+			{
+				PlayerProfileComponent profile = LoadProfile(application.World);
+				Tap(((Disclaimer)Popups.Top).YesButton);
+				profile.Trophies = 60;
+				Tap(((MainMenu)Meta.MenuStack.Top).PlayButton);
+				NativeStub_Key((int)InputManager.Key.Back);
+				Prompt rate = Assert.IsType<Prompt>(Popups.Top);
+				Tap(rate.NoButton);
+				Assert.Equal(1, profile.Popups.RateUsPopupSeenCount);
+
+				Tap(((MainMenu)Meta.MenuStack.Top).PlayButton);
+				NativeStub_Key((int)InputManager.Key.Back);
+				Assert.Equal(0, Popups.Count);
+			}
+			finally
+			{
+				Stop();
+			}
+		}
+
+		[Fact]
 		public void BackOnTheMainMenuAsksToQuitAndYesExits()
 		{
 			GameApplication application = Boot();
