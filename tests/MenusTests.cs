@@ -1,25 +1,231 @@
+using System;
 using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
+using Game.Gameplay.Components.Menus;
+using Game.Player;
 using Ixtarex.Engine;
+using Ixtarex.Engine.UI.Controls;
+using Ixtarex.Engine.UI.Flash.Display;
+using Ixtarex.Engine.UI.Flash.Geom;
+using UserInterface.Controls.Containers;
+using UserInterface.Controls.Menus;
+using UserInterface.Controls.Menus.Base;
+using UserInterface.Controls.Menus.Popups;
+using UserInterface.Gofers;
 using UserInterface.Menus.Debug;
+using UserInterface.Root;
 using Xunit;
 
 namespace Tests
 {
 	/// <summary>
-	/// The menus screens through the real roots on the shipped levels (001_Game/Data).
+	/// As the launcher does before the engine starts: the screens' assembly is loaded, so the display
+	/// types are known by their short names (RootMeta in the shipped first level) in every test.
+	/// </summary>
+	internal static class UserInterfaceLoad
+	{
+		[ModuleInitializer]
+		internal static void Load()
+		{
+			RuntimeHelpers.RunClassConstructor(typeof(UserInterface.UserInterfaceDll).TypeHandle);
+		}
+	}
+
+	/// <summary>
+	/// The menus through the real roots on the shipped data (001_Game/Data): the first level's
+	/// MainSWFComponent stage holding RootMeta, touched where the screen shows them.
 	/// </summary>
 	[Collection("GameApplication")]
-	public class MenusTests
+	public class MenusTests : IClassFixture<OnlineServerFixture>
 	{
 		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
 		private static extern int NativeStub_RunFrames(int maxFrames, double maxSeconds);
 
-		private static GameApplication Boot()
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern void NativeStub_Touch(int phase, float x, float y);
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern void NativeStub_Key(int key);
+
+		private readonly OnlineServerFixture server;
+
+		private readonly CancellationToken ct = new CancellationTokenSource(TimeSpan.FromSeconds(60)).Token;
+
+		public MenusTests(OnlineServerFixture server)
 		{
-			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { Path.Combine(EngineTests.RepoRoot, "001_Game") }, false);
-			NativeStub_RunFrames(1, 0);
+			this.server = server;
+		}
+
+		/// <summary>
+		/// Starts the game on its data in a fresh save folder and runs its first frames.
+		/// </summary>
+		private GameApplication Boot(string root = null)
+		{
+			root = root ?? Path.Combine(Path.GetTempPath(), "MenusTests-" + Guid.NewGuid().ToString("N"));
+			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { root, "-DataPaths=" + Path.Combine(EngineTests.RepoRoot, "001_Game", "Data"), "-EnvironmentSwitcherUrl=" + server.EnvironmentSwitcher }, false);
+			NativeStub_RunFrames(2, 0);
 			return application;
+		}
+
+		private static void Stop()
+		{
+			string saves = GlfStream.SavePath;
+			GameApplication.Destroy();
+			Directory.Delete(saves, true);
+		}
+
+		/// <summary>
+		/// Runs frames (the game's continuations run in them) until the condition holds.
+		/// </summary>
+		private static void RunUntil(Func<bool> condition)
+		{
+			for (int i = 0; i < 1000 && !condition(); i++)
+			{
+				NativeStub_RunFrames(1, 0);
+				Thread.Sleep(5);
+			}
+		}
+
+		/// <summary>
+		/// As the game client does offline: the anonymous session, then the player's profile.
+		/// </summary>
+		private PlayerProfileComponent LoadProfile(World world)
+		{
+			AuthenticationComponent auth = world.GetAuthentication();
+			Task session = auth.Connect(ct);
+			RunUntil(() => session.IsCompleted);
+			Task profile = ((PlayerProfileManagerComponent)world.GetProfileManager()).LoadPlayerProfile(auth.Session, ct);
+			RunUntil(() => profile.IsCompleted);
+			return world.GetProfileComponent();
+		}
+
+		private static RootMeta Meta => GameApplication.Instance.World.EnumerateActiveComponents<SubSWFComponent>().Select(c => c.Root).OfType<RootMeta>().Single();
+
+		/// <summary>
+		/// Touches the middle of the object's touch area on the screen and runs a frame.
+		/// </summary>
+		private static void Tap(InteractiveObject target)
+		{
+			Rectangle area = target.LocalToGlobal(target.HitRect);
+			NativeStub_Touch(0, area.Center.X, area.Center.Y);
+			NativeStub_Touch(2, area.Center.X, area.Center.Y);
+			NativeStub_RunFrames(1, 0);
+		}
+
+		[Fact]
+		public void BootShowsTheMainMenuWithTheSavedProfilesTrophies()
+		{
+			string root = Path.Combine(Path.GetTempPath(), "MenusTests-" + Guid.NewGuid().ToString("N"));
+			GameApplication application = Boot(root);
+			LoadProfile(application.World).SetScore("Stage1", "Song1", 1200, Game.GameResult.WIN);
+			GameApplication.Destroy();
+
+			application = Boot(root);
+			try
+			{
+				LoadProfile(application.World);
+				Assert.IsType<MainMenu>(Meta.MenuStack.Top);
+				DisplayObjectContainer trophies = (DisplayObjectContainer)((DisplayObjectContainer)Meta.GetChildByName("TopBar")).GetChildByName("TrophiesCount");
+				RunUntil(() => ((Textended)trophies.GetChildByName("Count")).Text == "30");
+				Assert.Equal("30", ((Textended)trophies.GetChildByName("Count")).Text);
+			}
+			finally
+			{
+				Stop();
+			}
+		}
+
+		[Fact]
+		public void PlayLeadsToTheDisplayedStagesWhereALockedOneDoesNotOpen()
+		{
+			GameApplication application = Boot();
+			try
+			{
+				LoadProfile(application.World);
+				Tap(((MainMenu)Meta.MenuStack.Top).PlayButton);
+				StageSelection selection = Assert.IsType<StageSelection>(Meta.MenuStack.Top);
+				Assert.Equal(3, selection.StagesList.DataSource.Count);
+
+				Tap((InteractiveObject)selection.StagesList.GetItemByDataIndex(2));
+				Assert.Same(selection, Meta.MenuStack.Top);
+			}
+			finally
+			{
+				Stop();
+			}
+		}
+
+		private static UserInterface.Gofers.Flow.PopupStack Popups => Meta.GetGofer<UserInterface.Gofers.Flow.PopupStack>();
+
+		[Fact]
+		public void LegalNoticeShowsOnTheMainMenuUntilAccepted()
+		{
+			GameApplication application = Boot();
+			try
+			{
+				PlayerProfileComponent profile = LoadProfile(application.World);
+				Disclaimer disclaimer = Assert.IsType<Disclaimer>(Popups.Top);
+				Tap(disclaimer.YesButton);
+				Assert.Equal(1, profile.Popups.LegalPopupSeen);
+				Assert.Equal(0, Popups.Count);
+
+				Tap(((MainMenu)Meta.MenuStack.Top).PlayButton);
+				NativeStub_Key((int)InputManager.Key.Back);
+				Assert.IsType<MainMenu>(Meta.MenuStack.Top);
+				Assert.Equal(0, Popups.Count);
+			}
+			finally
+			{
+				Stop();
+			}
+		}
+
+		[Fact]
+		public void RateUsShowsFromItsTrophiesUntilAnswered()
+		{
+			GameApplication application = Boot();
+			try
+			{
+				PlayerProfileComponent profile = LoadProfile(application.World);
+				Tap(((Disclaimer)Popups.Top).YesButton);
+				profile.Trophies = 60;
+				Tap(((MainMenu)Meta.MenuStack.Top).PlayButton);
+				NativeStub_Key((int)InputManager.Key.Back);
+				Prompt rate = Assert.IsType<Prompt>(Popups.Top);
+				Tap(rate.NoButton);
+				Assert.Equal(1, profile.Popups.RateUsPopupSeenCount);
+
+				Tap(((MainMenu)Meta.MenuStack.Top).PlayButton);
+				NativeStub_Key((int)InputManager.Key.Back);
+				Assert.Equal(0, Popups.Count);
+			}
+			finally
+			{
+				Stop();
+			}
+		}
+
+		[Fact]
+		public void BackOnTheMainMenuAsksToQuitAndYesExits()
+		{
+			GameApplication application = Boot();
+			try
+			{
+				LoadProfile(application.World);
+				Tap(((Disclaimer)Popups.Top).YesButton);
+				NativeStub_Key((int)InputManager.Key.Back);
+				Prompt prompt = Assert.IsType<Prompt>(Popups.Top);
+				Tap(prompt.YesButton);
+				Assert.Equal(0, NativeStub_RunFrames(1, 0));
+			}
+			finally
+			{
+				Stop();
+			}
 		}
 
 		[Fact]
@@ -33,7 +239,7 @@ namespace Tests
 			}
 			finally
 			{
-				GameApplication.Destroy();
+				Stop();
 			}
 		}
 	}
