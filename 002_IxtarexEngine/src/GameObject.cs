@@ -559,6 +559,7 @@ namespace Ixtarex.Engine
 			child.parent = this;
 			children.Add(child);
 			child.SetWorld(World);
+			World?.StartAdded();
 			return child;
 		}
 

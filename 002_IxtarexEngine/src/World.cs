@@ -626,6 +626,19 @@ namespace Ixtarex.Engine
 			}
 		}
 
+		/// <summary>
+		/// A game object added to the running world (not while a tree is being made) starts at once,
+		/// so whoever added it can use it straight away.
+		/// </summary>
+		internal void StartAdded()
+		{
+			if (batchDepth > 0 || Disposed)
+			{
+				return;
+			}
+			StartPending();
+		}
+
 		internal void OnComponentAdded(Component component)
 		{
 			if (batchDepth > 0 || Disposed)
