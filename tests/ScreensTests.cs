@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -9,6 +10,13 @@ using Game.Gameplay;
 using Game.Gameplay.Components.Menus;
 using Game.Player;
 using Ixtarex.Engine;
+using Ixtarex.Engine.UI.Flash.Display;
+using Ixtarex.Engine.UI.Flash.Geom;
+using UserInterface.Controls.Beat;
+using UserInterface.Controls.Buttons.Base;
+using UserInterface.Controls.Menus.Popups;
+using UserInterface.Gofers;
+using UserInterface.Gofers.Flow;
 using UserInterface.Controls.Menus;
 using UserInterface.Root;
 using Xunit;
@@ -100,18 +108,139 @@ namespace Tests
 
 		private static GameplayManagerComponent Manager(World world) => world.LevelComponents.GetComponent<GameplayManagerComponent>();
 
+		private static T Find<T>(DisplayObjectContainer container, string name) where T : DisplayObject => container.GetChildByName(name) as T;
+
+		/// <summary>
+		/// A tap (down then up) at the centre of the object's hit area, in screen pixels.
+		/// </summary>
+		private static void Tap(InteractiveObject target, Rectangle area)
+		{
+			Vector2 at = target.LocalToGlobal(new Vector2(area.X + area.Width / 2, area.Y + area.Height / 2));
+			NativeStub_Touch(0, at.X, at.Y);
+			NativeStub_RunFrames(1, 0);
+			NativeStub_Touch(2, at.X, at.Y);
+			NativeStub_RunFrames(1, 0);
+		}
+
+		/// <summary>
+		/// The beat cues on screen (the beat sequence control's container in the gameplay layer).
+		/// </summary>
+		private static BeatActionControl[] Cues(RootGameplay root)
+		{
+			DisplayObjectContainer layer = root.Children.OfType<DisplayObjectContainer>().FirstOrDefault(x => x.GetChildByName("BeatSequenceControl") != null);
+			DisplayObjectContainer container = Find<DisplayObjectContainer>(Find<DisplayObjectContainer>(layer, "BeatSequenceControl"), "BeatActionControlsContainer");
+			return container.Children.OfType<BeatActionControl>().ToArray();
+		}
+
+		/// <summary>
+		/// Plays the battle to its result: the first tap cue of the player is touched on its beat,
+		/// the others are left alone. Gives the results of the player's beats by action.
+		/// </summary>
+		private Dictionary<string, BeatActionResult.ResultType> PlayToResult(World world, List<string> touched)
+		{
+			RootGameplay root = Root(world);
+			GameplayManagerComponent manager = Manager(world);
+			var results = new Dictionary<string, BeatActionResult.ResultType>();
+			manager.OnBeatActionEnded += (s, e) =>
+			{
+				if (e.Player.IsPlayer)
+					results[e.BeatActionEvent.Action.Id] = e.BeatActionEvent.Result.Type;
+			};
+			Assert.True(RunUntil(() =>
+			{
+				if (touched.Count == 0)
+				{
+					BeatActionControl cue = Cues(root).FirstOrDefault(x => x.GetType().Name == "BeatActionPointControl" && !x.IsDisabled && x.BeatPattern != null
+						&& x.CurrentTime >= x.BeatPattern.CurrentAction.Time - Time.FromMilliseconds(20));
+					if (cue != null)
+					{
+						touched.Add(cue.ActionId);
+						Tap(cue, cue.HitRect);
+					}
+				}
+				return root.MenuStack.Top is ResultScreen;
+			}, 90));
+			return results;
+		}
+
 		[Fact]
-		public void BattleEndsOnTheResultScreen()
+		public void BattleEndsOnTheResultScreenWithTheTouchedCueScoredAndTheWinnerSaved()
+		{
+			World world = StartBattle();
+			try
+			{
+				GameplayManagerComponent manager = Manager(world);
+				ScoringComponent scoring = world.LevelComponents.GetComponent<ScoringComponent>();
+				var touched = new List<string>();
+				GameplayEndedEventArgs ended = null;
+				manager.OnGameplayEnded += (s, e) => ended = e;
+				Dictionary<string, BeatActionResult.ResultType> results = PlayToResult(world, touched);
+
+				Assert.Single(touched);
+				Assert.True(results[touched[0]] > BeatActionResult.ResultType.MISS);
+				Assert.Contains(BeatActionResult.ResultType.MISS, results.Where(x => x.Key != touched[0]).Select(x => x.Value));
+				Assert.True(scoring.GetScore(manager.Player.Id) > 0);
+				Assert.True(scoring.GetScore(manager.Opponent.Id) > 0);
+				ResultScreen result = (ResultScreen)Root(world).MenuStack.Top;
+				Assert.Same(ended, result.Result);
+				Assert.NotNull(ended.Winner);
+				PlayerProfileComponent profile = world.GetProfileComponent();
+				Assert.Equal(scoring.GetScore(manager.Player.Id), profile.GetBestScore("Stage1"));
+			}
+			finally
+			{
+				Stop();
+			}
+		}
+
+		[Fact]
+		public void RematchPlaysTheBattleAgainOnceAndExitReturnsToTheMenuLevel()
 		{
 			World world = StartBattle();
 			try
 			{
 				RootGameplay root = Root(world);
-				bool ended = RunUntil(() => root.MenuStack.Top is ResultScreen, 60);
 				GameplayManagerComponent manager = Manager(world);
-				output.WriteLine("ended {0} ready {1} started {2} score {3}/{4}", ended, manager.IsReady, manager.IsSequencerStarted,
-					world.LevelComponents.GetComponent<ScoringComponent>().GetScore(manager.Player.Id), world.LevelComponents.GetComponent<ScoringComponent>().GetScore(manager.Opponent.Id));
-				Assert.True(ended);
+				PlayToResult(world, new List<string>());
+				int started = 0, pushed = 0;
+				manager.OnGameplayStarted += (s, e) => started++;
+				root.MenuStack.StackChanged += (s, e) => pushed += e.Menu is ResultScreen && root.MenuStack.Top == e.Menu ? 1 : 0;
+				ResultScreen result = (ResultScreen)root.MenuStack.Top;
+				BaseButton restart = Find<BaseButton>(result, "RestartButton");
+				Tap(restart, restart.HitRect);
+
+				Assert.Equal(1, started);
+				Assert.Equal(0, root.MenuStack.Count);
+				PlayToResult(world, new List<string>());
+				Assert.Equal(1, pushed);
+				Assert.Equal(1, root.MenuStack.Count);
+
+				BaseButton exit = Find<BaseButton>((ResultScreen)root.MenuStack.Top, "ExitButton");
+				Tap(exit, exit.HitRect);
+				Assert.True(RunUntil(() => world.CurrentLevelPath == "Levels/Empty.level", 20));
+			}
+			finally
+			{
+				Stop();
+			}
+		}
+
+		[Fact]
+		public void BackKeyAsksToForfeitAndForfeitingLeavesTheBattle()
+		{
+			World world = StartBattle();
+			try
+			{
+				RootGameplay root = Root(world);
+				Assert.True(RunUntil(() => Manager(world).IsSequencerStarted, 20));
+				NativeStub_Key((int)InputManager.Key.Back);
+				NativeStub_RunFrames(1, 0);
+				Prompt prompt = root.GetGofer<PopupStack>()?.Top as Prompt;
+				Assert.NotNull(prompt);
+				Assert.Equal("Forfeit battle?", prompt.MessageTextField.Text);
+				Tap(prompt.YesButton, prompt.YesButton.HitRect);
+				Assert.True(RunUntil(() => world.CurrentLevelPath == "Levels/Empty.level", 20));
+				Assert.Equal(0, world.GetProfileComponent().GetBestScore("Stage1"));
 			}
 			finally
 			{

@@ -184,6 +184,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
                 tObject = reader.ReadDefaultTemplate();
             }
 
+            MapTypes();
             TemplateContext tContext = new TemplateContext(true);
             tContext.AddConverter(new UITemplateConverter());
             tContext.AddTypeResolver(new DictionaryTemplateTypeResolver(mapping));
@@ -236,16 +237,33 @@ namespace Ixtarex.Engine.UI.Flash.Display
         internal static Type GetTypeByShortName(string name)
         {
             Type type;
-            mapping.TryGetValue(name, out type);
+            if (!mapping.TryGetValue(name, out type))
+            {
+                MapTypes();
+                mapping.TryGetValue(name, out type);
+            }
             return type;
         }
 
         static DisplayObject()
         {
+            MapTypes();
+        }
+
+        private static HashSet<System.Reflection.Assembly> mappedAssemblies = new HashSet<System.Reflection.Assembly>();
+
+        /// <summary>
+        /// Maps the display types of the assemblies loaded since the last call (the screens' assembly
+        /// may load after the first display object is made).
+        /// </summary>
+        private static void MapTypes()
+        {
             // Types are mapped by their short name. If two types share a name, the first one found
             // in assembly order wins.
             foreach (var asm in ComponentAssemblies.Assemblies)
             {
+                if (!mappedAssemblies.Add(asm))
+                    continue;
                 foreach (var t in asm.GetTypes())
                 {
                     if (typeof(DisplayObject).IsAssignableFrom(t))

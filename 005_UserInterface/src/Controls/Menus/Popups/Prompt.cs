@@ -49,6 +49,28 @@ namespace UserInterface.Controls.Menus.Popups
 			TouchTap += OnTap;
 		}
 
+		/// <summary>
+		/// Shown through the popup stack, the prompt takes its message and its answers' labels
+		/// from the push (ShowPopup&lt;Prompt&gt;(message, yes, no)).
+		/// </summary>
+		public override void OnPush(ViewsStackActionArgs<Popup> actionArgs, params object[] args)
+		{
+			base.OnPush(actionArgs, args);
+
+			if (args.Length > 0)
+			{
+				MessageTextField.Text = args[0] as string ?? "";
+			}
+			if (args.Length > 1)
+			{
+				YesButton.Label = args[1] as string ?? "";
+			}
+			if (args.Length > 2 && NoButton != null)
+			{
+				NoButton.Label = args[2] as string ?? "";
+			}
+		}
+
 		private void OnTap(object sender, TouchEventArgs touchEvent)
 		{
 			DisplayObject target = touchEvent.Target as DisplayObject;
