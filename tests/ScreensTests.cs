@@ -1,0 +1,251 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
+using Game;
+using Game.Gameplay;
+using Game.Gameplay.Components.Menus;
+using Game.Player;
+using Ixtarex.Engine;
+using Ixtarex.Engine.UI.Flash.Display;
+using Ixtarex.Engine.UI.Flash.Geom;
+using UserInterface.Controls.Beat;
+using UserInterface.Controls.Buttons.Base;
+using UserInterface.Controls.Menus.Popups;
+using UserInterface.Gofers;
+using UserInterface.Gofers.Flow;
+using UserInterface.Controls.Menus;
+using UserInterface.Root;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Tests
+{
+	/// <summary>
+	/// The offline battle through RootGameplay on the shipped battle level (001_Game/Data), after
+	/// the dancer and the song are picked as the menus pick them.
+	/// </summary>
+	[Collection("GameApplication")]
+	public class ScreensTests : IClassFixture<OnlineServerFixture>
+	{
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern int NativeStub_RunFrames(int maxFrames, double maxSeconds);
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern void NativeStub_Touch(int phase, float x, float y);
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern void NativeStub_Key(int key);
+
+		private readonly OnlineServerFixture server;
+		private readonly ITestOutputHelper output;
+
+		private readonly CancellationToken ct = new CancellationTokenSource(TimeSpan.FromSeconds(120)).Token;
+
+		public ScreensTests(OnlineServerFixture server, ITestOutputHelper output)
+		{
+			this.server = server;
+			this.output = output;
+		}
+
+		/// <summary>
+		/// Runs frames until the condition holds or the time is up.
+		/// </summary>
+		private static bool RunUntil(Func<bool> condition, double seconds)
+		{
+			DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+			while (!condition() && DateTime.UtcNow < end)
+			{
+				NativeStub_RunFrames(1, 0);
+				Thread.Sleep(2);
+			}
+			return condition();
+		}
+
+		private static T Run<T>(Task<T> task)
+		{
+			RunUntil(() => task.IsCompleted, 60);
+			return task.Result;
+		}
+
+		private static void Run(Task task)
+		{
+			RunUntil(() => task.IsCompleted, 60);
+			task.Wait();
+		}
+
+		/// <summary>
+		/// Starts the game on an empty level, loads the player's profile, picks the first dancer and
+		/// Stage1's song as the character selection and the versus screen do, and loads Stage1.
+		/// </summary>
+		private World StartBattle()
+		{
+			string root = Path.Combine(Path.GetTempPath(), "ScreensTests-" + Guid.NewGuid().ToString("N"));
+			string data = Path.Combine(EngineTests.RepoRoot, "tests", "Data", "Screens") + ";" + Path.Combine(EngineTests.RepoRoot, "001_Game", "Data");
+			World world = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { root, "-DataPaths=" + data, "-Level=Levels/Empty.level", "-EnvironmentSwitcherUrl=" + server.EnvironmentSwitcher }, false).World;
+			AuthenticationComponent authentication = world.GetAuthentication();
+			Assert.True(Run(authentication.Connect(ct)));
+			Run(((PlayerProfileManagerComponent)world.GetProfileManager()).LoadPlayerProfile(authentication.Session, ct));
+			Run(world.SceneComponents.GetComponent<CharactersComponent>().SelectCharacterAsync("Blue01", ct));
+			StageListComponent stages = world.SceneComponents.GetComponent<StageListComponent>();
+			Run(stages.GenerateMusicForStageToServer("Stage1", ct));
+			stages.LoadStage("Stage1");
+			Assert.True(RunUntil(() => Root(world) != null, 20));
+			return world;
+		}
+
+		private static void Stop()
+		{
+			string saves = GlfStream.SavePath;
+			GameApplication.Destroy();
+			Directory.Delete(saves, true);
+		}
+
+		private static RootGameplay Root(World world) => world.LevelComponents?.GetComponent<SubSWFComponent>()?.Root as RootGameplay;
+
+		private static GameplayManagerComponent Manager(World world) => world.LevelComponents.GetComponent<GameplayManagerComponent>();
+
+		private static T Find<T>(DisplayObjectContainer container, string name) where T : DisplayObject => container.GetChildByName(name) as T;
+
+		/// <summary>
+		/// A tap (down then up) at the centre of the object's hit area, in screen pixels.
+		/// </summary>
+		private static void Tap(InteractiveObject target, Rectangle area)
+		{
+			Vector2 at = target.LocalToGlobal(new Vector2(area.X + area.Width / 2, area.Y + area.Height / 2));
+			NativeStub_Touch(0, at.X, at.Y);
+			NativeStub_RunFrames(1, 0);
+			NativeStub_Touch(2, at.X, at.Y);
+			NativeStub_RunFrames(1, 0);
+		}
+
+		/// <summary>
+		/// The beat cues on screen (the beat sequence control's container in the gameplay layer).
+		/// </summary>
+		private static BeatActionControl[] Cues(RootGameplay root)
+		{
+			DisplayObjectContainer layer = root.Children.OfType<DisplayObjectContainer>().FirstOrDefault(x => x.GetChildByName("BeatSequenceControl") != null);
+			DisplayObjectContainer container = Find<DisplayObjectContainer>(Find<DisplayObjectContainer>(layer, "BeatSequenceControl"), "BeatActionControlsContainer");
+			return container.Children.OfType<BeatActionControl>().ToArray();
+		}
+
+		/// <summary>
+		/// Plays the battle to its result: the first tap cue of the player is touched on its beat,
+		/// the others are left alone. Gives the results of the player's beats by action.
+		/// </summary>
+		private Dictionary<string, BeatActionResult.ResultType> PlayToResult(World world, List<string> touched)
+		{
+			RootGameplay root = Root(world);
+			GameplayManagerComponent manager = Manager(world);
+			var results = new Dictionary<string, BeatActionResult.ResultType>();
+			manager.OnBeatActionEnded += (s, e) =>
+			{
+				if (e.Player.IsPlayer)
+					results[e.BeatActionEvent.Action.Id] = e.BeatActionEvent.Result.Type;
+			};
+			Assert.True(RunUntil(() =>
+			{
+				if (touched.Count == 0)
+				{
+					BeatActionControl cue = Cues(root).FirstOrDefault(x => x.GetType().Name == "BeatActionPointControl" && !x.IsDisabled && x.BeatPattern != null
+						&& x.CurrentTime >= x.BeatPattern.CurrentAction.Time - Time.FromMilliseconds(20));
+					if (cue != null)
+					{
+						touched.Add(cue.ActionId);
+						Tap(cue, cue.HitRect);
+					}
+				}
+				return root.MenuStack.Top is ResultScreen;
+			}, 90));
+			return results;
+		}
+
+		[Fact]
+		public void BattleEndsOnTheResultScreenWithTheTouchedCueScoredAndTheWinnerSaved()
+		{
+			World world = StartBattle();
+			try
+			{
+				GameplayManagerComponent manager = Manager(world);
+				ScoringComponent scoring = world.LevelComponents.GetComponent<ScoringComponent>();
+				var touched = new List<string>();
+				GameplayEndedEventArgs ended = null;
+				manager.OnGameplayEnded += (s, e) => ended = e;
+				Dictionary<string, BeatActionResult.ResultType> results = PlayToResult(world, touched);
+
+				Assert.Single(touched);
+				Assert.True(results[touched[0]] > BeatActionResult.ResultType.MISS);
+				Assert.Contains(BeatActionResult.ResultType.MISS, results.Where(x => x.Key != touched[0]).Select(x => x.Value));
+				Assert.True(scoring.GetScore(manager.Player.Id) > 0);
+				Assert.True(scoring.GetScore(manager.Opponent.Id) > 0);
+				ResultScreen result = (ResultScreen)Root(world).MenuStack.Top;
+				Assert.Same(ended, result.Result);
+				Assert.NotNull(ended.Winner);
+				PlayerProfileComponent profile = world.GetProfileComponent();
+				Assert.Equal(scoring.GetScore(manager.Player.Id), profile.GetBestScore("Stage1"));
+			}
+			finally
+			{
+				Stop();
+			}
+		}
+
+		[Fact]
+		public void RematchPlaysTheBattleAgainOnceAndExitReturnsToTheMenuLevel()
+		{
+			World world = StartBattle();
+			try
+			{
+				RootGameplay root = Root(world);
+				GameplayManagerComponent manager = Manager(world);
+				PlayToResult(world, new List<string>());
+				int started = 0, pushed = 0;
+				manager.OnGameplayStarted += (s, e) => started++;
+				root.MenuStack.StackChanged += (s, e) => pushed += e.Menu is ResultScreen && root.MenuStack.Top == e.Menu ? 1 : 0;
+				ResultScreen result = (ResultScreen)root.MenuStack.Top;
+				BaseButton restart = Find<BaseButton>(result, "RestartButton");
+				Tap(restart, restart.HitRect);
+
+				Assert.Equal(1, started);
+				Assert.Equal(0, root.MenuStack.Count);
+				PlayToResult(world, new List<string>());
+				Assert.Equal(1, pushed);
+				Assert.Equal(1, root.MenuStack.Count);
+
+				BaseButton exit = Find<BaseButton>((ResultScreen)root.MenuStack.Top, "ExitButton");
+				Tap(exit, exit.HitRect);
+				Assert.True(RunUntil(() => world.CurrentLevelPath == "Levels/Empty.level", 20));
+			}
+			finally
+			{
+				Stop();
+			}
+		}
+
+		[Fact]
+		public void BackKeyAsksToForfeitAndForfeitingLeavesTheBattle()
+		{
+			World world = StartBattle();
+			try
+			{
+				RootGameplay root = Root(world);
+				Assert.True(RunUntil(() => Manager(world).IsSequencerStarted, 20));
+				NativeStub_Key((int)InputManager.Key.Back);
+				NativeStub_RunFrames(1, 0);
+				Prompt prompt = root.GetGofer<PopupStack>()?.Top as Prompt;
+				Assert.NotNull(prompt);
+				Assert.Equal("Forfeit battle?", prompt.MessageTextField.Text);
+				Tap(prompt.YesButton, prompt.YesButton.HitRect);
+				Assert.True(RunUntil(() => world.CurrentLevelPath == "Levels/Empty.level", 20));
+				Assert.Equal(0, world.GetProfileComponent().GetBestScore("Stage1"));
+			}
+			finally
+			{
+				Stop();
+			}
+		}
+	}
+}
