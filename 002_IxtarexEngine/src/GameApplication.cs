@@ -1105,8 +1105,8 @@ namespace Ixtarex.Engine
 			}
 			else if (arguments.Server)
 			{
-				// A game server plays without a level until a client has its level loaded there.
-				World.PlayMode = PlayMode.Server;
+				// A game server plays an empty level until a client has its level loaded there.
+				World.LoadLevel(new LevelArguments(), default(CancellationToken));
 			}
 			AppPreferences.LoadPreferences();
 			// Replaces any pool made lazily by LoadingThreadPool during construction; the getter's
