@@ -1,0 +1,204 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using Ixtarex.Engine;
+using Ixtarex.Engine.UI.Animation;
+using Ixtarex.Engine.UI.Animation.Plugin;
+using Ixtarex.Engine.UI.Controls;
+using Ixtarex.Engine.UI.Flash.Display;
+using Ixtarex.Engine.UI.Flash.Geom;
+using Xunit;
+
+namespace Tests
+{
+	[Collection("GameApplication")]
+	public class UITests
+	{
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern int NativeStub_RunFrames(int maxFrames, double maxSeconds);
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		private static extern void NativeStub_Touch(int phase, float x, float y);
+
+		/// <summary>
+		/// Starts a level of tests/Data/UI (also a data folder) through MainLoop and runs its first frame.
+		/// </summary>
+		private static SWFComponent StartStage(string levelName = "Stage.level")
+		{
+			string data = Path.Combine(EngineTests.RepoRoot, "tests", "Data", "UI");
+			string dataPaths = "-DataPaths=" + Path.Combine(EngineTests.RepoRoot, "001_Game", "Data") + ";" + data;
+			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { Path.Combine(EngineTests.RepoRoot, "001_Game"), dataPaths, "-Level=" + Path.Combine(data, levelName) }, false);
+			NativeStub_RunFrames(1, 0);
+			return application.World.EnumerateActiveComponents<SWFComponent>().Single();
+		}
+
+		/// <summary>
+		/// A button taking touches over (0, 0, 100, 50) of its own space; it records what reaches it.
+		/// </summary>
+		private static Button AddTarget(SWFComponent swf, float x, string name, List<string> calls)
+		{
+			Button button = new Button { Name = name, X = x, HitRect = new Rectangle(0, 0, 100, 50) };
+			button.TouchBegin += (s, e) => calls.Add(name + " " + e.Type + " " + e.LocalPos.X + "," + e.LocalPos.Y + " " + e.StagePos.X + "," + e.StagePos.Y);
+			button.TouchTap += (s, e) => calls.Add(name + " " + e.Type);
+			button.TouchEnd += (s, e) => calls.Add(name + " " + e.Type);
+			swf.Stage.AddChild(button);
+			return button;
+		}
+
+		private static void Tap(float x, float y)
+		{
+			NativeStub_Touch(0, x, y);
+			NativeStub_Touch(2, x, y);
+			NativeStub_RunFrames(1, 0);
+		}
+
+		[Fact]
+		public void TouchReachesTheObjectUnderItAndBesideItOnlyTheStage()
+		{
+			SWFComponent swf = StartStage();
+			try
+			{
+				List<string> calls = new List<string>();
+				Button left = AddTarget(swf, 10, "left", calls);
+				AddTarget(swf, 200, "right", calls);
+				swf.Stage.CaptureTouchBegin += (s, e) => calls.Add("stage capture " + (e.Target == left));
+				swf.Stage.TouchEnd += (s, e) => calls.Add("stage end " + (e.Target == swf.Stage));
+
+				Tap(50, 30);
+				Assert.Equal(new[] { "stage capture True", "left BEGIN 40,30 50,30", "left TAP", "left END", "stage end False" }, calls);
+
+				calls.Clear();
+				Tap(500, 500);
+				Assert.Equal(new[] { "stage capture False", "stage end True" }, calls);
+
+				calls.Clear();
+				left.MouseEnabled = false;
+				Tap(50, 30);
+				Assert.Equal(new[] { "stage capture False", "stage end True" }, calls);
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+		}
+
+		[Fact]
+		public void TweenMovesAPropertyToItsEndOverFramesAndCompletesOnce()
+		{
+			SWFComponent swf = StartStage();
+			try
+			{
+				Sprite sprite = new Sprite();
+				swf.Stage.AddChild(sprite);
+				int completed = 0;
+				Tween tween = Tween.To(sprite, 500f, new { x = 50f });
+				tween.Complete += (sender) => completed++;
+				Assert.Equal(0f, sprite.X);
+
+				List<float> values = new List<float>();
+				for (int frame = 0; frame < 100000 && tween.IsRunning(); frame++)
+				{
+					NativeStub_RunFrames(1, 0);
+					values.Add(sprite.X);
+				}
+
+				Assert.Contains(values, x => x > 0 && x < 50);
+				Assert.Equal(values.OrderBy(x => x), values);
+				Assert.Equal(50f, sprite.X);
+				Assert.Equal(1, completed);
+				Assert.False(tween.IsRunning());
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+		}
+
+		[Fact]
+		public void KilledTweenJumpsToItsEndAndAutoAlphaHidesAtZero()
+		{
+			StartStage();
+			try
+			{
+				AutoAlphaPlugin.Activate();
+				Sprite sprite = new Sprite();
+				Tween tween = Tween.To(sprite, 10000f, new { AutoAlpha = 0f, y = 20f });
+				tween.Kill(true);
+				Assert.Equal(20f, sprite.Y);
+				Assert.Equal(0f, sprite.Alpha);
+				Assert.False(sprite.Visible);
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+		}
+
+		[Fact]
+		public void RootIsBuiltFromTheUiLayoutTheComponentNamesAndTakesTouches()
+		{
+			SWFComponent swf = StartStage("RootFromFile.level");
+			try
+			{
+				Assert.IsType<Sprite>(swf.Root);
+				Assert.Same(swf.Stage, swf.Root.Parent);
+				Button ok = Assert.IsType<Button>(swf.Root.GetChildByName("OkButton"));
+				int taps = 0;
+				ok.TouchTap += (s, e) => taps++;
+
+				Tap(50, 30);
+				Assert.Equal(1, taps);
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+		}
+
+		private class FirstMenu : Menu
+		{
+		}
+
+		private class SecondMenu : Menu
+		{
+			public readonly List<string> Calls = new List<string>();
+
+			public override void OnPush(ViewsStackActionArgs<Menu> actionArgs, params object[] args) => Calls.Add("push " + args.Length);
+
+			public override void OnFocusIn(ViewsStackActionArgs<Menu> actionArgs) => Calls.Add("in");
+
+			public override void OnFocusOut(ViewsStackActionArgs<Menu> actionArgs) => Calls.Add("out");
+
+			public override void OnPop(ViewsStackActionArgs<Menu> actionArgs) => Calls.Add("pop");
+		}
+
+		[Fact]
+		public void MenuStackShowsTheTopMenuInItsContainerAndTellsEachStep()
+		{
+			SWFComponent swf = StartStage();
+			try
+			{
+				MenuStack stack = new MenuStack { DefaultContainer = swf.Stage };
+				List<string> events = new List<string>();
+				stack.StackChanged += (sender, e) => events.Add(e.Event + " " + e.Menu.GetType().Name);
+
+				Menu first = stack.Push(typeof(FirstMenu));
+				Assert.Same(first, stack.Push(typeof(FirstMenu)));
+				SecondMenu second = (SecondMenu)stack.Push(typeof(SecondMenu), 7);
+				Assert.Equal(2, stack.Count);
+				Assert.Same(swf.Stage, second.Parent);
+
+				stack.Switch(typeof(FirstMenu));
+				Assert.Same(first, stack.Top);
+				Assert.Null(second.Parent);
+				Assert.Equal(new[] { "push 1", "in", "out", "pop" }, second.Calls);
+				Assert.Equal(new[] { "Push FirstMenu", "Push SecondMenu", "Pop SecondMenu" }, events);
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+		}
+	}
+}
