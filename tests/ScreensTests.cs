@@ -20,7 +20,6 @@ using UserInterface.Gofers.Flow;
 using UserInterface.Controls.Menus;
 using UserInterface.Root;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Tests
 {
@@ -41,14 +40,12 @@ namespace Tests
 		private static extern void NativeStub_Key(int key);
 
 		private readonly OnlineServerFixture server;
-		private readonly ITestOutputHelper output;
 
 		private readonly CancellationToken ct = new CancellationTokenSource(TimeSpan.FromSeconds(120)).Token;
 
-		public ScreensTests(OnlineServerFixture server, ITestOutputHelper output)
+		public ScreensTests(OnlineServerFixture server)
 		{
 			this.server = server;
-			this.output = output;
 		}
 
 		/// <summary>
@@ -78,7 +75,7 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// Starts the game on an empty level, loads the player's profile, picks the first dancer and
+		/// Starts the game on an empty level, loads the player's profile, picks the dancer Blue01 and
 		/// Stage1's song as the character selection and the versus screen do, and loads Stage1.
 		/// </summary>
 		private World StartBattle()
