@@ -1,10 +1,10 @@
 namespace Ixtarex.Engine.UI.Display
 {
-	/// <summary>
-	/// PlayersExtensions (005) imports this namespace and uses none of its types; the marker makes
-	/// it exist.
-	/// </summary>
-	internal static class NamespaceMarker
-	{
-	}
+    /// <summary>
+    /// LeaderboardEntry, PlayersExtensions (005) import this namespace and use
+    /// none of its types; the marker makes it exist.
+    /// </summary>
+    internal static class NamespaceMarker
+    {
+    }
 }
