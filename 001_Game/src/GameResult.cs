@@ -7,7 +7,6 @@ namespace Game
     {
         WIN,
         LOSE,
-        DRAW,
-        PLAYER_WIN = WIN
+        DRAW
     }
 }

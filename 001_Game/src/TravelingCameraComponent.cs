@@ -105,7 +105,7 @@ namespace Game
             {
                 base.OnUpdate();
 
-                if (World.PlayMode == Ixtarex.Engine.PlayMode.Play)
+                if (World.PlayMode == Ixtarex.Engine.PlayMode.Playing)
                 {
                     // Only the Milliseconds component of the TimeSpan is added, so a delta of one
                     // second or more loses its whole seconds.
@@ -533,14 +533,14 @@ namespace Game
                 ComputeTotalTravelDuration();
                 // Outside Play mode an edit to the path stops preview playback without raising
                 // TravelingStopped.
-                if (World.PlayMode != PlayMode.Play)
+                if (World.PlayMode != PlayMode.Playing)
                 {
                     _isPlaying = false;
                 }
                 _editorCopy = new List<TravelingCameraKeyframeComponent>(Keyframes);
             }
 
-            if (World.PlayMode != PlayMode.Play)
+            if (World.PlayMode != PlayMode.Playing)
             {
                 if (IsPlaying)
                 {

@@ -6,7 +6,6 @@ namespace Ixtarex.Engine
     public enum PlayMode
     {
         Playing,
-        Play = Playing,
         PlayingPaused,
         /// <summary>
         /// Runs one frame and then pauses.

@@ -381,7 +381,7 @@ namespace Game.Player
                 bestScore = score;
             }
 
-            int trophies = result == GameResult.PLAYER_WIN ? stageDBData.WinTrophies : result == GameResult.DRAW ? 0 : stageDBData.LossTrophies;
+            int trophies = result == GameResult.WIN ? stageDBData.WinTrophies : result == GameResult.DRAW ? 0 : stageDBData.LossTrophies;
             var stageProfile = StagesData[stageDBData.Id];
             stageProfile.SetScoreIfBest(musicId, bestScore);
             AddTrophies(stageId, musicId, trophies);

@@ -57,7 +57,7 @@ namespace UserInterface.Root
 
             // When the scene is in play mode and gameplay is already ready, start
 
-            if (Stage.World.PlayMode == PlayMode.Play && GameplayManager?.IsReady == true)
+            if (Stage.World.PlayMode == PlayMode.Playing && GameplayManager?.IsReady == true)
                 Start();
             else
             {
@@ -138,7 +138,7 @@ namespace UserInterface.Root
         #region Event Delegates
         private void OnPlayModeChanged(object sender, PlayModeChangedEventArgs e)
         {
-            if (e.PlayMode == PlayMode.Play && GameplayManager?.IsReady == true)
+            if (e.PlayMode == PlayMode.Playing && GameplayManager?.IsReady == true)
                 Start();
         }
 
