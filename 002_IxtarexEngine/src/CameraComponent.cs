@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Ixtarex.Aspects;
+using Ixtarex.Aspects.NativeReferences;
 using Ixtarex.Engine.Math;
 using Ixtarex.Sequences;
 

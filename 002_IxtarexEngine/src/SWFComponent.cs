@@ -1,12 +1,17 @@
 using Ixtarex.Aspects;
+using Ixtarex.Collections.Concurrent;
 using Ixtarex.Engine.UI.Flash.Display;
+using Ixtarex.Engine.NativeMessage;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Logs;
+using Ixtarex.Sequences;
+using Ixtarex.Sequences.Tasks;
 using Ixtarex.Templates;
 using Ixtarex.Util;
 using Ixtarex.Util.AsyncPatcher;
+using HarbourSWF;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -14,6 +14,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Xml.Serialization;
 using Ixtarex.OnlinePlatform;
+using Ixtarex.Sequences;
 using Object = System.Object;
 using Ixtarex.Templates;
 using NULL = System.IntPtr;

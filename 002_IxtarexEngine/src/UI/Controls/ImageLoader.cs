@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI;
+using Ixtarex.Engine.UI.Effects;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Templates;

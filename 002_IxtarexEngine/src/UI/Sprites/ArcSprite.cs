@@ -1,6 +1,8 @@
 using System;
 using System.ComponentModel;
 
+using Ixtarex.Linq;
+using Ixtarex.Utils.Runtime;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;

@@ -3,6 +3,7 @@ using System.ComponentModel;
 
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
+using Ixtarex.Linq;
 using Ixtarex.Aspects;
 
 using Point = Ixtarex.Engine.Math.Geom.Point;

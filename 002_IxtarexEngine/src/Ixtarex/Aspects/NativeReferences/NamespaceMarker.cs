@@ -1,0 +1,9 @@
+namespace Ixtarex.Aspects.NativeReferences
+{
+	/// <summary>
+	/// CameraComponent imports this namespace and uses none of its types; the marker makes it exist.
+	/// </summary>
+	internal static class NamespaceMarker
+	{
+	}
+}

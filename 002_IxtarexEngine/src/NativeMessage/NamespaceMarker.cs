@@ -1,0 +1,9 @@
+namespace Ixtarex.Engine.NativeMessage
+{
+	/// <summary>
+	/// SWFComponent imports this namespace and uses none of its types; the marker makes it exist.
+	/// </summary>
+	internal static class NamespaceMarker
+	{
+	}
+}
