@@ -127,6 +127,7 @@ namespace Game
                 StageData data = GetStageData(stageId);
 
                 World?.LoadLevelFromFile(data.Path);
+                LoadingStageId = null;
             }
         }
 
@@ -201,7 +202,10 @@ namespace Game
                 call.Invoke(levelPath, ct);
             }
             else
+            {
                 World?.LoadLevelFromFile(levelPath);
+                LoadingStageId = null;
+            }
         }
 
         private void ComputeMaxScores()

@@ -411,7 +411,6 @@ namespace Ixtarex.Engine
 			ct.ThrowIfCancellationRequested();
 			LoadingScene?.Invoke(this, EventArgs.Empty);
 			PlayMode = PlayMode.Loading;
-			RestartSceneComponents();
 			UnloadLevel();
 			CurrentLevelPath = args.LevelPath;
 			AddTree(args.Template, "Level", x => LevelComponents = x);
@@ -419,37 +418,6 @@ namespace Ixtarex.Engine
 			StartPending();
 			PlayMode = IsServer == true ? PlayMode.Server : PlayMode.Playing;
 			LoadedScene?.Invoke(this, new LoadingEventArgs(args.LevelPath));
-		}
-
-		/// <summary>
-		/// The scene components stop while the level changes and start again with the new level's
-		/// (their OnStart sees each level that is loaded).
-		/// </summary>
-		private void RestartSceneComponents()
-		{
-			if (SceneComponents == null)
-			{
-				return;
-			}
-			Component[] started = SceneComponents.AllComponents.Where(x => x.State == Component.LifeState.Started).ToArray();
-			InStop = true;
-			try
-			{
-				foreach (Component component in started)
-				{
-					component.State = Component.LifeState.Stopped;
-					component.OnStop();
-				}
-			}
-			finally
-			{
-				InStop = false;
-			}
-			foreach (Component component in started)
-			{
-				component.State = Component.LifeState.Created;
-				pendingStart.Add(component);
-			}
 		}
 
 		public void LoadLevelFromFile(string levelPath, CancellationToken ct = default(CancellationToken))
