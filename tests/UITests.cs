@@ -30,7 +30,7 @@ namespace Tests
 			string dataPaths = "-DataPaths=" + Path.Combine(EngineTests.RepoRoot, "001_Game", "Data") + ";" + data;
 			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { Path.Combine(EngineTests.RepoRoot, "001_Game"), dataPaths, "-Level=" + Path.Combine(data, levelName) }, false);
 			NativeStub_RunFrames(1, 0);
-			return application.World.EnumerateActiveComponents<SWFComponent>().Single();
+			return application.World.LevelComponents.GetComponent<SWFComponent>();
 		}
 
 		/// <summary>
