@@ -110,7 +110,10 @@ namespace Tests
 					try
 					{
 						ClientLink link = application.World.GetClient().CurrentClientLink;
-						Assert.True(RunUntil(() => link.IsReady));
+						// The client then loads the server's level (its scene components restart).
+						bool loaded = false;
+						application.World.LoadedScene += (sender, e) => loaded = true;
+						Assert.True(RunUntil(() => link.IsReady && loaded));
 						Assert.Equal(port, link.Room.Port);
 						Assert.Equal((string)application.World.GetAuthentication().FedId, link.Connection.FedId);
 						Assert.NotNull(application.World.GetServerTime());
