@@ -159,6 +159,39 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void AStageLeadsToTheDancersAndADancerToTheVersusWithABotThatLoadsTheStage()
+		{
+			GameApplication application = Boot();
+			try
+			{
+				LoadProfile(application.World);
+				Tap(((MainMenu)Meta.MenuStack.Top).PlayButton);
+				StageSelection stages = (StageSelection)Meta.MenuStack.Top;
+				Tap((InteractiveObject)stages.StagesList.GetItemByDataIndex(1));
+				RunUntil(() => Meta.MenuStack.Top is CharacterSelection);
+				CharacterSelection dancers = Assert.IsType<CharacterSelection>(Meta.MenuStack.Top);
+				Game.StageListComponent stageList = stages.StageListComponent;
+				Assert.Equal("Stage2", stageList.CurrentStageId);
+
+				ScrollingList list = (ScrollingList)dancers.GetChildByName("CharactersList");
+				Tap((InteractiveObject)list.GetItemByDataIndex(1));
+				Assert.Equal("Red01", dancers.ListSelectedDancer?.Specs.Id);
+				Tap((InteractiveObject)dancers.GetChildByName("PlayButton"));
+				RunUntil(() => Meta.MenuStack.Top is VersusScreen);
+				VersusScreen versus = Assert.IsType<VersusScreen>(Meta.MenuStack.Top);
+				Assert.Contains(versus.OpponentNameField.Text, new[] { "Nadia", "Mateo", "Yuki", "Lars" });
+
+				string path = stageList.GetStageData("Stage2").Path;
+				RunUntil(() => application.World.CurrentLevelPath?.EndsWith(path) == true);
+				Assert.EndsWith(path, application.World.CurrentLevelPath);
+			}
+			finally
+			{
+				Stop();
+			}
+		}
+
 		private static UserInterface.Gofers.Flow.PopupStack Popups => Meta.GetGofer<UserInterface.Gofers.Flow.PopupStack>();
 
 		[Fact]

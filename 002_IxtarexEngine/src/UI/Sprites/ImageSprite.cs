@@ -50,7 +50,7 @@ namespace Ixtarex.Engine.UI.Sprites
         public Rectangle ImageBounds
         {
             get { return imageBounds; }
-            set { imageBounds = value; Fit(); }
+            set { imageBounds = value; InvalidateCache(); Fit(); }
         }
 
         [Category("Image")]
@@ -104,6 +104,15 @@ namespace Ixtarex.Engine.UI.Sprites
                 imageBounds.Center.Y - data.Height * sy / 2,
                 0);
             TryUpdateLayout();
+        }
+
+        /// <summary>
+        /// The box the picture is fitted into while ImageBounds is valid, so a layout sizes the
+        /// sprite with or without its picture; else the picture's own bounds.
+        /// </summary>
+        public override Rectangle UpdateLocalBounds()
+        {
+            return imageBounds.IsValid ? imageBounds : base.UpdateLocalBounds();
         }
 
         public override void Dispose()
