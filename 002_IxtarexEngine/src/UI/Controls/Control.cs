@@ -35,7 +35,7 @@ namespace Ixtarex.Engine.UI.Controls
 
         [Browsable(false)]
         [TemplateIgnore(true)]
-        public DisplayObject AnchorReference { get; set; }
+        public AnchorReference AnchorReference { get; set; }
 
         public Control()
         {
@@ -153,20 +153,13 @@ namespace Ixtarex.Engine.UI.Controls
         }
 
         /// <summary>
-        /// Aligns this control by its anchors in AnchorBounds (in AnchorReference's space, or the
-        /// parent's) or else in the parent's bounds, then lays out the child controls and sprites.
+        /// Aligns this control by its anchors in the rectangle that AnchorReference names, then lays out the child controls and sprites.
         /// </summary>
         public virtual void UpdateLayout()
         {
             if (Parent != null && (HAnchor != HorizontalAnchor.None || VAnchor != VerticalAnchor.None))
             {
-                Rectangle reference;
-                if (!AnchorBounds.IsValid)
-                    reference = Parent.LocalBounds;
-                else if (AnchorReference == null || AnchorReference == Parent)
-                    reference = AnchorBounds;
-                else
-                    reference = Parent.GlobalToLocal(AnchorReference.LocalToGlobal(AnchorBounds));
+                Rectangle reference = this.GetAnchorReferenceBounds(AnchorReference, AnchorBounds);
 
                 if (reference.IsValid)
                     this.Align(reference, VAnchor, VPadding, HAnchor, HPadding);

@@ -20,6 +20,26 @@ namespace Ixtarex.Engine.UI.Layout
 		}
 
 		/// <summary>
+		/// The rectangle, in the parent's space, that the reference names: the own anchor bounds
+		/// (the parent's bounds while they are invalid), the parent's bounds, or the bounds of the
+		/// nearest container control above the parent (the parent's while there is none).
+		/// </summary>
+		public static Rectangle GetAnchorReferenceBounds(this DisplayObject obj, AnchorReference anchorReference, Rectangle anchorBounds)
+		{
+			DisplayObjectContainer parent = obj.Parent;
+			switch (anchorReference)
+			{
+				case AnchorReference.Parent:
+					return parent.LocalBounds;
+				case AnchorReference.ParentContainer:
+					DisplayObject container = parent.GetParentOfType<Controls.ContainerControl>();
+					return container == null ? parent.LocalBounds : parent.GlobalToLocal(container.LocalToGlobal(container.LocalBounds));
+				default:
+					return anchorBounds.IsValid ? anchorBounds : parent.LocalBounds;
+			}
+		}
+
+		/// <summary>
 		/// The union of the objects' alignment bounds; an empty rectangle when none is valid.
 		/// </summary>
 		public static Rectangle GetAlignmentBounds(this IEnumerable<DisplayObject> objs, DisplayObject targetSpace)

@@ -8,9 +8,8 @@ using Ixtarex.Engine.UI.Layout;
 namespace Ixtarex.Engine.UI.Sprites
 {
     /// <summary>
-    /// A sprite that places itself: with anchors set, it is aligned in AnchorBounds (in
-    /// AnchorReference's space, or its parent's), or else in its parent's bounds, each time it
-    /// comes on stage or its layout is asked for.
+    /// A sprite that places itself: with anchors set, it is aligned in the rectangle that
+    /// AnchorReference names, each time it comes on stage or its layout is asked for.
     /// </summary>
     public class BaseSprite : Sprite
     {
@@ -30,7 +29,7 @@ namespace Ixtarex.Engine.UI.Sprites
         public Rectangle AnchorBounds { get; set; } = Rectangle.Invalid;
 
         [Browsable(false)]
-        public DisplayObject AnchorReference { get; set; }
+        public AnchorReference AnchorReference { get; set; }
 
         public BaseSprite()
         {
@@ -78,14 +77,7 @@ namespace Ixtarex.Engine.UI.Sprites
             if (Parent == null)
                 return Rectangle.Invalid;
 
-            if (AnchorBounds.IsValid)
-            {
-                if (AnchorReference == null || AnchorReference == Parent)
-                    return AnchorBounds;
-                return Parent.GlobalToLocal(AnchorReference.LocalToGlobal(AnchorBounds));
-            }
-
-            return Parent.LocalBounds;
+            return this.GetAnchorReferenceBounds(AnchorReference, AnchorBounds);
         }
 
         protected static int __Accessor(FastTokenKey fastTokenKey, int level)

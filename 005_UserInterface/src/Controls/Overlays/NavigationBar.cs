@@ -7,6 +7,7 @@ using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
+using Ixtarex.Engine.UI.Sprites;
 using System;
 using UserInterface.Controls.Buttons;
 using UserInterface.Controls.Menus;
