@@ -11,10 +11,7 @@ namespace Ixtarex.Engine.UI.Layout
 		Right,
 		Center,
 		Stretch,
-		BoundsStretch,
-		Centre = Center,
-		CENTER = Center,
-		RIGHT = Right
+		BoundsStretch
 	}
 
 	/// <summary>
@@ -28,8 +25,7 @@ namespace Ixtarex.Engine.UI.Layout
 		Center,
 		Stretch,
 		BoundsStretch,
-		OUTSIDE_TOP,
-		Middle = Center
+		OUTSIDE_TOP
 	}
 
 	/// <summary>
@@ -42,8 +38,7 @@ namespace Ixtarex.Engine.UI.Layout
 		StretchToFit,
 		FitLetterBox,
 		Cover,
-		EXTEND,
-		Fit = FitLetterBox
+		EXTEND
 	}
 
 	/// <summary>

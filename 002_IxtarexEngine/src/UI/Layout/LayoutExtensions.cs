@@ -149,7 +149,7 @@ namespace Ixtarex.Engine.UI.Layout
 		/// </summary>
 		public static void Distribute(this IEnumerable<DisplayObject> objs, Rectangle bounds, float spacing)
 		{
-			objs.Distribute(bounds, VerticalAnchor.Middle, 0f, false, HorizontalAnchor.Center, spacing, false);
+			objs.Distribute(bounds, VerticalAnchor.Center, 0f, false, HorizontalAnchor.Center, spacing, false);
 		}
 
 		/// <summary>

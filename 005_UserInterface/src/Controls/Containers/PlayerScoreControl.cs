@@ -53,7 +53,7 @@ namespace UserInterface.Controls.Containers
             int playerScore = this.GetComponent<ScoringComponent>()?.GetScore(data.Id) ?? 0;
             PlayerScoreTextfield.Text = playerScore.ToString("00");
             // The star is placed after the text is set so it anchors to the new text width.
-            Star.PositionRelativeTo(PlayerScoreTextfield, VerticalAnchor.OUTSIDE_TOP, 0f, false, HorizontalAnchor.RIGHT, 0f, false);
+            Star.PositionRelativeTo(PlayerScoreTextfield, VerticalAnchor.OUTSIDE_TOP, 0f, false, HorizontalAnchor.Right, 0f, false);
         }
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace UserInterface.Controls.Containers
             TrophiesDeltaTextfield.Text = (scoreDelta > 0 ? "+" : "") + scoreDelta;
             // The text and icon are centred above the delta background with a 5-pixel gap, and
             // this runs after the text changes width.
-            new DisplayObject[] { TrophiesDeltaTextfield, TrophyIcon }.Distribute(TrophiesDeltaBackground.GetAlignmentBounds(this), VerticalAnchor.OUTSIDE_TOP, 0f, false, HorizontalAnchor.CENTER, 5f, false);
+            new DisplayObject[] { TrophiesDeltaTextfield, TrophyIcon }.Distribute(TrophiesDeltaBackground.GetAlignmentBounds(this), VerticalAnchor.OUTSIDE_TOP, 0f, false, HorizontalAnchor.Center, 5f, false);
         }
 
         internal void HideScoreValue()

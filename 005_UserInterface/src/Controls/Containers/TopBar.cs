@@ -156,7 +156,7 @@ namespace UserInterface.Controls.Containers
             {
                 // Count and icon are centred in the container with a 20-pixel gap, and this is
                 // re-run whenever the count text changes.
-                new[] { TrophiesCount.GetChildByName("Count"), TrophiesCount.GetChildByName("TrophyIcon") }.Distribute(TrophiesCount.GetAlignmentBounds(), VerticalAnchor.OUTSIDE_TOP, 0f, false, HorizontalAnchor.CENTER, 20f, false);
+                new[] { TrophiesCount.GetChildByName("Count"), TrophiesCount.GetChildByName("TrophyIcon") }.Distribute(TrophiesCount.GetAlignmentBounds(), VerticalAnchor.OUTSIDE_TOP, 0f, false, HorizontalAnchor.Center, 20f, false);
             }
         }
 

@@ -248,7 +248,7 @@ namespace UserInterface.Controls.Menus
 			SelectionEmphasisCharacterBackground.RotationZ = 0;
 
 			//Position Character Background above selected dance
-			SelectionEmphasisCharacterBackground.PositionRelativeTo(ListSelectedDancerClip, VerticalAnchor.Middle, 30.0f, true, HorizontalAnchor.Center, 0, true);
+			SelectionEmphasisCharacterBackground.PositionRelativeTo(ListSelectedDancerClip, VerticalAnchor.Center, 30.0f, true, HorizontalAnchor.Center, 0, true);
 
 			//Animate Character Background In
 			Tween.From(SelectionEmphasisCharacterBackground, 500, new TweenProperties { Ease = Easing.Elastic.EaseOut }, new { scaleX = 0.125f, y = 20 });

@@ -62,7 +62,7 @@ namespace UserInterface.Root.Layers
 			
             FileBrowserMenuButton = new DebugButton { Name = "FileBrowserMenuButton", Label = "BROWSE" };
 			AddChild(FileBrowserMenuButton);
-			FileBrowserMenuButton.SetAnchors(VerticalAnchor.Top, 0, HorizontalAnchor.Centre, 0);
+			FileBrowserMenuButton.SetAnchors(VerticalAnchor.Top, 0, HorizontalAnchor.Center, 0);
             FileBrowserMenuButton.Visible = DebugSwitches.ShowFileBrowserButton;
 			
 			AddChild(DisplayObject.Create<DebugDynamicMenu>());

@@ -58,8 +58,8 @@ namespace UserInterface.UILib.Input
             // for a 160-wide circle), so the ID stays centred.
             textField.X = circleSprite.Width * -0.5f;
             textField.Width = circleSprite.Width;
-            textField.Align = TextFormatAlign.CENTER;
-            textField.VAlign = TextFormatVAlign.MIDDLE;
+            textField.Align = TextFormatAlign.Center;
+            textField.VAlign = TextFormatVAlign.Center;
             AddChild(textField);
         }
     }

@@ -8,8 +8,7 @@ namespace Ixtarex.Engine.UI.Flash.Text
         Left,
         Right,
         Center,
-        Justify,
-        CENTER = Center
+        Justify
     }
 
     /// <summary>
@@ -19,9 +18,7 @@ namespace Ixtarex.Engine.UI.Flash.Text
     {
         Top,
         Center,
-        Bottom,
-        Middle = Center,
-        MIDDLE = Center
+        Bottom
     }
 
     /// <summary>

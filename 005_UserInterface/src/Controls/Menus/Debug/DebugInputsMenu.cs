@@ -38,7 +38,7 @@ namespace UserInterface.Controls.Menus.Debug {
             // Text must not take touches, or taps over it would not reach the filler.
             Text.MouseEnabled = false;
             Text.Align = TextFormatAlign.Center;
-            Text.VAlign = TextFormatVAlign.Middle;
+            Text.VAlign = TextFormatVAlign.Center;
             Text.TextColor32 = Ixtarex.Engine.Color32.White;
             Text.NormalizedPivot = new Ixtarex.Engine.Vector2( 0.5f, 0.5f );
             Text.FontSize = 50;
@@ -70,7 +70,7 @@ namespace UserInterface.Controls.Menus.Debug {
             }
 
             if ( Text != null ) {
-                Text.PositionRelativeTo( LocalViewport, VerticalAnchor.Middle, 0, true, HorizontalAnchor.Center, 0, true );
+                Text.PositionRelativeTo( LocalViewport, VerticalAnchor.Center, 0, true, HorizontalAnchor.Center, 0, true );
             }
         }
 

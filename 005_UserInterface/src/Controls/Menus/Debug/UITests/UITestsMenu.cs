@@ -42,7 +42,7 @@ namespace UserInterface.Controls.Menus.Debug.UITests {
             List.InnerBounds = new Rectangle( List.OuterBounds.X + 100, List.OuterBounds.Y + 100, List.OuterBounds.Width - 200, List.OuterBounds.Height - 200 );
             List.AnchorBounds = List.OuterBounds;
             List.AnchorReference = AnchorReference.OwnBounds;
-            List.SetAnchors( VerticalAnchor.Middle, 0, HorizontalAnchor.Center, 0 );
+            List.SetAnchors( VerticalAnchor.Center, 0, HorizontalAnchor.Center, 0 );
             List.CreateItemFunction = OnCreateItem;
             List.ItemData += OnItemSet;
             List.ItemTap += OnItemTap;
@@ -107,7 +107,7 @@ namespace UserInterface.Controls.Menus.Debug.UITests {
             button.Pivot = new Vector2( button.Width * 0.5f, button.Height * 0.5f );
             var obj = new ImageSprite( "./Menus/Textures/icon/icon_checkmark.png" ) {
                 ImageBounds = new Rectangle( 0, 0, 32, 32 ),
-                ScaleMode = ScaleMode.Fit,
+                ScaleMode = ScaleMode.FitLetterBox,
                 X = 0,
                 Y = 0
             };
