@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Game;
@@ -96,9 +95,6 @@ namespace Tests
 	/// </summary>
 	internal sealed class Battle : IDisposable
 	{
-		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
-		private static extern int NativeStub_RunFrames(int maxFrames, double maxSeconds);
-
 		public readonly List<(BeatAction Action, BeatActionResult Result, float Ms)> Ended = new List<(BeatAction, BeatActionResult, float)>();
 
 		public readonly List<BeatActionResult> Updates = new List<BeatActionResult>();
@@ -173,7 +169,7 @@ namespace Tests
 			while (!condition())
 			{
 				Assert.True(DateTime.UtcNow < limit, "Timed out waiting for " + what);
-				NativeStub_RunFrames(1, 0);
+				EngineTests.NativeStub_RunFrames(1, 0);
 				Controls?.Tick();
 			}
 		}

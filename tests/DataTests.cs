@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Game;
@@ -20,9 +19,6 @@ namespace Tests
 	[Collection("GameApplication")]
 	public class DataTests : IClassFixture<OnlineServerFixture>
 	{
-		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
-		private static extern int NativeStub_RunFrames(int maxFrames, double maxSeconds);
-
 		private readonly OnlineServerFixture server;
 
 		private readonly CancellationToken ct = new CancellationTokenSource(TimeSpan.FromSeconds(60)).Token;
@@ -57,7 +53,7 @@ namespace Tests
 		{
 			for (int i = 0; i < 2000 && !task.IsCompleted; i++)
 			{
-				NativeStub_RunFrames(1, 0);
+				EngineTests.NativeStub_RunFrames(1, 0);
 				Thread.Sleep(5);
 			}
 			Assert.True(task.IsCompleted);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using System.Runtime.InteropServices;
 using Ixtarex.Engine;
 using Ixtarex.Templates;
@@ -39,7 +40,21 @@ namespace Tests
 	public class EngineTests
 	{
 		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
-		private static extern int NativeStub_RunFrames(int maxFrames, double maxSeconds);
+		internal static extern int NativeStub_RunFrames(int maxFrames, double maxSeconds);
+
+		/// <summary>
+		/// Runs frames until the condition holds or the time is up.
+		/// </summary>
+		internal static bool RunUntil(Func<bool> condition, double seconds = 20)
+		{
+			DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+			while (!condition() && DateTime.UtcNow < end)
+			{
+				NativeStub_RunFrames(1, 0);
+				Thread.Sleep(2);
+			}
+			return condition();
+		}
 
 		internal static string RepoRoot
 		{

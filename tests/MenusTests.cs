@@ -43,9 +43,6 @@ namespace Tests
 	public class MenusTests : IClassFixture<OnlineServerFixture>
 	{
 		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
-		private static extern int NativeStub_RunFrames(int maxFrames, double maxSeconds);
-
-		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
 		private static extern void NativeStub_Touch(int phase, float x, float y);
 
 		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
@@ -67,7 +64,7 @@ namespace Tests
 		{
 			root = root ?? Path.Combine(Path.GetTempPath(), "MenusTests-" + Guid.NewGuid().ToString("N"));
 			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { root, "-DataPaths=" + Path.Combine(EngineTests.RepoRoot, "001_Game", "Data"), "-EnvironmentSwitcherUrl=" + server.EnvironmentSwitcher }, false);
-			NativeStub_RunFrames(2, 0);
+			EngineTests.NativeStub_RunFrames(2, 0);
 			return application;
 		}
 
@@ -85,7 +82,7 @@ namespace Tests
 		{
 			for (int i = 0; i < 1000 && !condition(); i++)
 			{
-				NativeStub_RunFrames(1, 0);
+				EngineTests.NativeStub_RunFrames(1, 0);
 				Thread.Sleep(5);
 			}
 		}
@@ -113,7 +110,7 @@ namespace Tests
 			Rectangle area = target.LocalToGlobal(target.HitRect);
 			NativeStub_Touch(0, area.Center.X, area.Center.Y);
 			NativeStub_Touch(2, area.Center.X, area.Center.Y);
-			NativeStub_RunFrames(1, 0);
+			EngineTests.NativeStub_RunFrames(1, 0);
 		}
 
 		[Fact]
@@ -253,7 +250,7 @@ namespace Tests
 				NativeStub_Key((int)InputManager.Key.Back);
 				Prompt prompt = Assert.IsType<Prompt>(Popups.Top);
 				Tap(prompt.YesButton);
-				Assert.Equal(0, NativeStub_RunFrames(1, 0));
+				Assert.Equal(0, EngineTests.NativeStub_RunFrames(1, 0));
 			}
 			finally
 			{

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Ixtarex.Engine;
@@ -39,29 +38,9 @@ namespace Tests
 	[Collection("GameApplication")]
 	public class NetTests
 	{
-		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
-		private static extern int NativeStub_RunFrames(int maxFrames, double maxSeconds);
-
 		private static string NetData => Path.Combine(EngineTests.RepoRoot, "tests", "Data", "Net");
 
 		private static string GameData => Path.Combine(EngineTests.RepoRoot, "001_Game", "Data");
-
-		/// <summary>
-		/// Runs frames until the condition holds or the time is out.
-		/// </summary>
-		private static bool RunUntil(Func<bool> condition, double seconds = 20)
-		{
-			Stopwatch clock = Stopwatch.StartNew();
-			while (!condition())
-			{
-				if (clock.Elapsed.TotalSeconds > seconds)
-				{
-					return false;
-				}
-				NativeStub_RunFrames(1, 0);
-			}
-			return true;
-		}
 
 		private static int FreePort()
 		{
@@ -113,7 +92,7 @@ namespace Tests
 						// The client then loads the server's level (its scene components restart).
 						bool loaded = false;
 						application.World.LoadedScene += (sender, e) => loaded = true;
-						Assert.True(RunUntil(() => link.IsReady && loaded));
+						Assert.True(EngineTests.RunUntil(() => link.IsReady && loaded));
 						Assert.Equal(port, link.Room.Port);
 						Assert.Equal((string)application.World.GetAuthentication().FedId, link.Connection.FedId);
 						Assert.NotNull(application.World.GetServerTime());
@@ -124,7 +103,7 @@ namespace Tests
 						Wait(PostScore(session.GetService<LeaderboardService>().GetLeaderboard("Stage1"), 700));
 						LeaderboardsComponent.LeaderboardRequestResponse top = null;
 						application.World.GetGlobalComponent<LeaderboardsComponent>().GetLeaderboard(x => top = x, "Stage1", LeaderboardsComponent.RequestMethod.Top);
-						Assert.True(RunUntil(() => top != null));
+						Assert.True(EngineTests.RunUntil(() => top != null));
 						Assert.Equal(session.FedId, top.Data.myEntry.Credential);
 					}
 					finally
@@ -150,7 +129,7 @@ namespace Tests
 					World world = application.World;
 					ClanComponent clans = world.LevelComponents.GetComponent<ClanComponent>();
 					Assert.True(Wait(world.GetAuthentication().OpenAnonymousSession(CancellationToken.None)).Result);
-					Assert.True(RunUntil(() => clans.IsInitialized));
+					Assert.True(EngineTests.RunUntil(() => clans.IsInitialized));
 
 					Assert.Equal(ClanOperationResult.Success, Wait(clans.CreateClan(CancellationToken.None, "Night Steppers", "Clan", "Dance all night")).Result);
 					Clan found = Wait(clans.SearchClans(CancellationToken.None, "Clan", "Steppers")).Result.Single();
@@ -189,10 +168,10 @@ namespace Tests
 					profile.PostScore("Stage1", 500);
 					LeaderboardsComponent leaderboards = world.GetGlobalComponent<LeaderboardsComponent>();
 					LeaderboardsComponent.LeaderboardRequestResponse top = null;
-					Assert.True(RunUntil(() =>
+					Assert.True(EngineTests.RunUntil(() =>
 					{
 						leaderboards.GetLeaderboard(x => top = x, "Stage1", LeaderboardsComponent.RequestMethod.Top);
-						NativeStub_RunFrames(5, 0);
+						EngineTests.NativeStub_RunFrames(5, 0);
 						return top?.Data?.entries.Count > 0;
 					}));
 					Assert.Equal(LeaderboardsComponent.LeaderboardRequestResponse.RequestStatus.Success, top.Status);
@@ -201,7 +180,7 @@ namespace Tests
 
 					LeaderboardsComponent.LeaderboardRequestResponse aroundMe = null;
 					leaderboards.GetLeaderboard(x => aroundMe = x, "Stage1", LeaderboardsComponent.RequestMethod.AroundMe);
-					Assert.True(RunUntil(() => aroundMe != null));
+					Assert.True(EngineTests.RunUntil(() => aroundMe != null));
 					Assert.Equal("500", aroundMe.Data.myEntry.Score);
 				}
 				finally
@@ -222,7 +201,7 @@ namespace Tests
 		/// </summary>
 		private static Task<T> Wait<T>(Task<T> task)
 		{
-			Assert.True(RunUntil(() => task.IsCompleted));
+			Assert.True(EngineTests.RunUntil(() => task.IsCompleted));
 			return task;
 		}
 
@@ -233,16 +212,16 @@ namespace Tests
 			try
 			{
 				World client = application.World;
-				Assert.True(RunUntil(() => client.GetClient().CurrentClientLink.IsReady));
+				Assert.True(EngineTests.RunUntil(() => client.GetClient().CurrentClientLink.IsReady));
 				World server = application.Worlds.Single(x => x.IsServer == true);
 				server.LevelComponents.GetComponent<NetProbeComponent>().Value = 42;
 				// The client loads the server's level again as it learns it, so its probe is looked
 				// up each time.
-				Assert.True(RunUntil(() => client.LevelComponents?.GetComponent<NetProbeComponent>()?.Value == 42));
+				Assert.True(EngineTests.RunUntil(() => client.LevelComponents?.GetComponent<NetProbeComponent>()?.Value == 42));
 				NetProbeComponent probe = client.LevelComponents.GetComponent<NetProbeComponent>();
 
 				Task<string> answer = probe.Ask("value", CancellationToken.None);
-				Assert.True(RunUntil(() => answer.IsCompleted));
+				Assert.True(EngineTests.RunUntil(() => answer.IsCompleted));
 				Assert.Equal("value: 42 from the server", answer.Result);
 			}
 			finally

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using Game;
 using Ixtarex.Engine;
 using Ixtarex.Util;
@@ -17,9 +16,6 @@ namespace Tests
 	[Collection("GameApplication")]
 	public class RenderTests
 	{
-		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
-		private static extern int NativeStub_RunFrames(int maxFrames, double maxSeconds);
-
 		private static string RenderData => Path.Combine(EngineTests.RepoRoot, "tests", "Data", "Render");
 
 		/// <summary>
@@ -48,7 +44,7 @@ namespace Tests
 				TravelingCameraComponent.TravelingStoppedArgs stopped = null;
 				camera.TravelingStopped += (sender, e) => stopped = e;
 				camera.RestartTraveling();
-				NativeStub_RunFrames(0, 0.5);
+				EngineTests.NativeStub_RunFrames(0, 0.5);
 				Assert.Same(camera, world.MainCamera);
 				Assert.True(stopped.HasReachedEnd);
 				Assert.True((camera.Keyframes.Last().GameObject.WorldPosition - camera.GameObject.WorldPosition).Length < 1e-4f);
@@ -71,10 +67,10 @@ namespace Tests
 				dancer.Proxy.OnIntroEndEvent += (sender, e) => introEnds++;
 				dancer.Proxy.Move1Event += (sender, e) => moves++;
 				dancer.PlayIntro();
-				NativeStub_RunFrames(0, 1.2);
+				EngineTests.NativeStub_RunFrames(0, 1.2);
 				Assert.Equal(1, introEnds);
 				dancer.PlayMove(1);
-				NativeStub_RunFrames(0, 1.2);
+				EngineTests.NativeStub_RunFrames(0, 1.2);
 				Assert.Equal(1, moves);
 			}
 			finally

@@ -31,9 +31,6 @@ namespace Tests
 	public class ScreensTests : IClassFixture<OnlineServerFixture>
 	{
 		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
-		private static extern int NativeStub_RunFrames(int maxFrames, double maxSeconds);
-
-		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
 		private static extern void NativeStub_Touch(int phase, float x, float y);
 
 		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
@@ -48,29 +45,15 @@ namespace Tests
 			this.server = server;
 		}
 
-		/// <summary>
-		/// Runs frames until the condition holds or the time is up.
-		/// </summary>
-		private static bool RunUntil(Func<bool> condition, double seconds)
-		{
-			DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-			while (!condition() && DateTime.UtcNow < end)
-			{
-				NativeStub_RunFrames(1, 0);
-				Thread.Sleep(2);
-			}
-			return condition();
-		}
-
 		private static T Run<T>(Task<T> task)
 		{
-			RunUntil(() => task.IsCompleted, 60);
+			EngineTests.RunUntil(() => task.IsCompleted, 60);
 			return task.Result;
 		}
 
 		private static void Run(Task task)
 		{
-			RunUntil(() => task.IsCompleted, 60);
+			EngineTests.RunUntil(() => task.IsCompleted, 60);
 			task.Wait();
 		}
 
@@ -90,7 +73,7 @@ namespace Tests
 			StageListComponent stages = world.SceneComponents.GetComponent<StageListComponent>();
 			Run(stages.GenerateMusicForStageToServer("Stage1", ct));
 			stages.LoadStage("Stage1");
-			Assert.True(RunUntil(() => Root(world) != null, 20));
+			Assert.True(EngineTests.RunUntil(() => Root(world) != null, 20));
 			return world;
 		}
 
@@ -114,9 +97,9 @@ namespace Tests
 		{
 			Vector2 at = target.LocalToGlobal(new Vector2(area.X + area.Width / 2, area.Y + area.Height / 2));
 			NativeStub_Touch(0, at.X, at.Y);
-			NativeStub_RunFrames(1, 0);
+			EngineTests.NativeStub_RunFrames(1, 0);
 			NativeStub_Touch(2, at.X, at.Y);
-			NativeStub_RunFrames(1, 0);
+			EngineTests.NativeStub_RunFrames(1, 0);
 		}
 
 		/// <summary>
@@ -143,7 +126,7 @@ namespace Tests
 				if (e.Player.IsPlayer)
 					results[e.BeatActionEvent.Action.Id] = e.BeatActionEvent.Result.Type;
 			};
-			Assert.True(RunUntil(() =>
+			Assert.True(EngineTests.RunUntil(() =>
 			{
 				if (touched.Count == 0)
 				{
@@ -214,7 +197,7 @@ namespace Tests
 
 				BaseButton exit = Find<BaseButton>((ResultScreen)root.MenuStack.Top, "ExitButton");
 				Tap(exit, exit.HitRect);
-				Assert.True(RunUntil(() => world.CurrentLevelPath == "Levels/Empty.level", 20));
+				Assert.True(EngineTests.RunUntil(() => world.CurrentLevelPath == "Levels/Empty.level", 20));
 			}
 			finally
 			{
@@ -229,14 +212,14 @@ namespace Tests
 			try
 			{
 				RootGameplay root = Root(world);
-				Assert.True(RunUntil(() => Manager(world).IsSequencerStarted, 20));
+				Assert.True(EngineTests.RunUntil(() => Manager(world).IsSequencerStarted, 20));
 				NativeStub_Key((int)InputManager.Key.Back);
-				NativeStub_RunFrames(1, 0);
+				EngineTests.NativeStub_RunFrames(1, 0);
 				Prompt prompt = root.GetGofer<PopupStack>()?.Top as Prompt;
 				Assert.NotNull(prompt);
 				Assert.Equal("Forfeit battle?", prompt.MessageTextField.Text);
 				Tap(prompt.YesButton, prompt.YesButton.HitRect);
-				Assert.True(RunUntil(() => world.CurrentLevelPath == "Levels/Empty.level", 20));
+				Assert.True(EngineTests.RunUntil(() => world.CurrentLevelPath == "Levels/Empty.level", 20));
 				Assert.Equal(0, world.GetProfileComponent().GetBestScore("Stage1"));
 			}
 			finally

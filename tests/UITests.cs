@@ -16,9 +16,6 @@ namespace Tests
 	public class UITests
 	{
 		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
-		private static extern int NativeStub_RunFrames(int maxFrames, double maxSeconds);
-
-		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
 		private static extern void NativeStub_Touch(int phase, float x, float y);
 
 		/// <summary>
@@ -29,7 +26,7 @@ namespace Tests
 			string data = Path.Combine(EngineTests.RepoRoot, "tests", "Data", "UI");
 			string dataPaths = "-DataPaths=" + Path.Combine(EngineTests.RepoRoot, "001_Game", "Data") + ";" + data;
 			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { Path.Combine(EngineTests.RepoRoot, "001_Game"), dataPaths, "-Level=" + Path.Combine(data, levelName) }, false);
-			NativeStub_RunFrames(1, 0);
+			EngineTests.NativeStub_RunFrames(1, 0);
 			return application.World.LevelComponents.GetComponent<SWFComponent>();
 		}
 
@@ -50,7 +47,7 @@ namespace Tests
 		{
 			NativeStub_Touch(0, x, y);
 			NativeStub_Touch(2, x, y);
-			NativeStub_RunFrames(1, 0);
+			EngineTests.NativeStub_RunFrames(1, 0);
 		}
 
 		[Fact]
@@ -99,7 +96,7 @@ namespace Tests
 				List<float> values = new List<float>();
 				for (int frame = 0; frame < 100000 && tween.IsRunning(); frame++)
 				{
-					NativeStub_RunFrames(1, 0);
+					EngineTests.NativeStub_RunFrames(1, 0);
 					values.Add(sprite.X);
 				}
 
