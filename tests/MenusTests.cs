@@ -14,10 +14,12 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using UserInterface.Controls.Containers;
 using UserInterface.Controls.Menus;
 using UserInterface.Controls.Menus.Base;
+using UserInterface.Controls.Menus.Debug;
 using UserInterface.Controls.Menus.Popups;
 using UserInterface.Gofers;
 using UserInterface.Menus.Debug;
 using UserInterface.Root;
+using UserInterface.Root.Layers;
 using Xunit;
 
 namespace Tests
@@ -259,12 +261,17 @@ namespace Tests
 		}
 
 		[Fact]
-		public void DebugScenesEntryLoadsItsScene()
+		public void DebugButtonOpensTheDebugMenuWhoseScenesEntryListsAndLoadsTheScenes()
 		{
 			GameApplication application = Boot();
 			try
 			{
-				ScenesList.LoadScene_GymBase();
+				RootMainSWF main = (RootMainSWF)application.World.SceneComponents.GetComponent<MainSWFComponent>().Root;
+				Tap(((DebugLayer)main.GetChildByName("DebugLayer")).DebugMenuButton);
+				DebugMenu menu = Assert.IsType<DebugMenu>(main.MenuStack.Top);
+				Tap((InteractiveObject)menu.GetChildByName("SCENES"));
+				Assert.NotNull(menu.GetChildByName("LoadScene_Benchmark_01"));
+				Tap((InteractiveObject)menu.GetChildByName("LoadScene_GymBase"));
 				Assert.Equal("Scenes/Gyms/GymBase.level", application.World.CurrentLevelPath);
 			}
 			finally

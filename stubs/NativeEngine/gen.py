@@ -6,7 +6,8 @@ import glob, os, re
 HERE = os.path.dirname(os.path.abspath(__file__))
 ROOT = os.path.normpath(os.path.join(HERE, '..', '..'))
 STRUCTS = {'Matrix4': 'ne_Matrix4', 'Vector4': 'ne_Vector4', 'SceneStats': 'ne_SceneStats', 'RenderNativeData': 'ne_RenderNativeData',
-           'RenderShapeData': 'ne_RenderShapeData', 'GlitchVertexDescriptor': 'ne_GlitchVertexDescriptor'}
+           'RenderShapeData': 'ne_RenderShapeData', 'GlitchVertexDescriptor': 'ne_GlitchVertexDescriptor',
+           'EditTextDefinitionData': 'ne_EditTextDefinitionData', 'TextfieldMetrics': 'ne_TextfieldMetrics'}
 INTS = {'int': 'int', 'Int32': 'int', 'uint': 'unsigned', 'UInt32': 'unsigned', 'short': 'short', 'ushort': 'unsigned short',
         'long': 'long long', 'Int64': 'long long', 'ulong': 'unsigned long long', 'UInt64': 'unsigned long long', 'byte': 'unsigned char'}
 # Bytes behind an IntPtr that points at a struct value (Vector2, Vector3, Quaternion, Color).

@@ -27,6 +27,23 @@ typedef struct { int drawCalls, triangles, visibleNodes, totalNodes; } ne_SceneS
 typedef struct { float matrix[16]; float colorTransform[8]; } ne_RenderNativeData;
 typedef struct { int characterID; float matrix[16]; float colorTransform[8]; } ne_RenderShapeData;
 typedef struct { void *handle; } ne_GlitchVertexDescriptor;
+/* A text field's format (EditTextDefinitionData) and the measure of a text in it (TextfieldMetrics). */
+typedef struct
+{
+	float x, y, width, height;
+	unsigned char wordWrap, multiline, password, readOnly, hasBorder, isHtml;
+	const char *font;
+	unsigned char bold, italic;
+	int fontSize;
+	unsigned char color[4];
+	int maxLength, maxLines;
+	const char *restrictPattern;
+	int align, valign;
+	float leftMargin, rightMargin, indent, leading, letterSpacing;
+	const unsigned short *text;
+	int gridFitType;
+} ne_EditTextDefinitionData;
+typedef struct { const unsigned short *text; int width, height, lineCount; } ne_TextfieldMetrics;
 
 /* Fresh, non-null handle: a zeroed block that is never freed. */
 NE_INTERNAL void *ne_new(void);

@@ -14,7 +14,8 @@
  *     graphs that the game waits for (a clip started by a play variable raises its end event
  *     after the clip's length, see "animators" below);
  *   - numbers material parameters by name, and gives render targets and their color textures
- *     their sizes (the screen's is NE_SCREEN_W x NE_SCREEN_H).
+ *     their sizes (the screen's is NE_SCREEN_W x NE_SCREEN_H);
+ *   - measures a text field's text from its character count and font size (see "text" below).
  * nativeengine_core.c holds the value store and the functions with behaviour of their own;
  * nativeengine_gen.c (written by gen.py from the C# declarations) holds one short function for
  * every other import. When DllImports are added, re-run: python3 gen.py (in this folder).
@@ -888,4 +889,32 @@ NE_API void *RenderTarget_GetScreen(void)
 	if (!screen)
 		screen = ne_target(NE_SCREEN_W, NE_SCREEN_H);
 	return screen;
+}
+
+/* ---- text: laid out without fonts; each character is half the font size wide (plus the letter
+   spacing) and each line the font size high (plus the leading); a line breaks at a line feed
+   and, with word wrap, where the next character would pass the box's width less its margins -- */
+
+NE_API void Textfield_GetMetrics(ne_EditTextDefinitionData *data, ne_TextfieldMetrics *metrics)
+{
+	float advance = data->fontSize * 0.5f + data->letterSpacing;
+	float box = data->width - data->leftMargin - data->rightMargin;
+	float line = 0, widest = 0;
+	int lines = metrics->text && *metrics->text ? 1 : 0;
+	for (const unsigned short *c = metrics->text; c && *c; c++)
+	{
+		if (*c == '\n' || (data->wordWrap && box > 0 && line > 0 && line + advance > box))
+		{
+			lines++;
+			widest = line > widest ? line : widest;
+			line = 0;
+			if (*c == '\n')
+				continue;
+		}
+		line += advance;
+	}
+	widest = line > widest ? line : widest;
+	metrics->width = (int)(widest + 0.5f);
+	metrics->height = (int)(lines * (data->fontSize + data->leading) + 0.5f);
+	metrics->lineCount = lines;
 }

@@ -217,14 +217,17 @@ namespace Ixtarex.Engine.UI.Flash.Display
                 if (child.IsMask && (selectionFlags & SelectionFlags.Mask) == 0)
                     continue;
 
+                // As in Flash, a container that is not mouse-enabled is no target itself, but its
+                // children still take touches (unless it keeps them, MouseChildren false).
                 InteractiveObject interactive = child as InteractiveObject;
-                if (interactive != null && !interactive.MouseEnabled && (selectionFlags & SelectionFlags.IncludeDisabled) == 0)
+                bool disabled = interactive != null && !interactive.MouseEnabled && (selectionFlags & SelectionFlags.IncludeDisabled) == 0;
+                if (disabled && !(child is DisplayObjectContainer))
                     continue;
 
                 child.GetAbsoluteMatrixCache();
 
                 DisplayObject hit = child.GetTopMost(matrix, ray, selectionFlags);
-                if (hit != null)
+                if (hit != null && !(disabled && hit == child))
                     return MouseChildren ? hit : this;
             }
 

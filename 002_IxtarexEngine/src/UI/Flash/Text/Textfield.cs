@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
@@ -121,6 +122,22 @@ namespace Ixtarex.Engine.UI.Flash.Text
             get { return data.height * System.Math.Abs(ScaleY); }
             set { data.height = value; InvalidateCache(); }
         }
+
+        /// <summary>
+        /// The width of the text as the native renderer lays it out in this box and format.
+        /// </summary>
+        public float TextWidth
+        {
+            get
+            {
+                TextfieldMetrics metrics = new TextfieldMetrics { text = text };
+                Textfield_GetMetrics(ref data, ref metrics);
+                return metrics.width;
+            }
+        }
+
+        [DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+        private static extern void Textfield_GetMetrics([In] ref EditTextDefinitionData data, ref TextfieldMetrics metrics);
 
         /// <summary>
         /// Lays the text out again with the current font: after a language change the glyph
