@@ -261,6 +261,32 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TutorialScreensTurnOnTapsAndEndInTheMainMenuAfterTheLastPage()
+		{
+			GameApplication application = Boot();
+			try
+			{
+				LoadProfile(application.World);
+				application.World.LoadLevelFromFile("Levels/Tuto.level");
+				Func<TutorialScreensContainer> tuto = () => application.World.EnumerateActiveComponents<SubSWFComponent>().Select(c => c.Root).OfType<TutorialScreensContainer>().SingleOrDefault();
+				RunUntil(() => tuto() != null);
+				TutorialScreensContainer screens = tuto();
+				Tap(screens);
+				Tap(screens);
+				Assert.Equal(2, screens.Swf.CurrentFrame);
+
+				Tap(screens);
+				RunUntil(() => application.World.EnumerateActiveComponents<SubSWFComponent>().Select(c => c.Root).OfType<RootMeta>().SingleOrDefault()?.MenuStack.Top is MainMenu);
+				Assert.Equal("Levels/Start.level", application.World.CurrentLevelPath);
+				Assert.IsType<MainMenu>(Meta.MenuStack.Top);
+			}
+			finally
+			{
+				Stop();
+			}
+		}
+
+		[Fact]
 		public void DebugButtonOpensTheDebugMenuWhoseScenesEntryListsAndLoadsTheScenes()
 		{
 			GameApplication application = Boot();

@@ -164,7 +164,7 @@ namespace Ixtarex.Engine
 
 
             // Load the file
-            load(file);           
+            load(GlfStream.GetFullPath(file));           
             MenuManager.EndLoading();
 
             // Look for references to external files

@@ -15,7 +15,8 @@
  *     after the clip's length, see "animators" below);
  *   - numbers material parameters by name, and gives render targets and their color textures
  *     their sizes (the screen's is NE_SCREEN_W x NE_SCREEN_H);
- *   - measures a text field's text from its character count and font size (see "text" below).
+ *   - measures a text field's text from its character count and font size (see "text" below);
+ *   - reads the timelines of an SWF file (frames, sprites placed and removed; see "SWF files").
  * nativeengine_core.c holds the value store and the functions with behaviour of their own;
  * nativeengine_gen.c (written by gen.py from the C# declarations) holds one short function for
  * every other import. When DllImports are added, re-run: python3 gen.py (in this folder).
@@ -917,4 +918,128 @@ NE_API void Textfield_GetMetrics(ne_EditTextDefinitionData *data, ne_TextfieldMe
 	metrics->width = (int)(widest + 0.5f);
 	metrics->height = (int)(lines * (data->fontSize + data->leading) + 0.5f);
 	metrics->lineCount = lines;
+}
+
+/* ---- SWF files: read as the format lays them out, but only what the timelines need: the frame
+   rate, the sprites (DefineSprite) and, per frame of each timeline (the root timeline is
+   character 0, in the slot after the sprites), the objects placed (PlaceObject2 with a character)
+   and removed (RemoveObject2). Shapes, texts, bitmaps, matrices, colours and names are not read:
+   objects are placed unnamed at the origin, unscaled. Uncompressed files (FWS) only. --------- */
+
+/* PlaylistData of the managed side. */
+typedef struct
+{
+	int eventType, characterID, depth, clipDepth;
+	float matrix[16];
+	float colorTransform[8];
+	int blendMode;
+	const char *name;
+	int filterCount, filterIndex;
+} ne_PlaylistData;
+
+static void ne_swf_timeline(void *self, int id, const unsigned char *p, const unsigned char *end)
+{
+	int frame = 0, events = 0;
+	char k[96];
+	while (p + 2 <= end)
+	{
+		int code = (p[0] | p[1] << 8) >> 6;
+		size_t len = (p[0] | p[1] << 8) & 0x3f;
+		p += 2;
+		if (len == 0x3f && p + 4 <= end)
+		{
+			len = p[0] | p[1] << 8 | p[2] << 16 | (size_t)p[3] << 24;
+			p += 4;
+		}
+		if (code == 0 || p + len > end)
+			break;
+		if (code == 1) /* ShowFrame */
+		{
+			snprintf(k, sizeof k, "SWFFile.PlaylistEventCount#%d#%d", id, frame++);
+			ne_set_i(self, k, events);
+			events = 0;
+		}
+		else if (code == 39 && len >= 4) /* DefineSprite: id, frame count, its own tags */
+		{
+			int count = (int)ne_get_i(self, "SWFFile.CharactersCount", 0);
+			snprintf(k, sizeof k, "SWFFile.CharacterId#%d", count);
+			ne_set_i(self, k, p[0] | p[1] << 8);
+			ne_set_i(self, "SWFFile.CharactersCount", count + 1);
+			ne_swf_timeline(self, p[0] | p[1] << 8, p + 4, p + len);
+		}
+		else if ((code == 26 && len >= 5 && (p[0] & 0x03) == 0x02) || (code == 28 && len >= 2))
+		{
+			ne_PlaylistData e;
+			memset(&e, 0, sizeof e);
+			e.matrix[0] = e.matrix[5] = e.matrix[10] = e.matrix[15] = 1;
+			e.colorTransform[0] = e.colorTransform[2] = e.colorTransform[4] = e.colorTransform[6] = 1;
+			if (code == 26) /* PlaceObject2 of a new character: flags, depth, character */
+			{
+				e.depth = p[1] | p[2] << 8;
+				e.characterID = p[3] | p[4] << 8;
+			}
+			else /* RemoveObject2: depth */
+			{
+				e.eventType = 2;
+				e.depth = p[0] | p[1] << 8;
+			}
+			snprintf(k, sizeof k, "SWFFile.PlaylistEvent#%d#%d#%d", id, frame, events++);
+			ne_put(self, k, &e, sizeof e);
+		}
+		p += len;
+	}
+	snprintf(k, sizeof k, "SWFFile.FrameCount#%d", id);
+	ne_set_i(self, k, frame);
+}
+
+NE_API void SWFFile_load(void *self, const char *fname)
+{
+	FILE *f = fopen(fname, "rb");
+	if (!f)
+		return;
+	unsigned char *b = malloc(1 << 20);
+	size_t n = fread(b, 1, 1 << 20, f);
+	fclose(f);
+	/* After signature, version and length, the stage's rectangle: 5 bits of field width, then
+	   four fields of that width; then the frame rate (8.8 fixed), the frame count and the tags. */
+	size_t at = n > 8 ? 8 + (5 + 4 * (b[8] >> 3) + 7) / 8 : 0;
+	if (at && at + 4 <= n && memcmp(b, "FWS", 3) == 0)
+	{
+		ne_set_i(self, "SWFFile.FPS", b[at + 1]);
+		ne_set_i(self, "SWFFile.RootTimeline", 1);
+		ne_swf_timeline(self, 0, b + at + 4, b + n);
+	}
+	free(b);
+}
+
+NE_API void SWFFile_getCharacterIds(void *self, void *ids)
+{
+	int count = (int)ne_get_i(self, "SWFFile.CharactersCount", 0);
+	for (int i = 0; i < count; i++)
+	{
+		NE_KEY("SWFFile.CharacterId#%d", i);
+		((int *)ids)[i] = (int)ne_get_i(self, k, 0);
+	}
+	((int *)ids)[count] = 0;
+}
+
+/* The sprites and the root timeline are animations (ANIM_DEF). */
+NE_API void SWFFile_getCharacterTypes(void *self, void *types)
+{
+	int count = (int)ne_get_i(self, "SWFFile.CharactersCount", 0);
+	for (int i = 0; i < count; i++)
+		((int *)types)[i] = 1;
+	((int *)types)[count] = ne_get_i(self, "SWFFile.RootTimeline", 0) ? 1 : 0;
+}
+
+NE_API int SWFFile_getPlaylistEventCount(void *self, int id, int frame)
+{
+	NE_KEY("SWFFile.PlaylistEventCount#%d#%d", id, frame);
+	return (int)ne_get_i(self, k, 0);
+}
+
+NE_API unsigned char SWFFile_getPlaylistEvent(void *self, int id, int frame, int eventNo, void *swf)
+{
+	NE_KEY("SWFFile.PlaylistEvent#%d#%d#%d", id, frame, eventNo);
+	return (unsigned char)ne_take(self, k, swf, sizeof(ne_PlaylistData));
 }

@@ -3098,18 +3098,6 @@ NE_API void SWFFile_Unload(void *self)
 	(void)self;
 }
 
-NE_API void SWFFile_getCharacterIds(void *self, void *ids)
-{
-	(void)self;
-	(void)ids;
-}
-
-NE_API void SWFFile_getCharacterTypes(void *self, void *types)
-{
-	(void)self;
-	(void)types;
-}
-
 NE_API int SWFFile_getCharactersCount(void *self)
 {
 	NE_KEY("SWFFile.CharactersCount");
@@ -3150,22 +3138,6 @@ NE_API int SWFFile_getImportURLCount(void *self)
 	return (int)ne_get_i(self, k, 0);
 }
 
-NE_API unsigned char SWFFile_getPlaylistEvent(void *self, int id, int frame, int eventNo, void *swf)
-{
-	(void)frame;
-	(void)eventNo;
-	(void)swf;
-	NE_KEY("SWFFile.PlaylistEvent#%lld", (long long)id);
-	return (unsigned char)ne_get_i(self, k, 0);
-}
-
-NE_API int SWFFile_getPlaylistEventCount(void *self, int id, int frame)
-{
-	(void)frame;
-	NE_KEY("SWFFile.PlaylistEventCount#%lld", (long long)id);
-	return (int)ne_get_i(self, k, 0);
-}
-
 NE_API void SWFFile_getSymbol(void *self, int id, char *symb, int length)
 {
 	(void)self;
@@ -3184,12 +3156,6 @@ NE_API void SWFFile_getSymbols(void *self, void *s)
 {
 	(void)self;
 	(void)s;
-}
-
-NE_API void SWFFile_load(void *self, const char *fname)
-{
-	(void)self;
-	(void)fname;
 }
 
 NE_API void SceneNodeComponent_Destruct(void *self)
