@@ -105,11 +105,11 @@ namespace Tests
 		private static RootMeta Meta => GameApplication.Instance.World.EnumerateActiveComponents<SubSWFComponent>().Select(c => c.Root).OfType<RootMeta>().Single();
 
 		/// <summary>
-		/// Touches the middle of the object's touch area on the screen and runs a frame.
+		/// Touches the middle of the object's touch area (else its drawing) on the screen and runs a frame.
 		/// </summary>
 		private static void Tap(InteractiveObject target)
 		{
-			Rectangle area = target.LocalToGlobal(target.HitRect);
+			Rectangle area = target.LocalToGlobal(target.HitRect.IsValid ? target.HitRect : target.LocalBounds);
 			NativeStub_Touch(0, area.Center.X, area.Center.Y);
 			NativeStub_Touch(2, area.Center.X, area.Center.Y);
 			EngineTests.NativeStub_RunFrames(1, 0);

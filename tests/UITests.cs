@@ -31,11 +31,12 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// A button taking touches over (0, 0, 100, 50) of its own space; it records what reaches it.
+		/// A button taking touches over (0, 0, 100, 50) of its own space, at y 200 (below the debug
+		/// build's DEBUG button in the top-left corner); it records what reaches it.
 		/// </summary>
 		private static Button AddTarget(SWFComponent swf, float x, string name, List<string> calls)
 		{
-			Button button = new Button { Name = name, X = x, HitRect = new Rectangle(0, 0, 100, 50) };
+			Button button = new Button { Name = name, X = x, Y = 200, HitRect = new Rectangle(0, 0, 100, 50) };
 			button.TouchBegin += (s, e) => calls.Add(name + " " + e.Type + " " + e.LocalPos.X + "," + e.LocalPos.Y + " " + e.StagePos.X + "," + e.StagePos.Y);
 			button.TouchTap += (s, e) => calls.Add(name + " " + e.Type);
 			button.TouchEnd += (s, e) => calls.Add(name + " " + e.Type);
@@ -62,8 +63,8 @@ namespace Tests
 				swf.Stage.CaptureTouchBegin += (s, e) => calls.Add("stage capture " + (e.Target == left));
 				swf.Stage.TouchEnd += (s, e) => calls.Add("stage end " + (e.Target == swf.Stage));
 
-				Tap(50, 30);
-				Assert.Equal(new[] { "stage capture True", "left BEGIN 40,30 50,30", "left TAP", "left END", "stage end False" }, calls);
+				Tap(50, 230);
+				Assert.Equal(new[] { "stage capture True", "left BEGIN 40,30 50,230", "left TAP", "left END", "stage end False" }, calls);
 
 				calls.Clear();
 				Tap(500, 500);
@@ -71,7 +72,7 @@ namespace Tests
 
 				calls.Clear();
 				left.MouseEnabled = false;
-				Tap(50, 30);
+				Tap(50, 230);
 				Assert.Equal(new[] { "stage capture False", "stage end True" }, calls);
 			}
 			finally
@@ -144,7 +145,7 @@ namespace Tests
 				int taps = 0;
 				ok.TouchTap += (s, e) => taps++;
 
-				Tap(50, 30);
+				Tap(50, 230);
 				Assert.Equal(1, taps);
 			}
 			finally

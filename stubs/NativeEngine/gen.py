@@ -17,9 +17,9 @@ SIZES = {'ClearColor': 16, 'ProjectionOffset': 8, 'GlyphTextureCacheSize': 8, 'B
 ALIAS = {'InputManager_ShowCursor': 'CursorVisible', 'InputManager_IsCursorVisible': 'CursorVisible',
          'ColladaManager_KeepInCache': 'CacheActivated', 'ColladaManager_IsCacheActivated': 'CacheActivated',
          'NativeGraphics_enableAntiAliasing': 'EnabledAntiAliasing'}
-# What the device reports before anything is set.
+# What the device reports before anything is set (a drawing is hit anywhere within its bounds).
 DEFAULTS = {'GameApplication_IsNullDriver': '1', 'GameApplication_GetPlatformId': '2', 'GameApplication_GetReachabilityStatus_private': '1',
-            'TrackingManager_IsInternetAvailable': '1', 'InputManager_HasTouchCapabilities': '1', 'SWFFile_GetFPS': '30', 'SWFFile_GetCameraDistance': '1000',
+            'TrackingManager_IsInternetAvailable': '1', 'InputManager_HasTouchCapabilities': '1', 'SWFFile_GetFPS': '30', 'SWFFile_GetCameraDistance': '1000', 'NativeGraphics_hitTest': '1',
             'AnimationBinderComponent_GetClipIndex': '-1', 'AnimationBinderComponent_GetTimeScale': '1', 'AnimatorComponent_GetGlobalTimeScale_private': '1',
             'NativeWorldObject_GetScale': '1', 'GameOptionManager_GetDevicePixelWidth': 'NE_SCREEN_W', 'GameOptionManager_GetDevicePixelHeight': 'NE_SCREEN_H'}
 KEYARG = re.compile(r'idx|index|unit|id$|key|name|modifier|pref', re.I)

@@ -2779,7 +2779,7 @@ NE_API unsigned char NativeGraphics_hitTest(void *self, float x, float y)
 	(void)x;
 	(void)y;
 	NE_KEY("NativeGraphics.hitTest");
-	return (unsigned char)ne_get_i(self, k, 0);
+	return (unsigned char)ne_get_i(self, k, 1);
 }
 
 NE_API unsigned char NativeGraphics_isEnabledAntiAliasing(void *self)
