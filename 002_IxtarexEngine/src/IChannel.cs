@@ -16,12 +16,4 @@ namespace Ixtarex.Engine
 
 		int Send(List<ArraySegment<byte>> segments);
 	}
-
-	public static class TransportProtocolExtensions
-	{
-		public static int ToInt(this TransportProtocol transportProtocol)
-		{
-			return (int)transportProtocol;
-		}
-	}
 }

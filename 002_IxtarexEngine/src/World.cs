@@ -926,11 +926,14 @@ namespace Ixtarex.Engine
 
 namespace Ixtarex.Engine
 {
-	public static class RenderLayerExtensions
+	public static class EnumExtensions
 	{
-		public static int ToInt(this World.RenderLayer layer)
+		/// <summary>
+		/// The enum value as its integer (the index or flag that the native engine takes).
+		/// </summary>
+		public static int ToInt(this Enum value)
 		{
-			return (int)layer;
+			return Convert.ToInt32(value);
 		}
 	}
 }

@@ -34,13 +34,5 @@ namespace Game.Gameplay
             }
             return -1;
         }
-
-        /// <summary>
-        /// The enum value as its integer.
-        /// </summary>
-        public static int ToInt(this Enum value)
-        {
-            return Convert.ToInt32(value);
-        }
     }
 }

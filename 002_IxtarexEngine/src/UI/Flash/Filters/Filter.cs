@@ -103,21 +103,6 @@ namespace Ixtarex.Engine.UI.Flash.Filters
         {
         }
 
-        public float BlurX
-        {
-            get { return data.blurX; }
-        }
-
-        public float BlurY
-        {
-            get { return data.blurY; }
-        }
-
-        public int Quality
-        {
-            get { return data.quality; }
-        }
-
         /// <summary>
         /// The blur's own parameters, handed to the engine beside the filter bytes.
         /// </summary>
