@@ -392,11 +392,6 @@ namespace Ixtarex.Engine
 			}
 		}
 
-		public bool IsPropertyOverriden(string propertyName)
-		{
-			return overridenProperties.Contains(propertyName);
-		}
-
 		/// <summary>
 		/// SetPropertyOverriden of the member that the name gives.
 		/// </summary>

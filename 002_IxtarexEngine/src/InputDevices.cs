@@ -107,12 +107,6 @@ namespace Ixtarex.Engine
 
 	public class MouseSettings
 	{
-		/// <summary>
-		/// Multiplies the pointer's moves.
-		/// </summary>
-		public float Sensitivity { get; set; } = 1.0f;
-
-		public bool InvertWheel { get; set; }
 	}
 
 	public class GamepadSettings

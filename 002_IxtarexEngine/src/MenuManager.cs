@@ -18,8 +18,6 @@ namespace Ixtarex.Engine
 			Language = language;
 		}
 
-		public bool IsLoading => LoadingCount > 0;
-
 		public void BeginLoading()
 		{
 			LoadingCount++;

@@ -84,14 +84,6 @@ namespace Ixtarex.OnlinePlatform
         /// <summary>Time allowed for each attempt; null takes the federation's DefaultTimeoutMS.</summary>
         public AsyncTimeout? Timeout { get; set; }
 
-        /// <summary>
-        /// Sends text as a JSON body (the parameters then go into the query).
-        /// </summary>
-        public void SetJsonBody(string json)
-        {
-            Content = new StringContent(json ?? "null", Encoding.UTF8, "application/json");
-        }
-
         public override string ToString()
         {
             return $"{Method} [{(Url ?? Service.ToString())}]/{Path} {Parameters}";

@@ -53,9 +53,6 @@ namespace Ixtarex.OnlinePlatform
         }
 
         public JObject Data { get; }
-
-        /// <summary>The bad words of a language (none when the list has no entry for it).</summary>
-        public string[] BadWords(string language) => (Data?["bad"]?[language] as JArray)?.ToObject<string[]>() ?? new string[0];
     }
 
     /// <summary>

@@ -36,7 +36,7 @@ namespace UserInterface.Controls.Overlays.HUD
 		{
 		}
 
-		public void Hide()
+		public override void Hide()
 		{
 			Tween.To(this, 300f, new TweenProperties() { Ease = Quintic.EaseOut }, new { alpha = 0f });
 		}
