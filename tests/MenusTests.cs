@@ -14,10 +14,12 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using UserInterface.Controls.Containers;
 using UserInterface.Controls.Menus;
 using UserInterface.Controls.Menus.Base;
+using UserInterface.Controls.Menus.Debug;
 using UserInterface.Controls.Menus.Popups;
 using UserInterface.Gofers;
 using UserInterface.Menus.Debug;
 using UserInterface.Root;
+using UserInterface.Root.Layers;
 using Xunit;
 
 namespace Tests
@@ -259,12 +261,43 @@ namespace Tests
 		}
 
 		[Fact]
-		public void DebugScenesEntryLoadsItsScene()
+		public void TutorialScreensTurnOnTapsAndEndInTheMainMenuAfterTheLastPage()
 		{
 			GameApplication application = Boot();
 			try
 			{
-				ScenesList.LoadScene_GymBase();
+				LoadProfile(application.World);
+				application.World.LoadLevelFromFile("Levels/Tuto.level");
+				Func<TutorialScreensContainer> tuto = () => application.World.EnumerateActiveComponents<SubSWFComponent>().Select(c => c.Root).OfType<TutorialScreensContainer>().SingleOrDefault();
+				RunUntil(() => tuto() != null);
+				TutorialScreensContainer screens = tuto();
+				Tap(screens);
+				Tap(screens);
+				Assert.Equal(2, screens.Swf.CurrentFrame);
+
+				Tap(screens);
+				RunUntil(() => application.World.EnumerateActiveComponents<SubSWFComponent>().Select(c => c.Root).OfType<RootMeta>().SingleOrDefault()?.MenuStack.Top is MainMenu);
+				Assert.Equal("Levels/Start.level", application.World.CurrentLevelPath);
+				Assert.IsType<MainMenu>(Meta.MenuStack.Top);
+			}
+			finally
+			{
+				Stop();
+			}
+		}
+
+		[Fact]
+		public void DebugButtonOpensTheDebugMenuWhoseScenesEntryListsAndLoadsTheScenes()
+		{
+			GameApplication application = Boot();
+			try
+			{
+				RootMainSWF main = (RootMainSWF)application.World.SceneComponents.GetComponent<MainSWFComponent>().Root;
+				Tap(((DebugLayer)main.GetChildByName("DebugLayer")).DebugMenuButton);
+				DebugMenu menu = Assert.IsType<DebugMenu>(main.MenuStack.Top);
+				Tap((InteractiveObject)menu.GetChildByName("SCENES"));
+				Assert.NotNull(menu.GetChildByName("LoadScene_Benchmark_01"));
+				Tap((InteractiveObject)menu.GetChildByName("LoadScene_GymBase"));
 				Assert.Equal("Scenes/Gyms/GymBase.level", application.World.CurrentLevelPath);
 			}
 			finally
