@@ -63,6 +63,8 @@ namespace Tests
 		/// </summary>
 		private World StartBattle()
 		{
+			// The sound engine's assembly holds the scene components' global actor.
+			_ = typeof(Ixtarex.VSS.AudioGlobalActorComponent).Assembly;
 			string root = Path.Combine(Path.GetTempPath(), "ScreensTests-" + Guid.NewGuid().ToString("N"));
 			string data = Path.Combine(EngineTests.RepoRoot, "tests", "Data", "Screens") + ";" + Path.Combine(EngineTests.RepoRoot, "001_Game", "Data");
 			World world = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { root, "-DataPaths=" + data, "-Level=Levels/Empty.level", "-EnvironmentSwitcherUrl=" + server.EnvironmentSwitcher }, false).World;
@@ -206,12 +208,14 @@ namespace Tests
 		}
 
 		[Fact]
-		public void BackKeyAsksToForfeitAndForfeitingLeavesTheBattle()
+		public void BackKeyAsksToForfeitAndForfeitingEndsTheBattleAsALossAndLeaves()
 		{
 			World world = StartBattle();
 			try
 			{
 				RootGameplay root = Root(world);
+				GameplayEndedEventArgs ended = null;
+				Manager(world).OnGameplayEnded += (s, e) => ended = e;
 				Assert.True(EngineTests.RunUntil(() => Manager(world).IsSequencerStarted, 20));
 				NativeStub_Key((int)InputManager.Key.Back);
 				EngineTests.NativeStub_RunFrames(1, 0);
@@ -220,7 +224,10 @@ namespace Tests
 				Assert.Equal("Forfeit battle?", prompt.MessageTextField.Text);
 				Tap(prompt.YesButton, prompt.YesButton.HitRect);
 				Assert.True(EngineTests.RunUntil(() => world.CurrentLevelPath == "Levels/Empty.level", 20));
-				Assert.Equal(0, world.GetProfileComponent().GetBestScore("Stage1"));
+				Assert.True(ended.Loser.IsPlayer);
+				PlayerProfileComponent profile = world.GetProfileComponent();
+				Assert.Equal(1, profile.MatchesPlayed);
+				Assert.Equal(1, profile.GetDancer("Blue01").TimesLost);
 			}
 			finally
 			{

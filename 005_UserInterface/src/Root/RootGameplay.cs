@@ -262,8 +262,23 @@ namespace UserInterface.Root
 
             if (e.Confirmed)
             {
-                ExitGameplay();
+                // A forfeit during the battle ends it as a loss, as the Lose cheat does, and the
+                // menus come back once that result is recorded; with no battle running it leaves.
+                if (GameplayManager?.IsSequencerStarted == true)
+                {
+                    GameplayManager.OnGameplayEnded -= GameplayManager_OnEndGame;
+                    GameplayManager.OnGameplayEnded += GameplayManager_OnForfeitEnded;
+                    GameplayManager.VerbLose();
+                }
+                else
+                    ExitGameplay();
             }
+        }
+
+        private void GameplayManager_OnForfeitEnded(object sender, Game.Gameplay.GameplayEndedEventArgs e)
+        {
+            GameplayManager.OnGameplayEnded -= GameplayManager_OnForfeitEnded;
+            ExitGameplay();
         }
 
         /// <summary>
