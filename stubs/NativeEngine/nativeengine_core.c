@@ -13,6 +13,8 @@
  *     time-out callback, and an animator's event callback: it plays the part of the animation
  *     graphs that the game waits for (a clip started by a play variable raises its end event
  *     after the clip's length, see "animators" below);
+ *   - keeps the world transform that each scene node is handed and projects world points
+ *     through a camera's (see "cameras" below);
  *   - numbers material parameters by name, and gives render targets and their color textures
  *     their sizes (the screen's is NE_SCREEN_W x NE_SCREEN_H).
  * nativeengine_core.c holds the value store and the functions with behaviour of their own;
@@ -44,6 +46,7 @@
  */
 #include "nativeengine.h"
 
+#include <math.h>
 #include <pthread.h>
 #include <stdlib.h>
 #include <time.h>
@@ -596,6 +599,61 @@ NE_API int MeshComponent_GetIndexData_private(void *self, int bufferIndex, void 
 }
 
 /* ---- the rest with behaviour of their own ------------------------------------------------- */
+
+/* ---- cameras: a scene node keeps the world transform that it is handed each frame; a camera
+ * projects a world point to a screen ratio the way CameraComponent.ScreenRatioToWorld casts its
+ * ray, the other way round: the point in the camera's axes (front +Z, right +X, up +Y), then
+ * 0 to 1 from left to right and from top to bottom, (0.5, 0.5) straight ahead. The FOV (radians)
+ * spans the width (FOVMode Horizontal, 0) or the height (Vertical, 1); the aspect ratio is the
+ * one set, else the screen's. An orthogonal camera spans Magnification above and below. */
+
+typedef struct { float x, y, z; } ne_Vector3;
+
+static ne_Vector3 ne_cross(ne_Vector3 a, ne_Vector3 b)
+{
+	ne_Vector3 r = { a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x };
+	return r;
+}
+
+NE_API void SceneNodeComponent_SetTransform_private(void *self, void *position, void *rotation, void *scale)
+{
+	ne_put(self, "SceneNodeComponent.Position", position, 12);
+	ne_put(self, "SceneNodeComponent.Rotation", rotation, 16);
+	ne_put(self, "SceneNodeComponent.Scale", scale, 12);
+}
+
+NE_API void CameraComponent_WorldToScreenRatio(void *self, void *worldPosition, void *ret)
+{
+	ne_Vector3 p = *(ne_Vector3 *)worldPosition, at = { 0, 0, 0 };
+	ne_Vector4 q = { 0, 0, 0, 1 };
+	ne_take(self, "SceneNodeComponent.Position", &at, sizeof at);
+	ne_take(self, "SceneNodeComponent.Rotation", &q, sizeof q);
+	/* The inverse rotation (the conjugate) of the offset, as Quaternion.Rotate turns a vector. */
+	ne_Vector3 v = { p.x - at.x, p.y - at.y, p.z - at.z }, u = { -q.x, -q.y, -q.z };
+	ne_Vector3 t = ne_cross(u, v);
+	t.x *= 2, t.y *= 2, t.z *= 2;
+	ne_Vector3 c = ne_cross(u, t);
+	ne_Vector3 d = { v.x + t.x * q.w + c.x, v.y + t.y * q.w + c.y, v.z + t.z * q.w + c.z };
+	double aspect = ne_get_f(self, "CameraComponent.AspectRatio", 0);
+	if (aspect <= 0)
+		aspect = (double)NE_SCREEN_W / NE_SCREEN_H;
+	float r[2];
+	if (ne_get_i(self, "CameraComponent.Orthogonal", 0))
+	{
+		double m = ne_get_f(self, "CameraComponent.Magnification", 0);
+		r[0] = (float)(0.5 + d.x / (2 * aspect * m));
+		r[1] = (float)(0.5 - d.y / (2 * m));
+	}
+	else
+	{
+		double half = tan(ne_get_f(self, "CameraComponent.FOV", 0) / 2);
+		double tanH = ne_get_i(self, "CameraComponent.FOVMode", 0) == 1 ? half * aspect : half;
+		r[0] = (float)((d.x / d.z / tanH + 1) / 2);
+		r[1] = (float)((1 - d.y / d.z / (tanH / aspect)) / 2);
+	}
+	if (ret)
+		memcpy(ret, r, sizeof r);
+}
 
 /* ---- animators: the part of the animation system that the game waits for ------------------
  * An animation graph plays a clip when one of its play variables is set true and raises an

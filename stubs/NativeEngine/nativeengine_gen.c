@@ -787,13 +787,6 @@ NE_API unsigned char CameraComponent_WorldToScreen0(void *self, void *worldPosit
 	return (unsigned char)ne_get_i(self, k, 0);
 }
 
-NE_API void CameraComponent_WorldToScreenRatio(void *self, void *worldPosition, void *ret)
-{
-	(void)self;
-	(void)worldPosition;
-	(void)ret;
-}
-
 NE_API unsigned char CameraComponent_WorldToScreenRatio0(void *self, void *worldPosition, void *screenPos)
 {
 	(void)worldPosition;
@@ -3207,14 +3200,6 @@ NE_API void SceneNodeComponent_GetWorldBoundingBox(void *self, void *ret)
 {
 	(void)self;
 	(void)ret;
-}
-
-NE_API void SceneNodeComponent_SetTransform_private(void *self, void *position, void *rotation, void *scale)
-{
-	(void)position;
-	(void)rotation;
-	NE_KEY("SceneNodeComponent.Transform");
-	ne_set_p(self, k, scale);
 }
 
 NE_API void SceneNodeComponent_SetVisible_private(void *self, unsigned char visible)
