@@ -206,6 +206,44 @@ namespace Tests
 		}
 
 		[Fact]
+		public void DuelClientLoadsTheStageThroughTheServerWhichSavesThePlayersScore()
+		{
+			using (OnlineServerFixture backend = new OnlineServerFixture())
+			{
+				string root = Path.Combine(Path.GetTempPath(), "NetTests-" + Guid.NewGuid().ToString("N"));
+				GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { root, $"-DataPaths={GameData}", "-ClientMode=Embedded", "-SuperCredential=gameapi:server", "-SuperPassword=pw", $"-EnvironmentSwitcherUrl={backend.EnvironmentSwitcher}" }, false);
+				string saves = GlfStream.SavePath;
+				try
+				{
+					World client = application.World;
+					Assert.True(EngineTests.RunUntil(() => client.GetClient().CurrentClientLink.IsReady));
+					World server = application.Worlds.Single(x => x.IsServer == true);
+					Credential fedId = client.GetAuthentication().FedId;
+
+					// As the stage and dancer selections and the versus screen ask it.
+					StageListComponent stages = client.SceneComponents.GetComponent<StageListComponent>();
+					Wait(stages.GenerateMusicForStageToServer("Stage1", CancellationToken.None));
+					Task select = client.SceneComponents.GetComponent<CharactersComponent>().SelectCharacterAsync("Red01", CancellationToken.None);
+					Assert.True(EngineTests.RunUntil(() => select.IsCompleted));
+					stages.LoadStage("Stage1");
+					string stage = stages.GetStageData("Stage1").Path;
+					Assert.True(EngineTests.RunUntil(() => server.CurrentLevelPath == stage && client.CurrentLevelPath == stage));
+
+					// The client's profile is the one that the server keeps for its FedId.
+					client.GetProfileComponent().SetScore("Stage1", stages.CurrentMusicId, 500, GameResult.WIN);
+					Assert.True(EngineTests.RunUntil(() => server.GetProfileComponent(fedId).GetBestScore("Stage1") == 500));
+					string save = Path.Combine(saves, "doff." + fedId.ToUrlEncodedString());
+					Assert.True(EngineTests.RunUntil(() => File.Exists(save) && File.ReadAllText(save).Contains("500")));
+				}
+				finally
+				{
+					GameApplication.Destroy();
+					Directory.Delete(saves, true);
+				}
+			}
+		}
+
+		[Fact]
 		public void EmbeddedServerSynchronizesAValueAndAnswersARemoteRequest()
 		{
 			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { EngineTests.RepoRoot, $"-DataPaths={NetData};{GameData}", "-Level=Probe.level", "-Offline" }, false);

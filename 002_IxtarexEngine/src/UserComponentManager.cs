@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Ixtarex.OnlinePlatform;
@@ -22,19 +23,29 @@ namespace Ixtarex.Engine
 		public string UserTemplate { get; set; }
 
 		/// <summary>
-		/// The user's game object, made on first use.
+		/// The user's game object, made on first use and named by the user's credential. The
+		/// local user's takes the FedId of the session once there is one: a server keeps each
+		/// user's object under that name, and a connected client's synchronization pairs the
+		/// server's with the one of that name here (or makes it, and then it is the user's).
 		/// </summary>
 		public virtual GameObject GetProfileGameObject(Credential credential)
 		{
-			if (!users.TryGetValue(credential, out GameObject user))
+			Credential fedId = credential == Credential.Me ? World.GetAuthentication()?.FedId ?? default(Credential) : credential;
+			string name = (fedId.IsValid ? fedId : credential).ToString();
+			users.TryGetValue(credential, out GameObject user);
+			user = GameObject.Children.FirstOrDefault(x => x.Name == name) ?? user;
+			if (user == null)
 			{
 				user = string.IsNullOrEmpty(UserTemplate)
 					? new GameObject()
 					: GameApplication.Instance.GetSystem<TemplateSystem>().CreateGameObject(TemplateSystem.LoadTemplate(UserTemplate), World);
-				user.Name = credential.ToString();
-				users[credential] = user;
+			}
+			user.Name = name;
+			if (user.Parent == null)
+			{
 				GameObject.AddGameObject(user);
 			}
+			users[credential] = user;
 			return user;
 		}
 

@@ -411,6 +411,7 @@ namespace Ixtarex.Engine
 			ct.ThrowIfCancellationRequested();
 			LoadingScene?.Invoke(this, EventArgs.Empty);
 			PlayMode = PlayMode.Loading;
+			RestartSynchronization();
 			UnloadLevel();
 			CurrentLevelPath = args.LevelPath;
 			AddTree(args.Template, "Level", x => LevelComponents = x);
@@ -418,6 +419,32 @@ namespace Ixtarex.Engine
 			StartPending();
 			PlayMode = IsServer == true ? PlayMode.Server : PlayMode.Playing;
 			LoadedScene?.Invoke(this, new LoadingEventArgs(args.LevelPath));
+		}
+
+		/// <summary>
+		/// The synchronization's network ids and level path are the level's: it stops with the
+		/// level that is left and starts again with the new one (the other scene components keep
+		/// running).
+		/// </summary>
+		private void RestartSynchronization()
+		{
+			Component synchronization = this.GetSynchronization();
+			if (synchronization?.State != Component.LifeState.Started)
+			{
+				return;
+			}
+			InStop = true;
+			try
+			{
+				synchronization.State = Component.LifeState.Stopped;
+				synchronization.OnStop();
+			}
+			finally
+			{
+				InStop = false;
+			}
+			synchronization.State = Component.LifeState.Created;
+			pendingStart.Add(synchronization);
 		}
 
 		public void LoadLevelFromFile(string levelPath, CancellationToken ct = default(CancellationToken))

@@ -39,7 +39,7 @@ namespace Game.Network
         {
         }
 
-        private static string FileName = "doff";
+        private string FileName => Profile.Session is SessionForUser ? "doff." + Profile.Credential.ToUrlEncodedString() : "doff";
 
         public void FromGameObject(GameObject go)
         {
