@@ -93,7 +93,7 @@ namespace Game.Player
 
             public float UpdateVictoryHistory(string musicId, GameplayEndedEventArgs e)
             {
-                MusicData player = List.FirstOrDefault(x => x.MusicId == musicId);
+                MusicData player = GetOrCreateMusic(musicId);
                 if (player != null)
                 {
                     if (e.Winner?.IsPlayer == true)
@@ -199,7 +199,7 @@ namespace Game.Player
 
         public float UpdateDancerVictoryHistory(string id, GameplayEndedEventArgs e)
         {
-            var dancer = GetDancer(id);
+            var dancer = AddDancer(id);
             if (dancer != null)
             {
                 return dancer.UpdateVictoryHistory(e);
