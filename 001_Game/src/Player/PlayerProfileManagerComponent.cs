@@ -18,13 +18,25 @@ namespace Game.Player
     {
         private readonly Dictionary<Credential, TaskCompletionSource<bool>> loaded = new Dictionary<Credential, TaskCompletionSource<bool>>();
 
+        /// <summary>
+        /// The user's profile object. A connected client's own is the one that the server loaded
+        /// for it: it takes here the FedId and Session of the client's session.
+        /// </summary>
         public override GameObject GetProfileGameObject(Credential credential)
         {
             if (string.IsNullOrEmpty(UserTemplate))
             {
                 UserTemplate = TemplateProfileSection.DefaultTemplate;
             }
-            return base.GetProfileGameObject(credential);
+            GameObject profileObject = base.GetProfileGameObject(credential);
+            PlayerProfileComponent profile = profileObject.GetComponent<PlayerProfileComponent>();
+            Session session = World.GetAuthentication()?.Session;
+            if (credential == Credential.Me && profile?.Session == null && session != null)
+            {
+                profile.FedId = session.FedId;
+                profile.Session = session;
+            }
+            return profileObject;
         }
 
         /// <summary>
