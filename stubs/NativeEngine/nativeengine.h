@@ -16,9 +16,9 @@
 /* Builds the store key of a property: "Class.Property" plus "#arg" for each index argument. */
 #define NE_KEY(...) char k[512]; snprintf(k, sizeof k, __VA_ARGS__)
 
-/* The device's screen (the launcher activity runs in portrait). */
-#define NE_SCREEN_W 720
-#define NE_SCREEN_H 1280
+/* The device's screen: AndroidHost's display, which the game's layouts are made for (the launcher activity runs in portrait). */
+#define NE_SCREEN_W 1080
+#define NE_SCREEN_H 1920
 
 /* Layouts of the structs passed or returned by value. */
 typedef struct { float m[16]; } ne_Matrix4;
