@@ -94,20 +94,6 @@ namespace Ixtarex.Engine.UI.Flash.Text
             set { data.font = value; FormatText(); }
         }
 
-        [Category("Text")]
-        public bool WordWrap
-        {
-            get { return data.wordWrap; }
-            set { data.wordWrap = value; FormatText(); }
-        }
-
-        [Category("Text")]
-        public bool Multiline
-        {
-            get { return data.multiline; }
-            set { data.multiline = value; FormatText(); }
-        }
-
         /// <summary>
         /// The box size itself, not a scale.
         /// </summary>
