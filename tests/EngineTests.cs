@@ -42,6 +42,12 @@ namespace Tests
 		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
 		internal static extern int NativeStub_RunFrames(int maxFrames, double maxSeconds);
 
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		internal static extern void NativeStub_Touch(int phase, float x, float y);
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		internal static extern void NativeStub_Key(int key);
+
 		/// <summary>
 		/// Runs frames until the condition holds or the time is up.
 		/// </summary>

@@ -44,12 +44,6 @@ namespace Tests
 	[Collection("GameApplication")]
 	public class MenusTests : IClassFixture<OnlineServerFixture>
 	{
-		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
-		private static extern void NativeStub_Touch(int phase, float x, float y);
-
-		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
-		private static extern void NativeStub_Key(int key);
-
 		private readonly OnlineServerFixture server;
 
 		private readonly CancellationToken ct = new CancellationTokenSource(TimeSpan.FromSeconds(60)).Token;
@@ -78,27 +72,15 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// Runs frames (the game's continuations run in them) until the condition holds.
-		/// </summary>
-		private static void RunUntil(Func<bool> condition)
-		{
-			for (int i = 0; i < 1000 && !condition(); i++)
-			{
-				EngineTests.NativeStub_RunFrames(1, 0);
-				Thread.Sleep(5);
-			}
-		}
-
-		/// <summary>
 		/// As the game client does offline: the anonymous session, then the player's profile.
 		/// </summary>
 		private PlayerProfileComponent LoadProfile(World world)
 		{
 			AuthenticationComponent auth = world.GetAuthentication();
 			Task session = auth.Connect(ct);
-			RunUntil(() => session.IsCompleted);
+			EngineTests.RunUntil(() => session.IsCompleted);
 			Task profile = ((PlayerProfileManagerComponent)world.GetProfileManager()).LoadPlayerProfile(auth.Session, ct);
-			RunUntil(() => profile.IsCompleted);
+			EngineTests.RunUntil(() => profile.IsCompleted);
 			return world.GetProfileComponent();
 		}
 
@@ -110,8 +92,8 @@ namespace Tests
 		private static void Tap(InteractiveObject target)
 		{
 			Rectangle area = target.LocalToGlobal(target.HitRect.IsValid ? target.HitRect : target.LocalBounds);
-			NativeStub_Touch(0, area.Center.X, area.Center.Y);
-			NativeStub_Touch(2, area.Center.X, area.Center.Y);
+			EngineTests.NativeStub_Touch(0, area.Center.X, area.Center.Y);
+			EngineTests.NativeStub_Touch(2, area.Center.X, area.Center.Y);
 			EngineTests.NativeStub_RunFrames(1, 0);
 		}
 
@@ -129,7 +111,7 @@ namespace Tests
 				LoadProfile(application.World);
 				Assert.IsType<MainMenu>(Meta.MenuStack.Top);
 				DisplayObjectContainer trophies = (DisplayObjectContainer)((DisplayObjectContainer)Meta.GetChildByName("TopBar")).GetChildByName("TrophiesCount");
-				RunUntil(() => ((Textended)trophies.GetChildByName("Count")).Text == "30");
+				EngineTests.RunUntil(() => ((Textended)trophies.GetChildByName("Count")).Text == "30");
 				Assert.Equal("30", ((Textended)trophies.GetChildByName("Count")).Text);
 			}
 			finally
@@ -168,7 +150,7 @@ namespace Tests
 				Tap(((MainMenu)Meta.MenuStack.Top).PlayButton);
 				StageSelection stages = (StageSelection)Meta.MenuStack.Top;
 				Tap((InteractiveObject)stages.StagesList.GetItemByDataIndex(1));
-				RunUntil(() => Meta.MenuStack.Top is CharacterSelection);
+				EngineTests.RunUntil(() => Meta.MenuStack.Top is CharacterSelection);
 				CharacterSelection dancers = Assert.IsType<CharacterSelection>(Meta.MenuStack.Top);
 				Game.StageListComponent stageList = stages.StageListComponent;
 				Assert.Equal("Stage2", stageList.CurrentStageId);
@@ -177,12 +159,12 @@ namespace Tests
 				Tap((InteractiveObject)list.GetItemByDataIndex(1));
 				Assert.Equal("Red01", dancers.ListSelectedDancer?.Specs.Id);
 				Tap((InteractiveObject)dancers.GetChildByName("PlayButton"));
-				RunUntil(() => Meta.MenuStack.Top is VersusScreen);
+				EngineTests.RunUntil(() => Meta.MenuStack.Top is VersusScreen);
 				VersusScreen versus = Assert.IsType<VersusScreen>(Meta.MenuStack.Top);
 				Assert.Contains(versus.OpponentNameField.Text, new[] { "Nadia", "Mateo", "Yuki", "Lars" });
 
 				string path = stageList.GetStageData("Stage2").Path;
-				RunUntil(() => application.World.CurrentLevelPath?.EndsWith(path) == true);
+				EngineTests.RunUntil(() => application.World.CurrentLevelPath?.EndsWith(path) == true);
 				Assert.EndsWith(path, application.World.CurrentLevelPath);
 			}
 			finally
@@ -206,7 +188,7 @@ namespace Tests
 				Assert.Equal(0, Popups.Count);
 
 				Tap(((MainMenu)Meta.MenuStack.Top).PlayButton);
-				NativeStub_Key((int)InputManager.Key.Back);
+				EngineTests.NativeStub_Key((int)InputManager.Key.Back);
 				Assert.IsType<MainMenu>(Meta.MenuStack.Top);
 				Assert.Equal(0, Popups.Count);
 			}
@@ -226,13 +208,13 @@ namespace Tests
 				Tap(((Disclaimer)Popups.Top).YesButton);
 				profile.Trophies = 60;
 				Tap(((MainMenu)Meta.MenuStack.Top).PlayButton);
-				NativeStub_Key((int)InputManager.Key.Back);
+				EngineTests.NativeStub_Key((int)InputManager.Key.Back);
 				Prompt rate = Assert.IsType<Prompt>(Popups.Top);
 				Tap(rate.NoButton);
 				Assert.Equal(1, profile.Popups.RateUsPopupSeenCount);
 
 				Tap(((MainMenu)Meta.MenuStack.Top).PlayButton);
-				NativeStub_Key((int)InputManager.Key.Back);
+				EngineTests.NativeStub_Key((int)InputManager.Key.Back);
 				Assert.Equal(0, Popups.Count);
 			}
 			finally
@@ -249,7 +231,7 @@ namespace Tests
 			{
 				LoadProfile(application.World);
 				Tap(((Disclaimer)Popups.Top).YesButton);
-				NativeStub_Key((int)InputManager.Key.Back);
+				EngineTests.NativeStub_Key((int)InputManager.Key.Back);
 				Prompt prompt = Assert.IsType<Prompt>(Popups.Top);
 				Tap(prompt.YesButton);
 				Assert.Equal(0, EngineTests.NativeStub_RunFrames(1, 0));
@@ -269,16 +251,42 @@ namespace Tests
 				LoadProfile(application.World);
 				application.World.LoadLevelFromFile("Levels/Tuto.level");
 				Func<TutorialScreensContainer> tuto = () => application.World.EnumerateActiveComponents<SubSWFComponent>().Select(c => c.Root).OfType<TutorialScreensContainer>().SingleOrDefault();
-				RunUntil(() => tuto() != null);
+				EngineTests.RunUntil(() => tuto() != null);
 				TutorialScreensContainer screens = tuto();
 				Tap(screens);
 				Tap(screens);
 				Assert.Equal(2, screens.Swf.CurrentFrame);
 
 				Tap(screens);
-				RunUntil(() => application.World.EnumerateActiveComponents<SubSWFComponent>().Select(c => c.Root).OfType<RootMeta>().SingleOrDefault()?.MenuStack.Top is MainMenu);
+				EngineTests.RunUntil(() => application.World.EnumerateActiveComponents<SubSWFComponent>().Select(c => c.Root).OfType<RootMeta>().SingleOrDefault()?.MenuStack.Top is MainMenu);
 				Assert.Equal("Levels/Start.level", application.World.CurrentLevelPath);
 				Assert.IsType<MainMenu>(Meta.MenuStack.Top);
+			}
+			finally
+			{
+				Stop();
+			}
+		}
+
+		[Fact]
+		public void LeaderboardListsTheBackendsRowsWithThePlayersOwn()
+		{
+			GameApplication application = Boot();
+			try
+			{
+				LoadProfile(application.World).PostScore("Stage1", 500);
+				Game.LeaderboardsComponent.LeaderboardRequestResponse posted = null;
+				Assert.True(EngineTests.RunUntil(() =>
+				{
+					application.World.GetGlobalComponent<Game.LeaderboardsComponent>().GetLeaderboard(x => posted = x, "Stage1", Game.LeaderboardsComponent.RequestMethod.Top);
+					EngineTests.NativeStub_RunFrames(5, 0);
+					return posted?.Data?.entries.Count > 0;
+				}));
+
+				Meta.MenuStack.Push(typeof(Leaderboard), "Stage1");
+				ScrollingList rows = (ScrollingList)Meta.MenuStack.Top.GetChildByName("LeaderboardList");
+				Assert.True(EngineTests.RunUntil(() => rows.DataSource?.Count > 0));
+				Assert.Equal(1, rows.DataSource.Count);
 			}
 			finally
 			{

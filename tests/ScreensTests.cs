@@ -30,12 +30,6 @@ namespace Tests
 	[Collection("GameApplication")]
 	public class ScreensTests : IClassFixture<OnlineServerFixture>
 	{
-		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
-		private static extern void NativeStub_Touch(int phase, float x, float y);
-
-		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
-		private static extern void NativeStub_Key(int key);
-
 		private readonly OnlineServerFixture server;
 
 		private readonly CancellationToken ct = new CancellationTokenSource(TimeSpan.FromSeconds(120)).Token;
@@ -98,9 +92,9 @@ namespace Tests
 		private static void Tap(InteractiveObject target, Rectangle area)
 		{
 			Vector2 at = target.LocalToGlobal(new Vector2(area.X + area.Width / 2, area.Y + area.Height / 2));
-			NativeStub_Touch(0, at.X, at.Y);
+			EngineTests.NativeStub_Touch(0, at.X, at.Y);
 			EngineTests.NativeStub_RunFrames(1, 0);
-			NativeStub_Touch(2, at.X, at.Y);
+			EngineTests.NativeStub_Touch(2, at.X, at.Y);
 			EngineTests.NativeStub_RunFrames(1, 0);
 		}
 
@@ -217,7 +211,7 @@ namespace Tests
 				GameplayEndedEventArgs ended = null;
 				Manager(world).OnGameplayEnded += (s, e) => ended = e;
 				Assert.True(EngineTests.RunUntil(() => Manager(world).IsSequencerStarted, 20));
-				NativeStub_Key((int)InputManager.Key.Back);
+				EngineTests.NativeStub_Key((int)InputManager.Key.Back);
 				EngineTests.NativeStub_RunFrames(1, 0);
 				Prompt prompt = root.GetGofer<PopupStack>()?.Top as Prompt;
 				Assert.NotNull(prompt);

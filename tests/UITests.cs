@@ -15,9 +15,6 @@ namespace Tests
 	[Collection("GameApplication")]
 	public class UITests
 	{
-		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
-		private static extern void NativeStub_Touch(int phase, float x, float y);
-
 		/// <summary>
 		/// Starts a level of tests/Data/UI (also a data folder) through MainLoop and runs its first frame.
 		/// </summary>
@@ -46,8 +43,8 @@ namespace Tests
 
 		private static void Tap(float x, float y)
 		{
-			NativeStub_Touch(0, x, y);
-			NativeStub_Touch(2, x, y);
+			EngineTests.NativeStub_Touch(0, x, y);
+			EngineTests.NativeStub_Touch(2, x, y);
 			EngineTests.NativeStub_RunFrames(1, 0);
 		}
 
