@@ -219,6 +219,8 @@ namespace Tests
 					Assert.True(EngineTests.RunUntil(() => client.GetClient().CurrentClientLink.IsReady));
 					World server = application.Worlds.Single(x => x.IsServer == true);
 					Credential fedId = client.GetAuthentication().FedId;
+					// The client's own profile is loaded once the server's has come.
+					Assert.NotNull(Wait(client.GetProfileManager().GetUserComponentAsync<PlayerProfileComponent>(CancellationToken.None)).Result);
 
 					// As the stage and dancer selections and the versus screen ask it.
 					StageListComponent stages = client.SceneComponents.GetComponent<StageListComponent>();

@@ -75,6 +75,39 @@ namespace Game.Player
             return GetUserComponent<T>();
         }
 
+        public override void OnStart()
+        {
+            base.OnStart();
+            SynchronizationComponent synchronization = World.GetSynchronization();
+            if (!World.IsServer() && synchronization != null)
+            {
+                synchronization.SynchronizationReady += SynchronizationReady;
+            }
+        }
+
+        public override void OnStop()
+        {
+            base.OnStop();
+            SynchronizationComponent synchronization = World.GetSynchronization();
+            if (synchronization != null)
+            {
+                synchronization.SynchronizationReady -= SynchronizationReady;
+            }
+        }
+
+        /// <summary>
+        /// A connected client's profile is the one that the server loaded before it answered the
+        /// handshake: it counts as loaded, as LoadPlayerProfile marks it, once the server's scene
+        /// (that profile object with it) has first come.
+        /// </summary>
+        private void SynchronizationReady()
+        {
+            if (World.GetClient()?.CurrentClientLink?.IsReady == true && GetLoaded(Credential.Me).TrySetResult(true))
+            {
+                World.RaiseEvent(ProfileComponent.ProfileLoaded, new ProfileComponent.ProfileEventArgs(GetUserComponent<PlayerProfileComponent>()));
+            }
+        }
+
         private TaskCompletionSource<bool> GetLoaded(Credential credential)
         {
             lock (loaded)
