@@ -14,12 +14,6 @@ namespace Ixtarex.Engine
 		public static bool AnimationCullerEnabled { get; set; } = true;
 
 		[Templates.TemplateIgnore(true)]
-		public bool Culled { get; private set; }
-
-		public override void OnUpdate()
-		{
-			base.OnUpdate();
-			Culled = World.MainCamera != null && !World.MainCamera.IsInFrustum(GameObject.WorldPosition);
-		}
+		public bool Culled => World.MainCamera != null && !World.MainCamera.IsInFrustum(GameObject.WorldPosition);
 	}
 }

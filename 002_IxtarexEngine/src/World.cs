@@ -187,6 +187,8 @@ namespace Ixtarex.Engine
 
 		private readonly List<ComponentGroup> groups = new List<ComponentGroup>();
 
+		private readonly Dictionary<System.Reflection.MethodInfo, ComponentGroup> methodGroups = new Dictionary<System.Reflection.MethodInfo, ComponentGroup>();
+
 		public void AddHandler<T>(WorldEvent<T> key, EventHandler<T> handler)
 		{
 			eventHandlers.TryGetValue(key, out Delegate current);
@@ -237,11 +239,17 @@ namespace Ixtarex.Engine
 
 		/// <summary>
 		/// The group of the components whose type overrides that virtual method of Component
-		/// (OnBeforeRender...).
+		/// (OnBeforeRender...): one group per method, made on first use.
 		/// </summary>
 		public ComponentGroup GetGroup(System.Reflection.MethodInfo method)
 		{
-			return GetGroup(t => t.GetMethod(method.Name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, method.GetParameters().Select(x => x.ParameterType).ToArray(), null)?.DeclaringType != method.DeclaringType);
+			if (!methodGroups.TryGetValue(method, out ComponentGroup group))
+			{
+				Type[] parameters = method.GetParameters().Select(x => x.ParameterType).ToArray();
+				group = GetGroup(t => t.GetMethod(method.Name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, parameters, null)?.DeclaringType != method.DeclaringType);
+				methodGroups[method] = group;
+			}
+			return group;
 		}
 
 		/// <summary>
