@@ -19,6 +19,11 @@ namespace Ixtarex.Engine
 
 		private static readonly HashSet<Assembly> assemblies = new HashSet<Assembly>();
 
+		/// <summary>
+		/// Every loaded assembly looked at so far, holding components or not.
+		/// </summary>
+		private static readonly HashSet<Assembly> seen = new HashSet<Assembly>();
+
 		private static readonly object sync = new object();
 
 		public void OnCreate()
@@ -71,7 +76,7 @@ namespace Ixtarex.Engine
 			{
 				foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
 				{
-					if (assembly.IsDynamic || assemblies.Contains(assembly))
+					if (assembly.IsDynamic || !seen.Add(assembly))
 					{
 						continue;
 					}

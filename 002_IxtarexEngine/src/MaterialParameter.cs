@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using Ixtarex.Util;
 
 namespace Ixtarex.Engine
 {
@@ -221,14 +222,9 @@ namespace Ixtarex.Engine
 
 		private void SetArray<T>(T[] values) where T : struct
 		{
-			GCHandle pinned = GCHandle.Alloc(values, GCHandleType.Pinned);
-			try
+			using (PinnedPointer pinned = new PinnedPointer(values))
 			{
-				Material_SetArrayValue(material, id, pinned.AddrOfPinnedObject(), values.Length, Marshal.SizeOf<T>());
-			}
-			finally
-			{
-				pinned.Free();
+				Material_SetArrayValue(material, id, (IntPtr)pinned, values.Length, Marshal.SizeOf<T>());
 			}
 		}
 

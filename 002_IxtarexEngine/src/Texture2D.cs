@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using Ixtarex.Util;
 
 namespace Ixtarex.Engine
 {
@@ -33,14 +34,9 @@ namespace Ixtarex.Engine
 				}
 			}
 			Texture2D texture = new Texture2D(null, Texture2D_Create(width, height, format));
-			GCHandle pinned = GCHandle.Alloc(pixels, GCHandleType.Pinned);
-			try
+			using (PinnedPointer pinned = new PinnedPointer(pixels))
 			{
-				Texture2D_SetPixels(texture.Handle, pinned.AddrOfPinnedObject(), pixels.Length * 4);
-			}
-			finally
-			{
-				pinned.Free();
+				Texture2D_SetPixels(texture.Handle, (IntPtr)pinned, pixels.Length * 4);
 			}
 			return texture;
 		}

@@ -50,8 +50,7 @@ namespace Ixtarex.Engine.UI.Controls
             T view = CreateView(type);
             if ((view as IViewsStackItem<T>)?.SingleInstance == true)
             {
-                foreach (T other in views.Where(v => v.GetType() == type).ToList())
-                    Remove(other);
+                Remove(type);
                 top = Top;
             }
 

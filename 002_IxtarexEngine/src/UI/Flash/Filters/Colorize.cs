@@ -1,3 +1,4 @@
+using Ixtarex.Engine.UI.Animation.Plugin;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 
@@ -25,12 +26,7 @@ namespace Ixtarex.Engine.UI.Flash.Filters
         /// </summary>
         public static void Tint(this DisplayObject obj, Color32 color)
         {
-            float amount = color.A / 255f;
-            ColorTransform transform = obj.ColorTransform;
-            transform.red = new Vector2(1 - amount, color.R * amount);
-            transform.green = new Vector2(1 - amount, color.G * amount);
-            transform.blue = new Vector2(1 - amount, color.B * amount);
-            obj.ColorTransform = transform;
+            obj.ColorTransform = obj.ColorTransform.SetColor32(color);
         }
 
         /// <summary>
