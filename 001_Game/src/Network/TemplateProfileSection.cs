@@ -113,10 +113,11 @@ namespace Game.Network
             {
                 var json = new JObject();
                 var fields = IncludeFields.Where(x => !x.ReadOnly).Select(x => x.FieldName);
+                var source = JObject.Parse(profile);
 
                 foreach(var field in fields)
                 {
-                    json[field] = JObject.Parse(ProfileString)[field];
+                    json[field] = source[field];
                 }
 
                 profile = json.ToCompactString();

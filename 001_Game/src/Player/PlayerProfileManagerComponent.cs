@@ -1,10 +1,10 @@
-using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Game.Network;
 using Ixtarex.Engine;
 using Ixtarex.Identity;
 using Ixtarex.OnlinePlatform;
+using Ixtarex.Util;
 
 namespace Game.Player
 {
@@ -16,7 +16,7 @@ namespace Game.Player
     [Component("Game/Network/Player Profile Manager", false)]
     public class PlayerProfileManagerComponent : ProfileManagerComponent
     {
-        private readonly Dictionary<Credential, TaskCompletionSource<bool>> loaded = new Dictionary<Credential, TaskCompletionSource<bool>>();
+        private readonly TaskCompletionSource<bool> localProfileLoaded = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
 
         /// <summary>
         /// The user's profile object. A connected client's own is the one that the server loaded
@@ -57,7 +57,10 @@ namespace Game.Player
             profile.Session = session;
             profile.GameProfileSection = section;
 
-            GetLoaded(credential).TrySetResult(true);
+            if (credential == Credential.Me)
+            {
+                localProfileLoaded.TrySetResult(true);
+            }
             World.RaiseEvent(ProfileComponent.ProfileLoaded, new ProfileComponent.ProfileEventArgs(profile));
             return profileObject;
         }
@@ -67,11 +70,7 @@ namespace Game.Player
         /// </summary>
         public override async Task<T> GetUserComponentAsync<T>(CancellationToken ct)
         {
-            var wait = new TaskCompletionSource<bool>();
-            using (ct.Register(() => wait.TrySetCanceled()))
-            {
-                await await Task.WhenAny(GetLoaded(Credential.Me).Task, wait.Task);
-            }
+            await localProfileLoaded.Task.WithCancellation(false, ct);
             return GetUserComponent<T>();
         }
 
@@ -102,23 +101,9 @@ namespace Game.Player
         /// </summary>
         private void SynchronizationReady()
         {
-            if (World.GetClient()?.CurrentClientLink?.IsReady == true && GetLoaded(Credential.Me).TrySetResult(true))
+            if (World.GetClient()?.CurrentClientLink?.IsReady == true && localProfileLoaded.TrySetResult(true))
             {
                 World.RaiseEvent(ProfileComponent.ProfileLoaded, new ProfileComponent.ProfileEventArgs(GetUserComponent<PlayerProfileComponent>()));
-            }
-        }
-
-        private TaskCompletionSource<bool> GetLoaded(Credential credential)
-        {
-            lock (loaded)
-            {
-                TaskCompletionSource<bool> source;
-                if (!loaded.TryGetValue(credential, out source))
-                {
-                    source = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-                    loaded[credential] = source;
-                }
-                return source;
             }
         }
     }

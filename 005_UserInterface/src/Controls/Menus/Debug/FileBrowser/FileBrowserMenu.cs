@@ -2,8 +2,8 @@ using System;
 using System.IO;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Flash.Display;
 using UserInterface.Controls.Buttons;
+using UserInterface.Controls.Menus.Base;
 using UserInterface.Menus.Debug;
 
 namespace UserInterface.Controls.Menus.Debug.FileBrowser
@@ -12,15 +12,9 @@ namespace UserInterface.Controls.Menus.Debug.FileBrowser
 	/// Debug menu listing the level files of the data folder, one button per file from the top of
 	/// the screen; a tap on one loads that level.
 	/// </summary>
-	public class FileBrowserMenu : Menu
+	public class FileBrowserMenu : BaseMenu
 	{
 		public const float RowHeight = 80;
-
-		public FileBrowserMenu()
-		{
-			Name = GetType().Name;
-			TouchTap += OnTap;
-		}
 
 		public override void OnPush(ViewsStackActionArgs<Menu> actionArgs, params object[] args)
 		{
@@ -35,10 +29,9 @@ namespace UserInterface.Controls.Menus.Debug.FileBrowser
 			}
 		}
 
-		private void OnTap(object sender, TouchEventArgs touchEvent)
+		protected override void OnButton(Button target)
 		{
-			GenericButton button = (touchEvent.Target as DisplayObject)?.GetParentOfType<GenericButton>() ?? touchEvent.Target as GenericButton;
-			if (button != null && button.Parent == this)
+			if (target is GenericButton button && button.Parent == this)
 			{
 				ScenesList.LoadScene(button.Name);
 			}
