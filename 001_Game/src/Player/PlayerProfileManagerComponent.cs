@@ -4,7 +4,6 @@ using Game.Network;
 using Ixtarex.Engine;
 using Ixtarex.Identity;
 using Ixtarex.OnlinePlatform;
-using Ixtarex.Util;
 
 namespace Game.Player
 {
@@ -70,7 +69,11 @@ namespace Game.Player
         /// </summary>
         public override async Task<T> GetUserComponentAsync<T>(CancellationToken ct)
         {
-            await localProfileLoaded.Task.WithCancellation(false, ct);
+            var wait = new TaskCompletionSource<bool>();
+            using (ct.Register(() => wait.TrySetCanceled()))
+            {
+                await await Task.WhenAny(localProfileLoaded.Task, wait.Task);
+            }
             return GetUserComponent<T>();
         }
 
