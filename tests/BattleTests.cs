@@ -111,8 +111,8 @@ namespace Tests
 				Profile = World.GetProfileComponent();
 				var stages = World.SceneComponents.GetComponent<StageListComponent>();
 				var characters = World.SceneComponents.GetComponent<CharactersComponent>();
-				Wait(stages.GenerateMusicForStageToServer("Stage1", CancellationToken.None));
-				Wait(characters.SelectCharacterAsync("Blue01", CancellationToken.None));
+				EngineTests.Wait(stages.GenerateMusicForStageToServer("Stage1", CancellationToken.None), 30);
+				EngineTests.Wait(characters.SelectCharacterAsync("Blue01", CancellationToken.None), 30);
 				stage?.Invoke(stages.GetStageData("Stage1"));
 				stages.LoadStage("Stage1");
 				Manager = World.LevelComponents.GetComponent<GameplayOfflineBotManagerComponent>();
@@ -179,12 +179,6 @@ namespace Tests
 		/// shown the action (a long frame can pass the time before the sequencer's update sees it).
 		/// </summary>
 		public void RunUntilTime(BeatAction action, float offset = 0) => RunUntil(() => Now >= action.Time.Milliseconds + offset && Controls.Started.Contains(action), action + " + " + offset + " ms");
-
-		private void Wait(Task task)
-		{
-			RunUntil(() => task.IsCompleted, "a task");
-			task.GetAwaiter().GetResult();
-		}
 
 		public void Dispose()
 		{

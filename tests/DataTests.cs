@@ -47,27 +47,13 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// Runs frames (the game's continuations run in them) until the task ends.
-		/// </summary>
-		private static T Run<T>(Task<T> task)
-		{
-			for (int i = 0; i < 2000 && !task.IsCompleted; i++)
-			{
-				EngineTests.NativeStub_RunFrames(1, 0);
-				Thread.Sleep(5);
-			}
-			Assert.True(task.IsCompleted);
-			return task.Result;
-		}
-
-		/// <summary>
 		/// As the game client does offline: the anonymous session, then the player's profile.
 		/// </summary>
 		private PlayerProfileComponent LoadProfile(World world)
 		{
 			AuthenticationComponent authentication = world.GetAuthentication();
-			Assert.True(Run(authentication.Connect(ct)));
-			Run(((PlayerProfileManagerComponent)world.GetProfileManager()).LoadPlayerProfile(authentication.Session, ct));
+			Assert.True(EngineTests.Wait(authentication.Connect(ct)));
+			EngineTests.Wait(((PlayerProfileManagerComponent)world.GetProfileManager()).LoadPlayerProfile(authentication.Session, ct));
 			return world.GetProfileComponent();
 		}
 
@@ -141,8 +127,8 @@ namespace Tests
 				for (int i = 0; i < 100; i++)
 				{
 					// Stage2_Music weighs Song2 0 and Song3 2; Stage1_Music Song1 1 and Song2 3.
-					Assert.Equal("Song3", Run(stages.GenerateMusicForStageToServer("Stage2", ct)));
-					picked.Add(Run(stages.GenerateMusicForStageToServer("Stage1", ct)));
+					Assert.Equal("Song3", EngineTests.Wait(stages.GenerateMusicForStageToServer("Stage2", ct)));
+					picked.Add(EngineTests.Wait(stages.GenerateMusicForStageToServer("Stage1", ct)));
 				}
 				Assert.Equal(new HashSet<string> { "Song1", "Song2" }, picked);
 				Assert.Equal("Song3", world.GetProfileComponent().GetStageData("Stage2").NextMusicId);

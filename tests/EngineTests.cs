@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Runtime.InteropServices;
 using Ixtarex.Engine;
 using Ixtarex.Templates;
@@ -60,6 +61,24 @@ namespace Tests
 				Thread.Sleep(2);
 			}
 			return condition();
+		}
+
+		/// <summary>
+		/// Runs frames (the game's continuations run in them) until the task ends, then rethrows its fault.
+		/// </summary>
+		internal static void Wait(Task task, double seconds = 20)
+		{
+			Assert.True(RunUntil(() => task.IsCompleted, seconds));
+			task.GetAwaiter().GetResult();
+		}
+
+		/// <summary>
+		/// Runs frames until the task ends and gives its result.
+		/// </summary>
+		internal static T Wait<T>(Task<T> task, double seconds = 20)
+		{
+			Assert.True(RunUntil(() => task.IsCompleted, seconds));
+			return task.GetAwaiter().GetResult();
 		}
 
 		internal static string RepoRoot

@@ -100,7 +100,7 @@ namespace Tests
 						// A leaderboard read by a connected client runs on the server, with the
 						// session that the server opened for that client.
 						Session session = application.World.GetAuthentication().Session;
-						Wait(PostScore(session.GetService<LeaderboardService>().GetLeaderboard("Stage1"), 700));
+						EngineTests.Wait(session.GetService<LeaderboardService>().GetLeaderboard("Stage1").PostScore(700));
 						LeaderboardsComponent.LeaderboardRequestResponse top = null;
 						application.World.GetGlobalComponent<LeaderboardsComponent>().GetLeaderboard(x => top = x, "Stage1", LeaderboardsComponent.RequestMethod.Top);
 						Assert.True(EngineTests.RunUntil(() => top != null));
@@ -128,18 +128,18 @@ namespace Tests
 				{
 					World world = application.World;
 					ClanComponent clans = world.LevelComponents.GetComponent<ClanComponent>();
-					Assert.True(Wait(world.GetAuthentication().OpenAnonymousSession(CancellationToken.None)).Result);
+					Assert.True(EngineTests.Wait(world.GetAuthentication().OpenAnonymousSession(CancellationToken.None)));
 					Assert.True(EngineTests.RunUntil(() => clans.IsInitialized));
 
-					Assert.Equal(ClanOperationResult.Success, Wait(clans.CreateClan(CancellationToken.None, "Night Steppers", "Clan", "Dance all night")).Result);
-					Clan found = Wait(clans.SearchClans(CancellationToken.None, "Clan", "Steppers")).Result.Single();
+					Assert.Equal(ClanOperationResult.Success, EngineTests.Wait(clans.CreateClan(CancellationToken.None, "Night Steppers", "Clan", "Dance all night")));
+					Clan found = EngineTests.Wait(clans.SearchClans(CancellationToken.None, "Clan", "Steppers")).Single();
 					Assert.Equal(clans.Clan.Id, found.Id);
 
 					using (Federation federation = new Federation("garronia-test", backend.EnvironmentSwitcher))
 					{
-						Session second = Wait(federation.OpenSession(new Credential(CredentialType.anonymous, Guid.NewGuid().ToString("N")), "pw", "device-2")).Result;
-						Assert.True(Wait(second.GetService<ClanService>().JoinClan(CancellationToken.None, found.Id)).Result.IsSuccessStatusCode);
-						Clan joined = Wait(second.GetService<ClanService>().GetClan(CancellationToken.None, found.Id, true)).Result;
+						Session second = EngineTests.Wait(federation.OpenSession(new Credential(CredentialType.anonymous, Guid.NewGuid().ToString("N")), "pw", "device-2"));
+						Assert.True(EngineTests.Wait(second.GetService<ClanService>().JoinClan(CancellationToken.None, found.Id)).IsSuccessStatusCode);
+						Clan joined = EngineTests.Wait(second.GetService<ClanService>().GetClan(CancellationToken.None, found.Id, true));
 						Assert.True(joined.IsInClan(second.FedId));
 						Assert.True(joined.IsInClan(world.GetAuthentication().FedId));
 					}
@@ -161,9 +161,9 @@ namespace Tests
 				{
 					World world = application.World;
 					AuthenticationComponent authentication = world.GetAuthentication();
-					Assert.True(Wait(authentication.OpenAnonymousSession(CancellationToken.None)).Result);
+					Assert.True(EngineTests.Wait(authentication.OpenAnonymousSession(CancellationToken.None)));
 					PlayerProfileManagerComponent profiles = (PlayerProfileManagerComponent)world.GetProfileManager();
-					PlayerProfileComponent profile = Wait(profiles.LoadPlayerProfile(authentication.Session, CancellationToken.None)).Result.GetComponent<PlayerProfileComponent>();
+					PlayerProfileComponent profile = EngineTests.Wait(profiles.LoadPlayerProfile(authentication.Session, CancellationToken.None)).GetComponent<PlayerProfileComponent>();
 
 					profile.PostScore("Stage1", 500);
 					LeaderboardsComponent leaderboards = world.GetGlobalComponent<LeaderboardsComponent>();
@@ -190,21 +190,6 @@ namespace Tests
 			}
 		}
 
-		private static async Task<bool> PostScore(Leaderboard leaderboard, int score)
-		{
-			await leaderboard.PostScore(score);
-			return true;
-		}
-
-		/// <summary>
-		/// Runs frames until the task is done.
-		/// </summary>
-		private static Task<T> Wait<T>(Task<T> task)
-		{
-			Assert.True(EngineTests.RunUntil(() => task.IsCompleted));
-			return task;
-		}
-
 		[Fact]
 		public void DuelClientLoadsTheStageThroughTheServerWhichSavesThePlayersScore()
 		{
@@ -220,13 +205,12 @@ namespace Tests
 					World server = application.Worlds.Single(x => x.IsServer == true);
 					Credential fedId = client.GetAuthentication().FedId;
 					// The client's own profile is loaded once the server's has come.
-					Assert.NotNull(Wait(client.GetProfileManager().GetUserComponentAsync<PlayerProfileComponent>(CancellationToken.None)).Result);
+					Assert.NotNull(EngineTests.Wait(client.GetProfileManager().GetUserComponentAsync<PlayerProfileComponent>(CancellationToken.None)));
 
 					// As the stage and dancer selections and the versus screen ask it.
 					StageListComponent stages = client.SceneComponents.GetComponent<StageListComponent>();
-					Wait(stages.GenerateMusicForStageToServer("Stage1", CancellationToken.None));
-					Task select = client.SceneComponents.GetComponent<CharactersComponent>().SelectCharacterAsync("Red01", CancellationToken.None);
-					Assert.True(EngineTests.RunUntil(() => select.IsCompleted));
+					EngineTests.Wait(stages.GenerateMusicForStageToServer("Stage1", CancellationToken.None));
+					EngineTests.Wait(client.SceneComponents.GetComponent<CharactersComponent>().SelectCharacterAsync("Red01", CancellationToken.None));
 					stages.LoadStage("Stage1");
 					string stage = stages.GetStageData("Stage1").Path;
 					Assert.True(EngineTests.RunUntil(() => server.CurrentLevelPath == stage && client.CurrentLevelPath == stage));

@@ -39,18 +39,6 @@ namespace Tests
 			this.server = server;
 		}
 
-		private static T Run<T>(Task<T> task)
-		{
-			EngineTests.RunUntil(() => task.IsCompleted, 60);
-			return task.Result;
-		}
-
-		private static void Run(Task task)
-		{
-			EngineTests.RunUntil(() => task.IsCompleted, 60);
-			task.Wait();
-		}
-
 		/// <summary>
 		/// Starts the game on an empty level, loads the player's profile, picks the dancer Blue01 and
 		/// Stage1's song as the character selection and the versus screen do, and loads Stage1.
@@ -63,11 +51,11 @@ namespace Tests
 			string data = Path.Combine(EngineTests.RepoRoot, "tests", "Data", "Screens") + ";" + Path.Combine(EngineTests.RepoRoot, "001_Game", "Data");
 			World world = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { root, "-DataPaths=" + data, "-Level=Levels/Empty.level", "-EnvironmentSwitcherUrl=" + server.EnvironmentSwitcher }, false).World;
 			AuthenticationComponent authentication = world.GetAuthentication();
-			Assert.True(Run(authentication.Connect(ct)));
-			Run(((PlayerProfileManagerComponent)world.GetProfileManager()).LoadPlayerProfile(authentication.Session, ct));
-			Run(world.SceneComponents.GetComponent<CharactersComponent>().SelectCharacterAsync("Blue01", ct));
+			Assert.True(EngineTests.Wait(authentication.Connect(ct), 60));
+			EngineTests.Wait(((PlayerProfileManagerComponent)world.GetProfileManager()).LoadPlayerProfile(authentication.Session, ct), 60);
+			EngineTests.Wait(world.SceneComponents.GetComponent<CharactersComponent>().SelectCharacterAsync("Blue01", ct), 60);
 			StageListComponent stages = world.SceneComponents.GetComponent<StageListComponent>();
-			Run(stages.GenerateMusicForStageToServer("Stage1", ct));
+			EngineTests.Wait(stages.GenerateMusicForStageToServer("Stage1", ct), 60);
 			stages.LoadStage("Stage1");
 			Assert.True(EngineTests.RunUntil(() => Root(world) != null, 20));
 			return world;
