@@ -36,27 +36,6 @@ namespace Tests
 			return MainLoop.Start(MainLoop.ModeType.Standalone, new[] { root, "-DataPaths=" + data, "-Level=Levels/" + level, "-EnvironmentSwitcherUrl=" + server.EnvironmentSwitcher }, false).World;
 		}
 
-		/// <summary>
-		/// Ends the game and drops its save folder.
-		/// </summary>
-		private static void Stop()
-		{
-			string saves = GlfStream.SavePath;
-			GameApplication.Destroy();
-			Directory.Delete(saves, true);
-		}
-
-		/// <summary>
-		/// As the game client does offline: the anonymous session, then the player's profile.
-		/// </summary>
-		private PlayerProfileComponent LoadProfile(World world)
-		{
-			AuthenticationComponent authentication = world.GetAuthentication();
-			Assert.True(EngineTests.Wait(authentication.Connect(ct)));
-			EngineTests.Wait(((PlayerProfileManagerComponent)world.GetProfileManager()).LoadPlayerProfile(authentication.Session, ct));
-			return world.GetProfileComponent();
-		}
-
 		[Fact]
 		public void TablesAreReadBySheetNameAndAMissingSheetFails()
 		{
@@ -76,7 +55,7 @@ namespace Tests
 			}
 			finally
 			{
-				Stop();
+				EngineTests.Stop();
 			}
 		}
 
@@ -88,7 +67,7 @@ namespace Tests
 			string saves = GlfStream.SavePath;
 			try
 			{
-				PlayerProfileComponent profile = LoadProfile(world);
+				PlayerProfileComponent profile = EngineTests.LoadProfile(world, ct);
 				profile.SetScore("Stage1", "Song1", 1200, GameResult.WIN);
 				Assert.Equal(30, profile.Trophies);
 				Assert.Null(profile.GetStageData("Stage3"));
@@ -103,7 +82,7 @@ namespace Tests
 				GameApplication.Destroy();
 
 				world = Start(root, "Empty.level");
-				profile = LoadProfile(world);
+				profile = EngineTests.LoadProfile(world, ct);
 				Assert.Equal(1200, profile.GetBestScore("Stage1"));
 				Assert.Equal(60, profile.Trophies);
 				Assert.Equal(3, profile.MatchesPlayed);
@@ -112,7 +91,7 @@ namespace Tests
 			}
 			finally
 			{
-				Stop();
+				EngineTests.Stop();
 			}
 		}
 
@@ -135,7 +114,7 @@ namespace Tests
 			}
 			finally
 			{
-				Stop();
+				EngineTests.Stop();
 			}
 		}
 
@@ -162,7 +141,7 @@ namespace Tests
 			}
 			finally
 			{
-				Stop();
+				EngineTests.Stop();
 			}
 		}
 	}

@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Runtime.InteropServices;
+using Game.Player;
 using Ixtarex.Engine;
 using Ixtarex.Templates;
 using Xunit;
@@ -79,6 +80,27 @@ namespace Tests
 		{
 			Assert.True(RunUntil(() => task.IsCompleted, seconds));
 			return task.GetAwaiter().GetResult();
+		}
+
+		/// <summary>
+		/// As the game client does offline: the anonymous session, then the player's profile.
+		/// </summary>
+		internal static PlayerProfileComponent LoadProfile(World world, CancellationToken ct)
+		{
+			AuthenticationComponent authentication = world.GetAuthentication();
+			Assert.True(Wait(authentication.Connect(ct), 60));
+			Wait(((PlayerProfileManagerComponent)world.GetProfileManager()).LoadPlayerProfile(authentication.Session, ct), 60);
+			return world.GetProfileComponent();
+		}
+
+		/// <summary>
+		/// Ends the game and drops its save folder.
+		/// </summary>
+		internal static void Stop()
+		{
+			string saves = GlfStream.SavePath;
+			GameApplication.Destroy();
+			Directory.Delete(saves, true);
 		}
 
 		internal static string RepoRoot

@@ -64,26 +64,6 @@ namespace Tests
 			return application;
 		}
 
-		private static void Stop()
-		{
-			string saves = GlfStream.SavePath;
-			GameApplication.Destroy();
-			Directory.Delete(saves, true);
-		}
-
-		/// <summary>
-		/// As the game client does offline: the anonymous session, then the player's profile.
-		/// </summary>
-		private PlayerProfileComponent LoadProfile(World world)
-		{
-			AuthenticationComponent auth = world.GetAuthentication();
-			Task session = auth.Connect(ct);
-			EngineTests.RunUntil(() => session.IsCompleted);
-			Task profile = ((PlayerProfileManagerComponent)world.GetProfileManager()).LoadPlayerProfile(auth.Session, ct);
-			EngineTests.RunUntil(() => profile.IsCompleted);
-			return world.GetProfileComponent();
-		}
-
 		private static RootMeta Meta => GameApplication.Instance.World.EnumerateActiveComponents<SubSWFComponent>().Select(c => c.Root).OfType<RootMeta>().Single();
 
 		/// <summary>
@@ -102,13 +82,13 @@ namespace Tests
 		{
 			string root = Path.Combine(Path.GetTempPath(), "MenusTests-" + Guid.NewGuid().ToString("N"));
 			GameApplication application = Boot(root);
-			LoadProfile(application.World).SetScore("Stage1", "Song1", 1200, Game.GameResult.WIN);
+			EngineTests.LoadProfile(application.World, ct).SetScore("Stage1", "Song1", 1200, Game.GameResult.WIN);
 			GameApplication.Destroy();
 
 			application = Boot(root);
 			try
 			{
-				LoadProfile(application.World);
+				EngineTests.LoadProfile(application.World, ct);
 				Assert.IsType<MainMenu>(Meta.MenuStack.Top);
 				DisplayObjectContainer trophies = (DisplayObjectContainer)((DisplayObjectContainer)Meta.GetChildByName("TopBar")).GetChildByName("TrophiesCount");
 				EngineTests.RunUntil(() => ((Textended)trophies.GetChildByName("Count")).Text == "30");
@@ -116,7 +96,7 @@ namespace Tests
 			}
 			finally
 			{
-				Stop();
+				EngineTests.Stop();
 			}
 		}
 
@@ -126,7 +106,7 @@ namespace Tests
 			GameApplication application = Boot();
 			try
 			{
-				LoadProfile(application.World);
+				EngineTests.LoadProfile(application.World, ct);
 				Tap(((MainMenu)Meta.MenuStack.Top).PlayButton);
 				StageSelection selection = Assert.IsType<StageSelection>(Meta.MenuStack.Top);
 				Assert.Equal(3, selection.StagesList.DataSource.Count);
@@ -136,7 +116,7 @@ namespace Tests
 			}
 			finally
 			{
-				Stop();
+				EngineTests.Stop();
 			}
 		}
 
@@ -146,7 +126,7 @@ namespace Tests
 			GameApplication application = Boot();
 			try
 			{
-				LoadProfile(application.World);
+				EngineTests.LoadProfile(application.World, ct);
 				Tap(((MainMenu)Meta.MenuStack.Top).PlayButton);
 				StageSelection stages = (StageSelection)Meta.MenuStack.Top;
 				Tap((InteractiveObject)stages.StagesList.GetItemByDataIndex(1));
@@ -169,7 +149,7 @@ namespace Tests
 			}
 			finally
 			{
-				Stop();
+				EngineTests.Stop();
 			}
 		}
 
@@ -181,7 +161,7 @@ namespace Tests
 			GameApplication application = Boot();
 			try
 			{
-				PlayerProfileComponent profile = LoadProfile(application.World);
+				PlayerProfileComponent profile = EngineTests.LoadProfile(application.World, ct);
 				Disclaimer disclaimer = Assert.IsType<Disclaimer>(Popups.Top);
 				Tap(disclaimer.YesButton);
 				Assert.Equal(1, profile.Popups.LegalPopupSeen);
@@ -194,7 +174,7 @@ namespace Tests
 			}
 			finally
 			{
-				Stop();
+				EngineTests.Stop();
 			}
 		}
 
@@ -204,7 +184,7 @@ namespace Tests
 			GameApplication application = Boot();
 			try
 			{
-				PlayerProfileComponent profile = LoadProfile(application.World);
+				PlayerProfileComponent profile = EngineTests.LoadProfile(application.World, ct);
 				Tap(((Disclaimer)Popups.Top).YesButton);
 				profile.Trophies = 60;
 				Tap(((MainMenu)Meta.MenuStack.Top).PlayButton);
@@ -219,7 +199,7 @@ namespace Tests
 			}
 			finally
 			{
-				Stop();
+				EngineTests.Stop();
 			}
 		}
 
@@ -229,7 +209,7 @@ namespace Tests
 			GameApplication application = Boot();
 			try
 			{
-				LoadProfile(application.World);
+				EngineTests.LoadProfile(application.World, ct);
 				Tap(((Disclaimer)Popups.Top).YesButton);
 				EngineTests.NativeStub_Key((int)InputManager.Key.Back);
 				Prompt prompt = Assert.IsType<Prompt>(Popups.Top);
@@ -238,7 +218,7 @@ namespace Tests
 			}
 			finally
 			{
-				Stop();
+				EngineTests.Stop();
 			}
 		}
 
@@ -248,7 +228,7 @@ namespace Tests
 			GameApplication application = Boot();
 			try
 			{
-				LoadProfile(application.World);
+				EngineTests.LoadProfile(application.World, ct);
 				application.World.LoadLevelFromFile("Levels/Tuto.level");
 				Func<TutorialScreensContainer> tuto = () => application.World.EnumerateActiveComponents<SubSWFComponent>().Select(c => c.Root).OfType<TutorialScreensContainer>().SingleOrDefault();
 				EngineTests.RunUntil(() => tuto() != null);
@@ -264,7 +244,7 @@ namespace Tests
 			}
 			finally
 			{
-				Stop();
+				EngineTests.Stop();
 			}
 		}
 
@@ -274,7 +254,7 @@ namespace Tests
 			GameApplication application = Boot();
 			try
 			{
-				LoadProfile(application.World).PostScore("Stage1", 500);
+				EngineTests.LoadProfile(application.World, ct).PostScore("Stage1", 500);
 				Game.LeaderboardsComponent.LeaderboardRequestResponse posted = null;
 				Assert.True(EngineTests.RunUntil(() =>
 				{
@@ -290,7 +270,7 @@ namespace Tests
 			}
 			finally
 			{
-				Stop();
+				EngineTests.Stop();
 			}
 		}
 
@@ -310,7 +290,7 @@ namespace Tests
 			}
 			finally
 			{
-				Stop();
+				EngineTests.Stop();
 			}
 		}
 	}

@@ -50,22 +50,13 @@ namespace Tests
 			string root = Path.Combine(Path.GetTempPath(), "ScreensTests-" + Guid.NewGuid().ToString("N"));
 			string data = Path.Combine(EngineTests.RepoRoot, "tests", "Data", "Screens") + ";" + Path.Combine(EngineTests.RepoRoot, "001_Game", "Data");
 			World world = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { root, "-DataPaths=" + data, "-Level=Levels/Empty.level", "-EnvironmentSwitcherUrl=" + server.EnvironmentSwitcher }, false).World;
-			AuthenticationComponent authentication = world.GetAuthentication();
-			Assert.True(EngineTests.Wait(authentication.Connect(ct), 60));
-			EngineTests.Wait(((PlayerProfileManagerComponent)world.GetProfileManager()).LoadPlayerProfile(authentication.Session, ct), 60);
+			EngineTests.LoadProfile(world, ct);
 			EngineTests.Wait(world.SceneComponents.GetComponent<CharactersComponent>().SelectCharacterAsync("Blue01", ct), 60);
 			StageListComponent stages = world.SceneComponents.GetComponent<StageListComponent>();
 			EngineTests.Wait(stages.GenerateMusicForStageToServer("Stage1", ct), 60);
 			stages.LoadStage("Stage1");
 			Assert.True(EngineTests.RunUntil(() => Root(world) != null, 20));
 			return world;
-		}
-
-		private static void Stop()
-		{
-			string saves = GlfStream.SavePath;
-			GameApplication.Destroy();
-			Directory.Delete(saves, true);
 		}
 
 		private static RootGameplay Root(World world) => world.LevelComponents?.GetComponent<SubSWFComponent>()?.Root as RootGameplay;
@@ -153,7 +144,7 @@ namespace Tests
 			}
 			finally
 			{
-				Stop();
+				EngineTests.Stop();
 			}
 		}
 
@@ -185,7 +176,7 @@ namespace Tests
 			}
 			finally
 			{
-				Stop();
+				EngineTests.Stop();
 			}
 		}
 
@@ -213,7 +204,7 @@ namespace Tests
 			}
 			finally
 			{
-				Stop();
+				EngineTests.Stop();
 			}
 		}
 	}
