@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Ixtarex.Engine;
@@ -42,15 +40,6 @@ namespace Tests
 
 		private static string GameData => Path.Combine(EngineTests.RepoRoot, "001_Game", "Data");
 
-		private static int FreePort()
-		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
-		}
-
 		/// <summary>
 		/// The program started as game server (AndroidHost --standalone, from the tests' output
 		/// folder), once it listens.
@@ -79,7 +68,7 @@ namespace Tests
 		[Fact]
 		public void QuickLaunchFindsTheGameServerThatOpensASessionForTheClient()
 		{
-			int port = FreePort();
+			int port = OnlineServerFixture.FreePort();
 			using (OnlineServerFixture backend = new OnlineServerFixture($"--game-server 127.0.0.1:{port}"))
 			using (Process server = StartGameServer($"-DataPaths={NetData};{GameData}:-GameAssembliesFile=GameAssemblies.txt:-Server:-Headless:-Port={port}:-SuperCredential=gameapi:server:-SuperPassword=pw:-EnvironmentSwitcherUrl={backend.EnvironmentSwitcher}"))
 			{

@@ -25,13 +25,20 @@ namespace Tests
         {
         }
 
-        /// <param name="options">The stand-in's options after its port ("--game-server host:port").</param>
-        internal OnlineServerFixture(string options)
+        /// <summary>A loopback port that nothing listens on now.</summary>
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
+            return port;
+        }
+
+        /// <param name="options">The stand-in's options after its port ("--game-server host:port").</param>
+        internal OnlineServerFixture(string options)
+        {
+            int port = FreePort();
 
             // tests/bin/<Configuration>/net10.0/ -> stubs/OnlineServer/bin/<Configuration>/net10.0/
             var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
