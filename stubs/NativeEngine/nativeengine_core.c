@@ -468,11 +468,8 @@ NE_API void NativeStub_Touch(int phase, float x, float y)
 
 NE_API void NativeStub_Key(int key)
 {
-	if (!ne_input.key)
-		return;
-	ne_input.key(204, 0, key, 0, key);
-	if (ne_input.key)
-		ne_input.key(205, 0, key, 0, key);
+	InputManager_KeyboardEvent(NULL, 1, key);
+	InputManager_KeyboardEvent(NULL, 0, key);
 }
 
 /* ---- watchdog: timers that call the time-out callback when not kept alive in time --------- */
