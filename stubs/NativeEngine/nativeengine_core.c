@@ -618,7 +618,7 @@ NE_API void SceneNodeComponent_SetTransform_private(void *self, void *position, 
 {
 	ne_put(self, "SceneNodeComponent.Position", position, 12);
 	ne_put(self, "SceneNodeComponent.Rotation", rotation, 16);
-	ne_put(self, "SceneNodeComponent.Scale", scale, 12);
+	(void)scale;
 }
 
 NE_API void CameraComponent_WorldToScreenRatio(void *self, void *worldPosition, void *ret)
