@@ -876,10 +876,7 @@ NE_API void *Material_FromFile(const char *fileName, const char *technique)
 NE_API void *Material_Clone(void *self, unsigned char copyParameters)
 {
 	(void)copyParameters;
-	void *h = ne_new();
-	ne_set_s(h, "Material.FileName", ne_get_p(self, "Material.FileName", NULL));
-	ne_set_s(h, "Material.CurrentTechnique", ne_get_p(self, "Material.CurrentTechnique", NULL));
-	return h;
+	return Material_FromFile(ne_get_p(self, "Material.FileName", NULL), ne_get_p(self, "Material.CurrentTechnique", NULL));
 }
 
 NE_API int Material_GetParameterId(void *self, const char *name)
@@ -897,8 +894,7 @@ NE_API int Material_AddGlobalParameter(const char *name, int type, int count)
 	int id = ne_name_index(NULL, "Material.Parameter", name, 1);
 	NE_KEY("Material.ParameterType#%d", id);
 	ne_set_i(NULL, k, type);
-	snprintf(k, sizeof k, "Material.ParameterCount#%d", id);
-	ne_set_i(NULL, k, count);
+	(void)count;
 	return id;
 }
 
