@@ -68,8 +68,9 @@ namespace Tests
 		/// <summary>
 		/// A tap (down then up) at the centre of the object's hit area, in screen pixels.
 		/// </summary>
-		private static void Tap(InteractiveObject target, Rectangle area)
+		private static void Tap(InteractiveObject target)
 		{
+			Rectangle area = target.HitRect;
 			Vector2 at = target.LocalToGlobal(new Vector2(area.X + area.Width / 2, area.Y + area.Height / 2));
 			EngineTests.NativeStub_Touch(0, at.X, at.Y);
 			EngineTests.NativeStub_RunFrames(1, 0);
@@ -110,7 +111,7 @@ namespace Tests
 					if (cue != null)
 					{
 						touched.Add(cue.ActionId);
-						Tap(cue, cue.HitRect);
+						Tap(cue);
 					}
 				}
 				return root.MenuStack.Top is ResultScreen;
@@ -162,7 +163,7 @@ namespace Tests
 				root.MenuStack.StackChanged += (s, e) => pushed += e.Menu is ResultScreen && root.MenuStack.Top == e.Menu ? 1 : 0;
 				ResultScreen result = (ResultScreen)root.MenuStack.Top;
 				BaseButton restart = Find<BaseButton>(result, "RestartButton");
-				Tap(restart, restart.HitRect);
+				Tap(restart);
 
 				Assert.Equal(1, started);
 				Assert.Equal(0, root.MenuStack.Count);
@@ -171,7 +172,7 @@ namespace Tests
 				Assert.Equal(1, root.MenuStack.Count);
 
 				BaseButton exit = Find<BaseButton>((ResultScreen)root.MenuStack.Top, "ExitButton");
-				Tap(exit, exit.HitRect);
+				Tap(exit);
 				Assert.True(EngineTests.RunUntil(() => world.CurrentLevelPath == "Levels/Empty.level", 20));
 			}
 			finally
@@ -195,7 +196,7 @@ namespace Tests
 				Prompt prompt = root.GetGofer<PopupStack>()?.Top as Prompt;
 				Assert.NotNull(prompt);
 				Assert.Equal("Forfeit battle?", prompt.MessageTextField.Text);
-				Tap(prompt.YesButton, prompt.YesButton.HitRect);
+				Tap(prompt.YesButton);
 				Assert.True(EngineTests.RunUntil(() => world.CurrentLevelPath == "Levels/Empty.level", 20));
 				Assert.True(ended.Loser.IsPlayer);
 				PlayerProfileComponent profile = world.GetProfileComponent();
