@@ -36,41 +36,6 @@ namespace Tests
 			return MainLoop.Start(MainLoop.ModeType.Standalone, new[] { root, "-DataPaths=" + data, "-Level=Levels/" + level, "-EnvironmentSwitcherUrl=" + server.EnvironmentSwitcher }, false).World;
 		}
 
-		/// <summary>
-		/// Ends the game and drops its save folder.
-		/// </summary>
-		private static void Stop()
-		{
-			string saves = GlfStream.SavePath;
-			GameApplication.Destroy();
-			Directory.Delete(saves, true);
-		}
-
-		/// <summary>
-		/// Runs frames (the game's continuations run in them) until the task ends.
-		/// </summary>
-		private static T Run<T>(Task<T> task)
-		{
-			for (int i = 0; i < 2000 && !task.IsCompleted; i++)
-			{
-				EngineTests.NativeStub_RunFrames(1, 0);
-				Thread.Sleep(5);
-			}
-			Assert.True(task.IsCompleted);
-			return task.Result;
-		}
-
-		/// <summary>
-		/// As the game client does offline: the anonymous session, then the player's profile.
-		/// </summary>
-		private PlayerProfileComponent LoadProfile(World world)
-		{
-			AuthenticationComponent authentication = world.GetAuthentication();
-			Assert.True(Run(authentication.Connect(ct)));
-			Run(((PlayerProfileManagerComponent)world.GetProfileManager()).LoadPlayerProfile(authentication.Session, ct));
-			return world.GetProfileComponent();
-		}
-
 		[Fact]
 		public void TablesAreReadBySheetNameAndAMissingSheetFails()
 		{
@@ -90,7 +55,7 @@ namespace Tests
 			}
 			finally
 			{
-				Stop();
+				EngineTests.Stop();
 			}
 		}
 
@@ -102,7 +67,7 @@ namespace Tests
 			string saves = GlfStream.SavePath;
 			try
 			{
-				PlayerProfileComponent profile = LoadProfile(world);
+				PlayerProfileComponent profile = EngineTests.LoadProfile(world, ct);
 				profile.SetScore("Stage1", "Song1", 1200, GameResult.WIN);
 				Assert.Equal(30, profile.Trophies);
 				Assert.Null(profile.GetStageData("Stage3"));
@@ -117,7 +82,7 @@ namespace Tests
 				GameApplication.Destroy();
 
 				world = Start(root, "Empty.level");
-				profile = LoadProfile(world);
+				profile = EngineTests.LoadProfile(world, ct);
 				Assert.Equal(1200, profile.GetBestScore("Stage1"));
 				Assert.Equal(60, profile.Trophies);
 				Assert.Equal(3, profile.MatchesPlayed);
@@ -126,7 +91,7 @@ namespace Tests
 			}
 			finally
 			{
-				Stop();
+				EngineTests.Stop();
 			}
 		}
 
@@ -141,15 +106,15 @@ namespace Tests
 				for (int i = 0; i < 100; i++)
 				{
 					// Stage2_Music weighs Song2 0 and Song3 2; Stage1_Music Song1 1 and Song2 3.
-					Assert.Equal("Song3", Run(stages.GenerateMusicForStageToServer("Stage2", ct)));
-					picked.Add(Run(stages.GenerateMusicForStageToServer("Stage1", ct)));
+					Assert.Equal("Song3", EngineTests.Wait(stages.GenerateMusicForStageToServer("Stage2", ct)));
+					picked.Add(EngineTests.Wait(stages.GenerateMusicForStageToServer("Stage1", ct)));
 				}
 				Assert.Equal(new HashSet<string> { "Song1", "Song2" }, picked);
 				Assert.Equal("Song3", world.GetProfileComponent().GetStageData("Stage2").NextMusicId);
 			}
 			finally
 			{
-				Stop();
+				EngineTests.Stop();
 			}
 		}
 
@@ -176,7 +141,7 @@ namespace Tests
 			}
 			finally
 			{
-				Stop();
+				EngineTests.Stop();
 			}
 		}
 	}

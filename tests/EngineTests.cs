@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Runtime.InteropServices;
+using Game.Player;
 using Ixtarex.Engine;
 using Ixtarex.Templates;
 using Xunit;
@@ -60,6 +62,45 @@ namespace Tests
 				Thread.Sleep(2);
 			}
 			return condition();
+		}
+
+		/// <summary>
+		/// Runs frames (the game's continuations run in them) until the task ends, then rethrows its fault.
+		/// </summary>
+		internal static void Wait(Task task, double seconds = 20)
+		{
+			Assert.True(RunUntil(() => task.IsCompleted, seconds));
+			task.GetAwaiter().GetResult();
+		}
+
+		/// <summary>
+		/// Runs frames until the task ends and gives its result.
+		/// </summary>
+		internal static T Wait<T>(Task<T> task, double seconds = 20)
+		{
+			Assert.True(RunUntil(() => task.IsCompleted, seconds));
+			return task.GetAwaiter().GetResult();
+		}
+
+		/// <summary>
+		/// As the game client does offline: the anonymous session, then the player's profile.
+		/// </summary>
+		internal static PlayerProfileComponent LoadProfile(World world, CancellationToken ct)
+		{
+			AuthenticationComponent authentication = world.GetAuthentication();
+			Assert.True(Wait(authentication.Connect(ct), 60));
+			Wait(((PlayerProfileManagerComponent)world.GetProfileManager()).LoadPlayerProfile(authentication.Session, ct), 60);
+			return world.GetProfileComponent();
+		}
+
+		/// <summary>
+		/// Ends the game and drops its save folder.
+		/// </summary>
+		internal static void Stop()
+		{
+			string saves = GlfStream.SavePath;
+			GameApplication.Destroy();
+			Directory.Delete(saves, true);
 		}
 
 		internal static string RepoRoot

@@ -39,18 +39,6 @@ namespace Tests
 			this.server = server;
 		}
 
-		private static T Run<T>(Task<T> task)
-		{
-			EngineTests.RunUntil(() => task.IsCompleted, 60);
-			return task.Result;
-		}
-
-		private static void Run(Task task)
-		{
-			EngineTests.RunUntil(() => task.IsCompleted, 60);
-			task.Wait();
-		}
-
 		/// <summary>
 		/// Starts the game on an empty level, loads the player's profile, picks the dancer Blue01 and
 		/// Stage1's song as the character selection and the versus screen do, and loads Stage1.
@@ -62,22 +50,13 @@ namespace Tests
 			string root = Path.Combine(Path.GetTempPath(), "ScreensTests-" + Guid.NewGuid().ToString("N"));
 			string data = Path.Combine(EngineTests.RepoRoot, "tests", "Data", "Screens") + ";" + Path.Combine(EngineTests.RepoRoot, "001_Game", "Data");
 			World world = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { root, "-DataPaths=" + data, "-Level=Levels/Empty.level", "-EnvironmentSwitcherUrl=" + server.EnvironmentSwitcher }, false).World;
-			AuthenticationComponent authentication = world.GetAuthentication();
-			Assert.True(Run(authentication.Connect(ct)));
-			Run(((PlayerProfileManagerComponent)world.GetProfileManager()).LoadPlayerProfile(authentication.Session, ct));
-			Run(world.SceneComponents.GetComponent<CharactersComponent>().SelectCharacterAsync("Blue01", ct));
+			EngineTests.LoadProfile(world, ct);
+			EngineTests.Wait(world.SceneComponents.GetComponent<CharactersComponent>().SelectCharacterAsync("Blue01", ct), 60);
 			StageListComponent stages = world.SceneComponents.GetComponent<StageListComponent>();
-			Run(stages.GenerateMusicForStageToServer("Stage1", ct));
+			EngineTests.Wait(stages.GenerateMusicForStageToServer("Stage1", ct), 60);
 			stages.LoadStage("Stage1");
 			Assert.True(EngineTests.RunUntil(() => Root(world) != null, 20));
 			return world;
-		}
-
-		private static void Stop()
-		{
-			string saves = GlfStream.SavePath;
-			GameApplication.Destroy();
-			Directory.Delete(saves, true);
 		}
 
 		private static RootGameplay Root(World world) => world.LevelComponents?.GetComponent<SubSWFComponent>()?.Root as RootGameplay;
@@ -89,8 +68,9 @@ namespace Tests
 		/// <summary>
 		/// A tap (down then up) at the centre of the object's hit area, in screen pixels.
 		/// </summary>
-		private static void Tap(InteractiveObject target, Rectangle area)
+		private static void Tap(InteractiveObject target)
 		{
+			Rectangle area = target.HitRect;
 			Vector2 at = target.LocalToGlobal(new Vector2(area.X + area.Width / 2, area.Y + area.Height / 2));
 			EngineTests.NativeStub_Touch(0, at.X, at.Y);
 			EngineTests.NativeStub_RunFrames(1, 0);
@@ -131,7 +111,7 @@ namespace Tests
 					if (cue != null)
 					{
 						touched.Add(cue.ActionId);
-						Tap(cue, cue.HitRect);
+						Tap(cue);
 					}
 				}
 				return root.MenuStack.Top is ResultScreen;
@@ -165,7 +145,7 @@ namespace Tests
 			}
 			finally
 			{
-				Stop();
+				EngineTests.Stop();
 			}
 		}
 
@@ -183,7 +163,7 @@ namespace Tests
 				root.MenuStack.StackChanged += (s, e) => pushed += e.Menu is ResultScreen && root.MenuStack.Top == e.Menu ? 1 : 0;
 				ResultScreen result = (ResultScreen)root.MenuStack.Top;
 				BaseButton restart = Find<BaseButton>(result, "RestartButton");
-				Tap(restart, restart.HitRect);
+				Tap(restart);
 
 				Assert.Equal(1, started);
 				Assert.Equal(0, root.MenuStack.Count);
@@ -192,12 +172,12 @@ namespace Tests
 				Assert.Equal(1, root.MenuStack.Count);
 
 				BaseButton exit = Find<BaseButton>((ResultScreen)root.MenuStack.Top, "ExitButton");
-				Tap(exit, exit.HitRect);
+				Tap(exit);
 				Assert.True(EngineTests.RunUntil(() => world.CurrentLevelPath == "Levels/Empty.level", 20));
 			}
 			finally
 			{
-				Stop();
+				EngineTests.Stop();
 			}
 		}
 
@@ -216,7 +196,7 @@ namespace Tests
 				Prompt prompt = root.GetGofer<PopupStack>()?.Top as Prompt;
 				Assert.NotNull(prompt);
 				Assert.Equal("Forfeit battle?", prompt.MessageTextField.Text);
-				Tap(prompt.YesButton, prompt.YesButton.HitRect);
+				Tap(prompt.YesButton);
 				Assert.True(EngineTests.RunUntil(() => world.CurrentLevelPath == "Levels/Empty.level", 20));
 				Assert.True(ended.Loser.IsPlayer);
 				PlayerProfileComponent profile = world.GetProfileComponent();
@@ -225,7 +205,7 @@ namespace Tests
 			}
 			finally
 			{
-				Stop();
+				EngineTests.Stop();
 			}
 		}
 	}

@@ -468,11 +468,8 @@ NE_API void NativeStub_Touch(int phase, float x, float y)
 
 NE_API void NativeStub_Key(int key)
 {
-	if (!ne_input.key)
-		return;
-	ne_input.key(204, 0, key, 0, key);
-	if (ne_input.key)
-		ne_input.key(205, 0, key, 0, key);
+	InputManager_KeyboardEvent(NULL, 1, key);
+	InputManager_KeyboardEvent(NULL, 0, key);
 }
 
 /* ---- watchdog: timers that call the time-out callback when not kept alive in time --------- */
@@ -621,7 +618,7 @@ NE_API void SceneNodeComponent_SetTransform_private(void *self, void *position, 
 {
 	ne_put(self, "SceneNodeComponent.Position", position, 12);
 	ne_put(self, "SceneNodeComponent.Rotation", rotation, 16);
-	ne_put(self, "SceneNodeComponent.Scale", scale, 12);
+	(void)scale;
 }
 
 NE_API void CameraComponent_WorldToScreenRatio(void *self, void *worldPosition, void *ret)
@@ -879,10 +876,7 @@ NE_API void *Material_FromFile(const char *fileName, const char *technique)
 NE_API void *Material_Clone(void *self, unsigned char copyParameters)
 {
 	(void)copyParameters;
-	void *h = ne_new();
-	ne_set_s(h, "Material.FileName", ne_get_p(self, "Material.FileName", NULL));
-	ne_set_s(h, "Material.CurrentTechnique", ne_get_p(self, "Material.CurrentTechnique", NULL));
-	return h;
+	return Material_FromFile(ne_get_p(self, "Material.FileName", NULL), ne_get_p(self, "Material.CurrentTechnique", NULL));
 }
 
 NE_API int Material_GetParameterId(void *self, const char *name)
@@ -900,8 +894,7 @@ NE_API int Material_AddGlobalParameter(const char *name, int type, int count)
 	int id = ne_name_index(NULL, "Material.Parameter", name, 1);
 	NE_KEY("Material.ParameterType#%d", id);
 	ne_set_i(NULL, k, type);
-	snprintf(k, sizeof k, "Material.ParameterCount#%d", id);
-	ne_set_i(NULL, k, count);
+	(void)count;
 	return id;
 }
 
