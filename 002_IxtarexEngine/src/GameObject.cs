@@ -253,12 +253,17 @@ namespace Ixtarex.Engine
 			get
 			{
 				List<GameObject> all = new List<GameObject>();
-				foreach (GameObject child in children)
-				{
-					all.Add(child);
-					all.AddRange(child.AllChildren);
-				}
+				AddDescendants(all);
 				return all;
+			}
+		}
+
+		private void AddDescendants(List<GameObject> all)
+		{
+			foreach (GameObject child in children)
+			{
+				all.Add(child);
+				child.AddDescendants(all);
 			}
 		}
 

@@ -441,16 +441,7 @@ namespace Ixtarex.Engine
 			{
 				return;
 			}
-			InStop = true;
-			try
-			{
-				synchronization.State = Component.LifeState.Stopped;
-				synchronization.OnStop();
-			}
-			finally
-			{
-				InStop = false;
-			}
+			Stop(new[] { synchronization });
 			synchronization.State = Component.LifeState.Created;
 			pendingStart.Add(synchronization);
 		}
@@ -596,27 +587,7 @@ namespace Ixtarex.Engine
 
 		private void StopAndDestroy(IList<Component> components)
 		{
-			InStop = true;
-			try
-			{
-				foreach (Component component in components)
-				{
-					if (component.State == Component.LifeState.Started)
-					{
-						if (component.Activated)
-						{
-							component.Activated = false;
-							component.OnDeactivate();
-						}
-						component.State = Component.LifeState.Stopped;
-						component.OnStop();
-					}
-				}
-			}
-			finally
-			{
-				InStop = false;
-			}
+			Stop(components);
 			InDestroy = true;
 			try
 			{
@@ -637,6 +608,34 @@ namespace Ixtarex.Engine
 			finally
 			{
 				InDestroy = false;
+			}
+		}
+
+		/// <summary>
+		/// OnDeactivate for the active ones, then OnStop, for every started component.
+		/// </summary>
+		private void Stop(IList<Component> components)
+		{
+			InStop = true;
+			try
+			{
+				foreach (Component component in components)
+				{
+					if (component.State == Component.LifeState.Started)
+					{
+						if (component.Activated)
+						{
+							component.Activated = false;
+							component.OnDeactivate();
+						}
+						component.State = Component.LifeState.Stopped;
+						component.OnStop();
+					}
+				}
+			}
+			finally
+			{
+				InStop = false;
 			}
 		}
 
@@ -812,6 +811,8 @@ namespace Ixtarex.Engine
 			Menu = 4
 		}
 
+		private static readonly RenderLayer[] RenderLayers = (RenderLayer[])Enum.GetValues(typeof(RenderLayer));
+
 		/// <summary>
 		/// What a render pass drew (RenderStats of a GameView).
 		/// </summary>
@@ -878,7 +879,7 @@ namespace Ixtarex.Engine
 				PostProcessManager.OnBeginPostProcess(this);
 			}
 			bool deferred = active.OfType<IDeferredRenderer>().Any();
-			foreach (RenderLayer layer in Enum.GetValues(typeof(RenderLayer)))
+			foreach (RenderLayer layer in RenderLayers)
 			{
 				if (layer == RenderLayer.Deferred && !deferred)
 				{
