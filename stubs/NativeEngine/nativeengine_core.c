@@ -18,6 +18,7 @@
  *   - numbers material parameters by name, and gives render targets and their color textures
  *     their sizes (the screen's is NE_SCREEN_W x NE_SCREEN_H);
  *   - measures a text field's text from its character count and font size (see "text" below);
+ *   - reports the host's locale as the device's language;
  *   - reads the timelines of an SWF file (frames, sprites placed and removed; see "SWF files").
  * nativeengine_core.c holds the value store and the functions with behaviour of their own;
  * nativeengine_gen.c (written by gen.py from the C# declarations) holds one short function for
@@ -969,6 +970,23 @@ NE_API void Textfield_GetMetrics(ne_EditTextDefinitionData *data, ne_TextfieldMe
 	metrics->width = (int)(widest + 0.5f);
 	metrics->height = (int)(lines * (data->fontSize + data->leading) + 0.5f);
 	metrics->lineCount = lines;
+}
+
+/* ---- the device's language: the host's locale as the OS names it (LC_ALL, else LANG:
+   "fr_FR.UTF-8" gives "fr-FR"; none gives "") -------------------------------------------------- */
+
+NE_API void *LocalizationComponent_GetDeviceLanguageName(void *self)
+{
+	const char *locale = getenv("LC_ALL");
+	if (!locale || !*locale)
+		locale = getenv("LANG");
+	char name[64];
+	snprintf(name, sizeof name, "%s", locale ? locale : "");
+	name[strcspn(name, ".@")] = 0;
+	for (char *c = name; *c; c++)
+		*c = *c == '_' ? '-' : *c;
+	ne_set_s(self, "LocalizationComponent.DeviceLanguageName", name);
+	return ne_get_p(self, "LocalizationComponent.DeviceLanguageName", NULL);
 }
 
 /* ---- SWF files: read as the format lays them out, but only what the timelines need: the frame

@@ -1978,13 +1978,6 @@ NE_API void LocalizationComponent_Destruct(void *self)
 	(void)self;
 }
 
-NE_API void *LocalizationComponent_GetDeviceLanguageName(void *self)
-{
-	NE_KEY("LocalizationComponent.DeviceLanguageName");
-	void *p = ne_get_p(self, k, NULL);
-	return p ? p : ne_blob(self, k);
-}
-
 NE_API void Logger_SetLogFunction(void *function)
 {
 	NE_KEY("Logger.LogFunction");
