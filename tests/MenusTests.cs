@@ -153,6 +153,26 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void StageTilesShowTheirEnglishNameAndAnIdWithoutTextShowsAsItself()
+		{
+			Boot();
+			try
+			{
+				Tap(((MainMenu)Meta.MenuStack.Top).PlayButton);
+				StageSelection selection = Assert.IsType<StageSelection>(Meta.MenuStack.Top);
+				Textended label = (Textended)((DisplayObjectContainer)selection.StagesList.GetItemByDataIndex(1)).GetChildByName("LabelSprite");
+				Assert.Equal("Stage 2", label.Text);
+
+				label.StringID = "NO_SUCH_ID";
+				Assert.Equal("NO_SUCH_ID", label.Text);
+			}
+			finally
+			{
+				EngineTests.Stop();
+			}
+		}
+
 		private static UserInterface.Gofers.Flow.PopupStack Popups => Meta.GetGofer<UserInterface.Gofers.Flow.PopupStack>();
 
 		[Fact]

@@ -6,7 +6,8 @@ namespace Ixtarex.Engine.UI.Controls
 {
     /// <summary>
     /// A text field whose text can be a localization string id: on stage, StringID is looked up
-    /// in the world's localization (again at each language change); Text sets plain text.
+    /// in the world's localization (again at each language change) and the text shown is logged;
+    /// Text sets plain text.
     /// </summary>
     public class Textended : Textfield, ILocalized
     {
@@ -50,6 +51,7 @@ namespace Ixtarex.Engine.UI.Controls
             }
 
             Text = Stage.World?.GetLocalization()?.FormatString(new LocId(stringID)) ?? stringID;
+            Log.Debug($"Text {stringID}: {Text}");
         }
 
         void OnAddedToStage(object sender, EventArgs e)
