@@ -90,9 +90,10 @@ namespace Tests
 
 		/// <summary>
 		/// Plays the battle to its result: the first tap cue of the player is touched on its beat,
-		/// the others are left alone. Gives the results of the player's beats by action.
+		/// the others are left alone; touched gets its action and the label of its result effect
+		/// once the cue has shown its result. Gives the results of the player's beats by action.
 		/// </summary>
-		private Dictionary<string, BeatActionResult.ResultType> PlayToResult(World world, List<string> touched)
+		private Dictionary<string, BeatActionResult.ResultType> PlayToResult(World world, Dictionary<string, string> touched)
 		{
 			RootGameplay root = Root(world);
 			GameplayManagerComponent manager = Manager(world);
@@ -110,7 +111,12 @@ namespace Tests
 						&& x.CurrentTime >= x.BeatPattern.CurrentAction.Time - Time.FromMilliseconds(20));
 					if (cue != null)
 					{
-						touched.Add(cue.ActionId);
+						touched[cue.ActionId] = null;
+						cue.BeatPattern.OnActionUpdated += (s, e) =>
+						{
+							if (e.IsActionEnd && e.Action.Id == cue.ActionId)
+								touched[cue.ActionId] = cue.FXClip.CurrentLabel;
+						};
 						Tap(cue);
 					}
 				}
@@ -120,21 +126,22 @@ namespace Tests
 		}
 
 		[Fact]
-		public void BattleEndsOnTheResultScreenWithTheTouchedCueScoredAndTheWinnerSaved()
+		public void BattleEndsOnTheResultScreenWithTheTouchedCueScoredItsEffectAtTheResultsLabelAndTheWinnerSaved()
 		{
 			World world = StartBattle();
 			try
 			{
 				GameplayManagerComponent manager = Manager(world);
 				ScoringComponent scoring = world.LevelComponents.GetComponent<ScoringComponent>();
-				var touched = new List<string>();
+				var touched = new Dictionary<string, string>();
 				GameplayEndedEventArgs ended = null;
 				manager.OnGameplayEnded += (s, e) => ended = e;
 				Dictionary<string, BeatActionResult.ResultType> results = PlayToResult(world, touched);
 
-				Assert.Single(touched);
-				Assert.True(results[touched[0]] > BeatActionResult.ResultType.MISS);
-				Assert.Contains(BeatActionResult.ResultType.MISS, results.Where(x => x.Key != touched[0]).Select(x => x.Value));
+				var tap = Assert.Single(touched);
+				Assert.True(results[tap.Key] > BeatActionResult.ResultType.MISS);
+				Assert.Equal(results[tap.Key] > BeatActionResult.ResultType.BAD ? results[tap.Key].ToString().ToLowerInvariant() : "miss", tap.Value);
+				Assert.Contains(BeatActionResult.ResultType.MISS, results.Where(x => x.Key != tap.Key).Select(x => x.Value));
 				Assert.True(scoring.GetScore(manager.Player.Id) > 0);
 				Assert.True(scoring.GetScore(manager.Opponent.Id) > 0);
 				ResultScreen result = (ResultScreen)Root(world).MenuStack.Top;
@@ -157,7 +164,7 @@ namespace Tests
 			{
 				RootGameplay root = Root(world);
 				GameplayManagerComponent manager = Manager(world);
-				PlayToResult(world, new List<string>());
+				PlayToResult(world, new Dictionary<string, string>());
 				int started = 0, pushed = 0;
 				manager.OnGameplayStarted += (s, e) => started++;
 				root.MenuStack.StackChanged += (s, e) => pushed += e.Menu is ResultScreen && root.MenuStack.Top == e.Menu ? 1 : 0;
@@ -167,7 +174,7 @@ namespace Tests
 
 				Assert.Equal(1, started);
 				Assert.Equal(0, root.MenuStack.Count);
-				PlayToResult(world, new List<string>());
+				PlayToResult(world, new Dictionary<string, string>());
 				Assert.Equal(1, pushed);
 				Assert.Equal(1, root.MenuStack.Count);
 

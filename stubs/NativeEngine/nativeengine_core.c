@@ -974,7 +974,7 @@ NE_API void Textfield_GetMetrics(ne_EditTextDefinitionData *data, ne_TextfieldMe
 /* ---- SWF files: read as the format lays them out, but only what the timelines need: the frame
    rate, the sprites (DefineSprite) and, per frame of each timeline (the root timeline is
    character 0, in the slot after the sprites), the objects placed (PlaceObject2 with a character)
-   and removed (RemoveObject2). Shapes, texts, bitmaps, matrices, colours and names are not read:
+   and removed (RemoveObject2) and the frame's label (FrameLabel). Shapes, texts, bitmaps, matrices, colours and names are not read:
    objects are placed unnamed at the origin, unscaled. Uncompressed files (FWS) only. --------- */
 
 /* PlaylistData of the managed side. */
@@ -1017,6 +1017,16 @@ static void ne_swf_timeline(void *self, int id, const unsigned char *p, const un
 			ne_set_i(self, k, p[0] | p[1] << 8);
 			ne_set_i(self, "SWFFile.CharactersCount", count + 1);
 			ne_swf_timeline(self, p[0] | p[1] << 8, p + 4, p + len);
+		}
+		else if (code == 43 && len >= 1) /* FrameLabel: the frame's name */
+		{
+			snprintf(k, sizeof k, "SWFFile.FrameLabelCount#%d", id);
+			int labels = (int)ne_get_i(self, k, 0);
+			ne_set_i(self, k, labels + 1);
+			snprintf(k, sizeof k, "SWFFile.FrameLabel#%d#%d", id, labels);
+			ne_put(self, k, p, len);
+			snprintf(k, sizeof k, "SWFFile.FrameLabelFrame#%d#%d", id, labels);
+			ne_set_i(self, k, frame);
 		}
 		else if ((code == 26 && len >= 5 && (p[0] & 0x03) == 0x02) || (code == 28 && len >= 2))
 		{
@@ -1081,6 +1091,16 @@ NE_API void SWFFile_getCharacterTypes(void *self, void *types)
 	for (int i = 0; i < count; i++)
 		((int *)types)[i] = 1;
 	((int *)types)[count] = ne_get_i(self, "SWFFile.RootTimeline", 0) ? 1 : 0;
+}
+
+/* The timeline's label number `label`, as the managed FrameLabel: its frame, then its name. */
+NE_API void SWFFile_getFrameLabel(void *self, int id, int label, void *out)
+{
+	struct { int frame; const char *label; } *l = out;
+	NE_KEY("SWFFile.FrameLabelFrame#%d#%d", id, label);
+	l->frame = (int)ne_get_i(self, k, 0);
+	snprintf(k, sizeof k, "SWFFile.FrameLabel#%d#%d", id, label);
+	l->label = ne_get_p(self, k, (void *)"");
 }
 
 NE_API int SWFFile_getPlaylistEventCount(void *self, int id, int frame)

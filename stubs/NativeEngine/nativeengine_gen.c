@@ -3103,14 +3103,6 @@ NE_API int SWFFile_getFrameCount(void *self, int id)
 	return (int)ne_get_i(self, k, 0);
 }
 
-NE_API void SWFFile_getFrameLabel(void *self, int id, int frame, void *label)
-{
-	(void)self;
-	(void)id;
-	(void)frame;
-	(void)label;
-}
-
 NE_API int SWFFile_getFrameLabelCount(void *self, int id)
 {
 	NE_KEY("SWFFile.FrameLabelCount#%lld", (long long)id);

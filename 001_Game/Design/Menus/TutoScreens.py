@@ -2,8 +2,10 @@
 # Writes 001_Game/Data/Menus/Swf/Tuto/TutoScreens.swf, the tutorial screens that
 # Menus/Templates/Tuto/TutoScreens.ui shows: an uncompressed SWF file on the 1080x1920 stage at 30
 # frames per second whose root timeline has one frame per page, each showing its page, a blank
-# sprite (no art; a page without a "hitzone" child turns on a tap anywhere). Run it (python3,
-# standard library only) after changing the pages, and commit both files.
+# sprite (no art; a page without a "hitzone" child turns on a tap anywhere). It also writes the
+# beat cues' result effects, Menus/Swf/BeatFX/<Tap|Hold|Swipe>ResultFX.swf: the root timeline shows
+# one sprite (BeatActionControl.FXClip) with one blank frame per result label. Run it (python3,
+# standard library only) after changing them, and commit the files.
 
 import os
 import struct
@@ -28,17 +30,23 @@ def tag(code, payload=b""):
     return struct.pack("<H", code << 6 | len(payload)) + payload
 
 
-SHOW_FRAME, PLACE_OBJECT2, REMOVE_OBJECT2, DEFINE_SPRITE = 1, 26, 28, 39
-body = rect(WIDTH * 20, HEIGHT * 20) + struct.pack("<HH", FPS << 8, PAGES)
+def write(path, frames, tags):
+    body = rect(WIDTH * 20, HEIGHT * 20) + struct.pack("<HH", FPS << 8, frames) + tags + tag(0)
+    with open(os.path.join(os.path.dirname(os.path.abspath(__file__)), "..", "..", "Data", path), "wb") as f:
+        f.write(b"FWS" + bytes([10]) + struct.pack("<I", 8 + len(body)) + body)
+
+
+SHOW_FRAME, PLACE_OBJECT2, REMOVE_OBJECT2, DEFINE_SPRITE, FRAME_LABEL = 1, 26, 28, 39, 43
+body = b""
 for page in range(1, PAGES + 1):
     body += tag(DEFINE_SPRITE, struct.pack("<HH", page, 1) + tag(SHOW_FRAME) + tag(0))
 for page in range(1, PAGES + 1):
     if page > 1:
         body += tag(REMOVE_OBJECT2, struct.pack("<H", 1))
     body += tag(PLACE_OBJECT2, struct.pack("<BHH", 0x02, 1, page)) + tag(SHOW_FRAME)
-body += tag(0)
-data = b"FWS" + bytes([10]) + struct.pack("<I", 8 + len(body)) + body
+write("Menus/Swf/Tuto/TutoScreens.swf", PAGES, body)
 
-OUTPUT = os.path.join(os.path.dirname(os.path.abspath(__file__)), "..", "..", "Data", "Menus", "Swf", "Tuto", "TutoScreens.swf")
-with open(OUTPUT, "wb") as f:
-    f.write(data)
+labels = b"".join(tag(FRAME_LABEL, name + b"\0") + tag(SHOW_FRAME) for name in (b"miss", b"good", b"great", b"perfect"))
+for cue in ("Tap", "Hold", "Swipe"):
+    write("Menus/Swf/BeatFX/%sResultFX.swf" % cue, 1, tag(DEFINE_SPRITE, struct.pack("<HH", 1, 4) + labels + tag(0))
+          + tag(PLACE_OBJECT2, struct.pack("<BHH", 0x02, 1, 1)) + tag(SHOW_FRAME))

@@ -698,7 +698,7 @@ namespace UserInterface.Controls.Beat
 			// none.
 			this.ShowStars(this.result.Score);
 
-			this.SwfFXLoader?.Visible = true;
+			this.SwfFXLoader.Visible = true;
 			// None, Miss and Bad all play the miss effect; any type not listed, Perfect
 			// included, falls through to the perfect effect.
 			switch (this.result.Type)
@@ -706,16 +706,16 @@ namespace UserInterface.Controls.Beat
 				case BeatActionResult.ResultType.NONE:
 				case BeatActionResult.ResultType.MISS:
 				case BeatActionResult.ResultType.BAD:
-					this.FXClip?.GotoAndPlay("miss");
+					this.FXClip.GotoAndPlay("miss");
 					break;
 				case BeatActionResult.ResultType.GOOD:
-					this.FXClip?.GotoAndPlay("good");
+					this.FXClip.GotoAndPlay("good");
 					break;
 				case BeatActionResult.ResultType.GREAT:
-					this.FXClip?.GotoAndPlay("great");
+					this.FXClip.GotoAndPlay("great");
 					break;
 				default:
-					this.FXClip?.GotoAndPlay("perfect");
+					this.FXClip.GotoAndPlay("perfect");
 					break;
 			}
 

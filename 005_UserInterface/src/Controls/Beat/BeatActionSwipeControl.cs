@@ -72,7 +72,7 @@ namespace UserInterface.Controls.Beat
 				HintContainer.RotationZ = -RotationZ;
 				ResultContainer.RotationZ = -RotationZ;
 				// The result effect turns with the shape so it plays along the swipe direction.
-				SwfFXLoader?.RotationZ = angle;
+				SwfFXLoader.RotationZ = angle;
 			}
 		}
 		#endregion

@@ -30,12 +30,13 @@ namespace Ixtarex.Engine.UI.Flash.Display
         }
 
         /// <summary>
-        /// Null when the file cannot be read.
+        /// Null when the file cannot be read. The path is a data file's, found through the data
+        /// paths as an SWF file's is.
         /// </summary>
         public static BitmapData FromFile(string path)
         {
             NativeBitmapData native = new NativeBitmapData();
-            if (!native.InitFromFile(path))
+            if (!native.InitFromFile(GlfStream.GetFullPath(path)))
             {
                 native.Dispose();
                 return null;
