@@ -18,7 +18,8 @@
  *   - numbers material parameters by name, and gives render targets and their color textures
  *     their sizes (the screen's is NE_SCREEN_W x NE_SCREEN_H);
  *   - measures a text field's text from its character count and font size (see "text" below);
- *   - reads the timelines of an SWF file (frames, sprites placed and removed; see "SWF files").
+ *   - reads the timelines of an SWF file (frames, sprites placed and removed; see "SWF files");
+ *   - prints the shader defines that are added or removed, and the vibrations it plays.
  * nativeengine_core.c holds the value store and the functions with behaviour of their own;
  * nativeengine_gen.c (written by gen.py from the C# declarations) holds one short function for
  * every other import. When DllImports are added, re-run: python3 gen.py (in this folder).
@@ -45,6 +46,11 @@
  *       Android back button): calls the keyboard callback that InputManager registered with
  *       type Key_Pressed, then Key_Released (204 / 205). Does nothing when no callback is
  *       registered.
+ *
+ *   int NativeStub_Haptics(int generator, int type)
+ *       How many vibrations of that generator (HapticComponent.FeedbackGenerator) and type the
+ *       device has played: HapticComponent_TriggerFeedback_private plays one, and prints it,
+ *       while its component is enabled.
  */
 #include "nativeengine.h"
 
@@ -470,6 +476,46 @@ NE_API void NativeStub_Key(int key)
 {
 	InputManager_KeyboardEvent(NULL, 1, key);
 	InputManager_KeyboardEvent(NULL, 0, key);
+}
+
+/* ---- haptics: the device's vibrations ----------------------------------------------------- */
+
+static int ne_haptics[3][3];
+
+NE_API void HapticComponent_TriggerFeedback_private(void *self, int generator, int type)
+{
+	if (!ne_get_i(self, "HapticComponent.Enabled", 0) || generator < 0 || generator > 2 || type < 0 || type > 2)
+		return;
+	ne_haptics[generator][type]++;
+	printf("[Haptic] feedback generator %d type %d\n", generator, type);
+	fflush(stdout);
+}
+
+NE_API int NativeStub_Haptics(int generator, int type)
+{
+	return generator < 0 || generator > 2 || type < 0 || type > 2 ? 0 : ne_haptics[generator][type];
+}
+
+/* ---- shader defines: kept by name, printed when one is added or removed -------------------- */
+
+static void ne_shader_define(const char *define, int on)
+{
+	NE_KEY("ColladaFactory.ShaderDefine#%s", define ? define : "");
+	if (ne_get_i(NULL, k, 0) == on)
+		return;
+	ne_set_i(NULL, k, on);
+	printf("[Graphics] shader define %s %s\n", define ? define : "", on ? "added" : "removed");
+	fflush(stdout);
+}
+
+NE_API void ColladaFactory_AddShaderDefine(const char *define)
+{
+	ne_shader_define(define, 1);
+}
+
+NE_API void ColladaFactory_RemoveShaderDefine(const char *define)
+{
+	ne_shader_define(define, 0);
 }
 
 /* ---- watchdog: timers that call the time-out callback when not kept alive in time --------- */

@@ -914,16 +914,6 @@ NE_API void ColladaDatabase_ReleaseScene(void *scene)
 	(void)scene;
 }
 
-NE_API void ColladaFactory_AddShaderDefine(const char *define)
-{
-	(void)define;
-}
-
-NE_API void ColladaFactory_RemoveShaderDefine(const char *define)
-{
-	(void)define;
-}
-
 NE_API void *ColladaManager_Construct(void)
 {
 	void *h = ne_new();
@@ -1758,13 +1748,6 @@ NE_API void HapticComponent_SetEnabled(void *self, unsigned char enabled)
 {
 	NE_KEY("HapticComponent.Enabled");
 	ne_set_i(self, k, enabled);
-}
-
-NE_API void HapticComponent_TriggerFeedback_private(void *self, int generator, int type)
-{
-	(void)self;
-	(void)generator;
-	(void)type;
 }
 
 NE_API void *IBLProbeComponent_Construct(void)
