@@ -272,6 +272,29 @@ namespace Tests
 		}
 
 		/// <summary>
+		/// The stage's BeatFeedback has the device vibrate through the scene's haptic component: a
+		/// perfect beat lightly (impact, light), a missed one as an error (notification, failure).
+		/// The player's first tap is touched on its beat, the hold after it is left to miss.
+		/// </summary>
+		[Fact]
+		public void PerfectAndMissedBeatsVibrateTheDevice()
+		{
+			int impacts = EngineTests.NativeStub_Haptics(0, 0), errors = EngineTests.NativeStub_Haptics(1, 2);
+			using (var battle = new Battle())
+			{
+				List<BeatAction> actions = battle.Actions(battle.Human);
+				battle.RunUntilTime(actions[0]);
+				battle.Controls.Press(actions[0], 1, Cue);
+				battle.Controls.Release(actions[0], Cue);
+				battle.RunUntil(() => battle.Ended.Any(x => x.Action == actions[1]), "the missed hold");
+				List<BeatActionResult.ResultType> results = battle.Ended.Select(x => x.Result.Type).ToList();
+				Assert.Contains(BeatActionResult.ResultType.MISS, results);
+				Assert.Equal(impacts + results.Count(x => x == BeatActionResult.ResultType.PERFECT), EngineTests.NativeStub_Haptics(0, 0));
+				Assert.Equal(errors + results.Count(x => x == BeatActionResult.ResultType.MISS), EngineTests.NativeStub_Haptics(1, 2));
+			}
+		}
+
+		/// <summary>
 		/// The player's first hold, pressed on its beat: held for its length it pays the level's
 		/// HoldScoreRefreshValue every HoldScoreRefreshTimeMs, then its start grade; lifted early it
 		/// fails.

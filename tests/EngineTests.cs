@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Runtime.InteropServices;
+using Game;
 using Game.Player;
 using Ixtarex.Engine;
 using Ixtarex.Templates;
@@ -49,6 +50,9 @@ namespace Tests
 
 		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
 		internal static extern void NativeStub_Key(int key);
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		internal static extern int NativeStub_Haptics(int generator, int type);
 
 		/// <summary>
 		/// Runs frames until the condition holds or the time is up.
@@ -138,6 +142,27 @@ namespace Tests
 			}
 			Assert.Null(GameApplication.Instance);
 			Assert.Equal(0, NativeStub_RunFrames(1, 0));
+		}
+
+		/// <summary>
+		/// The stand-in's device names no model: DevicesProfile.json's Default, Medium.json, is
+		/// applied at start (its menu frame-rate cap among its options).
+		/// </summary>
+		[Fact]
+		public void TheStartAppliesTheDevicesPerformanceProfile()
+		{
+			DanceOffPerformanceProfile.g_finaleTypeDeviceProfile = "Unknown";
+			FPSLimiter.MaxMenuFramerateLimit = 0;
+			MainLoop.Start(MainLoop.ModeType.Standalone, new[] { GameRoot }, false);
+			try
+			{
+				Assert.Equal("Medium.json", DanceOffPerformanceProfile.g_finaleTypeDeviceProfile);
+				Assert.Equal(30, FPSLimiter.MaxMenuFramerateLimit);
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
 		}
 
 		[Fact]

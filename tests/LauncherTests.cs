@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 using Game.Analytics;
 using Ixtarex.Engine;
 using Xunit;
@@ -49,6 +50,21 @@ namespace Tests
 			});
 			Assert.Contains("[AppsFlyer] tracking waits for the customer user id", log);
 			Assert.Null(GameApplication.Instance);
+		}
+
+		/// <summary>
+		/// The boot level's sound manager plays the menu music, and the main menu's PLAY its sound.
+		/// </summary>
+		[Fact]
+		public void MenusPlayTheirMusicAndTheirButtonsSounds()
+		{
+			string log = RunProgram(() => AndroidHost.Program.RunFrames(12, 0, new List<AndroidHost.Program.Touch>
+			{
+				new AndroidHost.Program.Touch { Frame = 10, Phase = 0, X = 540, Y = 960 },
+				new AndroidHost.Program.Touch { Frame = 11, Phase = 2, X = 540, Y = 960 }
+			}));
+			Assert.Matches(new Regex(@"^\[VSS\] actor \d+ action play_menu_music$", RegexOptions.Multiline), log);
+			Assert.Matches(new Regex(@"^\[VSS\] actor \d+ action play_sfx_ui_play$", RegexOptions.Multiline), log);
 		}
 
 		[Fact]

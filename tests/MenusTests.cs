@@ -100,6 +100,26 @@ namespace Tests
 			}
 		}
 
+		/// <summary>
+		/// The boot level holds what the stage list reads for the maxima: each stage's is its
+		/// song's MaxScore (Stage2_Music plays only Song3; Stage1_Music Song1 or Song2).
+		/// </summary>
+		[Fact]
+		public void TheStagesMaximaComeFromTheirSongsAtBoot()
+		{
+			GameApplication application = Boot();
+			try
+			{
+				Game.StageListComponent stages = application.World.SceneComponents.GetComponent<Game.StageListComponent>();
+				Assert.Equal(7000, stages.GetStageMaxScore("Stage2"));
+				Assert.Contains(stages.GetStageMaxScore("Stage1"), new[] { 5000, 6000 });
+			}
+			finally
+			{
+				EngineTests.Stop();
+			}
+		}
+
 		[Fact]
 		public void PlayLeadsToTheDisplayedStagesWhereALockedOneDoesNotOpen()
 		{
