@@ -204,6 +204,31 @@ namespace Tests
 		}
 
 		[Fact]
+		public void SurveyAcceptedOpensItsAddressWithTheFedId()
+		{
+			GameApplication application = Boot();
+			StringWriter output = new StringWriter();
+			TextWriter console = Console.Out;
+			Console.SetOut(output);
+			try
+			{
+				PlayerProfileComponent profile = EngineTests.LoadProfile(application.World, ct);
+				Tap(((Disclaimer)Popups.Top).YesButton);
+				profile.Trophies = 100;
+				Tap(((MainMenu)Meta.MenuStack.Top).PlayButton);
+				EngineTests.NativeStub_Key((int)InputManager.Key.Back);
+				Tap(Assert.IsType<KillswitchPopup>(Popups.Top).YesButton);
+				Assert.Equal(1, profile.Popups.SurveyPopupSeen);
+				Assert.Contains("Opening url https://survey.example.com/garronia?fedid=" + System.Web.HttpUtility.UrlEncode((string)application.World.GetAuthentication().FedId), output.ToString());
+			}
+			finally
+			{
+				Console.SetOut(console);
+				EngineTests.Stop();
+			}
+		}
+
+		[Fact]
 		public void BackOnTheMainMenuAsksToQuitAndYesExits()
 		{
 			GameApplication application = Boot();

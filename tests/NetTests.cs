@@ -8,6 +8,7 @@ using Ixtarex.Engine;
 using Ixtarex.Network;
 using Ixtarex.OnlinePlatform;
 using Game;
+using Game.Network;
 using Game.Player;
 using Xunit;
 
@@ -98,6 +99,40 @@ namespace Tests
 					finally
 					{
 						GameApplication.Destroy();
+					}
+				}
+				finally
+				{
+					server.Kill();
+				}
+			}
+		}
+
+		[Fact]
+		public void DebugSimpleServerLinkReachesTheGameServerStartedWithoutCredentials()
+		{
+			int port = OnlineServerFixture.FreePort();
+			using (OnlineServerFixture backend = new OnlineServerFixture())
+			using (Process server = StartGameServer($"-DataPaths={GameData}:-GameAssembliesFile=GameAssemblies.txt:-Server:-Headless:-Port={port}:-EnvironmentSwitcherUrl={backend.EnvironmentSwitcher}"))
+			{
+				try
+				{
+					string root = Path.Combine(Path.GetTempPath(), "NetTests-" + Guid.NewGuid().ToString("N"));
+					GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { root, $"-DataPaths={GameData}", $"-EnvironmentSwitcherUrl={backend.EnvironmentSwitcher}" }, false);
+					try
+					{
+						GameClientComponent client = application.World.GetGlobalComponent<GameClientComponent>();
+						ClientLink link = client.Links.Single(x => x.Id == "ss");
+						link.Settings.ServerPort = port;
+						GameClientComponent.StartSimpleServer();
+						// The server answers the handshake once it has opened a session for the client's FedId.
+						Assert.True(EngineTests.RunUntil(() => link.IsReady));
+						Assert.Equal((string)application.World.GetAuthentication().FedId, link.Connection.FedId);
+						Assert.True(client.SendToSS(new ArraySegment<byte>(new byte[] { 4, 5, 6, 7, 8, 9 }), TransportProtocol.Reliable) > 0);
+					}
+					finally
+					{
+						EngineTests.Stop();
 					}
 				}
 				finally
