@@ -270,7 +270,7 @@ namespace Ixtarex.Templates
 
         /// <summary>
         /// Creates a template from <paramref name="instance"/>: its type, its public read-write
-        /// properties that templates can hold, and for an <see cref="ITemplatable"/> its template
+        /// properties and fields that templates can hold, and for an <see cref="ITemplatable"/> its template
         /// children. An instance bound to a template gets that template as its base and only the
         /// properties that differ from it or that are marked as overrides.
         /// </summary>
@@ -307,30 +307,31 @@ namespace Ixtarex.Templates
             {
                 result.DeclaredType = TemplateContext.FindType(type.Name) == type ? type.Name : type.FullName;
             }
-            foreach (var property in type.GetProperties(BindingFlags.Instance | BindingFlags.Public))
+            foreach (var member in type.GetProperties(BindingFlags.Instance | BindingFlags.Public).Concat<MemberInfo>(type.GetFields(BindingFlags.Instance | BindingFlags.Public).Where(x => !x.IsInitOnly)))
             {
+                var property = member as PropertyInfo;
                 // The template binding itself (Template, TemplateConverter, TemplateLayer) is not
                 // a property of the object.
-                if (!property.CanRead || !property.CanWrite || property.GetSetMethod() == null || property.GetIndexParameters().Length != 0 || Ignored(property)
-                    || templatable != null && typeof(ITemplatable).GetProperty(property.Name) != null)
+                if (property != null && (!property.CanRead || !property.CanWrite || property.GetSetMethod() == null || property.GetIndexParameters().Length != 0) || Ignored(member)
+                    || templatable != null && typeof(ITemplatable).GetProperty(member.Name) != null)
                 {
                     continue;
                 }
                 object value;
                 try
                 {
-                    value = property.GetValue(instance);
+                    value = property != null ? property.GetValue(instance) : ((FieldInfo)member).GetValue(instance);
                 }
                 catch (TargetInvocationException)
                 {
                     continue;
                 }
-                var node = ToNode(value, property.PropertyType, context, visited, depth + 1);
+                var node = ToNode(value, property != null ? property.PropertyType : ((FieldInfo)member).FieldType, context, visited, depth + 1);
                 if (node == null)
                 {
                     continue;
                 }
-                var name = TName.PropertyName(property.Name);
+                var name = TName.PropertyName(member.Name);
                 if (baseTemplate != null && !(templatable != null && templatable.GetTemplateOverride(name)))
                 {
                     // Equal to the template, or null where the template has nothing: reading
