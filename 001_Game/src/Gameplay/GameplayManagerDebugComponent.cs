@@ -59,7 +59,7 @@ namespace Game.Gameplay
             if (loading) return; // We dont want to double load the game , Gameplay has already started to load.
             loading = true;
             ready = false;
-            World.SceneComponents.GetComponent<CharactersComponent>().NextOpponentId = "Yellow01";
+            World.SceneComponents.GetComponent<CharactersComponent>().NextOpponentId = OpponentIdOverride;
             LoadCharacters();
 
             sequencerComponent.OnMidiLoaded += SequencerComponent_OnMidiLoaded;
