@@ -1,5 +1,9 @@
+using System.Threading.Tasks;
+using Game.Player;
+using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Controls;
+using Ixtarex.Util;
 using UserInterface.Controls.Buttons.Base;
 using UserInterface.Controls.Menus.Base;
 using UserInterface.Gofers;
@@ -9,8 +13,8 @@ namespace UserInterface.Controls.Menus
 {
 	/// <summary>
 	/// The home of the menus screen. Each time it comes on top it tells the tracker
-	/// "LogoAppears" and "MainMenuReady" (the popup manager then shows the popups that are due);
-	/// its play button leads to the stage selection.
+	/// "LogoAppears", and "MainMenuReady" once the player's profile is loaded (the popup manager
+	/// then shows the popups that are due on it); its play button leads to the stage selection.
 	/// </summary>
 	[UIAsset("./Menus/Templates/Menus/MainMenu.ui")]
 	public class MainMenu : BaseMenu
@@ -27,7 +31,16 @@ namespace UserInterface.Controls.Menus
 
 			UITracker tracker = this.GetGofer<UITracker>();
 			tracker?.SendEvent(new UITrackingEventArgs { ID = "LogoAppears" });
-			tracker?.SendEvent(new UITrackingEventArgs { ID = "MainMenuReady" });
+			Ready(tracker).FireAndForgetTask();
+		}
+
+		private async Task Ready(UITracker tracker)
+		{
+			await Stage.World.GetProfileManager().GetUserComponentAsync<PlayerProfileComponent>(Stage.World.LevelCancellationToken);
+			if (MenuStack?.Top == this)
+			{
+				tracker?.SendEvent(new UITrackingEventArgs { ID = "MainMenuReady" });
+			}
 		}
 
 		protected override void OnButton(Button target)
