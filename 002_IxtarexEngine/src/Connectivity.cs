@@ -1,5 +1,4 @@
 using System;
-using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
@@ -8,8 +7,8 @@ namespace Ixtarex.Engine
 {
 	/// <summary>
 	/// Whether the device reaches the internet: the online platform's environment switcher
-	/// (-EnvironmentSwitcherUrl) answers a connection within the time given; without one, whether
-	/// a network is up.
+	/// (-EnvironmentSwitcherUrl) answers a connection within the time given; without one there is
+	/// no platform to reach.
 	/// </summary>
 	public static class Connectivity
 	{
@@ -18,7 +17,7 @@ namespace Ixtarex.Engine
 			string url = GameApplication.Instance?.Args?.EnvironmentSwitcherUrl;
 			if (string.IsNullOrEmpty(url) || !Uri.TryCreate(url, UriKind.Absolute, out Uri uri))
 			{
-				return NetworkInterface.GetIsNetworkAvailable();
+				return false;
 			}
 			using (TcpClient client = new TcpClient())
 			using (CancellationTokenSource timeout = CancellationTokenSource.CreateLinkedTokenSource(ct))
