@@ -11,12 +11,14 @@ using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
+using Newtonsoft.Json.Linq;
 using UserInterface.Controls.Containers;
 using UserInterface.Controls.Menus;
 using UserInterface.Controls.Menus.Base;
 using UserInterface.Controls.Menus.Debug;
 using UserInterface.Controls.Menus.Popups;
 using UserInterface.Gofers;
+using UserInterface.Gofers.Tracking;
 using UserInterface.Menus.Debug;
 using UserInterface.Root;
 using UserInterface.Root.Layers;
@@ -162,6 +164,7 @@ namespace Tests
 			try
 			{
 				PlayerProfileComponent profile = EngineTests.LoadProfile(application.World, ct);
+				EngineTests.RunUntil(() => Popups.Count > 0);
 				Disclaimer disclaimer = Assert.IsType<Disclaimer>(Popups.Top);
 				Tap(disclaimer.YesButton);
 				Assert.Equal(1, profile.Popups.LegalPopupSeen);
@@ -179,12 +182,59 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AcceptedLegalNoticeIsNotShownAgainAtASecondBootWithTheSameSaveFolder()
+		{
+			string root = Path.Combine(Path.GetTempPath(), "MenusTests-" + Guid.NewGuid().ToString("N"));
+			GameApplication application = Boot(root);
+			EngineTests.LoadProfile(application.World, ct);
+			EngineTests.RunUntil(() => Popups.Count > 0);
+			Tap(((Disclaimer)Popups.Top).YesButton);
+			GameApplication.Destroy();
+
+			application = Boot(root);
+			try
+			{
+				bool ready = false;
+				Meta.GetGofer<UITracker>().UIEvent += (sender, e) => ready |= e.ID == "MainMenuReady";
+				PlayerProfileComponent profile = EngineTests.LoadProfile(application.World, ct);
+				Assert.True(EngineTests.RunUntil(() => ready));
+				Assert.Equal(0, Popups.Count);
+				Assert.Equal(1, profile.Popups.LegalPopupSeen);
+			}
+			finally
+			{
+				EngineTests.Stop();
+			}
+		}
+
+		[Fact]
+		public void AppPreferencesAreReadAtStartAndTheClientsValuesSaved()
+		{
+			string root = Path.Combine(Path.GetTempPath(), "MenusTests-" + Guid.NewGuid().ToString("N"));
+			string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Ixtarex", Path.GetFileName(root), AppPreferences.FileName);
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			File.WriteAllText(file, "{ \"FriendCode\": \"ABC123\" }");
+			GameApplication application = Boot(root);
+			try
+			{
+				Assert.Equal("ABC123", Game.GameDll.DebugAppPref.FriendCode);
+				PlayerProfileComponent profile = EngineTests.LoadProfile(application.World, ct);
+				Assert.Equal(profile.Alias, (string)JObject.Parse(File.ReadAllText(file))["FriendCode"]);
+			}
+			finally
+			{
+				EngineTests.Stop();
+			}
+		}
+
+		[Fact]
 		public void RateUsShowsFromItsTrophiesUntilAnswered()
 		{
 			GameApplication application = Boot();
 			try
 			{
 				PlayerProfileComponent profile = EngineTests.LoadProfile(application.World, ct);
+				EngineTests.RunUntil(() => Popups.Count > 0);
 				Tap(((Disclaimer)Popups.Top).YesButton);
 				profile.Trophies = 60;
 				Tap(((MainMenu)Meta.MenuStack.Top).PlayButton);
@@ -210,6 +260,7 @@ namespace Tests
 			try
 			{
 				EngineTests.LoadProfile(application.World, ct);
+				EngineTests.RunUntil(() => Popups.Count > 0);
 				Tap(((Disclaimer)Popups.Top).YesButton);
 				EngineTests.NativeStub_Key((int)InputManager.Key.Back);
 				Prompt prompt = Assert.IsType<Prompt>(Popups.Top);
