@@ -303,6 +303,7 @@ namespace Tests
 			try
 			{
 				PlayerProfileComponent profile = EngineTests.LoadProfile(application.World, ct);
+				EngineTests.RunUntil(() => Popups.Count > 0);
 				Tap(((Disclaimer)Popups.Top).YesButton);
 				profile.Trophies = 100;
 				Tap(((MainMenu)Meta.MenuStack.Top).PlayButton);
