@@ -33,9 +33,9 @@ namespace Editor
 
 		public static int Main(string[] args)
 		{
-			double wait = double.Parse(Option(args, "--wait") ?? "0", CultureInfo.InvariantCulture);
-			int frames = int.Parse(Option(args, "--frames") ?? "0", CultureInfo.InvariantCulture);
-			double seconds = double.Parse(Option(args, "--seconds") ?? "0", CultureInfo.InvariantCulture);
+			double wait = double.Parse(AndroidHost.Program.Option(args, "--wait") ?? "0", CultureInfo.InvariantCulture);
+			int frames = int.Parse(AndroidHost.Program.Option(args, "--frames") ?? "0", CultureInfo.InvariantCulture);
+			double seconds = double.Parse(AndroidHost.Program.Option(args, "--seconds") ?? "0", CultureInfo.InvariantCulture);
 			List<string> commands = args.Where((x, i) => !x.StartsWith("-") && (i == 0 || !Options.Contains(args[i - 1]))).ToList();
 			string root = Path.Combine(MainLoop.Executable, "..", "..");
 			string[] engineArgs = new[] { root, "-GameAssembliesFile=GameAssemblies.txt" }.Concat(args.Where(x => x.StartsWith("-") && !x.StartsWith("--"))).ToArray();
@@ -105,12 +105,6 @@ namespace Editor
 			{
 				return new JValue(text);
 			}
-		}
-
-		private static string Option(string[] args, string name)
-		{
-			int index = Array.IndexOf(args, name);
-			return index >= 0 && index + 1 < args.Length ? args[index + 1] : null;
 		}
 	}
 }
