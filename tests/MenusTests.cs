@@ -197,6 +197,27 @@ namespace Tests
 
 		private static UserInterface.Gofers.Flow.PopupStack Popups => Meta.GetGofer<UserInterface.Gofers.Flow.PopupStack>();
 
+		/// <summary>
+		/// Loads the player's profile and accepts the legal notice that then shows.
+		/// </summary>
+		private PlayerProfileComponent AcceptLegalNotice(GameApplication application)
+		{
+			PlayerProfileComponent profile = EngineTests.LoadProfile(application.World, ct);
+			EngineTests.RunUntil(() => Popups.Count > 0);
+			Tap(((Disclaimer)Popups.Top).YesButton);
+			return profile;
+		}
+
+		/// <summary>
+		/// Gives the player the trophies, then goes to the stages and back, so the main menu is ready again.
+		/// </summary>
+		private static void BackToTheMainMenuWith(PlayerProfileComponent profile, int trophies)
+		{
+			profile.Trophies = trophies;
+			Tap(((MainMenu)Meta.MenuStack.Top).PlayButton);
+			EngineTests.NativeStub_Key((int)InputManager.Key.Back);
+		}
+
 		[Fact]
 		public void LegalNoticeShowsOnTheMainMenuUntilAccepted()
 		{
@@ -226,9 +247,7 @@ namespace Tests
 		{
 			string root = Path.Combine(Path.GetTempPath(), "MenusTests-" + Guid.NewGuid().ToString("N"));
 			GameApplication application = Boot(root);
-			EngineTests.LoadProfile(application.World, ct);
-			EngineTests.RunUntil(() => Popups.Count > 0);
-			Tap(((Disclaimer)Popups.Top).YesButton);
+			AcceptLegalNotice(application);
 			GameApplication.Destroy();
 
 			application = Boot(root);
@@ -273,18 +292,13 @@ namespace Tests
 			GameApplication application = Boot();
 			try
 			{
-				PlayerProfileComponent profile = EngineTests.LoadProfile(application.World, ct);
-				EngineTests.RunUntil(() => Popups.Count > 0);
-				Tap(((Disclaimer)Popups.Top).YesButton);
-				profile.Trophies = 60;
-				Tap(((MainMenu)Meta.MenuStack.Top).PlayButton);
-				EngineTests.NativeStub_Key((int)InputManager.Key.Back);
+				PlayerProfileComponent profile = AcceptLegalNotice(application);
+				BackToTheMainMenuWith(profile, 60);
 				Prompt rate = Assert.IsType<Prompt>(Popups.Top);
 				Tap(rate.NoButton);
 				Assert.Equal(1, profile.Popups.RateUsPopupSeenCount);
 
-				Tap(((MainMenu)Meta.MenuStack.Top).PlayButton);
-				EngineTests.NativeStub_Key((int)InputManager.Key.Back);
+				BackToTheMainMenuWith(profile, 60);
 				Assert.Equal(0, Popups.Count);
 			}
 			finally
@@ -302,12 +316,8 @@ namespace Tests
 			Console.SetOut(output);
 			try
 			{
-				PlayerProfileComponent profile = EngineTests.LoadProfile(application.World, ct);
-				EngineTests.RunUntil(() => Popups.Count > 0);
-				Tap(((Disclaimer)Popups.Top).YesButton);
-				profile.Trophies = 100;
-				Tap(((MainMenu)Meta.MenuStack.Top).PlayButton);
-				EngineTests.NativeStub_Key((int)InputManager.Key.Back);
+				PlayerProfileComponent profile = AcceptLegalNotice(application);
+				BackToTheMainMenuWith(profile, 100);
 				Tap(Assert.IsType<KillswitchPopup>(Popups.Top).YesButton);
 				Assert.Equal(1, profile.Popups.SurveyPopupSeen);
 				Assert.Contains("Opening url https://survey.example.com/garronia?fedid=" + System.Web.HttpUtility.UrlEncode((string)application.World.GetAuthentication().FedId), output.ToString());
@@ -325,9 +335,7 @@ namespace Tests
 			GameApplication application = Boot();
 			try
 			{
-				EngineTests.LoadProfile(application.World, ct);
-				EngineTests.RunUntil(() => Popups.Count > 0);
-				Tap(((Disclaimer)Popups.Top).YesButton);
+				AcceptLegalNotice(application);
 				EngineTests.NativeStub_Key((int)InputManager.Key.Back);
 				Prompt prompt = Assert.IsType<Prompt>(Popups.Top);
 				Tap(prompt.YesButton);
