@@ -383,9 +383,12 @@ namespace Game
 			{
 				// The update removes the old preset and adds a new one built from the NewPreset
 				// settings, so the result may get a different Id from the one given. If creation
-				// fails, the old preset is still gone and true is returned.
+				// fails, the old preset is kept and false is returned.
+				var newPres = CreatePresetAtTime(NewPresetAnimationClip, NewPresetAnimationTime, NewPresetId);
+				if (newPres == null)
+					return false;
 				RemovePreset(id);
-				AddPresetAtTime(NewPresetAnimationClip, NewPresetAnimationTime, NewPresetId);
+				AddPreset(NewPresetId, newPres);
 				SetTemplateOverride(TName.PropertyName("SavedPresets"), true);
 				return true;
 			}
