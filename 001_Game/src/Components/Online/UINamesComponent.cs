@@ -107,9 +107,8 @@ namespace Game.Components.Online
 
         public async Task<List<FakeUser>> GetFakeUsersAsync( CancellationToken ct )
         {
-            // FakeUsers now refers to the same list object as FallbackFakeUsers, so the
-            // single-user Add below also grows the fallback list; each successful call with Amount
-            // of 1 or less leaves one more entry in it.
+            // FakeUsers starts as the fallback list; a successful result below replaces it with a
+            // new list, so the fallback list itself is never modified here.
             FakeUsers = FallbackFakeUsers;
 
             if ( FallbackUsersOnly ) {
@@ -142,7 +141,7 @@ namespace Game.Components.Online
                 // outside the try block.
                 if ( Amount <= 1 )
                 {
-                    FakeUsers.Add( JsonConvert.DeserializeObject<FakeUser>( names ) );
+                    FakeUsers = new List<FakeUser> { JsonConvert.DeserializeObject<FakeUser>( names ) };
                 }
                 else
                 {
