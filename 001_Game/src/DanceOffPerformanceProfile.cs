@@ -487,8 +487,10 @@ namespace Game
                     foreach( var comp in group.Components )
                     {
                         MaterialComponent material = (MaterialComponent)comp;
-                        // Add throws on a duplicate key, so setting true twice without false in
-                        // between fails on the first material already stored.
+                        // A material already stored keeps its original technique and is skipped,
+                        // so setting true twice without false in between changes nothing.
+                        if( g_MaterialsDefault.ContainsKey( material ) )
+                            continue;
                         g_MaterialsDefault.Add( material, material.Technique );
                         material.Technique = material.Technique == "Alpha" ? techniqueNameAlpha : techniqueName;
                     }
