@@ -57,7 +57,9 @@ namespace Game
             // keys rather than the live collection.
             foreach ( StatType statType in stats.Keys.ToList<StatType>() )
             {
-                stats[statType].Add( addStats.GetStat( statType ) );
+                DancerStat addStat = addStats.GetStat( statType );
+                if ( addStat != null )
+                    stats[statType].Add( addStat );
             }
             return this;
         }
