@@ -50,7 +50,7 @@ namespace Game
 
         public void StopMusic()
         {
-            globalAudioActor.StartAction(StopMusicAction);
+            globalAudioActor?.StartAction(StopMusicAction);
         }
     }
 }
