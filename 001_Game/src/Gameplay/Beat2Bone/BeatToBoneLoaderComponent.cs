@@ -41,7 +41,7 @@ namespace Game.Gameplay.Beat2Bone
             // For musicId "m1" and dico "d" this gives "Templates/B2B/BonesPresets//m1/d.tx".
             string loadPath = TemplatesFolderPath + "/" + musicId + "/" + dico + ".tx";
             GameObject templateHolderGo = GameObject.AddGameObjectFromFile(loadPath);
-            if (musicId != null)
+            if (templateHolderGo != null)
             {
                 BeatToBoneTemplateHolderComponent b2bTemplateHolder = templateHolderGo.GetComponent<BeatToBoneTemplateHolderComponent>();
                 PresetsByDico[dico] = b2bTemplateHolder.PresetInfo;
