@@ -41,7 +41,7 @@ namespace Game.Gameplay
             }
             // Returns None even for a graded start, so the pattern does not publish the start
             // grade as a result.
-            return beginTouchResult != null ? BeatActionResult.None : BeatActionResult.Miss;
+            return beginTouchResult != null && beginTouchResult.Type != BeatActionResult.ResultType.MISS ? BeatActionResult.None : (beginTouchResult ?? BeatActionResult.Miss);
         }
 
         public override BeatActionResult OnTouchUpdate(Time time, BeatActionControlEventArgs e)
