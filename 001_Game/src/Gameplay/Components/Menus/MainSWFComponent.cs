@@ -27,6 +27,8 @@ namespace Game.Gameplay.Components.Menus
 
 			// Uses the StageListComponent on the scene components to load the menu level.
 			StageListComponent stageListComponent = GameApplication.Instance.World.SceneComponents.GetComponent<StageListComponent>();
+			GameApplication.Instance.World.LoadedScene -= OnMainMenuLevelLoaded;
+			GameApplication.Instance.World.LoadedScene += OnMainMenuLevelLoaded;
 			stageListComponent.LoadLevel(MenuLevel.LevelPath);
 		}
 
