@@ -205,7 +205,7 @@ namespace Game.Gameplay
         /// </summary>
         public Dictionary<BeatAction.BeatType, DeltaDNAActionData> CalculateAverageActionResults()
         {
-            Dictionary<BeatAction.BeatType, DeltaDNAActionData> copy = null;
+            Dictionary<BeatAction.BeatType, DeltaDNAActionData> copy = PlayerActionData;
             List<BeatAction.BeatType> keys = PlayerActionData.Keys.ToList();
             foreach (BeatAction.BeatType k in keys)
             {
