@@ -372,8 +372,8 @@ namespace Game
 				OnEndEvent(animatorEvent.Name);
 				return;
 			}
-			// Event names with no matching case are ignored. Intro, SwitchIn and SwitchOut events
-			// are never raised from here.
+			// Event names with no matching case are ignored. Intro, SwitchOn and SwitchOff names
+			// raise the Intro, SwitchIn and SwitchOut events.
 			switch (animatorEvent.Name)
 			{
 				case "Continue":
@@ -421,6 +421,15 @@ namespace Game
 					break;
 				case "Exhausted":
 					ExhaustedEvent?.Invoke(this, null);
+					break;
+				case "Intro":
+					IntroEvent?.Invoke(this, null);
+					break;
+				case "SwitchOn":
+					SwitchInEvent?.Invoke(this, null);
+					break;
+				case "SwitchOff":
+					SwitchOutEvent?.Invoke(this, null);
 					break;
 			}
 		}
