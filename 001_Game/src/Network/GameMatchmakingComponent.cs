@@ -32,8 +32,8 @@ namespace Game.Network
 
         void TryLaunchGame()
         {
-            if (!launched && World.GetGlobalComponent<ServerComponent>().Connections.Count == numPlayersPerMatch &&
-                World.PlayMode == PlayMode.Server &&
+            if (!launched && World.PlayMode == PlayMode.Server &&
+                World.GetGlobalComponent<ServerComponent>().Connections.Count == numPlayersPerMatch &&
                 World.GetGlobalComponent<SequencerComponent>() != null)
             {
                 LaunchGame();
