@@ -508,8 +508,14 @@ namespace Game.Player
         public void AddRateUsPopupSeen() => AddPopupSeen(CancellationToken, PopupsData.Type.RATEUS);
         private async void AddPopupSeen(CancellationToken ct, PopupsData.Type popupName)
         {
-            var success = await AddPopupSeenRequest(ct, popupName);
-            ct.ThrowIfCancellationRequested();
+            try
+            {
+                var success = await AddPopupSeenRequest(ct, popupName);
+                ct.ThrowIfCancellationRequested();
+            }
+            catch (OperationCanceledException)
+            {
+            }
         }
 
         [Remote(RemoteAttribute.Permission.Local | RemoteAttribute.Permission.Dedicated, RemoteAttribute.Permission.Local | RemoteAttribute.Permission.Dedicated)]
