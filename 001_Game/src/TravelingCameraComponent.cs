@@ -72,6 +72,7 @@ namespace Game
                 if (timeNeededToNextKeyframe < 1e-06f)
                 {
                     RestartTraveling();
+                    return;
                 }
                 _isPlaying = true;
                 TravelingStarted?.Invoke(this, EventArgs.Empty);
@@ -237,11 +238,12 @@ namespace Game
         {
             if (Keyframes.Count > 0)
             {
-                // The target is index + 1. currentKeyframeIndex is not changed here, so the
-                // segment starts from whatever keyframe is already current.
+                // The target is index + 1, and the segment starts from keyframe index.
+                currentKeyframeIndex = index;
                 SetNextTravelingStep(index + 1);
                 Main = true;
-                ResumeTraveling();
+                if (nextKeyframeIndex < Keyframes.Count)
+                    ResumeTraveling();
             }
         }
 
@@ -254,9 +256,12 @@ namespace Game
         public void Travel(int indexTo, int indexFrom = -1)
         {
             // A negative indexFrom keeps the current pose; otherwise the camera jumps to that
-            // keyframe first. currentKeyframeIndex is not changed either way.
+            // keyframe first, and currentKeyframeIndex is set to it.
             if (indexFrom >= 0)
+            {
                 SetPosition(indexFrom);
+                currentKeyframeIndex = indexFrom;
+            }
 
             SetNextTravelingStep(indexTo);
             ResumeTraveling();
@@ -431,7 +436,7 @@ namespace Game
                 }
 
                 var go = GameObject.Parent.AddGameObject(null, string.Format(frameName, Keyframes.Count + 1), cam.GameObject.WorldPosition, cam.GameObject.WorldRotation);
-                Keyframes.Insert(InsertKeyframeAt, go.AddComponent<TravelingCameraKeyframeComponent>());
+                Keyframes.Insert(Math.Min(InsertKeyframeAt, Keyframes.Count), go.AddComponent<TravelingCameraKeyframeComponent>());
 
                 InsertKeyframeAt = -1;
                 GameObject.SetPropertyOverriden(nameof(Keyframes), true);
