@@ -66,14 +66,14 @@ namespace Game
 
             for (int i = 0; i < Camera.Keyframes.Count; i++)
             {
-                // A null slot is skipped, but the segment from the previous keyframe still reads
-                // it as i + 1.
+                // A null slot is skipped, and no segment from the previous keyframe is drawn
+                // into it.
                 if (Camera.Keyframes[i] == null) continue;
                 var position = GameObject.WorldToObject(Camera.Keyframes[i].GameObject.WorldPosition);
                 // The first keyframe is drawn twice as large to mark where the path starts.
                 GeometryFactory.CreateCube(this, position, i == 0 ? 0.3f : 0.15f, Color, material);
                 GeometryFactory.CreateArrow(this, position, GameObject.WorldToObject(Camera.Keyframes[i].GameObject.WorldPosition + Camera.Keyframes[i].GameObject.Front * 1.5f), Color32.Green, material, 0.15f, 0.1f);
-                if (i + 1 < Camera.Keyframes.Count)
+                if (i + 1 < Camera.Keyframes.Count && Camera.Keyframes[i + 1] != null)
                 {
                     // The next keyframe's interpolation mode decides how the segment leading into
                     // it is drawn.
