@@ -20,8 +20,8 @@ namespace Game.Util
 
         public override void OnStart()
         {
-            // Calls the base OnCreate rather than OnStart.
-            base.OnCreate();
+            // Calls the base OnStart first.
+            base.OnStart();
             globalInstance = World.GetGlobalComponent<ComponentType>();
         }
 
