@@ -349,7 +349,7 @@ namespace Game.Utilities.Extensions
 
         public static int Multiply(this int value, double factor)
         {
-            double result = factor * value;
+            decimal result = (decimal)factor * value;
             // Rounds up: 10 times 1.25 gives 13; a negative product like -12.5 gives -12.
             return (int)Math.Ceiling(result);
         }
