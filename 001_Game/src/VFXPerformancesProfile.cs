@@ -26,6 +26,8 @@ namespace Game
         {
             base.OnStart();
 
+            vfxComp = this;
+
             if( !GlobalEnabled )
                 EnableGameObject( GlobalEnabled );
 
@@ -70,13 +72,15 @@ namespace Game
                 return GlobalEnabled;
             }
             set {
-                // The component is cached once. Only active components are searched, so a disabled
-                // VFX object is not found and the setter does nothing.
+                // The component is cached at start, or found once among the active components.
+                // Without a component only the global flag is changed.
                 if( vfxComp == null )
                     vfxComp = GetVFXComponent();
 
                 if( vfxComp != null )
                     vfxComp.EditorDebugState = value;
+                else
+                    GlobalEnabled = value;
             }
         }
 
