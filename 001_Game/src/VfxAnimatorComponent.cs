@@ -103,6 +103,8 @@ namespace Game
 			// EmbeddedAnimatorComponents.
 			if (Animator == null)
 				Animator = GuessCorrectAnimator ();
+			if (Animator == null)
+				return;
 			// The rest of the class treats -1 as "clip not present".
 			this.startClipIndex = Animator.GetClipIndex (this.startClipName);
 			this.loopClipIndex = Animator.GetClipIndex (this.loopClipName);
@@ -117,8 +119,11 @@ namespace Game
 			base.OnStart();
 			
 			// Goes straight to the loop clip. Start is the state only until this call.
-			TriggerStart();
-			this.Animator.FakeUpdate(0);
+			if (this.Animator != null)
+			{
+				TriggerStart();
+				this.Animator.FakeUpdate(0);
+			}
 			// Objects whose name contains "Trail" switch to remap 1, "Fingers To Hands, Toes To
 			// Feet", which also raises the change event.
 			if (base.GameObject.Name.Contains("Trail"))
@@ -131,7 +136,8 @@ namespace Game
 		{
 			base.OnDestroy ();
 
-			this.Animator.EventHandlers -= this.AnimatorEvent;
+			if (this.Animator != null)
+				this.Animator.EventHandlers -= this.AnimatorEvent;
 		}
 
 		public void TriggerStart ()
