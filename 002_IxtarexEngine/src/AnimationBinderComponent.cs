@@ -926,6 +926,10 @@ namespace Ixtarex.Engine
                     foreach (var filename in Filenames)
                     {
                         var library = ColladaDatabase.FromFile(filename);
+                        if (library == null)
+                        {
+                            continue;
+                        }
                         animation.AddAnimationLibrary(library);
                         for (int j = 0, m = library.GetAnimationClipCount(); j < m; ++j)
                         {
