@@ -9,8 +9,8 @@ using Ixtarex.Collections;
 namespace Ixtarex.Engine
 {
 	/// <summary>
-	/// Wraps a native animation set. The constructor stores the native pointer in handle, but
-	/// disposal only destroys selfPtr, which is set through InitSelf.
+	/// Wraps a native animation set. The constructor stores the native pointer in handle and
+	/// hands it to InitSelf as selfPtr, which disposal destroys.
 	/// </summary>
 	public class AnimationSet : IDisposable, INativeReference
 	{
@@ -36,6 +36,7 @@ namespace Ixtarex.Engine
 			// handle is never checked against zero here or in the other calls, so a failed native
 			// create shows up only when handle is first used.
 			handle = Create_private ();
+			InitSelf( handle );
 		}
 
 		public void AddAnimationLibrary(ColladaDatabase database)
