@@ -218,7 +218,7 @@ namespace Ixtarex.Engine
 					// DualLinear7 maps to size 13 because size 13 yields 7 taps, matching the
 					// shader technique suffix.
 					var kernelSize = Sampling == BloomSampling.DualLinear5 ?
-						5 :
+						9 :
 						Sampling == BloomSampling.DualLinear7 ?
 							13 :
 							9;
