@@ -280,7 +280,7 @@ namespace Ixtarex.Engine
       Angle angle2 = GameMath.Atan2(vector3.Y, num2);
       Angle angle3 = angle1 + yaw;
       Angle angle4 = angle2 + pitch;
-      Angle angle5 = angle4.Normalize(AngleNormalizeMode.ZeroTwoPi);
+      Angle angle5 = (angle4 + Angle.FromRadians((float) System.Math.PI)).Normalize(AngleNormalizeMode.ZeroTwoPi) + Angle.FromRadians(-(float) System.Math.PI);
       Angle angle6 = angle5.Clamp(-maxPitch, maxPitch);
       // These lines convert back from spherical coordinates. Y carries the sine of the pitch, and
       // X and Z share its cosine.
@@ -466,9 +466,10 @@ namespace Ixtarex.Engine
           System.IntPtr pDest = frustumCoordPrivate + num * index;
           vector3Array[index] = (Vector3) Marshal.PtrToStructure(pDest, typeof (Vector3));
         }
-        // WorldToObject converts the array in place, so the corners are returned in the camera
-        // object's local space.
-        this.GameObject.WorldToObject(vector3Array);
+        // The native corners are in camera space. Each one is rotated and moved by the camera's
+        // world transform, so the corners are returned in world space.
+        for (int index = 0; index < 8; ++index)
+          vector3Array[index] = this.GameObject.WorldPosition + this.GameObject.RotateObjectToWorld(vector3Array[index]);
         return vector3Array;
       }
     }
