@@ -273,7 +273,7 @@ namespace Ixtarex.Engine
                 var clans = await SearchClansServer(ct, category, name, int.MinValue, null, int.MinValue, 1);
                 ct.ThrowIfCancellationRequested();
 
-                if (clans.Any((x) => x.Name.ToLower() == nameLower))
+                if (clans.Any((x) => x.Name.ToLower() == nameLower && x.Id != Clan?.Id))
                 {
                     return new PreConditionsResult() { Result = ClanOperationResult.ClanWithSameNameExists, Name = name, Category = category, Description = description };
                 }
@@ -807,6 +807,7 @@ namespace Ixtarex.Engine
                     {
                         return clanResult.Result;
                     }
+                    result = ClanOperationResult.Success;
 
                     // This branch only handles a pending request; a stored clan id finishes after
                     // GetClanServer has set Clan.
