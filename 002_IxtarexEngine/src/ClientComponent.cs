@@ -693,9 +693,9 @@ namespace Ixtarex.Engine
                     {
                         return result;
                     }
-                    // Goes back through the shared entry point, so the retry is again shared with
-                    // other callers.
-                    return await GetCurrentClientLinkAsync(ct);
+                    // Runs the check again inside the same shared task, so other callers keep
+                    // waiting on it.
+                    return await GetCurrentClientLinkAsyncTask(ct);
                 }
             }
             finally
@@ -1313,7 +1313,9 @@ namespace Ixtarex.Engine
             // Failure and disconnect handlers are attached only after the transport connect and
             // anonymous session succeed. Disconnect removes them again, and so does any later
             // ConnectToServer call on the same link.
+            link.ConnectionFailed -= Link_ConnectionFailed;
             link.ConnectionFailed += Link_ConnectionFailed;
+            link.Disconnected -= Link_Disconnected;
             link.Disconnected += Link_Disconnected;
 
             sw = Stopwatch.StartNew();
@@ -1322,6 +1324,7 @@ namespace Ixtarex.Engine
 
             // DataReceived is hooked only after the handshake, so no game data is forwarded for a
             // link whose handshake has not finished.
+            link.DataReceived -= Link_DataReceived;
             link.DataReceived += Link_DataReceived;
             CurrentClientLink = DetermineCurrentClientLinkConnected(link, LinkEvent.Connected);
             OnLinkConnected(link);
@@ -1362,7 +1365,7 @@ namespace Ixtarex.Engine
             {
                 // The pause is sent only when a different link is current and connected. Pausing
                 // the link that is about to connect would stall it.
-                if (IsConnected && CurrentClientLink != link)
+                if (CurrentClientLink != null && IsConnected && CurrentClientLink != link)
                 {
                     Stopwatch sw = Stopwatch.StartNew();
                     await PauseServerInternal(CurrentClientLink, new JObject(), ct);
@@ -1385,9 +1388,11 @@ namespace Ixtarex.Engine
 
         protected void Link_Disconnected(object link, EventArgs e)
         {
-            // The current link is reset on every link disconnect, even when the link that dropped
-            // was not the current one.
-            CurrentClientLink = DetermineCurrentClientLinkConnected(link as ClientLink, LinkEvent.Disconnected);
+            // The current link is reset only when the link that dropped is the current one.
+            if (CurrentClientLink == link)
+            {
+                CurrentClientLink = DetermineCurrentClientLinkConnected(link as ClientLink, LinkEvent.Disconnected);
+            }
             // Disconnected is raised only once no link at all is still connected.
             if (ActiveConnectionCount == 0)
             {
