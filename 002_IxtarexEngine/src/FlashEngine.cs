@@ -204,16 +204,19 @@ namespace Ixtarex.Engine
 		}
 
 		/// <summary>
-		/// Removes this file's class names from the merged table even if another file's definition
-		/// is stored under the same name.
+		/// Removes this file's class names from the merged table only where the stored definition
+		/// came from this file.
 		/// </summary>
 		internal void UnregisterFile(SWFFile swfFile)
 		{
 			GameApplication.Instance.Context.Send((_) =>
 			{
-				foreach (string s in swfFile.symbolMapping.Values.ToList())
+				foreach (int i in swfFile.symbolMapping.Keys.ToList())
 				{
-					mergedClassMap.Remove(s);
+					string s = swfFile.symbolMapping[i];
+					CharacterDefinition current;
+					if (swfFile.definitions.ContainsKey(i) && mergedClassMap.TryGetValue(s, out current) && ReferenceEquals(current, swfFile.definitions[i]))
+						mergedClassMap.Remove(s);
 				}
 				swfFiles.Remove(swfFile.filename);
 			}, null);
