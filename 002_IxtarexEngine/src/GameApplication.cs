@@ -296,7 +296,7 @@ namespace Ixtarex.Engine
 
 		public string ServerDlcSlot => World.GetClient()?.CurrentClientLink?.Connection?.ServerDlcSlot ?? "";
 
-		public string Silo => World.GetAuthentication()?.Session.Silo ?? "";
+		public string Silo => World.GetAuthentication()?.Session?.Silo ?? "";
 
 		public DateTime ServerTime => World.GetServerTime() ?? DateTime.MinValue;
 
