@@ -301,13 +301,13 @@ namespace Ixtarex.Engine
                 GameCode = "";
             }
 
-            // The slot fields are read only when a "dlc" entry exists; note they are read from the
-            // top level, not from inside "dlc".
-            if (importData2["dlc"] != null)
+            // The slot fields are read only when a "dlc" entry exists; they are read from inside
+            // "dlc".
+            if (importData2["dlc"] is JObject dlcData)
             {
-                PreviousDlcSlot = importData2.SafeGetString("previousSlot", "");
+                PreviousDlcSlot = dlcData.SafeGetString("previousSlot", "");
                 // Left null for non-DLC configs, which makes DlcSlot fall back to Version.
-                dlcSlot = importData2.SafeGetString("slot", "");
+                dlcSlot = dlcData.SafeGetString("slot", "");
             }
         }
 
