@@ -49,6 +49,7 @@ namespace Ixtarex.Engine
                 if (!Created)
                 {
                     maxLightCount = GameMath.Max(1, value);
+                    if (lightCount > maxLightCount) lightCount = maxLightCount;
                 }
                 else
                 {
