@@ -292,7 +292,7 @@ namespace Ixtarex.Engine
 			await LanguageChangedAsyncTasks(newCulture);
 			// The previous culture is passed as null because this path does not track it.
 			LanguageChanged?.Invoke(null, newCulture);
-			PostLanguageChanged?.Invoke(null, Culture);
+			PostLanguageChanged?.Invoke(null, newCulture);
 		}
 
 		private async Task LanguageChangedAsyncTasks(Culture newCulture)
