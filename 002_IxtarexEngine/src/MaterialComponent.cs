@@ -272,7 +272,7 @@ namespace Ixtarex.Engine
         {
             // The old material is kept until the new one has copied its settings, and is then
             // unhooked and disposed. When the file is missing or fails to load, the old material
-            // is still disposed and the field keeps pointing at it.
+            // is still disposed and the field is cleared.
             var former = material;
 
             if (string.IsNullOrWhiteSpace(fileName) == false && GlfStream.Exists(fileName))
@@ -293,6 +293,7 @@ namespace Ixtarex.Engine
             {
                 former.DataChanged -= Material_DataChanged;
                 former?.Dispose();
+                if (material == former) material = null;
                 former = null;
             }
 
