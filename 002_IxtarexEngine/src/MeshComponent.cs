@@ -1502,10 +1502,9 @@ namespace Ixtarex.Engine
 				if (type.IsIndexed())
 				{
 					Vector3[] array = new Vector3[PrimitiveCount * 3];
-					// Translated indices are used to look up this part's own vertex array. This
-					// assumes that, after translation, the indices still fall within this part's
-					// vertex count.
-					var indexesOriginal = GetIndices<ushort>(MeshIndexOptions.Translate);
+					// Untranslated indices are used to look up this part's own vertex array, so
+					// they fall within this part's vertex count.
+					var indexesOriginal = GetIndices<ushort>(MeshIndexOptions.None);
 
 					// The array reads PrimitiveCount * 3 indices. Example: 4 triangles read
 					// indices 0 to 11.
