@@ -691,6 +691,7 @@ namespace Ixtarex.Engine
 			set
 			{
 				FlashEngine.Instance.SetFontScale(value);
+				GlobalFontScale = value;
 			}
 		}
 		public float FontMaxScale
