@@ -1340,7 +1340,7 @@ namespace Ixtarex.Engine
 								var toAdd = value.Where(x => addedKeys.Contains(x.Key)).ToList();
 								ObjectsCreationSettings_CollectionChanged(objectsCreationSettings, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Add, toAdd));
 
-								var changedKey = value.Keys.Intersect(oldList.Keys).Where(key => value[key] != objectsCreationSettings[key]);
+								var changedKey = value.Keys.Intersect(oldList.Keys).Where(key => value[key] != oldList[key]);
 								var changedDicNew = value.Where(x => changedKey.Contains(x.Key)).ToList();
 								var changedDicOld = oldList.Where(x => changedKey.Contains(x.Key)).ToList();
 								ObjectsCreationSettings_CollectionChanged(objectsCreationSettings, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Replace, changedDicNew, changedDicOld));
