@@ -84,8 +84,9 @@ namespace Ixtarex.Engine
 			base.OnStop();
 			if (this.NotificationComponent != null)
 			{
-				// The AppFocusGained handler is not removed here but in OnDestroy, so a stop/start
-				// cycle adds a second focus subscription.
+				// The AppFocusGained handler is removed here as well, so a stop/start cycle keeps a
+				// single focus subscription.
+				base.World.AppFocusGained -= new Action(this.World_AppFocusGained);
 				this.NotificationComponent.System.NotificationReceived -= new EventHandler<Notification>(this.NotificationReceiver_NotificationReceived);
 				this.NotificationComponent = null;
 			}
@@ -235,9 +236,9 @@ namespace Ixtarex.Engine
 
 		public async Task HitIgpBuyLink(CancellationToken ct, string promotedGame = "", string ctg = "")
 		{
-			// These link hits do not check for a browser, unlike launch and resume, so a missing
-			// browser is not guarded here.
-			if (this.World.GetAuthentication()?.Session == null)
+			// These link hits, like launch and resume, send nothing without a session or a
+			// browser.
+			if (this.World.GetAuthentication()?.Session == null || this.World.GetBrowser() == null)
 			{
 				return;
 			}
@@ -270,7 +271,7 @@ namespace Ixtarex.Engine
 
 		public async Task HitReview(CancellationToken ct)
 		{
-			if (this.World.GetAuthentication()?.Session == null)
+			if (this.World.GetAuthentication()?.Session == null || this.World.GetBrowser() == null)
 			{
 				return;
 			}
@@ -301,7 +302,7 @@ namespace Ixtarex.Engine
 
 		public async Task HitFacebookLink(CancellationToken ct)
 		{
-			if (this.World.GetAuthentication()?.Session == null)
+			if (this.World.GetAuthentication()?.Session == null || this.World.GetBrowser() == null)
 			{
 				return;
 			}
@@ -336,7 +337,7 @@ namespace Ixtarex.Engine
 
 		public async Task HitPrivacyPolicy(CancellationToken ct)
 		{
-			if (this.World.GetAuthentication()?.Session == null)
+			if (this.World.GetAuthentication()?.Session == null || this.World.GetBrowser() == null)
 			{
 				return;
 			}
@@ -362,7 +363,7 @@ namespace Ixtarex.Engine
 
 		public async Task HitTermsOfUse(CancellationToken ct)
 		{
-			if (this.World.GetAuthentication()?.Session == null)
+			if (this.World.GetAuthentication()?.Session == null || this.World.GetBrowser() == null)
 			{
 				return;
 			}
@@ -388,7 +389,7 @@ namespace Ixtarex.Engine
 
 		public async Task HitCustom(CancellationToken ct, string ctg)
 		{
-			if (this.World.GetAuthentication()?.Session == null)
+			if (this.World.GetAuthentication()?.Session == null || this.World.GetBrowser() == null)
 			{
 				return;
 			}
