@@ -265,10 +265,15 @@ namespace Ixtarex.Engine.UI.Animation
         public void Resume() {
             if (paused == true) {
                 bool yoyoR = this.yoyoReversed;
+                // Cached start and end values are kept so the tween continues from where it paused.
+                Dictionary<string, object> fromT = null, toT = null;
+                if (target != null) { from?.TryGetValue(target, out fromT); to?.TryGetValue(target, out toT); }
                 // Play clears the yoyo direction, so it is saved and restored to continue in the
                 // same direction.
                 this.Play(pausedTime);
                 this.yoyoReversed = yoyoR;
+                if (target != null && fromT != null && from != null) from[target] = fromT;
+                if (target != null && toT != null && to != null) to[target] = toT;
             }
         }
 
@@ -287,7 +292,7 @@ namespace Ixtarex.Engine.UI.Animation
         public void Kill(bool complete = false) {
             ticker.Tick -= OnTick;
 
-            if (this.IsRunning() == true) {
+            if (this.IsRunning() == true || this.paused == true) {
                 this.isRunning = false;
 
                 if (complete == true && target != null) {
