@@ -130,7 +130,10 @@ namespace Ixtarex.Engine.UI.Controls.Drawing
             set
             {
                 this.centerRect = value;
-                this.SetImage(this.imagePath);
+                if (!string.IsNullOrEmpty(this.imagePath))
+                {
+                    this.SetImage(this.imagePath);
+                }
                 // Switching to CenterRect mode means the given rectangle is used as is, with no
                 // recalculation.
                 this.rectangleSizeMode = RectangleSizeMode.CenterRect;
