@@ -167,7 +167,8 @@ namespace Ixtarex.Engine.UI.Controls
         }
 
         /// <summary>
-        /// Raises DoneLoading on both outcomes. A null result from the file read counts as a
+        /// Raises DoneLoading on both outcomes unless a newer load has replaced this one. A null
+        /// result from the file read counts as a
         /// failure and leaves the previous bitmap and the loading icon in place.
         /// </summary>
         public virtual async Task<ImageLoadingResult> Load(string imgPath)
@@ -175,6 +176,10 @@ namespace Ixtarex.Engine.UI.Controls
             _imagePath = imgPath;
             var bitmapData = await BitmapData.FromFileAsync(BasePath + PrefixPath + imgPath);
             var result = new ImageLoadingResult(false);
+            if (_imagePath != imgPath)
+            {
+                return result;
+            }
             if (bitmapData == null)
             {
                 result.Success = false;
