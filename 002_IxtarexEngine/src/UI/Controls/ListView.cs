@@ -508,6 +508,10 @@ namespace Ixtarex.Engine.UI.Controls
 
         protected virtual void SetItem(DisplayObject item, int index)
         {
+            if (item == null || item is ItemPlaceholder)
+            {
+                return;
+            }
             object data = dataSource?.ElementAt(index);
             // Data is pushed into the item only when it is not null. ItemData is still raised with
             // null data.
@@ -538,7 +542,22 @@ namespace Ixtarex.Engine.UI.Controls
             for (int i = 0; i < itemCount; i++)
             {
                 DisplayObject item = AddDisplayItem(i);
+                if (item == null)
+                {
+                    // Keeps child positions matching data indexes when an entry yields no item.
+                    holder.AddChild(itemsPool.GetObject(typeof(ItemPlaceholder)));
+                    continue;
+                }
                 SetItem(item, i);
+            }
+        }
+
+        private class ItemPlaceholder : Sprite
+        {
+            public ItemPlaceholder()
+            {
+                Visible = false;
+                CanSave = false;
             }
         }
 
