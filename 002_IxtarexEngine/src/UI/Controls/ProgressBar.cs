@@ -161,6 +161,13 @@ namespace Ixtarex.Engine.UI.Controls
 			{
 				EvaluateOrientation();
 			}
+
+			// Resumes a fill animation that was interrupted by removal from the stage.
+			if (displayedProgress != progress)
+			{
+				Ticker.Instance.Tick -= OnUpdateDisplayedValue;
+				Ticker.Instance.Tick += OnUpdateDisplayedValue;
+			}
 		}
 
 		private void OnRemovedFromStage(object sender, EventArgs e)
