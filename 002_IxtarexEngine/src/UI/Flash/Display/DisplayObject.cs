@@ -127,7 +127,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
                 {
                     // Only named children that are allowed to save are written as template
                     // children.
-                    if (child.Name.Length != 0 && child.CanSave)
+                    if (!string.IsNullOrEmpty(child.Name) && child.CanSave)
                         yield return child.Name;
                 }                
             }
@@ -754,7 +754,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 		public float Alpha
 		{
 			get { return colorTransform.Alpha; }
-			set { colorTransform.Alpha = value; }
+			set { colorTransform.Alpha = value; InvalidateCache(); }
 		}
 
 		/// <summary>
@@ -1070,11 +1070,12 @@ namespace Ixtarex.Engine.UI.Flash.Display
 			}
 			set
 			{
-				if(pivot != value)
+				var newPivot = new Vector2(LocalBounds.X + value.X * LocalBounds.Width,
+                                          LocalBounds.Y + value.Y * LocalBounds.Height);
+				if(pivot != newPivot)
 				{
 					this.InvalidateCache();
-					pivot = new Vector2(LocalBounds.X + value.X * LocalBounds.Width,
-                                          LocalBounds.Y + value.Y * LocalBounds.Height);
+					pivot = newPivot;
 					hasPivot = true;
 					this.matrixIsDirty = true;
 					this.worldMatrixCache.Invalidate();
