@@ -40,6 +40,8 @@ namespace Ixtarex.Engine.UI.Flash
 		private bool bold;
 		[MarshalAs(UnmanagedType.U1)]
 		private bool italic;
+		public bool Bold { get { return bold; } set { bold = value; } }
+		public bool Italic { get { return italic; } set { italic = value; } }
 		/// <summary>
 		/// The font size of the text.
 		/// </summary>
