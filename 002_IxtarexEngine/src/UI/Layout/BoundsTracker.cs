@@ -652,12 +652,12 @@ namespace Ixtarex.Engine.UI.Layout
 
 			// Are all indexes known?
 			int knownIndexesCount = LastKnownIndex + 1;
-			// LastKnownIndex of -1 makes knownIndexesCount 0, so the average below divides by
-			// zero; KnownContentSize of invalid bounds is also not meaningful here.
+			// LastKnownIndex of -1 makes knownIndexesCount 0, so the known bounds are taken as the
+			// whole estimate; KnownContentSize of invalid bounds is also not meaningful here.
 			int missingIndexesCount = BlocksCount - knownIndexesCount;
 
 			// Assume all missing indexes will have a bound size equal to the average size we know so far
-			float averageBoundSize = KnownContentSize / knownIndexesCount;
+			float averageBoundSize = knownIndexesCount > 0 ? KnownContentSize / knownIndexesCount : 0f;
 
 			// Computed estimated content size
 			float estimatedContentSize = KnownContentSize + missingIndexesCount * averageBoundSize;
