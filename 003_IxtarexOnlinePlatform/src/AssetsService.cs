@@ -92,7 +92,7 @@ namespace Ixtarex.OnlinePlatform
 
                 // The body is returned together with the response's entity tag, so the caller can
                 // pass it back as etag on the next call.
-                return (await response.Content.ReadAsByteArrayAsync(), response.Headers.ETag.Tag);
+                return (await response.Content.ReadAsByteArrayAsync(), response.Headers.ETag?.Tag);
             }
         }
 
