@@ -318,9 +318,14 @@ namespace Ixtarex.OnlinePlatform
 
       try
       {
-        // A null or blank line is skipped and the state stays Listening.
+        // A blank line is skipped and the state stays Listening; the end of the stream is reported
+        // as a disconnect.
         string line = await reader.ReadLineAsync(ct);
-        if(!string.IsNullOrWhiteSpace(line))
+        if(line == null)
+        {
+          state = ChatRoomState.DisconnectedReplacedConnection;
+        }
+        else if(!string.IsNullOrWhiteSpace(line))
         {
           state = this.ParseLine(line, ct);
         }
