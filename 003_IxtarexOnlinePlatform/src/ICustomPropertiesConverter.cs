@@ -80,10 +80,17 @@ namespace Ixtarex.OnlinePlatform
             //we need to serialize the value Manually because, due to the _custom field,
             //we would need to write the json object after serializing the field.
             Disabled = true;
-            var jo = JToken.FromObject(value);
-            // Not in a finally; if FromObject throws, the converter stays disabled for this
-            // thread.
-            Disabled = false;
+            JToken jo;
+            try
+            {
+                jo = JToken.FromObject(value, serializer);
+            }
+            finally
+            {
+                // In a finally, so the converter is enabled again for this thread even if
+                // FromObject throws.
+                Disabled = false;
+            }
 
             var j = jo as JObject;
 
