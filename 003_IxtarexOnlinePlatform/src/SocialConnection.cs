@@ -149,9 +149,12 @@ namespace Ixtarex.OnlinePlatform
                 }
                 else
                 {
-                    // From is facebook only when some credential of that type exists, so First
-                    // finds a match here.
-                    string fileName = (string)Credentials.First(x => x.CredentialType == CredentialType.facebook);
+                    // From is facebook only when the primary credential or a listed one has that
+                    // type, so one of them is found here.
+                    Credential facebookCredential = Credential.CredentialType == CredentialType.facebook
+                        ? Credential
+                        : Credentials.First(x => x.CredentialType == CredentialType.facebook);
+                    string fileName = (string)facebookCredential;
 
                     // Replaces characters not allowed in file names so the credential can be used
                     // as a local file name.
