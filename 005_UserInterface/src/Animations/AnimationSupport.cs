@@ -28,6 +28,7 @@ namespace UserInterface.Animations
     public struct AnimatedValues
     {
         private float time;
+        private bool timeSet;
 
         internal float Time {
             get {
@@ -80,12 +81,13 @@ namespace UserInterface.Animations
         public void SetTime(float value)
         {
             // Skips recomputing when the time is unchanged.
-            if (time == value)
+            if (timeSet && time == value)
             {
                 return;   
             }
 
             time = value;
+            timeSet = true;
             UpdateValues();
         }
 
