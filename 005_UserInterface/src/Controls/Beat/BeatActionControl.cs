@@ -859,7 +859,7 @@ namespace UserInterface.Controls.Beat
 		{
 			// Only one touch is tracked at a time; a second finger is ignored until the first one
 			// ends.
-			if (this.touchID != -1)
+			if (this.touchID != -1 && this.touchID != touchEvent.TouchID)
 			{
 				return;
 			}
@@ -870,7 +870,9 @@ namespace UserInterface.Controls.Beat
 			{
 				// Move and end are followed on the stage rather than on this control, so a finger
 				// that slides off the control is still tracked until it lifts.
+				this.Stage.TouchEnd -= this.OnTouchEnd;
 				this.Stage.TouchEnd += this.OnTouchEnd;
+				this.Stage.TouchMove -= this.OnTouchMove;
 				this.Stage.TouchMove += this.OnTouchMove;
 			}
 
