@@ -99,7 +99,7 @@ namespace UserInterface.Controls.Beat
 		{
 			// Elapsed time over hold duration, unclamped: started at 1000 ms, now 1500 ms,
 			// duration 2000 gives 0.25. Before the start it is negative.
-			if (BeatPattern == null)
+			if (BeatPattern == null || !(BeatPattern.CurrentAction is BeatHold))
 				return 0;
 			float currentTime	= CurrentTime.Milliseconds;
 			float startTime		= ((BeatEvent)BeatPattern.CurrentAction).Time.Milliseconds;
