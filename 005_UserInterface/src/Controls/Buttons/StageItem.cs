@@ -93,7 +93,7 @@ namespace UserInterface.Controls.Buttons
             // previous stage's media.
             VideoSprite.Visible = false;
             SwfSprite.Visible = false;
-            LabelSprite.Visible = false;
+            LabelSprite.Visible = true;
 
             // The file extension picks the sprite: webm or ogg play as video, swf as animation,
             // anything else as a picture.
