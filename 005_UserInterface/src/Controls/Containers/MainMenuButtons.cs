@@ -257,7 +257,7 @@ namespace UserInterface.Controls.Containers
 
             var target = MainNavigationEntryData.NavigationTarget.None;
 
-            if ( MenuStack.IndexOf(typeof(MainMenu)) > -1 ){
+            if ( MenuStack != null && MenuStack.IndexOf(typeof(MainMenu)) > -1 ){
 
                 target = MainNavigationEntryData.NavigationTarget.Main;
             }
