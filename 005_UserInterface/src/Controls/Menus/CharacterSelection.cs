@@ -43,7 +43,7 @@ namespace UserInterface.Controls.Menus
 		/// selected, so OnChangeSelection hides the details and the play button.
 		/// </summary>
 		public DancerInfo ListSelectedDancer =>
-			(CharactersList.DataSource?.ElementAt(selectedDancerIndex) as DancerInfo);
+			(selectedDancerIndex < 0 ? null : CharactersList.DataSource?.ElementAt(selectedDancerIndex) as DancerInfo);
 
 		/// <summary>
 		/// Null when the selected dancer's item is not among the displayed list items, so callers
