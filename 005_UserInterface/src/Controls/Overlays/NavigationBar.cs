@@ -83,8 +83,8 @@ namespace UserInterface.Controls.Overlays
 
             TouchTap += OnTap;
 
-            // A stack assigned before the bar reached the stage is subscribed here again, since
-            // removal clears it.
+            // A stack that is already assigned is subscribed here again, since removal
+            // unsubscribes it.
             if (menuStack != null)
             {
                 OnMenuStackSet(menuStack);
@@ -93,9 +93,8 @@ namespace UserInterface.Controls.Overlays
 
         private void OnMenuStackSet(MenuStack value)
         {
-            // Only a null assignment unsubscribes the old stack; assigning one stack over another
-            // leaves the old subscription in place.
-            if (value == null && menuStack != null)
+            // Any assignment unsubscribes the old stack before the new one is subscribed.
+            if (menuStack != null)
             {
                 menuStack.StackChanged -= OnMenuStackChanged;
             }
@@ -126,9 +125,12 @@ namespace UserInterface.Controls.Overlays
 
             TouchTap -= OnTap;
 
-            // Clearing the stack on removal unsubscribes from StackChanged, so the stack holds no
+            // Removal unsubscribes from StackChanged, so the stack holds no
             // handler pointing at a bar that is off the stage.
-            MenuStack = null;
+            if (menuStack != null)
+            {
+                menuStack.StackChanged -= OnMenuStackChanged;
+            }
         }
 
 
