@@ -34,10 +34,15 @@ namespace UserInterface.Controls.Widgets
             tokenCancellationRegistration = this.cancellationTokenSource.Token.Register(() => this.HandleCancellation());
             // The token only stops Task.Run from starting func; a func already running keeps going
             // unless it checks cancellation itself.
-            TResult result = await Task.Run(func, this.cancellationTokenSource.Token);
-            this.RemoveLoading();
-
-            return result;
+            try
+            {
+                TResult result = await Task.Run(func, this.cancellationTokenSource.Token);
+                return result;
+            }
+            finally
+            {
+                this.RemoveLoading();
+            }
         }
 
         public void Cancel()
