@@ -57,8 +57,8 @@ namespace XaLaunchGARRONIA
 		{
 			Android.Content.Res.AssetManager asm = Application.Assets;
 			
-			// An existing file is never overwritten or checked, so a partial file left by an
-			// earlier failed copy stays in place.
+			// An existing file is never overwritten or checked; a failed copy removes its partial
+			// file so a later call copies again.
 			if (!System.IO.File.Exists(fileOut))
 			{
 				long length = 0;
@@ -107,6 +107,14 @@ namespace XaLaunchGARRONIA
 					Console.WriteLine("Something Went wrong copying asset " + assetFilename + " to " + fileOut);
 					Console.WriteLine("Exception " + e.Message + " : ");
 					Console.WriteLine(e.StackTrace);
+					try
+					{
+						System.IO.File.Delete(fileOut);
+					}
+					catch (Exception de)
+					{
+						Console.WriteLine("Could not remove partial file " + fileOut + " : " + de.Message);
+					}
 				}
 			}
 			else
@@ -141,6 +149,18 @@ namespace XaLaunchGARRONIA
 					string QATestingConfigsFilename = "qaTestingConfigs.txt";
 					InstallAPKAssetToSDCard(QATestingConfigsFilename, appRootPath + "/" + QATestingConfigsFilename);
 					string vTempObbFile = appRootPath + "/data.obb";
+					long lastUpdateTime = Android.App.Application.Context.ApplicationContext.PackageManager.GetPackageInfo(Android.App.Application.Context.ApplicationContext.PackageName, 0).LastUpdateTime;
+					if (File.Exists(vTempObbFile) && File.GetLastWriteTimeUtc(vTempObbFile) < DateTimeOffset.FromUnixTimeMilliseconds(lastUpdateTime).UtcDateTime)
+					{
+						try
+						{
+							File.Delete(vTempObbFile);
+						}
+						catch (Exception e)
+						{
+							Console.WriteLine("Could not remove old " + vTempObbFile + " : " + e.Message);
+						}
+					}
 					InstallAPKAssetToSDCard(ObbFilename, vTempObbFile);
 					
 					// Checking for the file is the only way to learn the copy failed, because

@@ -15,6 +15,11 @@ namespace Android.Content.PM
 		public string PackageName { get; set; }
 
 		public int VersionCode { get; set; }
+
+		/// <summary>
+		/// When the package was last installed or updated, in milliseconds since 1970.
+		/// </summary>
+		public long LastUpdateTime { get; set; }
 	}
 
 	public class PackageManager
