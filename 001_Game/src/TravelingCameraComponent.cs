@@ -567,7 +567,7 @@ namespace Game
                 for (int i = 0; i < Keyframes.Count - 1; i++)
                 {
                     var kfFrom = Keyframes[i];
-                    if (kfFrom != null)
+                    if (kfFrom != null && Keyframes[i + 1] != null)
                     {
                         var kfTo = Keyframes[i + 1];
                         // The list items are already keyframe components; this fetches that
