@@ -57,6 +57,25 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TravelingCameraWithOneKeyframeRestartsOnItWithoutTravelling()
+		{
+			World world = Start("Levels/Traveling.level");
+			try
+			{
+				TravelingCameraComponent camera = Find<TravelingCameraComponent>(world);
+				camera.Keyframes.RemoveRange(1, 2);
+				camera.RestartTraveling();
+				EngineTests.NativeStub_RunFrames(0, 0.1);
+				Assert.False(camera.IsPlaying);
+				Assert.True((camera.Keyframes[0].GameObject.WorldPosition - camera.GameObject.WorldPosition).Length < 1e-4f);
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+		}
+
+		[Fact]
 		public void AnimatorEndEventsOfIntroAndMoveReachTheProxy()
 		{
 			World world = Start("Levels/Dancer.level");
