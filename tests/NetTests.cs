@@ -158,6 +158,7 @@ namespace Tests
 					Assert.Equal(ClanOperationResult.Success, EngineTests.Wait(clans.CreateClan(CancellationToken.None, "Night Steppers", "Clan", "Dance all night")));
 					Clan found = EngineTests.Wait(clans.SearchClans(CancellationToken.None, "Clan", "Steppers")).Single();
 					Assert.Equal(clans.Clan.Id, found.Id);
+					Assert.Equal(ClanOperationResult.Success, EngineTests.Wait(clans.UpdateClan(CancellationToken.None, "Night Steppers", "Dance all day")));
 
 					using (Federation federation = new Federation("garronia-test", backend.EnvironmentSwitcher))
 					{
