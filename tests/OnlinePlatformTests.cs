@@ -148,6 +148,10 @@ namespace Tests
 
                 var shown = await other.GetService<ClanService>().GetClan(ct, clan.Id, false);
                 Assert.Equal(owner.FedId, Assert.Single(shown.Members).FedId);
+
+                await clan.UpdateClan(ct, score: 120);
+                await clan.UpdateClan(ct, description: "we dance all night");
+                Assert.Equal(120, (await other.GetService<ClanService>().GetClan(ct, clan.Id, false)).Score);
             }
         }
 
