@@ -6,6 +6,7 @@ using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Plugin;
 using Ixtarex.Engine.UI.Controls;
+using Ixtarex.Engine.UI.Data.List;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Xunit;
@@ -71,6 +72,26 @@ namespace Tests
 				left.MouseEnabled = false;
 				Tap(50, 230);
 				Assert.Equal(new[] { "stage capture False", "stage end True" }, calls);
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+		}
+
+		[Fact]
+		public void ListItemKeepsItsDataIndexWhenAnEarlierEntryGetsNoItem()
+		{
+			StartStage();
+			try
+			{
+				ListView list = new ListView();
+				list.BindItemTypeToDataType<Button>(typeof(string));
+				List<DisplayObject> items = new List<DisplayObject>();
+				list.ItemData += (s, e) => items.Add(e.DisplayItem);
+				list.DataSource = new DataListSource<object>(new object[] { "a", 1, "c" });
+				Assert.Equal(2, items.Count);
+				Assert.Equal(2, list.GetItemIndex(items[1]));
 			}
 			finally
 			{
