@@ -185,6 +185,7 @@ namespace Tests
 				StageSelection selection = Assert.IsType<StageSelection>(Meta.MenuStack.Top);
 				Textended label = (Textended)((DisplayObjectContainer)selection.StagesList.GetItemByDataIndex(1)).GetChildByName("LabelSprite");
 				Assert.Equal("Stage 2", label.Text);
+				Assert.True(label.Visible);
 
 				label.StringID = "NO_SUCH_ID";
 				Assert.Equal("NO_SUCH_ID", label.Text);
