@@ -388,7 +388,9 @@ namespace Game.Network
             result = await Authentication.OpenAnonymousSession(ct);
             ct.ThrowIfCancellationRequested();
 
+            link.ConnectionFailed -= Link_ConnectionFailed;
             link.ConnectionFailed += Link_ConnectionFailed;
+            link.Disconnected -= Link_Disconnected;
             link.Disconnected += Link_Disconnected;
 
             var handShakingStopwatch = Stopwatch.StartNew();
@@ -398,6 +400,7 @@ namespace Game.Network
 
             handShakingStopwatch = null;
 
+            link.DataReceived -= Link_DataReceived;
             link.DataReceived += Link_DataReceived;
             OnLinkConnected(link);
         }
