@@ -144,6 +144,12 @@ namespace Tests
 				Assert.Equal(20f, sprite.Y);
 				Assert.Equal(0f, sprite.Alpha);
 				Assert.False(sprite.Visible);
+
+				// A paused tween killed with complete jumps to its end as well.
+				Tween paused = Tween.To(sprite, 10000f, new { y = 40f });
+				paused.Pause();
+				paused.Kill(true);
+				Assert.Equal(40f, sprite.Y);
 			}
 			finally
 			{
