@@ -99,6 +99,20 @@ namespace Tests
 		}
 
 		[Fact]
+		public void LightManagerWithFewerSlotsThanTheDefaultRendersFrames()
+		{
+			Start("Levels/Lights.level");
+			try
+			{
+				Assert.Equal(3, EngineTests.NativeStub_RunFrames(3, 0));
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+		}
+
+		[Fact]
 		public void PerformanceProfileCapsTheFrameRateAndTurnsTheEffectsOff()
 		{
 			World world = Start("Levels/Performance.level");
