@@ -327,6 +327,26 @@ namespace Tests
 		}
 
 		/// <summary>
+		/// The player's first hold, pressed after its window closed but before the next frame has
+		/// failed it: the late press is its miss, reported as one and costing stamina.
+		/// </summary>
+		[Fact]
+		public void AHoldPressedAfterItsWindowMisses()
+		{
+			using (var battle = new Battle())
+			{
+				BeatHold hold = (BeatHold)battle.Actions(battle.Human)[1];
+				battle.RunUntilTime(hold, 150);
+				float stamina = battle.Human.Stamina;
+				SpinWait.SpinUntil(() => battle.Now > hold.FailTime.Milliseconds);
+				Assert.DoesNotContain(battle.Ended, x => x.Action == hold);
+				battle.Controls.Press(hold, 1, Cue);
+				Assert.Equal(BeatActionResult.ResultType.MISS, battle.Ended.Single(x => x.Action == hold).Result.Type);
+				Assert.Equal(stamina - 10, battle.Human.Stamina);
+			}
+		}
+
+		/// <summary>
 		/// The player's first swipe (its cue at -30°), begun on its beat: a drag of the level's
 		/// SwipeMinLength or more along the cue gives the start grade; released shorter, or still
 		/// short after SwipeMaxDurationMs, it fails.
