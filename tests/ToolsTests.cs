@@ -49,6 +49,26 @@ namespace Tests
 		}
 
 		[Fact]
+		public void UpdatingACachedPoseWithoutANewIdKeepsIt()
+		{
+			string root = Directory.CreateTempSubdirectory().FullName;
+			World world = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { root, "-DataPaths=" + GameData, "-Level=Levels/Tools.level" }, false).World;
+			try
+			{
+				AnimationCacheComponent cache = world.LevelComponents.AllComponents.OfType<AnimationCacheComponent>().Single();
+				EngineTests.NativeStub_RunFrames(1, 0);
+				cache.SelectedPreset = "Idle";
+				cache.UpdatePreset();
+				Assert.Equal("Idle", Assert.Single(cache.SavedPresets).Id);
+			}
+			finally
+			{
+				GameApplication.Destroy();
+				Directory.Delete(root, true);
+			}
+		}
+
+		[Fact]
 		public void TheDebugBattleLevelPlaysItsFixedDuelToTheResult()
 		{
 			string root = Directory.CreateTempSubdirectory().FullName;
