@@ -57,6 +57,25 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TravelingCameraWithOneKeyframeRestartsOnItWithoutTravelling()
+		{
+			World world = Start("Levels/Traveling.level");
+			try
+			{
+				TravelingCameraComponent camera = Find<TravelingCameraComponent>(world);
+				camera.Keyframes.RemoveRange(1, 2);
+				camera.RestartTraveling();
+				EngineTests.NativeStub_RunFrames(0, 0.1);
+				Assert.False(camera.IsPlaying);
+				Assert.True((camera.Keyframes[0].GameObject.WorldPosition - camera.GameObject.WorldPosition).Length < 1e-4f);
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+		}
+
+		[Fact]
 		public void AnimatorEndEventsOfIntroAndMoveReachTheProxy()
 		{
 			World world = Start("Levels/Dancer.level");
@@ -72,6 +91,20 @@ namespace Tests
 				dancer.PlayMove(1);
 				EngineTests.NativeStub_RunFrames(0, 1.2);
 				Assert.Equal(1, moves);
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+		}
+
+		[Fact]
+		public void LightManagerWithFewerSlotsThanTheDefaultRendersFrames()
+		{
+			Start("Levels/Lights.level");
+			try
+			{
+				Assert.Equal(3, EngineTests.NativeStub_RunFrames(3, 0));
 			}
 			finally
 			{

@@ -6,6 +6,7 @@ using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Plugin;
 using Ixtarex.Engine.UI.Controls;
+using Ixtarex.Engine.UI.Data.List;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Xunit;
@@ -79,6 +80,26 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ListItemKeepsItsDataIndexWhenAnEarlierEntryGetsNoItem()
+		{
+			StartStage();
+			try
+			{
+				ListView list = new ListView();
+				list.BindItemTypeToDataType<Button>(typeof(string));
+				List<DisplayObject> items = new List<DisplayObject>();
+				list.ItemData += (s, e) => items.Add(e.DisplayItem);
+				list.DataSource = new DataListSource<object>(new object[] { "a", 1, "c" });
+				Assert.Equal(2, items.Count);
+				Assert.Equal(2, list.GetItemIndex(items[1]));
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+		}
+
+		[Fact]
 		public void TweenMovesAPropertyToItsEndOverFramesAndCompletesOnce()
 		{
 			SWFComponent swf = StartStage();
@@ -123,6 +144,12 @@ namespace Tests
 				Assert.Equal(20f, sprite.Y);
 				Assert.Equal(0f, sprite.Alpha);
 				Assert.False(sprite.Visible);
+
+				// A paused tween killed with complete jumps to its end as well.
+				Tween paused = Tween.To(sprite, 10000f, new { y = 40f });
+				paused.Pause();
+				paused.Kill(true);
+				Assert.Equal(40f, sprite.Y);
 			}
 			finally
 			{
