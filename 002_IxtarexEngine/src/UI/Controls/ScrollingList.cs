@@ -754,14 +754,14 @@ namespace Ixtarex.Engine.UI.Controls
 
                 float overshoot;
                 var newPosition = GetPositionAtIndex(positionedAtIndex, out overshoot);
-                // Here the prediction time in seconds is passed as the duration that ScrollTo
-                // takes in milliseconds.
-                ScrollTo(newPosition, seconds, ThrowEase);
+                // Here the prediction time in seconds is converted to the milliseconds that
+                // ScrollTo takes.
+                ScrollTo(newPosition, seconds * 1000, ThrowEase);
             }
             else if (ThrowEase != null)
             {
                 input.Stop();
-                ScrollTo(position, seconds, ThrowEase);
+                ScrollTo(position, seconds * 1000, ThrowEase);
             }
             else
             {

@@ -101,20 +101,20 @@ namespace Ixtarex.Engine.UI.Input
         }
 
         /// <summary>
-        /// Where a throw at the current speed comes to rest, and in milliseconds how long it
+        /// Where a throw at the current speed comes to rest, and in seconds how long it
         /// takes; 0 when the touch is not moving.
         /// </summary>
-        public Vector2 GetPredictedEndPosition(DisplayObject space, out float milliseconds)
+        public Vector2 GetPredictedEndPosition(DisplayObject space, out float seconds)
         {
             float speed = velocity.Length;
             if (speed < StopSpeed || Friction <= 0 || Friction >= 1)
             {
-                milliseconds = 0;
+                seconds = 0;
                 return ToSpace(position, space);
             }
 
             float frames = (float)(System.Math.Log(StopSpeed / speed) / System.Math.Log(Friction));
-            milliseconds = frames * FrameMs;
+            seconds = frames * FrameMs / 1000f;
             Vector2 travel = velocity * (FrameMs * Friction / (1 - Friction));
             return ToSpace(position + travel, space);
         }
