@@ -410,7 +410,7 @@ namespace Game
 			// carry the level in the high byte, for example token 6 at level 1 gives 6 | 1<<24 =
 			// 0x01000006.
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out r))
-				r = __ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				r = ResolveFastToken(fastTokenKey, level + 1);
 			else r |= (level << 24);
 			return r;
 		}

@@ -439,7 +439,7 @@ namespace Ixtarex.Engine
 			RaisePropertyChanged("#" + token);
 		}
 
-		protected static int __ne3d4c169e652bd281002979e(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+		protected static int ResolveFastToken(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
 		{
 			return GetFastAccessToken(fastTokenKey, level);
 		}

@@ -127,7 +127,7 @@ namespace Ixtarex.Engine
 
 		protected static int etr(FastTokenKey fastTokenKey, int level)
 		{
-			return __ne3d4c169e652bd281002979e(fastTokenKey, level);
+			return ResolveFastToken(fastTokenKey, level);
 		}
 
 		protected static int GetIndex(FastTokenKey fastTokenKey, int level)

@@ -215,7 +215,7 @@ namespace Ixtarex.Engine.UI.Controls
         /// <summary>
         /// The token resolver that woven subclasses of controls call on their base.
         /// </summary>
-        protected new static int __ne3d4c169e652bd281002979e(FastTokenKey fastTokenKey, int level)
+        protected new static int ResolveFastToken(FastTokenKey fastTokenKey, int level)
         {
             return GetFastToken(fastTokenKey, level);
         }

@@ -272,7 +272,7 @@ namespace UserInterface.Controls.Beat {
 
 			int val;
 			// A name not declared here is passed to the base class one level deeper.
-			if (!__FastAccessMap.TryGetValue(fastTokenKey, out val)) val = Ixtarex.Engine.UI.Controls.Button.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+			if (!__FastAccessMap.TryGetValue(fastTokenKey, out val)) val = Ixtarex.Engine.UI.Controls.Button.ResolveFastToken(fastTokenKey, level + 1);
 			else val |= (level << 24);
 			// Tokens found here have the level in bits 24 and up over a member number that fits in
 			// the low bits, so level 0 returns the plain token.

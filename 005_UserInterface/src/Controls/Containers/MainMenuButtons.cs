@@ -338,7 +338,7 @@ namespace UserInterface.Controls.Containers
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.MainMenuButtons","IsShown")]=7,
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.MainMenuButtons","MenuStack")]=8,
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.MainMenuButtons","PlayerProfile")]=9
-            }).TryGetValue(fastTokenKey, out var fastToken) ? fastToken|(level << 24) : ListView.__ne3d4c169e652bd281002979e(fastTokenKey, level+1);
+            }).TryGetValue(fastTokenKey, out var fastToken) ? fastToken|(level << 24) : ListView.ResolveFastToken(fastTokenKey, level+1);
         #endregion
 	}
 }

@@ -169,7 +169,7 @@ namespace UserInterface.Controls.Containers
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.SongDetailsHeader","AlbumImage")]=8,
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.SongDetailsHeader","MusicData")]=9,
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.SongDetailsHeader","StageData")]=10
-            }).TryGetValue(fastTokenKey, out var fastToken) ? fastToken|(level << 24) : ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level+1);
+            }).TryGetValue(fastTokenKey, out var fastToken) ? fastToken|(level << 24) : ContainerControl.ResolveFastToken(fastTokenKey, level+1);
         #endregion
 	}
 }

@@ -149,7 +149,7 @@ namespace UserInterface.Controls.Containers
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.TutorialScreensContainer","Swf")]=3,
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.TutorialScreensContainer","CurrentStepClip")]=4,
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.TutorialScreensContainer","Hitzone")]=5
-            }).TryGetValue(fastTokenKey, out var fastToken) ? fastToken|(level << 24) : ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level+1);
+            }).TryGetValue(fastTokenKey, out var fastToken) ? fastToken|(level << 24) : ContainerControl.ResolveFastToken(fastTokenKey, level+1);
         #endregion
 	}
 }

@@ -90,7 +90,7 @@ namespace UserInterface.Controls.Lists
 
             // An unmapped name is resolved by ListView one level deeper; a local match carries the
             // level in the top byte, e.g. level 2 gives 0x02000001.
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = ListView.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = ListView.ResolveFastToken(fastTokenKey, level + 1);
             else token |= level << 24;
 
             return token;

@@ -1814,7 +1814,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 		/// The links that woven subclasses call on their base: the token resolver and the reads
 		/// and writes of a deeper level.
 		/// </summary>
-		protected static int __ne3d4c169e652bd281002979e(FastTokenKey fastTokenKey, int level)
+		protected static int ResolveFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			return grk(fastTokenKey, level);
 		}
