@@ -420,7 +420,7 @@ namespace Game
 			// A non-zero level means the token belongs to a base type, so the call goes up with
 			// the level reduced by one.
 			if (level != 0)
-				{__n93c51a8a61f0a7dde6eca4fe(token, level-1, value); return;}
+				{WriteFastValue(token, level-1, value); return;}
 
 			switch (token)
 			{

@@ -971,7 +971,7 @@ namespace Ixtarex.Engine
       // base with the level lowered by one, until it reaches the class that owns the token.
       if (level != 0)
       {
-        base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+        base.WriteFastValue(token, level - 1, value);
       }
       else
       {

@@ -449,7 +449,7 @@ namespace Ixtarex.Engine
 			return GetFastAccessToken(fastTokenKey, level);
 		}
 
-		protected void __n93c51a8a61f0a7dde6eca4fe(int token, int level, object value)
+		protected void WriteFastValue(int token, int level, object value)
 		{
 			SetFastValue(token, level, value);
 		}

@@ -706,7 +706,7 @@ namespace Ixtarex.Engine
 			{
 				// A non-zero level refers to a base-class member, so the call moves one level
 				// down.
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.WriteFastValue(token, level - 1, value);
 				return;
 			}
 		}

@@ -27,7 +27,7 @@ namespace UserInterface.Controls.Beat {
 		/// </summary>
 		void IFastAccess.SetFastValue(int token, int level, object value)
 		{
-			if (level != 0) base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+			if (level != 0) base.WriteFastValue(token, level - 1, value);
 			else switch (token)
 			{
 				// Tokens 24 to 42 are read-only properties, so writes to them are silently ignored

@@ -58,7 +58,7 @@ namespace UserInterface.Controls.Lists
 
             // A nonzero level addresses a field in a base class, so the level drops by one per
             // step down the hierarchy.
-            base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+            base.WriteFastValue(token, level - 1, value);
         }
         Object IFastAccess.GetFastValue(Int32 token, Int32 level)
         {

@@ -1819,7 +1819,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 			return grk(fastTokenKey, level);
 		}
 
-		protected void __n93c51a8a61f0a7dde6eca4fe(int token, int level, object value)
+		protected void WriteFastValue(int token, int level, object value)
 		{
 			SetFastValue(token, level, value);
 		}
