@@ -480,7 +480,7 @@ namespace Game
 			// Same level routing as SetFastValue: a non-zero level sends the read to the base
 			// type.
 			if (level != 0)
-				return __n7e112281d370f3d69a0cd4d1(token, level-1);
+				return ReadFastValue(token, level-1);
 
 			switch (token)
 			{

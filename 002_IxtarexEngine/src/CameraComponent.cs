@@ -1062,7 +1062,7 @@ namespace Ixtarex.Engine
       // The level is routed the same way as in SetFastValue: a non-zero level is lowered by one
       // and handled by the base.
       if (level != 0)
-        return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+        return base.ReadFastValue(token, level - 1);
       switch (token)
       {
         case 1:

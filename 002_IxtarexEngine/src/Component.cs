@@ -454,7 +454,7 @@ namespace Ixtarex.Engine
 			SetFastValue(token, level, value);
 		}
 
-		protected object __n7e112281d370f3d69a0cd4d1(int token, int level)
+		protected object ReadFastValue(int token, int level)
 		{
 			return GetFastValue(token, level);
 		}

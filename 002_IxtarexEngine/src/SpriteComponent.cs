@@ -475,7 +475,7 @@ namespace Ixtarex.Engine
             // Mirrors SetFastValue: a nonzero level is handed down with level - 1, and tokens 1 to
             // 15 return raw field values without side effects.
             if (level != 0)
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.ReadFastValue(token, level - 1);
             switch (token)
             {
                 case 1: return (object)this.depthTestEnabled;

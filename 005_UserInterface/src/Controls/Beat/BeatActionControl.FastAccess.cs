@@ -116,7 +116,7 @@ namespace UserInterface.Controls.Beat {
 			object ret;
 			// Tokens resolved against a base class carry their level, which is passed down one
 			// step per class.
-			if (level != 0) ret = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+			if (level != 0) ret = base.ReadFastValue(token, level - 1);
 			else switch (token)
 			{
 		

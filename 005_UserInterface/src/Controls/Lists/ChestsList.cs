@@ -73,7 +73,7 @@ namespace UserInterface.Controls.Lists
                 }
             }
 
-            return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+            return base.ReadFastValue(token, level - 1);
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
