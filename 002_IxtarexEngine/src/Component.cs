@@ -411,7 +411,7 @@ namespace Ixtarex.Engine
 		}
 
 		// The fast access chain under the names that the woven subclasses call it by.
-		protected static int FastToken__Generated20180607143521(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+		protected static int FastToken(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
 		{
 			return GetFastAccessToken(fastTokenKey, level);
 		}
@@ -419,13 +419,13 @@ namespace Ixtarex.Engine
 		/// <summary>
 		/// Writes the member; true when it was written (then the caller ends the access).
 		/// </summary>
-		protected bool FastWrite__Generated20180607143521(int token, int level, object value)
+		protected bool FastWrite(int token, int level, object value)
 		{
 			SetFastValue(token, level, value);
 			return true;
 		}
 
-		protected object FastRead__Generated20180607143521(int token, int level)
+		protected object FastRead(int token, int level)
 		{
 			return GetFastValue(token, level);
 		}

@@ -653,7 +653,7 @@ namespace Ixtarex.Engine
         {
             if (level != 0)
             {
-                if (base.FastWrite__Generated20180607143521(token, level - 1, value)) __EndAccess__(token, value);
+                if (base.FastWrite(token, level - 1, value)) __EndAccess__(token, value);
             }
             else
             {
@@ -696,7 +696,7 @@ namespace Ixtarex.Engine
         {
             if (level != 0)
             {
-                return base.FastRead__Generated20180607143521(token, level - 1);
+                return base.FastRead(token, level - 1);
             }
             else
             {
@@ -732,7 +732,7 @@ namespace Ixtarex.Engine
         private static Dictionary<FastTokenKey, int> __FastAccessMap = null;
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected static new int FastToken__Generated20180607143521(FastTokenKey fastTokenKey, int level)
+        protected static new int FastToken(FastTokenKey fastTokenKey, int level)
         {
             // The map is built lazily on first use and the method is Synchronized, so two threads
             // asking for a token at once cannot build it twice or read it half filled.
@@ -767,7 +767,7 @@ namespace Ixtarex.Engine
             {
                 // Keys not declared here are resolved by the base class at one level deeper, so
                 // tokens of inherited members point back through the base accessors.
-                token = Component.FastToken__Generated20180607143521(fastTokenKey, level + 1);
+                token = Component.FastToken(fastTokenKey, level + 1);
             }
             else
             {
