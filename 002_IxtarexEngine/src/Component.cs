@@ -444,7 +444,7 @@ namespace Ixtarex.Engine
 			return GetFastAccessToken(fastTokenKey, level);
 		}
 
-		protected static int bvo(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+		protected static int ResolveComponentFastToken(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
 		{
 			return GetFastAccessToken(fastTokenKey, level);
 		}

@@ -735,7 +735,7 @@ namespace Ixtarex.Engine
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
 			{
 				// Names not declared here are resolved by the base class one level further up.
-				token = Component.bvo(fastTokenKey, level + 1);
+				token = Component.ResolveComponentFastToken(fastTokenKey, level + 1);
 			}
 			else
 			{
