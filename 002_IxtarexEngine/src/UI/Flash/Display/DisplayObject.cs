@@ -1795,7 +1795,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 		/// The end of the fast access chain (see Ixtarex.Aspects.IFastAccess): no member of
 		/// DisplayObject has a token.
 		/// </summary>
-		protected static int grk(FastTokenKey fastTokenKey, int level)
+		protected static int ResolveDisplayObjectFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			throw new MissingMemberException(fastTokenKey.TypeKey, fastTokenKey.MemberName);
 		}
@@ -1816,7 +1816,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 		/// </summary>
 		protected static int ResolveFastToken(FastTokenKey fastTokenKey, int level)
 		{
-			return grk(fastTokenKey, level);
+			return ResolveDisplayObjectFastToken(fastTokenKey, level);
 		}
 
 		protected void WriteFastValue(int token, int level, object value)

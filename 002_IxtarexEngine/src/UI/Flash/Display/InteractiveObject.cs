@@ -420,7 +420,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 
             int token;
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-                token = DisplayObject.grk(fastTokenKey, level + 1);
+                token = DisplayObject.ResolveDisplayObjectFastToken(fastTokenKey, level + 1);
             else
                 token |= (level << 24);
             
