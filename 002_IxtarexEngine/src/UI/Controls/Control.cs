@@ -209,7 +209,7 @@ namespace Ixtarex.Engine.UI.Controls
 
         protected static int GetFastToken(FastTokenKey fastTokenKey, int level)
         {
-            return gse(fastTokenKey, level);
+            return ResolveInteractiveObjectFastToken(fastTokenKey, level);
         }
 
         /// <summary>

@@ -82,7 +82,7 @@ namespace Ixtarex.Engine.UI.Sprites
 
         protected static int __Accessor(FastTokenKey fastTokenKey, int level)
         {
-            return gse(fastTokenKey, level);
+            return ResolveInteractiveObjectFastToken(fastTokenKey, level);
         }
     }
 

@@ -408,7 +408,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
         /// Synchronized so that concurrent first calls build the map only once.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int gse(FastTokenKey fastTokenKey, int level)
+        protected static int ResolveInteractiveObjectFastToken(FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null)
             {
