@@ -1124,7 +1124,7 @@ namespace Ixtarex.Engine
 
     /// <summary>FAST ACCESS KEY</summary>
     [MethodImpl(MethodImplOptions.Synchronized)]
-    protected static int etg(FastTokenKey fastTokenKey, int level)
+    protected static int ResolveCameraComponentFastToken(FastTokenKey fastTokenKey, int level)
     {
       // The map is built lazily on first lookup. The method is marked Synchronized, so two threads
       // racing here cannot both build it or read it half-filled.
