@@ -1137,7 +1137,7 @@ namespace Ixtarex.Engine
       if (!CameraComponent.__FastAccessMap.TryGetValue(fastTokenKey, out num))
       {
         level = level + 1;
-        num = SceneNodeComponent.etr(fastTokenKey, level);
+        num = SceneNodeComponent.ResolveSceneNodeComponentFastToken(fastTokenKey, level);
       }
       else
         num |= level << 24;

@@ -125,7 +125,7 @@ namespace Ixtarex.Engine
 
 		#region fast access
 
-		protected static int etr(FastTokenKey fastTokenKey, int level)
+		protected static int ResolveSceneNodeComponentFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			return ResolveFastToken(fastTokenKey, level);
 		}
