@@ -512,7 +512,7 @@ namespace Ixtarex.Engine
 
         [System.Runtime.CompilerServices.MethodImpl(
          System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected static int cnx(FastTokenKey fastTokenKey, int level)
+        protected static int ResolveSpriteComponentFastToken(FastTokenKey fastTokenKey, int level)
         {
             // The map is built on first use and then reused; its numbers must match the cases in
             // SetFastValue and GetFastValue exactly, or a name would read or write the wrong
