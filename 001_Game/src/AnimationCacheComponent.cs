@@ -400,7 +400,7 @@ namespace Game
 		/// tokens.
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-		protected static int yg(FastTokenKey fastTokenKey, int level)
+		protected static int ResolveAnimationCacheComponentFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			if (__FastAccessMap == null)
 				__FastAccessMap = new System.Collections.Generic.Dictionary<FastTokenKey, int>(15) {
