@@ -12,7 +12,7 @@ namespace UserInterface.Controls.Sprites
 		private static Dictionary<FastTokenKey, int> __FastAccessMap;
 
 		[MethodImplAttribute(MethodImplOptions.Synchronized)]
-		new protected static int dg(FastTokenKey fastTokenKey, int level)
+		new protected static int ResolveNotificIconFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			// Lazily creates the token map; the method is synchronized so concurrent callers do
 			// not race on it.
