@@ -23,7 +23,7 @@ namespace UserInterface.Controls.Beat
 		/// <summary>
 		/// The token of a member named in a subclass key: looked up in this class, then in its bases.
 		/// </summary>
-		protected static int Eh(FastTokenKey fastTokenKey, int level)
+		protected static int ResolveBeatActionControlFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			return ResolveFastAccessToken(fastTokenKey, level);
 		}

@@ -24,7 +24,7 @@ namespace UserInterface.Controls.Beat
 		{
 			var tokens = new [] { nameof(HoldProgress) };
 			FindTokens(fastTokenKey, tokens);
-			return BeatActionControl.Eh(fastTokenKey, level + 1);
+			return BeatActionControl.ResolveBeatActionControlFastToken(fastTokenKey, level + 1);
 		}
 		#endregion
 		

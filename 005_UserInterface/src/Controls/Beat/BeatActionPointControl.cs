@@ -20,7 +20,7 @@ namespace UserInterface.Controls.Beat
 		{
 			var tokens = new string[] { };
 			FindTokens(fastTokenKey, tokens);
-			return BeatActionControl.Eh(fastTokenKey, level + 1);
+			return BeatActionControl.ResolveBeatActionControlFastToken(fastTokenKey, level + 1);
 		}
 		#endregion
 		

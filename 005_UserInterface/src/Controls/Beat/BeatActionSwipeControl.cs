@@ -21,7 +21,7 @@ namespace UserInterface.Controls.Beat
 		{
 			var tokens = new [] { nameof(angle), nameof(Angle) };
 			FindTokens(fastTokenKey, tokens);
-			return BeatActionControl.Eh(fastTokenKey, level + 1);
+			return BeatActionControl.ResolveBeatActionControlFastToken(fastTokenKey, level + 1);
 		}
 		#endregion
 		
