@@ -20,7 +20,7 @@ namespace UserInterface.Controls.Beat
 		/// so inherited tokens are found as well.
 		/// </summary>
 		[AOPMethodFastAccess]
-		protected new static int Ef(FastTokenKey fastTokenKey, int level)
+		protected new static int ResolveShapeFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			var tokens = new [] { nameof(HoldProgress) };
 			FindTokens(fastTokenKey, tokens);

@@ -16,7 +16,7 @@ namespace UserInterface.Controls.Beat
 		/// Nothing of its own to register; lookup goes straight to the base with the level raised.
 		/// </summary>
 		[AOPMethodFastAccess]
-		protected new static int Ef(FastTokenKey fastTokenKey, int level)
+		protected new static int ResolveShapeFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			var tokens = new string[] { };
 			FindTokens(fastTokenKey, tokens);

@@ -17,7 +17,7 @@ namespace UserInterface.Controls.Beat
 		/// continues in the base.
 		/// </summary>
 		[AOPMethodFastAccess]
-		protected new static int Ef(FastTokenKey fastTokenKey, int level)
+		protected new static int ResolveShapeFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			var tokens = new [] { nameof(angle), nameof(Angle) };
 			FindTokens(fastTokenKey, tokens);
