@@ -327,7 +327,7 @@ namespace UserInterface.Controls.Containers
         /// at the same time.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        static protected new int hu(FastTokenKey fastTokenKey, int level)
+        static protected new int ResolveMainMenuButtonsFastToken(FastTokenKey fastTokenKey, int level)
             => (__FastAccessMap ??= new Dictionary<FastTokenKey,int>(9){
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.MainMenuButtons","EmphasisTween")]=1,
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.MainMenuButtons","DeEmphasisTween")]=2,
