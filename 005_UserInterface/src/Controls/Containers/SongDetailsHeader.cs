@@ -157,7 +157,7 @@ namespace UserInterface.Controls.Containers
         /// upward, as in the other containers.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        static protected new int hw(FastTokenKey fastTokenKey, int level)
+        static protected new int ResolveSongDetailsHeaderFastToken(FastTokenKey fastTokenKey, int level)
             => (__FastAccessMap ??= new Dictionary<FastTokenKey,int>(10){
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.SongDetailsHeader","musicData")]=1,
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.SongDetailsHeader","stageData")]=2,
