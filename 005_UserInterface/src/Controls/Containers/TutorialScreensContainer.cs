@@ -142,7 +142,7 @@ namespace UserInterface.Controls.Containers
             };
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        static protected new int hx(FastTokenKey fastTokenKey, int level)
+        static protected new int ResolveTutorialScreensContainerFastToken(FastTokenKey fastTokenKey, int level)
             => (__FastAccessMap ??= new Dictionary<FastTokenKey,int>(5){
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.TutorialScreensContainer","isInitialized")]=1,
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.TutorialScreensContainer","SwfSprite")]=2,
