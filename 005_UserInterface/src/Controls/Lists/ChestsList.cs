@@ -77,7 +77,7 @@ namespace UserInterface.Controls.Lists
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static new Int32 dm(FastTokenKey fastTokenKey, Int32 level)
+        protected static new Int32 ResolveChestsListFastToken(FastTokenKey fastTokenKey, Int32 level)
         {
             // The map is built once, on first lookup; Synchronized makes this static method take a
             // type-wide lock so two callers cannot both build it.
