@@ -400,7 +400,7 @@ namespace Game
 		/// tokens.
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-		protected static int yg(FastTokenKey fastTokenKey, int level)
+		protected static int ResolveAnimationCacheComponentFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			if (__FastAccessMap == null)
 				__FastAccessMap = new System.Collections.Generic.Dictionary<FastTokenKey, int>(15) {
@@ -410,7 +410,7 @@ namespace Game
 			// carry the level in the high byte, for example token 6 at level 1 gives 6 | 1<<24 =
 			// 0x01000006.
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out r))
-				r = __ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				r = ResolveFastToken(fastTokenKey, level + 1);
 			else r |= (level << 24);
 			return r;
 		}
@@ -420,7 +420,7 @@ namespace Game
 			// A non-zero level means the token belongs to a base type, so the call goes up with
 			// the level reduced by one.
 			if (level != 0)
-				{__n93c51a8a61f0a7dde6eca4fe(token, level-1, value); return;}
+				{WriteFastValue(token, level-1, value); return;}
 
 			switch (token)
 			{
@@ -480,7 +480,7 @@ namespace Game
 			// Same level routing as SetFastValue: a non-zero level sends the read to the base
 			// type.
 			if (level != 0)
-				return __n7e112281d370f3d69a0cd4d1(token, level-1);
+				return ReadFastValue(token, level-1);
 
 			switch (token)
 			{

@@ -971,7 +971,7 @@ namespace Ixtarex.Engine
       // base with the level lowered by one, until it reaches the class that owns the token.
       if (level != 0)
       {
-        base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+        base.WriteFastValue(token, level - 1, value);
       }
       else
       {
@@ -1062,7 +1062,7 @@ namespace Ixtarex.Engine
       // The level is routed the same way as in SetFastValue: a non-zero level is lowered by one
       // and handled by the base.
       if (level != 0)
-        return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+        return base.ReadFastValue(token, level - 1);
       switch (token)
       {
         case 1:
@@ -1124,7 +1124,7 @@ namespace Ixtarex.Engine
 
     /// <summary>FAST ACCESS KEY</summary>
     [MethodImpl(MethodImplOptions.Synchronized)]
-    protected static int etg(FastTokenKey fastTokenKey, int level)
+    protected static int ResolveCameraComponentFastToken(FastTokenKey fastTokenKey, int level)
     {
       // The map is built lazily on first lookup. The method is marked Synchronized, so two threads
       // racing here cannot both build it or read it half-filled.
@@ -1137,7 +1137,7 @@ namespace Ixtarex.Engine
       if (!CameraComponent.__FastAccessMap.TryGetValue(fastTokenKey, out num))
       {
         level = level + 1;
-        num = SceneNodeComponent.etr(fastTokenKey, level);
+        num = SceneNodeComponent.ResolveSceneNodeComponentFastToken(fastTokenKey, level);
       }
       else
         num |= level << 24;

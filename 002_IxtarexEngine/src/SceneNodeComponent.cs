@@ -125,9 +125,9 @@ namespace Ixtarex.Engine
 
 		#region fast access
 
-		protected static int etr(FastTokenKey fastTokenKey, int level)
+		protected static int ResolveSceneNodeComponentFastToken(FastTokenKey fastTokenKey, int level)
 		{
-			return __ne3d4c169e652bd281002979e(fastTokenKey, level);
+			return ResolveFastToken(fastTokenKey, level);
 		}
 
 		protected static int GetIndex(FastTokenKey fastTokenKey, int level)

@@ -429,7 +429,7 @@ namespace Ixtarex.Engine
             // until it reaches the class that owns the token.
             if (level != 0)
             {
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.WriteFastValue(token, level - 1, value);
                 return;
             }
 
@@ -475,7 +475,7 @@ namespace Ixtarex.Engine
             // Mirrors SetFastValue: a nonzero level is handed down with level - 1, and tokens 1 to
             // 15 return raw field values without side effects.
             if (level != 0)
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.ReadFastValue(token, level - 1);
             switch (token)
             {
                 case 1: return (object)this.depthTestEnabled;
@@ -512,7 +512,7 @@ namespace Ixtarex.Engine
 
         [System.Runtime.CompilerServices.MethodImpl(
          System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected static int cnx(FastTokenKey fastTokenKey, int level)
+        protected static int ResolveSpriteComponentFastToken(FastTokenKey fastTokenKey, int level)
         {
             // The map is built on first use and then reused; its numbers must match the cases in
             // SetFastValue and GetFastValue exactly, or a name would read or write the wrong

@@ -27,7 +27,7 @@ namespace UserInterface.Controls.Beat {
 		/// </summary>
 		void IFastAccess.SetFastValue(int token, int level, object value)
 		{
-			if (level != 0) base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+			if (level != 0) base.WriteFastValue(token, level - 1, value);
 			else switch (token)
 			{
 				// Tokens 24 to 42 are read-only properties, so writes to them are silently ignored
@@ -116,7 +116,7 @@ namespace UserInterface.Controls.Beat {
 			object ret;
 			// Tokens resolved against a base class carry their level, which is passed down one
 			// step per class.
-			if (level != 0) ret = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+			if (level != 0) ret = base.ReadFastValue(token, level - 1);
 			else switch (token)
 			{
 		
@@ -272,7 +272,7 @@ namespace UserInterface.Controls.Beat {
 
 			int val;
 			// A name not declared here is passed to the base class one level deeper.
-			if (!__FastAccessMap.TryGetValue(fastTokenKey, out val)) val = Ixtarex.Engine.UI.Controls.Button.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+			if (!__FastAccessMap.TryGetValue(fastTokenKey, out val)) val = Ixtarex.Engine.UI.Controls.Button.ResolveFastToken(fastTokenKey, level + 1);
 			else val |= (level << 24);
 			// Tokens found here have the level in bits 24 and up over a member number that fits in
 			// the low bits, so level 0 returns the plain token.

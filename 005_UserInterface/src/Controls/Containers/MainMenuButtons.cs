@@ -327,7 +327,7 @@ namespace UserInterface.Controls.Containers
         /// at the same time.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        static protected new int hu(FastTokenKey fastTokenKey, int level)
+        static protected new int ResolveMainMenuButtonsFastToken(FastTokenKey fastTokenKey, int level)
             => (__FastAccessMap ??= new Dictionary<FastTokenKey,int>(9){
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.MainMenuButtons","EmphasisTween")]=1,
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.MainMenuButtons","DeEmphasisTween")]=2,
@@ -338,7 +338,7 @@ namespace UserInterface.Controls.Containers
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.MainMenuButtons","IsShown")]=7,
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.MainMenuButtons","MenuStack")]=8,
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.MainMenuButtons","PlayerProfile")]=9
-            }).TryGetValue(fastTokenKey, out var fastToken) ? fastToken|(level << 24) : ListView.__ne3d4c169e652bd281002979e(fastTokenKey, level+1);
+            }).TryGetValue(fastTokenKey, out var fastToken) ? fastToken|(level << 24) : ListView.ResolveFastToken(fastTokenKey, level+1);
         #endregion
 	}
 }

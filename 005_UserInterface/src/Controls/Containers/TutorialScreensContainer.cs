@@ -142,14 +142,14 @@ namespace UserInterface.Controls.Containers
             };
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        static protected new int hx(FastTokenKey fastTokenKey, int level)
+        static protected new int ResolveTutorialScreensContainerFastToken(FastTokenKey fastTokenKey, int level)
             => (__FastAccessMap ??= new Dictionary<FastTokenKey,int>(5){
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.TutorialScreensContainer","isInitialized")]=1,
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.TutorialScreensContainer","SwfSprite")]=2,
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.TutorialScreensContainer","Swf")]=3,
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.TutorialScreensContainer","CurrentStepClip")]=4,
             [new FastTokenKey("[UserInterface.dll]UserInterface.Controls.Containers.TutorialScreensContainer","Hitzone")]=5
-            }).TryGetValue(fastTokenKey, out var fastToken) ? fastToken|(level << 24) : ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level+1);
+            }).TryGetValue(fastTokenKey, out var fastToken) ? fastToken|(level << 24) : ContainerControl.ResolveFastToken(fastTokenKey, level+1);
         #endregion
 	}
 }

@@ -58,7 +58,7 @@ namespace UserInterface.Controls.Lists
 
             // A nonzero level addresses a field in a base class, so the level drops by one per
             // step down the hierarchy.
-            base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+            base.WriteFastValue(token, level - 1, value);
         }
         Object IFastAccess.GetFastValue(Int32 token, Int32 level)
         {
@@ -73,11 +73,11 @@ namespace UserInterface.Controls.Lists
                 }
             }
 
-            return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+            return base.ReadFastValue(token, level - 1);
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static new Int32 dm(FastTokenKey fastTokenKey, Int32 level)
+        protected static new Int32 ResolveChestsListFastToken(FastTokenKey fastTokenKey, Int32 level)
         {
             // The map is built once, on first lookup; Synchronized makes this static method take a
             // type-wide lock so two callers cannot both build it.
@@ -90,7 +90,7 @@ namespace UserInterface.Controls.Lists
 
             // An unmapped name is resolved by ListView one level deeper; a local match carries the
             // level in the top byte, e.g. level 2 gives 0x02000001.
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = ListView.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = ListView.ResolveFastToken(fastTokenKey, level + 1);
             else token |= level << 24;
 
             return token;

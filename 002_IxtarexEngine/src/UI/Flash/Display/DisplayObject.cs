@@ -1795,7 +1795,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 		/// The end of the fast access chain (see Ixtarex.Aspects.IFastAccess): no member of
 		/// DisplayObject has a token.
 		/// </summary>
-		protected static int grk(FastTokenKey fastTokenKey, int level)
+		protected static int ResolveDisplayObjectFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			throw new MissingMemberException(fastTokenKey.TypeKey, fastTokenKey.MemberName);
 		}
@@ -1814,17 +1814,17 @@ namespace Ixtarex.Engine.UI.Flash.Display
 		/// The links that woven subclasses call on their base: the token resolver and the reads
 		/// and writes of a deeper level.
 		/// </summary>
-		protected static int __ne3d4c169e652bd281002979e(FastTokenKey fastTokenKey, int level)
+		protected static int ResolveFastToken(FastTokenKey fastTokenKey, int level)
 		{
-			return grk(fastTokenKey, level);
+			return ResolveDisplayObjectFastToken(fastTokenKey, level);
 		}
 
-		protected void __n93c51a8a61f0a7dde6eca4fe(int token, int level, object value)
+		protected void WriteFastValue(int token, int level, object value)
 		{
 			SetFastValue(token, level, value);
 		}
 
-		protected object __n7e112281d370f3d69a0cd4d1(int token, int level)
+		protected object ReadFastValue(int token, int level)
 		{
 			return GetFastValue(token, level);
 		}
