@@ -129,7 +129,7 @@ namespace Game
 
             if (request.ShouldInvoke)
             {
-                return (string) await (Task<object>)request.InvokeAsync(selecterCharId, ct);
+                return (string) await request.InvokeAsync(selecterCharId, ct);
             }
 
             SelectedCharacterId = selecterCharId;

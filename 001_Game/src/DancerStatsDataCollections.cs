@@ -14,9 +14,8 @@ namespace Game
 
             if (statsData != null)
             {
-                DancerStatValueDB dbData = statsData as DancerStatValueDB;
                 DancerStatValue baseStat = new DancerStatValue(index);
-                baseStat.Set( dbData );
+                baseStat.Set( statsData );
                 stats.SetStat(type, baseStat);
             }
         }
@@ -33,9 +32,8 @@ namespace Game
 
             if (statsData != null)
             {
-                DancerStatAccuracyDB dbData = statsData as DancerStatAccuracyDB;
                 DancerStatAccuracy baseStat = new DancerStatAccuracy(index);
-                baseStat.Set(dbData);
+                baseStat.Set(statsData);
                 stats.SetStat(type, baseStat);
             }
         }

@@ -51,7 +51,7 @@ namespace Game
 		{
 			// Next() never sets the top bit, so a random bool fills it. This covers the full
 			// UInt32 range.
-			return (UInt32)((int)this.random.Next() | (NextBool ? int.MinValue : 0));
+			return (UInt32)(this.random.Next() | (NextBool ? int.MinValue : 0));
 		}
 
         /// <summary>

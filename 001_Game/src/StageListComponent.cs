@@ -148,7 +148,7 @@ namespace Game
             var request = this.RemoteRequest();
             if (request.ShouldInvoke)
             {
-                return (string)await (Task<object>)request.InvokeAsync(stageId, ct);
+                return (string)await request.InvokeAsync(stageId, ct);
             }
             else
             {

@@ -36,11 +36,11 @@ namespace Game.Utilities.Extensions
                     int n = array[i];
                     // Parallel popcount: pairs, then nibbles, then the multiply sums the four byte
                     // counts into the top byte.
-                    n -= (int)((n >> 1) & 0x55555555);
-                    n = (n & 0x33333333) + ((int)(n >> 2) & 0x33333333);
+                    n -= (n >> 1) & 0x55555555;
+                    n = (n & 0x33333333) + ((n >> 2) & 0x33333333);
                     // The shift is arithmetic on int, but after the mask the top byte holds at
                     // most 32, so the sign bit is never set.
-                    n = (int)(((n + (n >> 4)) & 0xF0F0F0F) * 0x1010101) >> 24;
+                    n = (((n + (n >> 4)) & 0xF0F0F0F) * 0x1010101) >> 24;
                     result += n;
                 }
             }
