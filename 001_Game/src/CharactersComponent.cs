@@ -188,8 +188,7 @@ namespace Game
         public DancerStatsDataCollection GetDancerStatsCollection(string dancerId)
         {
             var dancer = DancersData[dancerId];
-            var collection = GetTable<DancerStatsDataCollection>(dancer.StatsTableName);
-            return collection;
+            return GetTable<DancerStatsDataCollection>(dancer.StatsTableName);
         }
 
         public DancerStats ComputeBaseStats(string dancerId, int level)

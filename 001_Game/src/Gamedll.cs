@@ -49,8 +49,7 @@ namespace Game
 		    // Resolved against the data path, not the working directory.
 		    string FileName = "Savefiles/savegame.level";
 		    string datapath = GameApplication.Instance.DataPath;
-		    string path = System.IO.Path.Combine(datapath, FileName);
-		    return path;
+		    return System.IO.Path.Combine(datapath, FileName);
 		}
 		
 		public static void StartGame()

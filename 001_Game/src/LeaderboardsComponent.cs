@@ -138,8 +138,7 @@ namespace Game
 		{
 			var customData = new CustomProperties();
 			customData.Add("_fed_id", playerProfileCmp.FedId.ToString());
-			CustomProperties props = customData;
-			return props;
+			return customData;
 		}
 
 		/// <summary>

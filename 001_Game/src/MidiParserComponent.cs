@@ -373,8 +373,7 @@ namespace Game
         private Time GetNoteTime(Note note)
         {
             var metric = TimeConverter.ConvertTo<MetricTimeSpan>(note.Time, tempoMapManager.TempoMap);
-            Time time = Time.FromMilliseconds(metric.TotalMicroseconds * 0.001f);
-            return time;
+            return Time.FromMilliseconds(metric.TotalMicroseconds * 0.001f);
         }
 
         private TrackChunk GetMasterTrack()

@@ -35,8 +35,7 @@ namespace Game
 			{
 				// Builds a new dictionary on every read. Keys are the labels shown in the
 				// inspector, and values are what SelectedRemapType stores.
-				var dict = new Dictionary<string, int> { { "None", 0 }, { "Fingers To Hands, Toes To Feet", 1 } };
-				return dict;
+				return new Dictionary<string, int> { { "None", 0 }, { "Fingers To Hands, Toes To Feet", 1 } };
 			}
 		}
 

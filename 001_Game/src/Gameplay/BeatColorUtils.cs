@@ -9,8 +9,7 @@ namespace Game.Gameplay
             // The upper bound is exclusive, so any index from zero to the count of names minus one
             // can be chosen; this assumes values run from zero without gaps.
             var index = GameRandom.NonDeterministic.Next(0, System.Enum.GetNames(typeof(BeatColor)).Length);
-            var color = (BeatColor)index;
-            return color;
+            return (BeatColor)index;
         }
     }
 }

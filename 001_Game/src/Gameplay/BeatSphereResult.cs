@@ -60,8 +60,7 @@ namespace Game.Gameplay
             {
                 int asInt = (int)result;
                 asInt += 1;
-                ResultType newResult = (ResultType)asInt;
-                return newResult;
+                return (ResultType)asInt;
             }
         }
         /// <summary>
@@ -75,8 +74,7 @@ namespace Game.Gameplay
             {
                 int asInt = result.ToInt();
                 asInt -= 1;
-                ResultType newResult = (ResultType)asInt;
-                return newResult;
+                return (ResultType)asInt;
             }
         }
         public BeatRange Range { get; set; } = new BeatRange();

@@ -219,8 +219,7 @@ namespace Game.Gameplay
             MinMaxData randomTableElem = GetTable<MinMaxDataCollection>(MirrorPointsDiffRangeTableName).First();
             // Max + 1 because the upper bound of Next is exclusive. Min 1 and Max 3 give 1, 2 or
             // 3.
-            int randomValue = GameRandom.NonDeterministic.Next(randomTableElem.Min, randomTableElem.Max + 1);
-            return randomValue;
+            return GameRandom.NonDeterministic.Next(randomTableElem.Min, randomTableElem.Max + 1);
         }
 
         private int ComputeMinimumRandomBotSwitchScore(Dictionary<BeatActionResult.ResultType, int> turnResultsDico)

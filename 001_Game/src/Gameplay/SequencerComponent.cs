@@ -488,8 +488,7 @@ namespace Game.Gameplay
             // shift by the returned count.
             beatPatterns.RemoveAll(x => x.IsFinished);
             int nextCount = beatPatterns.Count;
-            int cleared = prevCount - nextCount;
-            return cleared;
+            return prevCount - nextCount;
         }
 
         protected void RegisterBeatResult(BeatAction action, BeatActionResult result)

@@ -67,8 +67,7 @@ namespace Game.Network
                 {
                     // DefaultTemplate is passed as the reader's name or base for the stream, and
                     // the stream is disposed once the template is read.
-                    var template = TemplateReader.FromStream(ms, DefaultTemplate, null).ReadDefaultTemplate();
-                    return template;
+                    return TemplateReader.FromStream(ms, DefaultTemplate, null).ReadDefaultTemplate();
                 }
             }
 

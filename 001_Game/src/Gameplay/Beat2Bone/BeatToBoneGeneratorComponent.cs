@@ -69,8 +69,7 @@ namespace Game.Gameplay.Beat2Bone
             get
             {
                 var dancer = charactersComponent.DancersData.ElementAt(currentDancerIndex);
-                string objectId = CurrentMusicId + " " + dancer.AnimationDico;
-                return objectId;
+                return CurrentMusicId + " " + dancer.AnimationDico;
             }
         }
 
@@ -386,8 +385,7 @@ namespace Game.Gameplay.Beat2Bone
             // TimeSpan.Milliseconds is only the 0-999 millisecond component, not the total span.
             float animTimeMs = (action.Time - currentAnim.Time).Milliseconds;
             float animOriginalBPM = MidiParserComponent.GetTimeScaleFromDefault(currentAnim.BPM);
-            float curTimeMs = animTimeMs * animOriginalBPM;
-            return curTimeMs;
+            return animTimeMs * animOriginalBPM;
         }
 
         private void LoadBoneFromBeat(BeatAction action)
@@ -420,8 +418,7 @@ namespace Game.Gameplay.Beat2Bone
             float animTimeMs = (float)Math.Round((action.Time - currentAnim.Time).Milliseconds);
             string clipName = "move_" + currentAnim.AnimationId;
 
-            var dicoPresetId = dicoName + "_" + clipName + "_" + animTimeMs + (currentAnim.IsMirror ? "mir" : "");
-            return dicoPresetId;
+            return dicoName + "_" + clipName + "_" + animTimeMs + (currentAnim.IsMirror ? "mir" : "");
         }
 
         [Verb("GenerateAll")]

@@ -102,8 +102,7 @@ namespace Game.Gameplay.Beat2Bone
             string animPresetIdentifier = "move_" + currentAnim.AnimationId;
 
             // Dico "d", AnimationId 3, 250 ms and mirrored give "d_move_3_250mir".
-            string bonePresetId = dicoName + "_" + animPresetIdentifier + "_" + animTime + (currentAnim.IsMirror? "mir":"");
-            return bonePresetId;
+            return dicoName + "_" + animPresetIdentifier + "_" + animTime + (currentAnim.IsMirror? "mir":"");
         }
     }
 }
