@@ -149,7 +149,7 @@ namespace Ixtarex.Engine
                 // The package name comes from a hash of the object path with '/' and ':' turned
                 // into '.', so each object path gets its own baked file; renaming or moving the
                 // object changes the name and the old package is no longer found.
-                return BakeableExtension.GetBakedDataPath(this, ((uint)Ixtarex.Util.HashSum.FromObject(Path.Replace('/', '.').Replace(':', '.')).Value).ToString());
+                return BakeableExtension.GetBakedDataPath(this, Ixtarex.Util.HashSum.FromObject(Path.Replace('/', '.').Replace(':', '.')).Value.ToString());
             }
         }
 
@@ -733,7 +733,7 @@ namespace Ixtarex.Engine
                 // url is relative to the package location, so the package and the source files
                 // must keep their relative layout.
                 var animationFileName = MakeRelativePath(AnimationPackageFilename, filename);
-                var animationName = ((uint)Ixtarex.Util.HashSum.FromObject(bdaeFilename).Value).ToString();
+                var animationName = Ixtarex.Util.HashSum.FromObject(bdaeFilename).Value.ToString();
                 // The animation name is a hash of the filename as listed, and GetClips uses the
                 // same hash, so each clip refers to the right animation entry; both must hash the
                 // same string.
@@ -754,7 +754,7 @@ namespace Ixtarex.Engine
                         var clipName = animation.GetAnimationClip(j);
                         // Clips from different files with the same name make duplicate clip ids in
                         // the dictionary.
-                        animationPart += string.Format("{0}<clip id='{1}' animation='{2}' clip='{3}' />", (animationPart == "" ? "" : Indent2), clipName, ((uint)Ixtarex.Util.HashSum.FromObject(filename).Value).ToString(), clipName);
+                        animationPart += string.Format("{0}<clip id='{1}' animation='{2}' clip='{3}' />", (animationPart == "" ? "" : Indent2), clipName, Ixtarex.Util.HashSum.FromObject(filename).Value.ToString(), clipName);
                     }
                 }
             }

@@ -224,7 +224,7 @@ namespace Ixtarex.Engine
       // therefore leaves the current main camera in place.
       if (this.World.MainCamera != this)
         return;
-      this.World.MainCamera = (CameraComponent) null;
+      this.World.MainCamera = null;
     }
 
     public override void OnBeforeRender(RenderInfo renderInfo)

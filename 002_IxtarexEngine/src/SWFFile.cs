@@ -35,7 +35,7 @@ namespace Ixtarex.Engine
         /// Read-only duration of a single frame
         public TimeSpan FrameTime { get; private set;  } = DefaultFrameTime;
 
-        public static TimeSpan DefaultFrameTime { get; private set;  } = (new TimeSpan(0, 0, 0, 0, (int)(33)));
+        public static TimeSpan DefaultFrameTime { get; private set;  } = (new TimeSpan(0, 0, 0, 0, 33));
     
 
         #region Native API

@@ -1459,7 +1459,7 @@ namespace Ixtarex.Engine
 		{
 			if (this.RemoteCall(false, "StartSynchronization").CheckAndInvoke(enableRPC))
 				return;
-			Connection connection = source?.Channel?.Connection as Connection;
+			Connection connection = source?.Channel?.Connection;
 			if (connection != null)
 			{
 				SynchronizationSettings syncSettings;
@@ -1484,7 +1484,7 @@ namespace Ixtarex.Engine
 		{
 			if (this.RemoteCall(false, "StartUnreliableSynchronization").CheckAndInvoke())
 				return;
-			Connection connection = source?.Channel?.Connection as Connection;
+			Connection connection = source?.Channel?.Connection;
 			if (connection != null)
 			{
 				SynchronizationSettings syncSettings;
@@ -1498,7 +1498,7 @@ namespace Ixtarex.Engine
 		{
 			if (this.RemoteCall(false, "StartRPCSynchronization").CheckAndInvoke())
 				return;
-			Connection connection = source?.Channel?.Connection as Connection;
+			Connection connection = source?.Channel?.Connection;
 			if (connection != null)
 			{
 				SynchronizationSettings syncSettings;

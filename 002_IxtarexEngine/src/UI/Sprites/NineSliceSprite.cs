@@ -280,10 +280,10 @@ namespace Ixtarex.Engine.UI.Sprites
                     this.BeforeFileLoad = (BeforeFileLoadDelegate)value;
                     break;
                 case -1 ^ 6:
-                    ((NineSliceSprite)this).Width = (float)value;
+                    this.Width = (float)value;
                     break;
                 case -1 ^ 7:
-                    ((NineSliceSprite)this).Height = (float)value;
+                    this.Height = (float)value;
                     break;
                 case -1 ^ 8:
                     this.BitmapData = (Ixtarex.Engine.UI.Flash.Display.BitmapData)value;
@@ -328,9 +328,9 @@ namespace Ixtarex.Engine.UI.Sprites
                 case -1 ^ 5:
                     return this.BeforeFileLoad;
                 case -1 ^ 6:
-                    return ((NineSliceSprite)this).Width;
+                    return this.Width;
                 case -1 ^ 7:
-                    return ((NineSliceSprite)this).Height;
+                    return this.Height;
                 case -1 ^ 8:
                     return this.BitmapData;
                 case -1 ^ 9:
