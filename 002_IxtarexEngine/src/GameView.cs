@@ -153,14 +153,12 @@ namespace Ixtarex.Engine
 		public Ixtarex.Engine.CollisionResult CollideSceneWithScreenPos(Vector2 screenPos, CollisionMask layerMask = CollisionMask.DefaultQuery)
 		{
 			var sp = ScreenToWorld(screenPos);
-			var result = World.CollideClosestWithLine(sp, layerMask);
-			return result;
+			return World.CollideClosestWithLine(sp, layerMask);
 		}
 		public System.Collections.Generic.IEnumerable<Ixtarex.Engine.CollisionResult> CollideAllSceneWithScreenPos(Vector2 screenPos, CollisionMask layerMask = CollisionMask.DefaultQuery)
 		{
 			var sp = ScreenToWorld(screenPos);
-			var result = World.CollideAllWithLine(sp, layerMask);
-			return result;
+			return World.CollideAllWithLine(sp, layerMask);
 		}
 		public Ixtarex.Engine.Line3 ScreenToWorld(Vector2 screenPosition)
 		{
@@ -325,8 +323,7 @@ namespace Ixtarex.Engine
 		{
 			get
 			{
-				var result = GameView_GetViewId_private(((global::Ixtarex.Engine.INativeReference)this).Self);
-				return result;
+				return GameView_GetViewId_private(((global::Ixtarex.Engine.INativeReference)this).Self);
 			}
 		}
 
