@@ -656,7 +656,7 @@ namespace Ixtarex.Engine
 					if (world != null)
 					{
 						world.PlayModeChanged -= World_PlayModeChanged;
-						ActiveWorld = (IntPtr)0;
+						ActiveWorld = IntPtr.Zero;
 					}
 					world = value;
 					if (world != null)
