@@ -51,8 +51,7 @@ namespace Ixtarex.OnlinePlatform
             using (var request = StorageApi.GetProfileFieldRequest(Session, credential, scope, selector))
             {
                 var response = await Federation.SendRequest(request, ct);
-                var content = await response.Content.ReadAsStringAsync();
-                return content;
+                return await response.Content.ReadAsStringAsync();
             }
         }
 
@@ -66,8 +65,7 @@ namespace Ixtarex.OnlinePlatform
             using (var request = StorageApi.GetBatchProfiles(Session, credentials, include_fields))
             {
                 var response = await Federation.SendRequest(request, ct);
-                var content = await response.Content.ReadAsStringAsync();
-                return content;
+                return await response.Content.ReadAsStringAsync();
             }
         }
 
@@ -180,8 +178,7 @@ namespace Ixtarex.OnlinePlatform
             using (var request = StorageApi.GetDataRequest(Session, credential, scope, key))
             {
                 var response = await Federation.SendRequest(request, ct);
-                var content = await response.Content.ReadAsByteArrayAsync();
-                return content;
+                return await response.Content.ReadAsByteArrayAsync();
             }
         }
 
@@ -225,8 +222,7 @@ namespace Ixtarex.OnlinePlatform
             using (var request = StorageApi.GetMatchesRequest(Session, name, limit, include_fields))
             {
                 var response = await Federation.SendRequest(request, ct);
-                var content = await response.Content.ReadAsStringAsync();
-                return content;
+                return await response.Content.ReadAsStringAsync();
             }
         }
 
@@ -249,8 +245,7 @@ namespace Ixtarex.OnlinePlatform
             using (var request = StorageApi.GetVisibilityObject(Session))
             {
                 var response = await Federation.SendRequest(request, ct);
-                var content = await response.Content.ReadAsStringAsync();
-                return content;
+                return await response.Content.ReadAsStringAsync();
             }
         }
     }
