@@ -272,7 +272,7 @@ namespace UserInterface.Root
 
 		private void ExitApplication()
 		{
-			var deviceEventDispatcherComponent = (Stage?.World as World)?.GetGlobalComponent<DeviceEventDispatcherComponent>();
+			var deviceEventDispatcherComponent = Stage?.World?.GetGlobalComponent<DeviceEventDispatcherComponent>();
 			deviceEventDispatcherComponent?.ExitApplication(false);
 		}
 	}

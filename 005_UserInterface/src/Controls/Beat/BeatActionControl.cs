@@ -76,12 +76,12 @@ namespace UserInterface.Controls.Beat
 		/// </summary>
 		public string Hint
 		{
-			get => (HintText as Textfield)?.Text ?? "";
+			get => HintText?.Text ?? "";
 			set
 			{
 				if (HintText != null)
 				{
-					(HintText as Textfield).Text = value;
+					HintText.Text = value;
 				}
 			}
 		}

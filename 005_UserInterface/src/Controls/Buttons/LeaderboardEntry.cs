@@ -49,9 +49,9 @@ namespace UserInterface.Controls.Buttons
         /// </summary>
         public void SetData(Ixtarex.OnlinePlatform.Leaderboard.LeaderboardEntry data)
         {
-            (RankField as Textended).Text = data.Rank;
-            (ScoreField as Textended).Text = data.Score;
-            (PlayerNameField as Textended).Text = data.Name;
+            RankField.Text = data.Rank;
+            ScoreField.Text = data.Score;
+            PlayerNameField.Text = data.Name;
 
         }
 
@@ -68,7 +68,7 @@ namespace UserInterface.Controls.Buttons
         {
             if (isMe)
             {
-                (PlayerNameField as Textended).Text = "YOU";
+                PlayerNameField.Text = "YOU";
             }
             // The player's row gets the default avatar and every other row the ghost avatar.
             AvatarSprite.Path = "./Menus/Textures/Loaded/" + (isMe ? "AvatarDefault.png" : "AvatarGhost.png");

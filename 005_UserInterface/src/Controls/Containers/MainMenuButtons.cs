@@ -217,7 +217,7 @@ namespace UserInterface.Controls.Containers
                 }
  
                 // Recorded before the grow tween starts, so the next call shrinks this button.
-                selectedButton = button as MainMenuNavigationButton;
+                selectedButton = button;
 
                 if ( selectedButton != null ){
 
