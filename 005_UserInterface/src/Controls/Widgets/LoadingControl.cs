@@ -36,8 +36,7 @@ namespace UserInterface.Controls.Widgets
             // unless it checks cancellation itself.
             try
             {
-                TResult result = await Task.Run(func, this.cancellationTokenSource.Token);
-                return result;
+                return await Task.Run(func, this.cancellationTokenSource.Token);
             }
             finally
             {
@@ -87,8 +86,7 @@ namespace UserInterface.Controls.Widgets
 
             loading.Translation = position;
 
-            TResult result = await loading.RunAsync(func, cancellationToken);
-            return result;
+            return await loading.RunAsync(func, cancellationToken);
         }
     }
 }

@@ -94,8 +94,7 @@ namespace UserInterface.Gofers.Flow
             if (DebugSwitches.Always_Show_Disclaimer == true)
                 return true;
 
-            bool show_disclaimer = this.GetComponent<MainMenuComponent>()?.ShouldShowLegalPopup() ?? false;
-            return show_disclaimer;
+            return this.GetComponent<MainMenuComponent>()?.ShouldShowLegalPopup() ?? false;
         }
         void OnAcceptDisclaimer(object sender, System.EventArgs e)
         {
@@ -113,8 +112,7 @@ namespace UserInterface.Gofers.Flow
             if (DebugSwitches.Always_Show_Killswitch == true)
                 return true;
 
-            bool show_killswitch = this.GetComponent<MainMenuComponent>()?.ShouldShowSurveyPopup() ?? false;
-            return show_killswitch;
+            return this.GetComponent<MainMenuComponent>()?.ShouldShowSurveyPopup() ?? false;
         }
         void OnAcceptSurvey(object sender, System.EventArgs e)
         {
@@ -130,8 +128,7 @@ namespace UserInterface.Gofers.Flow
             if (DebugSwitches.Always_Show_RateGame == true)
                 return true;
 
-            bool show_ratepopup = this.GetComponent<MainMenuComponent>()?.ShouldShowRateUsPopup() ?? false;
-            return show_ratepopup;
+            return this.GetComponent<MainMenuComponent>()?.ShouldShowRateUsPopup() ?? false;
         }
         /// <summary>
         /// The rate popup counts as seen whether the player accepts or declines.
