@@ -17,14 +17,14 @@ namespace UserInterface.Controls.Widgets
         public LoadingControl()
         {
         }
-        public async Task<TResult> RunAsync<TResult>(Func<Task<TResult>> func, CancellationToken cancellationToken = default, int timeout = -1)
+        public async Task<TResult> RunAsync<TResult>(Func<Task<TResult>> func, CancellationToken cancellationToken = default, int timeout = Timeout.Infinite)
         {
             cancellationToken.ThrowIfCancellationRequested();
             // Linked source, so either the caller's token or the timeout below cancels the work.
             this.cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
 
             // -1 means no timeout; any other value is passed to CancelAfter in milliseconds.
-            if (timeout != -1)
+            if (timeout != Timeout.Infinite)
             {
                 this.cancellationTokenSource.CancelAfter(timeout);
             }
