@@ -17,14 +17,14 @@ namespace UserInterface.Controls.Widgets
         public LoadingControl()
         {
         }
-        public async Task<TResult> RunAsync<TResult>(Func<Task<TResult>> func, CancellationToken cancellationToken = default, int timeout = -1)
+        public async Task<TResult> RunAsync<TResult>(Func<Task<TResult>> func, CancellationToken cancellationToken = default, int timeout = Timeout.Infinite)
         {
             cancellationToken.ThrowIfCancellationRequested();
             // Linked source, so either the caller's token or the timeout below cancels the work.
             this.cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
 
             // -1 means no timeout; any other value is passed to CancelAfter in milliseconds.
-            if (timeout != -1)
+            if (timeout != Timeout.Infinite)
             {
                 this.cancellationTokenSource.CancelAfter(timeout);
             }
@@ -36,8 +36,7 @@ namespace UserInterface.Controls.Widgets
             // unless it checks cancellation itself.
             try
             {
-                TResult result = await Task.Run(func, this.cancellationTokenSource.Token);
-                return result;
+                return await Task.Run(func, this.cancellationTokenSource.Token);
             }
             finally
             {
@@ -87,8 +86,7 @@ namespace UserInterface.Controls.Widgets
 
             loading.Translation = position;
 
-            TResult result = await loading.RunAsync(func, cancellationToken);
-            return result;
+            return await loading.RunAsync(func, cancellationToken);
         }
     }
 }
