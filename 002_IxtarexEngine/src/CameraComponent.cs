@@ -244,8 +244,8 @@ namespace Ixtarex.Engine
         q = Ixtarex.Engine.Math.Quaternion.FromToRotation(q * Vector3.Up, Vector3.Up) * q;
       // The offsets are given in the camera's axes and rotated into world directions. For example,
       // forward = 1 moves one meter along the camera's front.
-      Vector3 vector3 = q * (Vector3.Right * right + Vector3.Up * up + Vector3.Front * forward);
-      this.GameObject.LocalPosition += vector3;
+      Vector3 offset = q * (Vector3.Right * right + Vector3.Up * up + Vector3.Front * forward);
+      this.GameObject.LocalPosition += offset;
     }
 
     /// <summary>
