@@ -268,26 +268,26 @@ namespace Ixtarex.Engine
     /// </summary>
     public void Orbit(Vector3 aroundPoint, Angle yaw, Angle pitch, Angle maxPitch)
     {
-      Vector3 vector3 = this.GameObject.WorldPosition - aroundPoint;
+      Vector3 offset = this.GameObject.WorldPosition - aroundPoint;
       // The orbit radius is kept. Only the two angles change, so the camera stays at the same
       // distance from aroundPoint.
-      float num1 = vector3.Length;
+      float radius = offset.Length;
       // This is the azimuth in the XZ plane, measured from +X toward +Z.
-      Angle angle1 = GameMath.Atan2(vector3.Z, vector3.X);
-      float num2 = GameMath.Sqrt(vector3.X * vector3.X + vector3.Z * vector3.Z);
+      Angle azimuth = GameMath.Atan2(offset.Z, offset.X);
+      float horizontalLength = GameMath.Sqrt(offset.X * offset.X + offset.Z * offset.Z);
       // This is the elevation above the XZ plane. It uses the horizontal length so the result
       // stays in [-90°, 90°].
-      Angle angle2 = GameMath.Atan2(vector3.Y, num2);
-      Angle angle3 = angle1 + yaw;
-      Angle angle4 = angle2 + pitch;
-      Angle angle5 = (angle4 + Angle.FromRadians((float) System.Math.PI)).Normalize(AngleNormalizeMode.ZeroTwoPi) + Angle.FromRadians(-(float) System.Math.PI);
-      Angle angle6 = angle5.Clamp(-maxPitch, maxPitch);
+      Angle elevation = GameMath.Atan2(offset.Y, horizontalLength);
+      Angle newAzimuth = azimuth + yaw;
+      Angle newElevation = elevation + pitch;
+      Angle wrappedElevation = (newElevation + Angle.FromRadians((float) System.Math.PI)).Normalize(AngleNormalizeMode.ZeroTwoPi) + Angle.FromRadians(-(float) System.Math.PI);
+      Angle clampedElevation = wrappedElevation.Clamp(-maxPitch, maxPitch);
       // These lines convert back from spherical coordinates. Y carries the sine of the pitch, and
       // X and Z share its cosine.
-      float num3 = GameMath.Cos(angle3) * GameMath.Cos(angle6);
-      float num4 = GameMath.Sin(angle3) * GameMath.Cos(angle6);
-      float num5 = GameMath.Sin(angle6);
-      this.GameObject.WorldPosition = aroundPoint + new Vector3(num3, num5, num4) * num1;
+      float x = GameMath.Cos(newAzimuth) * GameMath.Cos(clampedElevation);
+      float z = GameMath.Sin(newAzimuth) * GameMath.Cos(clampedElevation);
+      float y = GameMath.Sin(clampedElevation);
+      this.GameObject.WorldPosition = aroundPoint + new Vector3(x, y, z) * radius;
     }
 
     /// <summary>
