@@ -523,18 +523,18 @@ namespace Ixtarex.Engine
       {
         // These are the half-extents of the view window at a depth of 1 in front of the camera.
         // For example, a 90° horizontal FOV gives tan 45° = 1.
-        Vector2 vector2 = new Vector2(GameMath.Tan(this.HorizontalFov * 0.5f), GameMath.Tan(this.VerticalFov * 0.5f));
+        Vector2 halfExtents = new Vector2(GameMath.Tan(this.HorizontalFov * 0.5f), GameMath.Tan(this.VerticalFov * 0.5f));
         // The horizontal ratio runs 0 to 1 from left to right, and the vertical ratio runs 0 to 1
         // from top to bottom. That is why the Y lerp goes from +tan to -tan. A ratio of (0.5, 0.5)
         // gives zero offsets, so the ray points straight along Front.
-        Vector3 vector3_1 = Vector3.Right * GameMath.Lerp(-vector2.X, vector2.X, screenRatio.X);
-        Vector3 vector3_2 = Vector3.Up * GameMath.Lerp(vector2.Y, -vector2.Y, screenRatio.Y);
+        Vector3 rightOffset = Vector3.Right * GameMath.Lerp(-halfExtents.X, halfExtents.X, screenRatio.X);
+        Vector3 upOffset = Vector3.Up * GameMath.Lerp(halfExtents.Y, -halfExtents.Y, screenRatio.Y);
         // The front component is kept at exactly 1 and the vector is not normalized. Because of
         // that, multiplying by Near or Far puts the ray ends on the near and far planes measured
         // along the view axis, not at a Near or Far distance along the ray. Normalizing it would
         // pull the corner rays short of the planes.
-        Vector3 vector3_3 = vector3_1 + vector3_2 + Vector3.Front;
-        Vector3 direction = this.GameObject.RotateObjectToWorld(vector3_3);
+        Vector3 localDirection = rightOffset + upOffset + Vector3.Front;
+        Vector3 direction = this.GameObject.RotateObjectToWorld(localDirection);
         Vector3 worldPosition = this.GameObject.WorldPosition;
         Vector3 end = worldPosition + direction * this.Far;
         return new Line3(worldPosition + direction * this.Near, end);
@@ -543,17 +543,17 @@ namespace Ixtarex.Engine
       // is half the width. For example, a ratio of (1, 0) maps to (AspectRatio × Magnification,
       // Magnification), the top-right corner. All rays are parallel to Front, and only the start
       // point moves.
-      Vector3 vector3_4 = new Vector3((screenRatio.X - 0.5f) * 2f * this.AspectRatio * this.Magnification, (-screenRatio.Y + 0.5f) * 2f * this.Magnification, 0.0f);
-      Vector3 p0 = vector3_4 + Vector3.Front * this.Near;
-      Vector3 vector3_5 = vector3_4 + Vector3.Front * this.Far;
+      Vector3 planeOffset = new Vector3((screenRatio.X - 0.5f) * 2f * this.AspectRatio * this.Magnification, (-screenRatio.Y + 0.5f) * 2f * this.Magnification, 0.0f);
+      Vector3 localNear = planeOffset + Vector3.Front * this.Near;
+      Vector3 localFar = planeOffset + Vector3.Front * this.Far;
       // The offsets are rotated into world space before the camera position is added, so the ray
       // follows the camera's orientation. Only rotation is applied here, not scale.
-      Vector3 p0_1 = this.GameObject.RotateObjectToWorld(p0);
-      Vector3 vector3_6 = this.GameObject.RotateObjectToWorld(vector3_5);
-      Vector3 worldPosition1 = this.GameObject.WorldPosition;
-      Vector3 vector3_7 = worldPosition1 + vector3_6;
-      Vector3 p1 = vector3_7;
-      return new Line3(worldPosition1 + p0_1, p1);
+      Vector3 rotatedNear = this.GameObject.RotateObjectToWorld(localNear);
+      Vector3 rotatedFar = this.GameObject.RotateObjectToWorld(localFar);
+      Vector3 cameraPosition = this.GameObject.WorldPosition;
+      Vector3 farPoint = cameraPosition + rotatedFar;
+      Vector3 p1 = farPoint;
+      return new Line3(cameraPosition + rotatedNear, p1);
     }
 
     protected override void ConstructNative()
