@@ -217,14 +217,14 @@ namespace Ixtarex.Engine.UI.Flash.Geom
 
 		public void Expand(float x, float y)
 		{
-			float num = System.Math.Min(X, x);
-			float num2 = System.Math.Min(Y, y);
-			float num3 = System.Math.Max(Right, x);
-			float num4 = System.Math.Max(Bottom, y);
-			this.x = num;
-			this.y = num2;
-			width = num3 - num;
-			height = num4 - num2;
+			float left = System.Math.Min(X, x);
+			float top = System.Math.Min(Y, y);
+			float right = System.Math.Max(Right, x);
+			float bottom = System.Math.Max(Bottom, y);
+			this.x = left;
+			this.y = top;
+			width = right - left;
+			height = bottom - top;
 		}
 
 		public void Expand(Rectangle rect)
