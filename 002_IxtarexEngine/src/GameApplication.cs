@@ -394,7 +394,7 @@ namespace Ixtarex.Engine
 			// A frame still runs begin and end, with or without drawing, while frames are skipped
 			// or while the forms host owns the native output. Example: SkipRenderFrames = 2 gives
 			// two frames with no world render or swap, then normal frames.
-			bool flag = SkipRenderFrames > 0 || MainLoop.GetMode() == MainLoop.ModeType.FormsHostsNative;
+			bool skipWorldRender = SkipRenderFrames > 0 || MainLoop.GetMode() == MainLoop.ModeType.FormsHostsNative;
 			if (SkipRenderFrames > 0)
 			{
 				SkipRenderFrames--;
@@ -417,7 +417,7 @@ namespace Ixtarex.Engine
 			{
 				RenderContext.ExecuteItems();
 				BeginRenderFrame();
-				if (!flag)
+				if (!skipWorldRender)
 				{
 					World.Render(RenderFilter.All, true);
 					SwapBuffers();
@@ -443,12 +443,12 @@ namespace Ixtarex.Engine
 					BeginRenderFrame();
 				}, SynchronizationContextRunOption.Send);
 				Task task = null;
-				if (!flag)
+				if (!skipWorldRender)
 				{
 					task = World.RenderAsync(RenderFilter.All, true);
 				}
 				// Captured in a local so the closure sees this frame's decision.
-				bool skipCopy = flag;
+				bool skipCopy = skipWorldRender;
 				RenderContext.Run(delegate
 				{
 					EndRenderFrame();
