@@ -96,10 +96,10 @@ namespace Ixtarex.Engine
 		/// </summary>
 		private void GameApplication_Disposing()
 		{
-			World[] array = Worlds.ToArray();
+			World[] worldsCopy = Worlds.ToArray();
 			Worlds.Clear();
-			World[] array2 = array;
-			foreach (World world in array2)
+			World[] worldsToDispose = worldsCopy;
+			foreach (World world in worldsToDispose)
 			{
 				world.Dispose();
 			}
