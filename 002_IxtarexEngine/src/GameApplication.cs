@@ -1212,7 +1212,7 @@ namespace Ixtarex.Engine
 
 		private bool UpdateWorlds(double frameTime, double dt)
 		{
-			List<World> list = Worlds.ToList();
+			List<World> worldsSnapshot = Worlds.ToList();
 			// Only exists while a render thread is active; it keeps the render thread's frame from
 			// overlapping system and world updates. Worlds are copied to a list before taking it,
 			// so adding or removing worlds during the update does not change this frame's
@@ -1243,7 +1243,7 @@ namespace Ixtarex.Engine
 				}
 				try
 				{
-					foreach (World item in list)
+					foreach (World item in worldsSnapshot)
 					{
 						if (!item.Disposed)
 						{
@@ -1251,9 +1251,9 @@ namespace Ixtarex.Engine
 						}
 					}
 				}
-				catch (Exception ex2)
+				catch (Exception ex)
 				{
-					Log.Fatal("An exception has occured while updating worlds.", null, null, ex2);
+					Log.Fatal("An exception has occured while updating worlds.", null, null, ex);
 					throw;
 				}
 			}
