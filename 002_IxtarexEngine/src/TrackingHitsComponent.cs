@@ -510,7 +510,7 @@ namespace Ixtarex.Engine
 
 		private async Task RedirectToAppStoreFromIgp(CancellationToken ct, string igpcode, Notification e)
 		{
-			bool flag;
+			bool shouldRedirect;
 			if (this.World.GetBrowser() == null)
 			{
 				return;
@@ -522,13 +522,13 @@ namespace Ixtarex.Engine
 			// asks ShouldRedirectToAppStore.
 			if (e.WasAppLaunchedFromNotification || e.WasInBackground)
 			{
-				flag = true;
+				shouldRedirect = true;
 			}
 			else
 			{
-				flag = await this.ShouldRedirectToAppStore(ct, e);
+				shouldRedirect = await this.ShouldRedirectToAppStore(ct, e);
 			}
-			if (flag)
+			if (shouldRedirect)
 			{
 				ResultWithException result = await this.World.GetBrowser().RedirectToAppStore(ct, igpcode, ctg);
 				// Failure is reported only through OnRedirectFailed; by default nothing happens.
