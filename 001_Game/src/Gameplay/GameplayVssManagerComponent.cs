@@ -76,10 +76,10 @@ namespace Game.Gameplay
 				globalAudioActor.StartAction(currentMusicData.StartActionName);
 
 				// Register the progress indicator to the container
-				bool flag = VoxSoundSystemFramework.AddVssExposedInternalParameters(globalAudioActor.Id, currentMusicData.Container, vssParameterIds);
+				bool registered = VoxSoundSystemFramework.AddVssExposedInternalParameters(globalAudioActor.Id, currentMusicData.Container, vssParameterIds);
 				// If registering the progress parameter fails, Time reads the system clock instead
 				// of the audio position.
-				debugOn = !flag;
+				debugOn = !registered;
 			}
 			else
 			{
