@@ -131,10 +131,10 @@ namespace Game.Gameplay
 				if (!MuteMusic && !debugOn && currentMusicData != null)
 				{
 					// Current Audio position reading for VSS response
-					bool flag = VoxSoundSystemFramework.GetVssInternalParameterValue(globalAudioActor.Id, currentMusicData.Container, vssParameterIds, out vssTime);
+					bool positionRead = VoxSoundSystemFramework.GetVssInternalParameterValue(globalAudioActor.Id, currentMusicData.Container, vssParameterIds, out vssTime);
 					// When reading the audio position fails, falls through to the system clock
 					// measured from StartMusic.
-					if (flag)
+					if (positionRead)
 						return Time.FromSeconds(vssTime);
 				}
 
