@@ -372,16 +372,16 @@ namespace Ixtarex.Engine
             this.symbolMapping = new Dictionary<int, string>();
             // When there are no symbols, the array stays empty and getSymbols is never called,
             // because taking the address of element 0 of an empty array would throw.
-            var ass = new int[getSymbolCount()];
-            if (ass.Length != 0)
+            var symbolIds = new int[getSymbolCount()];
+            if (symbolIds.Length != 0)
             {
-                unsafe { fixed (int* ptr = &ass[0]) getSymbols(new NULL(ptr)); }
+                unsafe { fixed (int* ptr = &symbolIds[0]) getSymbols(new NULL(ptr)); }
             }
 
             // The capacity is passed as the buffer length, so names longer than 255 characters
             // come back cut to fit. The same builder is reused for import URLs below.
             var symb = new StringBuilder(255);
-            foreach (var id in ass)
+            foreach (var id in symbolIds)
             {
                 getSymbol(id, symb, symb.Capacity);
                 // A later entry with the same id overwrites the earlier name instead of throwing.
@@ -394,9 +394,9 @@ namespace Ixtarex.Engine
                     // order, and the first match wins; only if none matches is Type.GetType tried,
                     // which searches only the calling assembly and the core library. ClassType
                     // stays null when no type is found.
-                    foreach (var ass2 in ComponentAssemblies.Assemblies)
+                    foreach (var assembly in ComponentAssemblies.Assemblies)
                     {
-                        codeMC.ClassType = ass2.GetType(symb.ToString());
+                        codeMC.ClassType = assembly.GetType(symb.ToString());
                         if (codeMC.ClassType != null)
                             break;
                     }
@@ -409,8 +409,8 @@ namespace Ixtarex.Engine
 
             // Get external file references
             {
-                var num = getImportURLCount();
-                for (int i = 0; i < num; i++)
+                var importCount = getImportURLCount();
+                for (int i = 0; i < importCount; i++)
                 {
                     getImportURL(i, symb, symb.Capacity);
 
