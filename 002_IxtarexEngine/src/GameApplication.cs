@@ -524,7 +524,7 @@ namespace Ixtarex.Engine
 			if (systemsToAdd.Count > 0)
 			{
 				Stopwatch watch = new Stopwatch();
-				List<ISystem> list = new List<ISystem>(systemsToAdd.Count);
+				List<ISystem> createdSystems = new List<ISystem>(systemsToAdd.Count);
 				List<TimeSpan> inspectorTimes = new List<TimeSpan>(systemsToAdd.Count);
 				List<TimeSpan> onCreateTimes = new List<TimeSpan>(systemsToAdd.Count);
 				foreach (Type item in systemsToAdd)
@@ -535,7 +535,7 @@ namespace Ixtarex.Engine
 					{
 						AddSystem_private(nativeReference.Self);
 					}
-					list.Add(system);
+					createdSystems.Add(system);
 					systems.Add(system);
 					systemMap.Add(system.GetType(), system);
 					watch.Stop();
@@ -544,7 +544,7 @@ namespace Ixtarex.Engine
 				// Cleared before OnCreate runs, so systems that OnCreate queues are built on the
 				// next call, not lost.
 				systemsToAdd.Clear();
-				list.ForEach(delegate(ISystem x)
+				createdSystems.ForEach(delegate(ISystem x)
 				{
 					watch.Restart();
 					x.OnCreate();
@@ -557,8 +557,8 @@ namespace Ixtarex.Engine
 				// truncated. Example: 1.6 ms and 2.7 ms give 4 ms.
 				for (int i = 0; i < inspectorTimes.Count; i++)
 				{
-					int num = (int)(inspectorTimes[i].TotalMilliseconds + onCreateTimes[i].TotalMilliseconds);
-					builder.AppendLine($"   {list[i].GetType().Name}: {num} ms");
+					int milliseconds = (int)(inspectorTimes[i].TotalMilliseconds + onCreateTimes[i].TotalMilliseconds);
+					builder.AppendLine($"   {createdSystems[i].GetType().Name}: {milliseconds} ms");
 				}
 			}
 		}
