@@ -577,13 +577,13 @@ namespace Ixtarex.Engine
 			}
 			// ToArray makes the selection run now, before the queue is cleared; otherwise the lazy
 			// query would read an empty list.
-			IEnumerable<ISystem> array = systemsToRemove.Select((Type x) => systemMap[x]).ToArray().Reverse();
+			IEnumerable<ISystem> removedSystems = systemsToRemove.Select((Type x) => systemMap[x]).ToArray().Reverse();
 			systemsToRemove.Clear();
-			array.ForEach(delegate(ISystem x)
+			removedSystems.ForEach(delegate(ISystem x)
 			{
 				x.OnDestroy();
 			});
-			foreach (ISystem item in array)
+			foreach (ISystem item in removedSystems)
 			{
 				INativeReference nativeReference = item as INativeReference;
 				if (nativeReference != null)
@@ -593,7 +593,7 @@ namespace Ixtarex.Engine
 				systems.Remove(item);
 				systemMap.Remove(item.GetType());
 			}
-			array.ForEach(delegate(ISystem x)
+			removedSystems.ForEach(delegate(ISystem x)
 			{
 				(x as IDisposable)?.Dispose();
 			});
