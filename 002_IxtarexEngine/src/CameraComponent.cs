@@ -332,16 +332,16 @@ namespace Ixtarex.Engine
       // The point is measured relative to the camera's world position, and its angles are taken
       // around the camera's own Up and Right axes. This makes the test independent of where the
       // camera sits and how it is rotated.
-      Vector3 vector3 = point - this.GameObject.WorldPosition;
+      Vector3 toPoint = point - this.GameObject.WorldPosition;
       Vector3 axis = this.GameObject.Front;
-      Angle angle1 = Vector3.AngleAroundAxis(vector3, axis, this.GameObject.Up);
-      Angle angle2 = Vector3.AngleAroundAxis(vector3, axis, this.GameObject.Right);
-      Angle angle3 = this.VerticalFov / 2f;
-      Angle angle4 = this.HorizontalFov / 2f;
+      Angle horizontalAngle = Vector3.AngleAroundAxis(toPoint, axis, this.GameObject.Up);
+      Angle verticalAngle = Vector3.AngleAroundAxis(toPoint, axis, this.GameObject.Right);
+      Angle halfVerticalFov = this.VerticalFov / 2f;
+      Angle halfHorizontalFov = this.HorizontalFov / 2f;
       // The bounds are strict, so a point exactly on a frustum edge counts as outside. Near and
       // Far are not checked here; only the angular cone is tested.
-      if (angle1 < angle4 && angle1 > -angle4)
-        return angle2 < angle3 && angle2 > -angle3;
+      if (horizontalAngle < halfHorizontalFov && horizontalAngle > -halfHorizontalFov)
+        return verticalAngle < halfVerticalFov && verticalAngle > -halfVerticalFov;
       return false;
     }
 
