@@ -440,12 +440,12 @@ namespace Ixtarex.Engine
     /// <param name="screenPos">The screen position</param>
     public unsafe bool WorldToScreenRatio(Vector3 worldPosition, out Vector3 screenPos)
     {
-      Vector3 vector3 = Vector3.Zero;
+      Vector3 ratio = Vector3.Zero;
       // The local starts at zero, so screenPos has a defined value whatever the native side
       // writes. The return value tells whether the projection succeeded.
-      bool flag = this.WorldToScreenRatio(worldPosition, (System.IntPtr) (void*) &vector3);
-      screenPos = vector3;
-      return flag;
+      bool projected = this.WorldToScreenRatio(worldPosition, (System.IntPtr) (void*) &ratio);
+      screenPos = ratio;
+      return projected;
     }
 
     /// <summary>
