@@ -458,19 +458,19 @@ namespace Ixtarex.Engine
         // The native side returns 8 Vector3 values packed back to back. Each one is read at an
         // offset of its marshalled size times its index. The buffer belongs to the native object
         // and is copied out here.
-        int num = Marshal.SizeOf(typeof (Vector3));
+        int vectorSize = Marshal.SizeOf(typeof (Vector3));
         System.IntPtr frustumCoordPrivate = this.GetFrustumCoord_private();
-        Vector3[] vector3Array = new Vector3[8];
+        Vector3[] corners = new Vector3[8];
         for (int index = 0; index < 8; ++index)
         {
-          System.IntPtr pDest = frustumCoordPrivate + num * index;
-          vector3Array[index] = (Vector3) Marshal.PtrToStructure(pDest, typeof (Vector3));
+          System.IntPtr pDest = frustumCoordPrivate + vectorSize * index;
+          corners[index] = (Vector3) Marshal.PtrToStructure(pDest, typeof (Vector3));
         }
         // The native corners are in camera space. Each one is rotated and moved by the camera's
         // world transform, so the corners are returned in world space.
         for (int index = 0; index < 8; ++index)
-          vector3Array[index] = this.GameObject.WorldPosition + this.GameObject.RotateObjectToWorld(vector3Array[index]);
-        return vector3Array;
+          corners[index] = this.GameObject.WorldPosition + this.GameObject.RotateObjectToWorld(corners[index]);
+        return corners;
       }
     }
 
