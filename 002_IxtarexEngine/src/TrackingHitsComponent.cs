@@ -440,23 +440,23 @@ namespace Ixtarex.Engine
 		/// </summary>
 		private void SaveOfflineLaunchResume(bool wasRequestSuccess, bool wasLaunch)
 		{
-			LocalStorageComponent component = base.GetComponent<LocalStorageComponent>();
-			if (component == null)
+			LocalStorageComponent localStorage = base.GetComponent<LocalStorageComponent>();
+			if (localStorage == null)
 			{
 				return;
 			}
 			if (wasRequestSuccess)
 			{
-				component.Set("hitOfflineDateS", "");
+				localStorage.Set("hitOfflineDateS", "");
 			}
 			else
 			{
 				// Each failure appends "yyyy-MM-dd HH:mm:ss" then "#" for a launch or "F#" for a
 				// resume, e.g. "2020-01-02 10:00:00#2020-01-02 11:00:00F#".
-				object[] objArray = new object[] { component.Get<string>("hitOfflineDateS", "") + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), (wasLaunch ? "#" : "F#") };
-				component.Set("hitOfflineDateS", string.Concat(objArray));
+				object[] parts = new object[] { localStorage.Get<string>("hitOfflineDateS", "") + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), (wasLaunch ? "#" : "F#") };
+				localStorage.Set("hitOfflineDateS", string.Concat(parts));
 			}
-			component.Save();
+			localStorage.Save();
 		}
 
 		private async Task UpdateCredentials(AuthenticationComponent sender, Session session)
