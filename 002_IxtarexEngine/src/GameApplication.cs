@@ -1083,23 +1083,23 @@ namespace Ixtarex.Engine
 			// the game definition; with neither it loads default level arguments.
 			if (MainLoop.IsStandalone && !arguments.Server)
 			{
-				string text = null;
+				string levelPath = null;
 				if (!string.IsNullOrEmpty(arguments.Level))
 				{
-					text = arguments.Level;
+					levelPath = arguments.Level;
 				}
 				else if (GameDefinition != null)
 				{
 					LevelsComponent component = GameDefinition.GetComponent<LevelsComponent>();
 					if (component != null && component.Levels != null && component.Levels.Any<string>())
 					{
-						text = component.Levels.FirstOrDefault<string>();
+						levelPath = component.Levels.FirstOrDefault<string>();
 					}
 				}                
 				LevelArguments args = new LevelArguments();
-				if (!string.IsNullOrEmpty(text))
+				if (!string.IsNullOrEmpty(levelPath))
 				{
-					args = LevelArguments.FromFile(text);
+					args = LevelArguments.FromFile(levelPath);
 				}
 				World.LoadLevel(args, default(CancellationToken));
 			}
