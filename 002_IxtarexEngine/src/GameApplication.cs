@@ -1123,9 +1123,9 @@ namespace Ixtarex.Engine
 				// File name is the local time with unpadded fields, e.g. 2_5 for month 2 day 5, so
 				// names do not sort by time.
 				DateTime now = DateTime.Now;
-				string text = $"{now.Year}_{now.Month}_{now.Day}_{now.Hour}_{now.Minute}_{now.Second}.txt";
+				string fileName = $"{now.Year}_{now.Month}_{now.Day}_{now.Hour}_{now.Minute}_{now.Second}.txt";
 				Directory.CreateDirectory(Path.Combine(GlfStream.SavePath, CrashesLogDir));
-				using (SaveStream saveStream = SaveStream.OpenWrite(Path.Combine(CrashesLogDir, text)))
+				using (SaveStream saveStream = SaveStream.OpenWrite(Path.Combine(CrashesLogDir, fileName)))
 				{
 					if (saveStream.IsOpen && saveStream.CanWrite)
 					{
