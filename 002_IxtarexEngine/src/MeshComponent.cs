@@ -1501,17 +1501,17 @@ namespace Ixtarex.Engine
 
 				if (type.IsIndexed())
 				{
-					Vector3[] array = new Vector3[PrimitiveCount * 3];
+					Vector3[] trianglePositions = new Vector3[PrimitiveCount * 3];
 					// Untranslated indices are used to look up this part's own vertex array, so
 					// they fall within this part's vertex count.
 					var indexesOriginal = GetIndices<ushort>(MeshIndexOptions.None);
 
 					// The array reads PrimitiveCount * 3 indices. Example: 4 triangles read
 					// indices 0 to 11.
-					for (int i = 0; i < array.Length; i++)
-						array[i] = vertices[indexesOriginal[i]];
+					for (int i = 0; i < trianglePositions.Length; i++)
+						trianglePositions[i] = vertices[indexesOriginal[i]];
 
-					return array;
+					return trianglePositions;
 				}
 				// A non-indexed triangle part returns its raw positions. For strips this is not
 				// expanded into separate triangles.
