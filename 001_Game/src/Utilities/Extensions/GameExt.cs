@@ -25,15 +25,15 @@ namespace Game.Utilities.Extensions
             {
                 // One extra int beyond Count/32 so CopyTo always has room for a partial last word;
                 // when Count is a multiple of 32 that extra word stays zero.
-                int[] array = new int[(self.Count >> 5) + 1];
-                self.CopyTo(array, 0);
+                int[] words = new int[(self.Count >> 5) + 1];
+                self.CopyTo(words, 0);
                 // Masks off bits past Count in the last word. Example: Count 40 keeps the low 8
                 // bits of word 1; when Count % 32 is 0 the shift is 0 and the whole (empty) extra
                 // word is cleared.
-                array[array.Length - 1] &= ~(-1 << (self.Count % 32));
-                for (int i = 0; i < array.Length; ++i)
+                words[words.Length - 1] &= ~(-1 << (self.Count % 32));
+                for (int i = 0; i < words.Length; ++i)
                 {
-                    int n = array[i];
+                    int n = words[i];
                     // Parallel popcount: pairs, then nibbles, then the multiply sums the four byte
                     // counts into the top byte.
                     n -= (int)((n >> 1) & 0x55555555);
