@@ -468,40 +468,40 @@ namespace Ixtarex.Engine
 			{
 				return;
 			}
-			foreach (Credential current in credentials)
+			foreach (Credential credential in credentials)
 			{
 				// Other credential types are ignored; a later credential of the same type
 				// overwrites an earlier one.
-				switch (current.CredentialType)
+				switch (credential.CredentialType)
 				{
 					case CredentialType.Facebook:
 					{
-						GameApplication.Instance.Facebook = (string)current;
+						GameApplication.Instance.Facebook = (string)credential;
 						break;
 					}
 					case CredentialType.GameCenter:
 					{
-						GameApplication.Instance.GameCenter = (string)current;
+						GameApplication.Instance.GameCenter = (string)credential;
 						break;
 					}
 					case CredentialType.GLLive:
 					{
-						GameApplication.Instance.GLLive = (string)current;
+						GameApplication.Instance.GLLive = (string)credential;
 						break;
 					}
 					case CredentialType.GameApi:
 					{
-						GameApplication.Instance.GameApi = (string)current;
+						GameApplication.Instance.GameApi = (string)credential;
 						break;
 					}
 					case CredentialType.GameCircle:
 					{
-						GameApplication.Instance.GameCircle = (string)current;
+						GameApplication.Instance.GameCircle = (string)credential;
 						break;
 					}
 					case CredentialType.Msn:
 					{
-						GameApplication.Instance.Msn = (string)current;
+						GameApplication.Instance.Msn = (string)credential;
 						break;
 					}
 				}
