@@ -281,18 +281,18 @@ namespace Ixtarex.Engine
 
             // The raw text is kept in GlueConfig as well, so the parsed values and the stored text
             // come from the same read.
-            JObject importData2 = Json.LoadObject(GlueConfig);
+            JObject glueData = Json.LoadObject(GlueConfig);
 
             // Missing entries default to an empty string, so ClientID is never null and the Split
             // calls in the part accessors do not fail on absent keys.
-            ClientID = importData2.SafeGetString("clientID", "");
-            BundleId = importData2.SafeGetString("bundleID", "");
-            Revision = importData2.SafeGetString("revision", "");
-            Version = importData2.SafeGetString("version", "");
+            ClientID = glueData.SafeGetString("clientID", "");
+            BundleId = glueData.SafeGetString("bundleID", "");
+            Revision = glueData.SafeGetString("revision", "");
+            Version = glueData.SafeGetString("version", "");
 
             // gameCodes must be an object keyed by device type; any other shape, or a missing key
             // for the current device, leaves GameCode empty.
-            if (importData2.TryGetValue("gameCodes", out JToken value) && value is JObject)
+            if (glueData.TryGetValue("gameCodes", out JToken value) && value is JObject)
             {
                 GameCode = (value as JObject).SafeGetString(PlatformInfo.GetDeviceType(), "");
             }
@@ -303,7 +303,7 @@ namespace Ixtarex.Engine
 
             // The slot fields are read only when a "dlc" entry exists; they are read from inside
             // "dlc".
-            if (importData2["dlc"] is JObject dlcData)
+            if (glueData["dlc"] is JObject dlcData)
             {
                 PreviousDlcSlot = dlcData.SafeGetString("previousSlot", "");
                 // Left null for non-DLC configs, which makes DlcSlot fall back to Version.
