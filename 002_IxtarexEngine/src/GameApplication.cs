@@ -55,23 +55,23 @@ namespace Ixtarex.Engine
 		private static void NativeLog(Logger.LogLevel logLevel, string category, string log)
 		{
 			// Native levels with no match here, such as info, are logged as Info.
-			LogLevel logLevel2 = LogLevel.Info;
+			LogLevel managedLevel = LogLevel.Info;
 			switch (logLevel)
 			{
 			case Logger.LogLevel.Fatal:
-				logLevel2 = LogLevel.Fatal;
+				managedLevel = LogLevel.Fatal;
 				break;
 			case Logger.LogLevel.Error:
-				logLevel2 = LogLevel.Error;
+				managedLevel = LogLevel.Error;
 				break;
 			case Logger.LogLevel.Warning:
-				logLevel2 = LogLevel.Warning;
+				managedLevel = LogLevel.Warning;
 				break;
 			case Logger.LogLevel.Debug:
-				logLevel2 = LogLevel.Debug;
+				managedLevel = LogLevel.Debug;
 				break;
 			}
-			Log.AddEntry(logLevel2, log, category, null, null);
+			Log.AddEntry(managedLevel, log, category, null, null);
 		}
 
 		public ReachabilityStatus GetReachabilityStatus()
