@@ -61,13 +61,13 @@ namespace Ixtarex.OnlinePlatform
             var j = jo as JObject;
             if (j != null)
             {
-                foreach (var prop2 in j.Properties())
+                foreach (var jsonProperty in j.Properties())
                 {
                     // Properties named with "_" are also passed to Populate above; they are kept
                     // in CustomProperties as well as set on any member that matches.
-                    if (prop2.Name.StartsWith("_"))
+                    if (jsonProperty.Name.StartsWith("_"))
                     {
-                        prop.CustomProperties.AddOrReplace(prop2.Name, prop2.Value.ToObject<object>());
+                        prop.CustomProperties.AddOrReplace(jsonProperty.Name, jsonProperty.Value.ToObject<object>());
                     }              
                 }
             }
