@@ -244,8 +244,8 @@ namespace Ixtarex.Engine
         q = Ixtarex.Engine.Math.Quaternion.FromToRotation(q * Vector3.Up, Vector3.Up) * q;
       // The offsets are given in the camera's axes and rotated into world directions. For example,
       // forward = 1 moves one meter along the camera's front.
-      Vector3 vector3 = q * (Vector3.Right * right + Vector3.Up * up + Vector3.Front * forward);
-      this.GameObject.LocalPosition += vector3;
+      Vector3 offset = q * (Vector3.Right * right + Vector3.Up * up + Vector3.Front * forward);
+      this.GameObject.LocalPosition += offset;
     }
 
     /// <summary>
@@ -268,26 +268,26 @@ namespace Ixtarex.Engine
     /// </summary>
     public void Orbit(Vector3 aroundPoint, Angle yaw, Angle pitch, Angle maxPitch)
     {
-      Vector3 vector3 = this.GameObject.WorldPosition - aroundPoint;
+      Vector3 offset = this.GameObject.WorldPosition - aroundPoint;
       // The orbit radius is kept. Only the two angles change, so the camera stays at the same
       // distance from aroundPoint.
-      float num1 = vector3.Length;
+      float radius = offset.Length;
       // This is the azimuth in the XZ plane, measured from +X toward +Z.
-      Angle angle1 = GameMath.Atan2(vector3.Z, vector3.X);
-      float num2 = GameMath.Sqrt(vector3.X * vector3.X + vector3.Z * vector3.Z);
+      Angle azimuth = GameMath.Atan2(offset.Z, offset.X);
+      float horizontalLength = GameMath.Sqrt(offset.X * offset.X + offset.Z * offset.Z);
       // This is the elevation above the XZ plane. It uses the horizontal length so the result
       // stays in [-90°, 90°].
-      Angle angle2 = GameMath.Atan2(vector3.Y, num2);
-      Angle angle3 = angle1 + yaw;
-      Angle angle4 = angle2 + pitch;
-      Angle angle5 = (angle4 + Angle.FromRadians((float) System.Math.PI)).Normalize(AngleNormalizeMode.ZeroTwoPi) + Angle.FromRadians(-(float) System.Math.PI);
-      Angle angle6 = angle5.Clamp(-maxPitch, maxPitch);
+      Angle elevation = GameMath.Atan2(offset.Y, horizontalLength);
+      Angle newAzimuth = azimuth + yaw;
+      Angle newElevation = elevation + pitch;
+      Angle wrappedElevation = (newElevation + Angle.FromRadians((float) System.Math.PI)).Normalize(AngleNormalizeMode.ZeroTwoPi) + Angle.FromRadians(-(float) System.Math.PI);
+      Angle clampedElevation = wrappedElevation.Clamp(-maxPitch, maxPitch);
       // These lines convert back from spherical coordinates. Y carries the sine of the pitch, and
       // X and Z share its cosine.
-      float num3 = GameMath.Cos(angle3) * GameMath.Cos(angle6);
-      float num4 = GameMath.Sin(angle3) * GameMath.Cos(angle6);
-      float num5 = GameMath.Sin(angle6);
-      this.GameObject.WorldPosition = aroundPoint + new Vector3(num3, num5, num4) * num1;
+      float x = GameMath.Cos(newAzimuth) * GameMath.Cos(clampedElevation);
+      float z = GameMath.Sin(newAzimuth) * GameMath.Cos(clampedElevation);
+      float y = GameMath.Sin(clampedElevation);
+      this.GameObject.WorldPosition = aroundPoint + new Vector3(x, y, z) * radius;
     }
 
     /// <summary>
@@ -332,16 +332,16 @@ namespace Ixtarex.Engine
       // The point is measured relative to the camera's world position, and its angles are taken
       // around the camera's own Up and Right axes. This makes the test independent of where the
       // camera sits and how it is rotated.
-      Vector3 vector3 = point - this.GameObject.WorldPosition;
+      Vector3 toPoint = point - this.GameObject.WorldPosition;
       Vector3 axis = this.GameObject.Front;
-      Angle angle1 = Vector3.AngleAroundAxis(vector3, axis, this.GameObject.Up);
-      Angle angle2 = Vector3.AngleAroundAxis(vector3, axis, this.GameObject.Right);
-      Angle angle3 = this.VerticalFov / 2f;
-      Angle angle4 = this.HorizontalFov / 2f;
+      Angle horizontalAngle = Vector3.AngleAroundAxis(toPoint, axis, this.GameObject.Up);
+      Angle verticalAngle = Vector3.AngleAroundAxis(toPoint, axis, this.GameObject.Right);
+      Angle halfVerticalFov = this.VerticalFov / 2f;
+      Angle halfHorizontalFov = this.HorizontalFov / 2f;
       // The bounds are strict, so a point exactly on a frustum edge counts as outside. Near and
       // Far are not checked here; only the angular cone is tested.
-      if (angle1 < angle4 && angle1 > -angle4)
-        return angle2 < angle3 && angle2 > -angle3;
+      if (horizontalAngle < halfHorizontalFov && horizontalAngle > -halfHorizontalFov)
+        return verticalAngle < halfVerticalFov && verticalAngle > -halfVerticalFov;
       return false;
     }
 
@@ -440,12 +440,12 @@ namespace Ixtarex.Engine
     /// <param name="screenPos">The screen position</param>
     public unsafe bool WorldToScreenRatio(Vector3 worldPosition, out Vector3 screenPos)
     {
-      Vector3 vector3 = Vector3.Zero;
+      Vector3 ratio = Vector3.Zero;
       // The local starts at zero, so screenPos has a defined value whatever the native side
       // writes. The return value tells whether the projection succeeded.
-      bool flag = this.WorldToScreenRatio(worldPosition, (System.IntPtr) (void*) &vector3);
-      screenPos = vector3;
-      return flag;
+      bool projected = this.WorldToScreenRatio(worldPosition, (System.IntPtr) (void*) &ratio);
+      screenPos = ratio;
+      return projected;
     }
 
     /// <summary>
@@ -458,19 +458,19 @@ namespace Ixtarex.Engine
         // The native side returns 8 Vector3 values packed back to back. Each one is read at an
         // offset of its marshalled size times its index. The buffer belongs to the native object
         // and is copied out here.
-        int num = Marshal.SizeOf(typeof (Vector3));
+        int vectorSize = Marshal.SizeOf(typeof (Vector3));
         System.IntPtr frustumCoordPrivate = this.GetFrustumCoord_private();
-        Vector3[] vector3Array = new Vector3[8];
+        Vector3[] corners = new Vector3[8];
         for (int index = 0; index < 8; ++index)
         {
-          System.IntPtr pDest = frustumCoordPrivate + num * index;
-          vector3Array[index] = (Vector3) Marshal.PtrToStructure(pDest, typeof (Vector3));
+          System.IntPtr pDest = frustumCoordPrivate + vectorSize * index;
+          corners[index] = (Vector3) Marshal.PtrToStructure(pDest, typeof (Vector3));
         }
         // The native corners are in camera space. Each one is rotated and moved by the camera's
         // world transform, so the corners are returned in world space.
         for (int index = 0; index < 8; ++index)
-          vector3Array[index] = this.GameObject.WorldPosition + this.GameObject.RotateObjectToWorld(vector3Array[index]);
-        return vector3Array;
+          corners[index] = this.GameObject.WorldPosition + this.GameObject.RotateObjectToWorld(corners[index]);
+        return corners;
       }
     }
 
@@ -523,18 +523,18 @@ namespace Ixtarex.Engine
       {
         // These are the half-extents of the view window at a depth of 1 in front of the camera.
         // For example, a 90° horizontal FOV gives tan 45° = 1.
-        Vector2 vector2 = new Vector2(GameMath.Tan(this.HorizontalFov * 0.5f), GameMath.Tan(this.VerticalFov * 0.5f));
+        Vector2 halfExtents = new Vector2(GameMath.Tan(this.HorizontalFov * 0.5f), GameMath.Tan(this.VerticalFov * 0.5f));
         // The horizontal ratio runs 0 to 1 from left to right, and the vertical ratio runs 0 to 1
         // from top to bottom. That is why the Y lerp goes from +tan to -tan. A ratio of (0.5, 0.5)
         // gives zero offsets, so the ray points straight along Front.
-        Vector3 vector3_1 = Vector3.Right * GameMath.Lerp(-vector2.X, vector2.X, screenRatio.X);
-        Vector3 vector3_2 = Vector3.Up * GameMath.Lerp(vector2.Y, -vector2.Y, screenRatio.Y);
+        Vector3 rightOffset = Vector3.Right * GameMath.Lerp(-halfExtents.X, halfExtents.X, screenRatio.X);
+        Vector3 upOffset = Vector3.Up * GameMath.Lerp(halfExtents.Y, -halfExtents.Y, screenRatio.Y);
         // The front component is kept at exactly 1 and the vector is not normalized. Because of
         // that, multiplying by Near or Far puts the ray ends on the near and far planes measured
         // along the view axis, not at a Near or Far distance along the ray. Normalizing it would
         // pull the corner rays short of the planes.
-        Vector3 vector3_3 = vector3_1 + vector3_2 + Vector3.Front;
-        Vector3 direction = this.GameObject.RotateObjectToWorld(vector3_3);
+        Vector3 localDirection = rightOffset + upOffset + Vector3.Front;
+        Vector3 direction = this.GameObject.RotateObjectToWorld(localDirection);
         Vector3 worldPosition = this.GameObject.WorldPosition;
         Vector3 end = worldPosition + direction * this.Far;
         return new Line3(worldPosition + direction * this.Near, end);
@@ -543,17 +543,17 @@ namespace Ixtarex.Engine
       // is half the width. For example, a ratio of (1, 0) maps to (AspectRatio × Magnification,
       // Magnification), the top-right corner. All rays are parallel to Front, and only the start
       // point moves.
-      Vector3 vector3_4 = new Vector3((screenRatio.X - 0.5f) * 2f * this.AspectRatio * this.Magnification, (-screenRatio.Y + 0.5f) * 2f * this.Magnification, 0.0f);
-      Vector3 p0 = vector3_4 + Vector3.Front * this.Near;
-      Vector3 vector3_5 = vector3_4 + Vector3.Front * this.Far;
+      Vector3 planeOffset = new Vector3((screenRatio.X - 0.5f) * 2f * this.AspectRatio * this.Magnification, (-screenRatio.Y + 0.5f) * 2f * this.Magnification, 0.0f);
+      Vector3 localNear = planeOffset + Vector3.Front * this.Near;
+      Vector3 localFar = planeOffset + Vector3.Front * this.Far;
       // The offsets are rotated into world space before the camera position is added, so the ray
       // follows the camera's orientation. Only rotation is applied here, not scale.
-      Vector3 p0_1 = this.GameObject.RotateObjectToWorld(p0);
-      Vector3 vector3_6 = this.GameObject.RotateObjectToWorld(vector3_5);
-      Vector3 worldPosition1 = this.GameObject.WorldPosition;
-      Vector3 vector3_7 = worldPosition1 + vector3_6;
-      Vector3 p1 = vector3_7;
-      return new Line3(worldPosition1 + p0_1, p1);
+      Vector3 rotatedNear = this.GameObject.RotateObjectToWorld(localNear);
+      Vector3 rotatedFar = this.GameObject.RotateObjectToWorld(localFar);
+      Vector3 cameraPosition = this.GameObject.WorldPosition;
+      Vector3 farPoint = cameraPosition + rotatedFar;
+      Vector3 p1 = farPoint;
+      return new Line3(cameraPosition + rotatedNear, p1);
     }
 
     protected override void ConstructNative()

@@ -55,23 +55,23 @@ namespace Ixtarex.Engine
 		private static void NativeLog(Logger.LogLevel logLevel, string category, string log)
 		{
 			// Native levels with no match here, such as info, are logged as Info.
-			LogLevel logLevel2 = LogLevel.Info;
+			LogLevel managedLevel = LogLevel.Info;
 			switch (logLevel)
 			{
 			case Logger.LogLevel.Fatal:
-				logLevel2 = LogLevel.Fatal;
+				managedLevel = LogLevel.Fatal;
 				break;
 			case Logger.LogLevel.Error:
-				logLevel2 = LogLevel.Error;
+				managedLevel = LogLevel.Error;
 				break;
 			case Logger.LogLevel.Warning:
-				logLevel2 = LogLevel.Warning;
+				managedLevel = LogLevel.Warning;
 				break;
 			case Logger.LogLevel.Debug:
-				logLevel2 = LogLevel.Debug;
+				managedLevel = LogLevel.Debug;
 				break;
 			}
-			Log.AddEntry(logLevel2, log, category, null, null);
+			Log.AddEntry(managedLevel, log, category, null, null);
 		}
 
 		public ReachabilityStatus GetReachabilityStatus()
@@ -96,10 +96,10 @@ namespace Ixtarex.Engine
 		/// </summary>
 		private void GameApplication_Disposing()
 		{
-			World[] array = Worlds.ToArray();
+			World[] worldsCopy = Worlds.ToArray();
 			Worlds.Clear();
-			World[] array2 = array;
-			foreach (World world in array2)
+			World[] worldsToDispose = worldsCopy;
+			foreach (World world in worldsToDispose)
 			{
 				world.Dispose();
 			}
@@ -394,7 +394,7 @@ namespace Ixtarex.Engine
 			// A frame still runs begin and end, with or without drawing, while frames are skipped
 			// or while the forms host owns the native output. Example: SkipRenderFrames = 2 gives
 			// two frames with no world render or swap, then normal frames.
-			bool flag = SkipRenderFrames > 0 || MainLoop.GetMode() == MainLoop.ModeType.FormsHostsNative;
+			bool skipWorldRender = SkipRenderFrames > 0 || MainLoop.GetMode() == MainLoop.ModeType.FormsHostsNative;
 			if (SkipRenderFrames > 0)
 			{
 				SkipRenderFrames--;
@@ -417,7 +417,7 @@ namespace Ixtarex.Engine
 			{
 				RenderContext.ExecuteItems();
 				BeginRenderFrame();
-				if (!flag)
+				if (!skipWorldRender)
 				{
 					World.Render(RenderFilter.All, true);
 					SwapBuffers();
@@ -443,12 +443,12 @@ namespace Ixtarex.Engine
 					BeginRenderFrame();
 				}, SynchronizationContextRunOption.Send);
 				Task task = null;
-				if (!flag)
+				if (!skipWorldRender)
 				{
 					task = World.RenderAsync(RenderFilter.All, true);
 				}
 				// Captured in a local so the closure sees this frame's decision.
-				bool skipCopy = flag;
+				bool skipCopy = skipWorldRender;
 				RenderContext.Run(delegate
 				{
 					EndRenderFrame();
@@ -524,7 +524,7 @@ namespace Ixtarex.Engine
 			if (systemsToAdd.Count > 0)
 			{
 				Stopwatch watch = new Stopwatch();
-				List<ISystem> list = new List<ISystem>(systemsToAdd.Count);
+				List<ISystem> createdSystems = new List<ISystem>(systemsToAdd.Count);
 				List<TimeSpan> inspectorTimes = new List<TimeSpan>(systemsToAdd.Count);
 				List<TimeSpan> onCreateTimes = new List<TimeSpan>(systemsToAdd.Count);
 				foreach (Type item in systemsToAdd)
@@ -535,7 +535,7 @@ namespace Ixtarex.Engine
 					{
 						AddSystem_private(nativeReference.Self);
 					}
-					list.Add(system);
+					createdSystems.Add(system);
 					systems.Add(system);
 					systemMap.Add(system.GetType(), system);
 					watch.Stop();
@@ -544,7 +544,7 @@ namespace Ixtarex.Engine
 				// Cleared before OnCreate runs, so systems that OnCreate queues are built on the
 				// next call, not lost.
 				systemsToAdd.Clear();
-				list.ForEach(delegate(ISystem x)
+				createdSystems.ForEach(delegate(ISystem x)
 				{
 					watch.Restart();
 					x.OnCreate();
@@ -557,8 +557,8 @@ namespace Ixtarex.Engine
 				// truncated. Example: 1.6 ms and 2.7 ms give 4 ms.
 				for (int i = 0; i < inspectorTimes.Count; i++)
 				{
-					int num = (int)(inspectorTimes[i].TotalMilliseconds + onCreateTimes[i].TotalMilliseconds);
-					builder.AppendLine($"   {list[i].GetType().Name}: {num} ms");
+					int milliseconds = (int)(inspectorTimes[i].TotalMilliseconds + onCreateTimes[i].TotalMilliseconds);
+					builder.AppendLine($"   {createdSystems[i].GetType().Name}: {milliseconds} ms");
 				}
 			}
 		}
@@ -577,13 +577,13 @@ namespace Ixtarex.Engine
 			}
 			// ToArray makes the selection run now, before the queue is cleared; otherwise the lazy
 			// query would read an empty list.
-			IEnumerable<ISystem> array = systemsToRemove.Select((Type x) => systemMap[x]).ToArray().Reverse();
+			IEnumerable<ISystem> removedSystems = systemsToRemove.Select((Type x) => systemMap[x]).ToArray().Reverse();
 			systemsToRemove.Clear();
-			array.ForEach(delegate(ISystem x)
+			removedSystems.ForEach(delegate(ISystem x)
 			{
 				x.OnDestroy();
 			});
-			foreach (ISystem item in array)
+			foreach (ISystem item in removedSystems)
 			{
 				INativeReference nativeReference = item as INativeReference;
 				if (nativeReference != null)
@@ -593,7 +593,7 @@ namespace Ixtarex.Engine
 				systems.Remove(item);
 				systemMap.Remove(item.GetType());
 			}
-			array.ForEach(delegate(ISystem x)
+			removedSystems.ForEach(delegate(ISystem x)
 			{
 				(x as IDisposable)?.Dispose();
 			});
@@ -1083,23 +1083,23 @@ namespace Ixtarex.Engine
 			// the game definition; with neither it loads default level arguments.
 			if (MainLoop.IsStandalone && !arguments.Server)
 			{
-				string text = null;
+				string levelPath = null;
 				if (!string.IsNullOrEmpty(arguments.Level))
 				{
-					text = arguments.Level;
+					levelPath = arguments.Level;
 				}
 				else if (GameDefinition != null)
 				{
 					LevelsComponent component = GameDefinition.GetComponent<LevelsComponent>();
 					if (component != null && component.Levels != null && component.Levels.Any<string>())
 					{
-						text = component.Levels.FirstOrDefault<string>();
+						levelPath = component.Levels.FirstOrDefault<string>();
 					}
 				}                
 				LevelArguments args = new LevelArguments();
-				if (!string.IsNullOrEmpty(text))
+				if (!string.IsNullOrEmpty(levelPath))
 				{
-					args = LevelArguments.FromFile(text);
+					args = LevelArguments.FromFile(levelPath);
 				}
 				World.LoadLevel(args, default(CancellationToken));
 			}
@@ -1123,9 +1123,9 @@ namespace Ixtarex.Engine
 				// File name is the local time with unpadded fields, e.g. 2_5 for month 2 day 5, so
 				// names do not sort by time.
 				DateTime now = DateTime.Now;
-				string text = $"{now.Year}_{now.Month}_{now.Day}_{now.Hour}_{now.Minute}_{now.Second}.txt";
+				string fileName = $"{now.Year}_{now.Month}_{now.Day}_{now.Hour}_{now.Minute}_{now.Second}.txt";
 				Directory.CreateDirectory(Path.Combine(GlfStream.SavePath, CrashesLogDir));
-				using (SaveStream saveStream = SaveStream.OpenWrite(Path.Combine(CrashesLogDir, text)))
+				using (SaveStream saveStream = SaveStream.OpenWrite(Path.Combine(CrashesLogDir, fileName)))
 				{
 					if (saveStream.IsOpen && saveStream.CanWrite)
 					{
@@ -1212,7 +1212,7 @@ namespace Ixtarex.Engine
 
 		private bool UpdateWorlds(double frameTime, double dt)
 		{
-			List<World> list = Worlds.ToList();
+			List<World> worldsSnapshot = Worlds.ToList();
 			// Only exists while a render thread is active; it keeps the render thread's frame from
 			// overlapping system and world updates. Worlds are copied to a list before taking it,
 			// so adding or removing worlds during the update does not change this frame's
@@ -1243,7 +1243,7 @@ namespace Ixtarex.Engine
 				}
 				try
 				{
-					foreach (World item in list)
+					foreach (World item in worldsSnapshot)
 					{
 						if (!item.Disposed)
 						{
@@ -1251,9 +1251,9 @@ namespace Ixtarex.Engine
 						}
 					}
 				}
-				catch (Exception ex2)
+				catch (Exception ex)
 				{
-					Log.Fatal("An exception has occured while updating worlds.", null, null, ex2);
+					Log.Fatal("An exception has occured while updating worlds.", null, null, ex);
 					throw;
 				}
 			}

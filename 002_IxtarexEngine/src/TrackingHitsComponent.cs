@@ -440,23 +440,23 @@ namespace Ixtarex.Engine
 		/// </summary>
 		private void SaveOfflineLaunchResume(bool wasRequestSuccess, bool wasLaunch)
 		{
-			LocalStorageComponent component = base.GetComponent<LocalStorageComponent>();
-			if (component == null)
+			LocalStorageComponent localStorage = base.GetComponent<LocalStorageComponent>();
+			if (localStorage == null)
 			{
 				return;
 			}
 			if (wasRequestSuccess)
 			{
-				component.Set("hitOfflineDateS", "");
+				localStorage.Set("hitOfflineDateS", "");
 			}
 			else
 			{
 				// Each failure appends "yyyy-MM-dd HH:mm:ss" then "#" for a launch or "F#" for a
 				// resume, e.g. "2020-01-02 10:00:00#2020-01-02 11:00:00F#".
-				object[] objArray = new object[] { component.Get<string>("hitOfflineDateS", "") + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), (wasLaunch ? "#" : "F#") };
-				component.Set("hitOfflineDateS", string.Concat(objArray));
+				object[] parts = new object[] { localStorage.Get<string>("hitOfflineDateS", "") + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), (wasLaunch ? "#" : "F#") };
+				localStorage.Set("hitOfflineDateS", string.Concat(parts));
 			}
-			component.Save();
+			localStorage.Save();
 		}
 
 		private async Task UpdateCredentials(AuthenticationComponent sender, Session session)
@@ -468,40 +468,40 @@ namespace Ixtarex.Engine
 			{
 				return;
 			}
-			foreach (Credential current in credentials)
+			foreach (Credential credential in credentials)
 			{
 				// Other credential types are ignored; a later credential of the same type
 				// overwrites an earlier one.
-				switch (current.CredentialType)
+				switch (credential.CredentialType)
 				{
 					case CredentialType.Facebook:
 					{
-						GameApplication.Instance.Facebook = (string)current;
+						GameApplication.Instance.Facebook = (string)credential;
 						break;
 					}
 					case CredentialType.GameCenter:
 					{
-						GameApplication.Instance.GameCenter = (string)current;
+						GameApplication.Instance.GameCenter = (string)credential;
 						break;
 					}
 					case CredentialType.GLLive:
 					{
-						GameApplication.Instance.GLLive = (string)current;
+						GameApplication.Instance.GLLive = (string)credential;
 						break;
 					}
 					case CredentialType.GameApi:
 					{
-						GameApplication.Instance.GameApi = (string)current;
+						GameApplication.Instance.GameApi = (string)credential;
 						break;
 					}
 					case CredentialType.GameCircle:
 					{
-						GameApplication.Instance.GameCircle = (string)current;
+						GameApplication.Instance.GameCircle = (string)credential;
 						break;
 					}
 					case CredentialType.Msn:
 					{
-						GameApplication.Instance.Msn = (string)current;
+						GameApplication.Instance.Msn = (string)credential;
 						break;
 					}
 				}
@@ -510,7 +510,7 @@ namespace Ixtarex.Engine
 
 		private async Task RedirectToAppStoreFromIgp(CancellationToken ct, string igpcode, Notification e)
 		{
-			bool flag;
+			bool shouldRedirect;
 			if (this.World.GetBrowser() == null)
 			{
 				return;
@@ -522,13 +522,13 @@ namespace Ixtarex.Engine
 			// asks ShouldRedirectToAppStore.
 			if (e.WasAppLaunchedFromNotification || e.WasInBackground)
 			{
-				flag = true;
+				shouldRedirect = true;
 			}
 			else
 			{
-				flag = await this.ShouldRedirectToAppStore(ct, e);
+				shouldRedirect = await this.ShouldRedirectToAppStore(ct, e);
 			}
-			if (flag)
+			if (shouldRedirect)
 			{
 				ResultWithException result = await this.World.GetBrowser().RedirectToAppStore(ct, igpcode, ctg);
 				// Failure is reported only through OnRedirectFailed; by default nothing happens.

@@ -76,10 +76,10 @@ namespace Game.Gameplay
 				globalAudioActor.StartAction(currentMusicData.StartActionName);
 
 				// Register the progress indicator to the container
-				bool flag = VoxSoundSystemFramework.AddVssExposedInternalParameters(globalAudioActor.Id, currentMusicData.Container, vssParameterIds);
+				bool registered = VoxSoundSystemFramework.AddVssExposedInternalParameters(globalAudioActor.Id, currentMusicData.Container, vssParameterIds);
 				// If registering the progress parameter fails, Time reads the system clock instead
 				// of the audio position.
-				debugOn = !flag;
+				debugOn = !registered;
 			}
 			else
 			{
@@ -131,10 +131,10 @@ namespace Game.Gameplay
 				if (!MuteMusic && !debugOn && currentMusicData != null)
 				{
 					// Current Audio position reading for VSS response
-					bool flag = VoxSoundSystemFramework.GetVssInternalParameterValue(globalAudioActor.Id, currentMusicData.Container, vssParameterIds, out vssTime);
+					bool positionRead = VoxSoundSystemFramework.GetVssInternalParameterValue(globalAudioActor.Id, currentMusicData.Container, vssParameterIds, out vssTime);
 					// When reading the audio position fails, falls through to the system clock
 					// measured from StartMusic.
-					if (flag)
+					if (positionRead)
 						return Time.FromSeconds(vssTime);
 				}
 
