@@ -96,9 +96,8 @@ namespace Ixtarex.Engine
 		/// </summary>
 		private void GameApplication_Disposing()
 		{
-			World[] worldsCopy = Worlds.ToArray();
+			World[] worldsToDispose = Worlds.ToArray();
 			Worlds.Clear();
-			World[] worldsToDispose = worldsCopy;
 			foreach (World world in worldsToDispose)
 			{
 				world.Dispose();
