@@ -103,7 +103,7 @@ namespace Tests
 
 		public Battle(bool start = true, Action<StageData> stage = null)
 		{
-			MainLoop.Start(MainLoop.ModeType.Standalone, new[] { Path.Combine(EngineTests.RepoRoot, "001_Game") }, false);
+			MainLoop.Start(MainLoop.ModeType.Standalone, new[] { Path.Combine(EngineTests.RepoRoot, "Game") }, false);
 			try
 			{
 				World = GameApplication.Instance.World;

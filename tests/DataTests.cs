@@ -32,7 +32,7 @@ namespace Tests
 
 		private World Start(string root, string level)
 		{
-			string data = Path.Combine(EngineTests.RepoRoot, "tests", "Data", "Data") + ";" + Path.Combine(EngineTests.RepoRoot, "001_Game", "Data");
+			string data = Path.Combine(EngineTests.RepoRoot, "tests", "Data", "Data") + ";" + Path.Combine(EngineTests.RepoRoot, "Game", "Data");
 			return MainLoop.Start(MainLoop.ModeType.Standalone, new[] { root, "-DataPaths=" + data, "-Level=Levels/" + level, "-EnvironmentSwitcherUrl=" + server.EnvironmentSwitcher }, false).World;
 		}
 

@@ -123,7 +123,7 @@ namespace Tests
 		/// <summary>
 		/// The game root: its Data folder is the data path.
 		/// </summary>
-		private static string GameRoot => Path.Combine(RepoRoot, "001_Game");
+		private static string GameRoot => Path.Combine(RepoRoot, "Game");
 
 		[Fact]
 		public void StartsFromTheGameDataRunsFramesAndStops()

@@ -10,12 +10,12 @@ namespace Tests
 {
 	/// <summary>
 	/// Starts the program as stubs/AndroidHost does: the OS stand-in creates XamarinMainActivity and
-	/// calls OnCreate, whose phantomArgs point the data path at 001_Game/Data.
+	/// calls OnCreate, whose phantomArgs point the data path at Game/Data.
 	/// </summary>
 	[Collection("GameApplication")]
 	public class LauncherTests
 	{
-		private static string DataPath => Path.Combine(EngineTests.RepoRoot, "001_Game", "Data");
+		private static string DataPath => Path.Combine(EngineTests.RepoRoot, "Game", "Data");
 
 		/// <summary>
 		/// Runs the started program through the given steps, stops it and returns its console output.

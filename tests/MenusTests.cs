@@ -40,7 +40,7 @@ namespace Tests
 	}
 
 	/// <summary>
-	/// The menus through the real roots on the shipped data (001_Game/Data): the first level's
+	/// The menus through the real roots on the shipped data (Game/Data): the first level's
 	/// MainSWFComponent stage holding RootMeta, touched where the screen shows them.
 	/// </summary>
 	[Collection("GameApplication")]
@@ -61,7 +61,7 @@ namespace Tests
 		private GameApplication Boot(string root = null)
 		{
 			root = root ?? Path.Combine(Path.GetTempPath(), "MenusTests-" + Guid.NewGuid().ToString("N"));
-			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { root, "-DataPaths=" + Path.Combine(EngineTests.RepoRoot, "001_Game", "Data"), "-EnvironmentSwitcherUrl=" + server.EnvironmentSwitcher }, false);
+			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { root, "-DataPaths=" + Path.Combine(EngineTests.RepoRoot, "Game", "Data"), "-EnvironmentSwitcherUrl=" + server.EnvironmentSwitcher }, false);
 			EngineTests.NativeStub_RunFrames(2, 0);
 			return application;
 		}

@@ -39,7 +39,7 @@ namespace Tests
 	{
 		private static string NetData => Path.Combine(EngineTests.RepoRoot, "tests", "Data", "Net");
 
-		private static string GameData => Path.Combine(EngineTests.RepoRoot, "001_Game", "Data");
+		private static string GameData => Path.Combine(EngineTests.RepoRoot, "Game", "Data");
 
 		/// <summary>
 		/// The program started as game server (AndroidHost --standalone, from the tests' output

@@ -25,8 +25,8 @@ namespace Tests
 		private static World Start(string level)
 		{
 			_ = typeof(FPSLimiter).Assembly;
-			string dataPaths = RenderData + ";" + Path.Combine(EngineTests.RepoRoot, "001_Game", "Data");
-			return MainLoop.Start(MainLoop.ModeType.Standalone, new[] { Path.Combine(EngineTests.RepoRoot, "001_Game"), "-DataPaths=" + dataPaths, "-Level=" + level }, false).World;
+			string dataPaths = RenderData + ";" + Path.Combine(EngineTests.RepoRoot, "Game", "Data");
+			return MainLoop.Start(MainLoop.ModeType.Standalone, new[] { Path.Combine(EngineTests.RepoRoot, "Game"), "-DataPaths=" + dataPaths, "-Level=" + level }, false).World;
 		}
 
 		private static T Find<T>(World world) where T : class

@@ -24,7 +24,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// The offline battle through RootGameplay on the shipped battle level (001_Game/Data), after
+	/// The offline battle through RootGameplay on the shipped battle level (Game/Data), after
 	/// the dancer and the song are picked as the menus pick them.
 	/// </summary>
 	[Collection("GameApplication")]
@@ -48,7 +48,7 @@ namespace Tests
 			// The sound engine's assembly holds the scene components' global actor.
 			_ = typeof(Ixtarex.VSS.AudioGlobalActorComponent).Assembly;
 			string root = Path.Combine(Path.GetTempPath(), "ScreensTests-" + Guid.NewGuid().ToString("N"));
-			string data = Path.Combine(EngineTests.RepoRoot, "tests", "Data", "Screens") + ";" + Path.Combine(EngineTests.RepoRoot, "001_Game", "Data");
+			string data = Path.Combine(EngineTests.RepoRoot, "tests", "Data", "Screens") + ";" + Path.Combine(EngineTests.RepoRoot, "Game", "Data");
 			World world = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { root, "-DataPaths=" + data, "-Level=Levels/Empty.level", "-EnvironmentSwitcherUrl=" + server.EnvironmentSwitcher }, false).World;
 			EngineTests.LoadProfile(world, ct);
 			EngineTests.Wait(world.SceneComponents.GetComponent<CharactersComponent>().SelectCharacterAsync("Blue01", ct), 60);

@@ -17,7 +17,7 @@ namespace Tests
 	{
 		private readonly OnlineServerFixture server;
 
-		private static string GameData => Path.Combine(EngineTests.RepoRoot, "001_Game", "Data");
+		private static string GameData => Path.Combine(EngineTests.RepoRoot, "Game", "Data");
 
 		public ToolsTests(OnlineServerFixture server)
 		{

@@ -22,8 +22,8 @@ namespace Tests
 		private static SWFComponent StartStage(string levelName = "Stage.level")
 		{
 			string data = Path.Combine(EngineTests.RepoRoot, "tests", "Data", "UI");
-			string dataPaths = "-DataPaths=" + Path.Combine(EngineTests.RepoRoot, "001_Game", "Data") + ";" + data;
-			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { Path.Combine(EngineTests.RepoRoot, "001_Game"), dataPaths, "-Level=" + Path.Combine(data, levelName) }, false);
+			string dataPaths = "-DataPaths=" + Path.Combine(EngineTests.RepoRoot, "Game", "Data") + ";" + data;
+			GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { Path.Combine(EngineTests.RepoRoot, "Game"), dataPaths, "-Level=" + Path.Combine(data, levelName) }, false);
 			EngineTests.NativeStub_RunFrames(1, 0);
 			return application.World.LevelComponents.GetComponent<SWFComponent>();
 		}

@@ -8,7 +8,7 @@
 //   dotnet OnlineServer.dll <port> [--datacenter <name>] [--game-server <host:port>] [--room-size <n>] [--crm <file.json>]
 //
 // Paths: /config/{clientId}/datacenters, /config/{clientId}/datacenters/{dc}/urls,
-// /pandora/locate/{service}, then /{service}/... as written in 003_IxtarexOnlinePlatform's *Api
+// /pandora/locate/{service}, then /{service}/... as written in IxtarexOnlinePlatform's *Api
 // classes; tracking hits at /marketing_site/redir/... Chat, assets, ban tool, game portal and social
 // events are not served (404).
 using System;

@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Writes 001_Game/Data/Design/Gameplay.xlsx, the game's tables, from the text sheets beside it.
+"""Writes Game/Data/Design/Gameplay.xlsx, the game's tables, from the text sheets beside it.
 
 Each <SheetName>.tsv in this folder is one sheet of the workbook, named as the file: tab-separated,
 UTF-8, the first line holds the column names. A cell that reads as a number is written as a
@@ -7,7 +7,7 @@ number, TRUE/FALSE as a boolean, an empty cell is left out, anything else is tex
 
 To add or change a table, edit or add a .tsv here, then run (python3, standard library only):
 
-    python3 001_Game/Design/Gameplay/make_workbook.py
+    python3 Game/Design/Gameplay/make_workbook.py
 
 and commit both the .tsv files and the .xlsx. The output is the same bytes for the same sheets.
 """

@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-# Writes 001_Game/Data/Music/Song1.mid, the short battle song that the MusicList rows name, as a
+# Writes Game/Data/Music/Song1.mid, the short battle song that the MusicList rows name, as a
 # standard MIDI file (format 1, 480 ticks per beat, 128 BPM). Run it (python3, standard library only)
 # after changing the song, and commit both files.
 #

@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-# Writes 001_Game/Data/Menus/Swf/Tuto/TutoScreens.swf, the tutorial screens that
+# Writes Game/Data/Menus/Swf/Tuto/TutoScreens.swf, the tutorial screens that
 # Menus/Templates/Tuto/TutoScreens.ui shows: an uncompressed SWF file on the 1080x1920 stage at 30
 # frames per second whose root timeline has one frame per page, each showing its page, a blank
 # sprite (no art; a page without a "hitzone" child turns on a tap anywhere). It also writes the
