@@ -126,7 +126,8 @@ namespace XaLaunchGARRONIA
 		public override void OnCreate(Bundle bundle)
 		{
 			// Get expected version of OBB
-		    int obbVersion = Android.App.Application.Context.ApplicationContext.PackageManager.GetPackageInfo(Android.App.Application.Context.ApplicationContext.PackageName, 0).VersionCode;
+		    Android.Content.PM.PackageInfo packageInfo = Android.App.Application.Context.ApplicationContext.PackageManager.GetPackageInfo(Android.App.Application.Context.ApplicationContext.PackageName, 0);
+		    int obbVersion = packageInfo.VersionCode;
             // The file name depends on the installed version code, so a new version code expects a
             // new file name.
             string ObbFilename = string.Format("main.{0}.{1}.obb", obbVersion, Application.PackageName);
@@ -149,8 +150,7 @@ namespace XaLaunchGARRONIA
 					string QATestingConfigsFilename = "qaTestingConfigs.txt";
 					InstallAPKAssetToSDCard(QATestingConfigsFilename, appRootPath + "/" + QATestingConfigsFilename);
 					string vTempObbFile = appRootPath + "/data.obb";
-					long lastUpdateTime = Android.App.Application.Context.ApplicationContext.PackageManager.GetPackageInfo(Android.App.Application.Context.ApplicationContext.PackageName, 0).LastUpdateTime;
-					if (File.Exists(vTempObbFile) && File.GetLastWriteTimeUtc(vTempObbFile) < DateTimeOffset.FromUnixTimeMilliseconds(lastUpdateTime).UtcDateTime)
+					if (File.Exists(vTempObbFile) && File.GetLastWriteTimeUtc(vTempObbFile) < DateTimeOffset.FromUnixTimeMilliseconds(packageInfo.LastUpdateTime).UtcDateTime)
 					{
 						try
 						{
