@@ -183,6 +183,26 @@ namespace Tests
 		}
 
 		[Fact]
+		public void LogSettingsApplyTurnsALevelOff()
+		{
+			Ixtarex.Logs.LogLevel levels = Ixtarex.Log.EnabledLevels;
+			World world = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { GameRoot }, false).World;
+			try
+			{
+				Ixtarex.LogSettingsComponent settings = world.LevelComponents.AddComponent<Ixtarex.LogSettingsComponent>();
+				settings.Info = false;
+				settings.Apply();
+				Assert.False(Ixtarex.Log.TestLogCategory(Ixtarex.Logs.LogLevel.Info));
+				Assert.True(Ixtarex.Log.TestLogCategory(Ixtarex.Logs.LogLevel.Debug));
+			}
+			finally
+			{
+				Ixtarex.Log.EnabledLevels = levels;
+				GameApplication.Destroy();
+			}
+		}
+
+		[Fact]
 		public void MissingLevelFailsTheStartWithTheTemplateError()
 		{
 			TemplateException e = Assert.Throws<TemplateException>(() => MainLoop.Start(MainLoop.ModeType.Standalone, new[] { GameRoot, "-Level=Levels/Missing.level" }, false));

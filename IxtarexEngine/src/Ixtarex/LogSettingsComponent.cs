@@ -71,6 +71,9 @@ namespace Ixtarex
         {
             // The flag is inverted: FileMemberLine true turns the file, member and line output on.
             Log.DisableLogFileMemberLine = !FileMemberLine;
+            Log.EnabledLevels = Ixtarex.Logs.LogLevel.Fatal | Ixtarex.Logs.LogLevel.Error
+                | (Warning ? Ixtarex.Logs.LogLevel.Warning : 0) | (Debug ? Ixtarex.Logs.LogLevel.Debug : 0)
+                | (Info ? Ixtarex.Logs.LogLevel.Info : 0) | (Server ? Ixtarex.Logs.LogLevel.Server : 0);
             Log.LogFilesFilter = Files;
             Log.LogMembersFilter = Members;
         }
