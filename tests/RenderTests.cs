@@ -10,6 +10,19 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
+	/// A deferred renderer that handles gamma itself, so a frame without effects has no other
+	/// post-process.
+	/// </summary>
+	internal class DeferredProbeComponent : Component, IDeferredRenderer, IGammaHandler
+	{
+		public PixelFormat[] Formats => new[] { PixelFormat.RGBA8 };
+
+		public IPostProcess Compositor { get; } = new PassThroughPostProcess();
+
+		public SourceColorSpace SourceColorSpace { get; set; }
+	}
+
+	/// <summary>
 	/// Rendering and animation components on the native stand-in, in the levels of
 	/// tests/Data/Render (with the game's data behind them).
 	/// </summary>
@@ -105,6 +118,22 @@ namespace Tests
 			try
 			{
 				Assert.Equal(3, EngineTests.NativeStub_RunFrames(3, 0));
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+		}
+
+		[Fact]
+		public void DeferredRendererWithoutEffectsRendersItsFirstFrame()
+		{
+			World world = Start("Levels/Lights.level");
+			try
+			{
+				world.LevelComponents.AddComponent<DeferredProbeComponent>();
+				world.Update(0);
+				world.Render(RenderFilter.All, true);
 			}
 			finally
 			{

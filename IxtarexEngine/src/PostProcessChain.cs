@@ -180,8 +180,8 @@ namespace Ixtarex.Engine
                     neutralExposure = null;
                 }
             }
-            // This reads deferredComponent from the previous frame, because it is only refreshed
-            // below. A deferred frame with no effects still needs one pass to copy the composited
+            deferredComponent = world.EnumerateActiveComponents<IDeferredRenderer>(ComponentGroupOptions.Ordered).FirstOrDefault();
+            // A deferred frame with no effects still needs one pass to copy the composited
             // result to the screen.
             if (deferredComponent != null && entries.Count == 0)
             {
@@ -196,7 +196,6 @@ namespace Ixtarex.Engine
                 targetsCount = System.Math.Max(targetsCount, entry.PostProcessPassCount);
                 processQueue.Enqueue(Tuple.Create<int, IPostProcess>(GetProcesLayer(entry), entry));
             }
-            deferredComponent = world.EnumerateActiveComponents<IDeferredRenderer>(ComponentGroupOptions.Ordered).FirstOrDefault();
             hasActiveProcess = entries.Count > 0;
 
             // The value saved here is never read in this class.
