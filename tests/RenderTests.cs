@@ -142,6 +142,23 @@ namespace Tests
 		}
 
 		[Fact]
+		public void SpriteUnderATurnedObjectTurnsBackToItsWorldRotation()
+		{
+			World world = Start("Levels/Sprite.level");
+			try
+			{
+				SpriteComponent sprite = Find<SpriteComponent>(world);
+				EngineTests.NativeStub_RunFrames(1, 0);
+				sprite.FaceCamera = false;
+				Assert.True((sprite.GameObject.Front - sprite.GameObject.Parent.Front).Length < 1e-4f);
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+		}
+
+		[Fact]
 		public void PerformanceProfileCapsTheFrameRateAndTurnsTheEffectsOff()
 		{
 			World world = Start("Levels/Performance.level");

@@ -34,14 +34,14 @@ namespace Ixtarex.Engine
             this.opacity = 1.0f;
             this.FlareFactor = 1.0f;
             this.faceCamera = true;
-
-            originalTranslation = GameObject.WorldPosition;
-            originalRotation = GameObject.WorldRotation;
         }
 
         protected override void OnCreate()
         {
             base.OnCreate();
+
+            originalTranslation = GameObject.WorldPosition;
+            originalRotation = GameObject.WorldRotation;
 
             // The texture and material may already be present, for example when set through fast
             // access before creation; they are only built when missing.
@@ -209,7 +209,7 @@ namespace Ixtarex.Engine
                     faceCamera = value;
 
                     // Reset rotation if face camera is disabled. 
-                    if (!faceCamera)
+                    if (!faceCamera && Created)
                     {
                         GameObject.WorldRotation = originalRotation;
                     }
