@@ -159,6 +159,24 @@ namespace Tests
 		}
 
 		[Fact]
+		public void SpriteGivenItsMaterialBeforeCreationHasItsQuad()
+		{
+			World world = Start("Levels/Sprite.level");
+			try
+			{
+				GameObject tree = GameApplication.Instance.GetSystem<TemplateSystem>().CreateGameObject(TemplateSystem.LoadTemplate("Levels/Sprite.level"), world);
+				SpriteComponent sprite = tree.AllComponents.OfType<SpriteComponent>().Single();
+				((Ixtarex.Aspects.IFastAccess)sprite).SetFastValue(13, 0, Material.FromFile("Shaders/Engine/Sprite.bdae", ""));
+				world.LevelComponents.AddGameObject(tree);
+				Assert.Equal(1, sprite.PartCount);
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+		}
+
+		[Fact]
 		public void PerformanceProfileCapsTheFrameRateAndTurnsTheEffectsOff()
 		{
 			World world = Start("Levels/Performance.level");

@@ -55,8 +55,8 @@ namespace Ixtarex.Engine
             if (material == null)
             {
                 UpdateMaterial();
-                UpdateQuad();
             }
+            UpdateQuad();
         }
 
         protected override void OnDestroy()
