@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Runtime.InteropServices;
@@ -199,6 +200,30 @@ namespace Tests
 			{
 				Ixtarex.Log.EnabledLevels = levels;
 				GameApplication.Destroy();
+			}
+		}
+
+		[Fact]
+		public void CrmServerSettingsLeaveTheDefaultConfigAsTheServerSentIt()
+		{
+			string crmFile = Path.GetTempFileName();
+			File.WriteAllText(crmFile, "{ \"_ServerConfig\": { \"default\": { \"level\": 1 }, \"2011:58120:1.0.0:android:googleplay\": { \"level\": 2 } } }");
+			using (OnlineServerFixture backend = new OnlineServerFixture("--crm " + crmFile))
+			{
+				GameApplication application = MainLoop.Start(MainLoop.ModeType.Standalone, new[] { Path.Combine(Path.GetTempPath(), "EngineTests-" + Guid.NewGuid().ToString("N")), "-DataPaths=" + Path.Combine(GameRoot, "Data"), "-ClientMode=Embedded", "-SuperCredential=gameapi:server", "-SuperPassword=pw", "-EnvironmentSwitcherUrl=" + backend.EnvironmentSwitcher }, false);
+				try
+				{
+					Assert.True(RunUntil(() => application.World.GetClient().CurrentClientLink.IsReady));
+					World server = application.Worlds.Single(x => x.IsServer == true);
+					CRMServerSettingsComponent crm = server.SceneComponents.AddComponent<CRMServerSettingsComponent>();
+					Assert.Equal(2, (int)Wait(crm.GetGameParametersAsync(CancellationToken.None), 60)["level"]);
+					Assert.Equal(1, (int)crm.GameCampaign["_ServerConfig"]["default"]["level"]);
+				}
+				finally
+				{
+					Stop();
+					File.Delete(crmFile);
+				}
 			}
 		}
 

@@ -186,11 +186,10 @@ namespace Ixtarex.Engine
 								var defaultConfig = serverConfig?.Value<JObject>(CRMServerSettingsComponent.DEFAULT_CONFIG_KEY) ?? new JObject();
 								var clientConfig = serverConfig?.Value<JObject>(GameApplication.Instance.ClientId) ?? serverConfig?.Value<JObject>(GetEscapedClientId()) ?? new JObject();
 
-								// The default object taken from GameCampaign is used directly
-								// without cloning, so the merge below also changes the default
-								// entry inside GameCampaign, and later GetClientConfig calls see
-								// the client values in their base.
-								GameParameters = defaultConfig;
+								// The default object taken from GameCampaign is cloned, so the
+								// merge below leaves the default entry inside GameCampaign as it
+								// came.
+								GameParameters = (JObject)defaultConfig.DeepClone();
 								GameParameters.Merge(clientConfig, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Merge });
 
 								// Raised after GameParameters is set, so a waiter and any later
