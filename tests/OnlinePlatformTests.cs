@@ -146,6 +146,11 @@ namespace Tests
                 var found = await other.GetService<ClanService>().SearchClanByKeywords("Clan", word, ct: ct);
                 Assert.Equal(clan.Id, Assert.Single(found).Id);
 
+                // A clan found by its own member's search knows who is asking.
+                var mine = Assert.Single(await owner.GetService<ClanService>().SearchClanByKeywords("Clan", word, ct: ct));
+                await mine.GetAllMembers(ct);
+                Assert.Equal(owner.FedId, mine.Me?.FedId);
+
                 var shown = await other.GetService<ClanService>().GetClan(ct, clan.Id, false);
                 Assert.Equal(owner.FedId, Assert.Single(shown.Members).FedId);
 

@@ -138,7 +138,7 @@ namespace Ixtarex.OnlinePlatform
 
 
                 clans = token.ToObject<List<Clan>>();
-                clans?.ForEach(c => c.Session = Session);
+                clans?.ForEach(c => { c.Session = Session; c.Caller = Session.Credential; });
             }
             return clans;
         }
@@ -163,7 +163,7 @@ namespace Ixtarex.OnlinePlatform
                 }
 
                 clans = token.ToObject<List<Clan>>();
-                clans?.ForEach(c => c.Session = Session);
+                clans?.ForEach(c => { c.Session = Session; c.Caller = Session.Credential; });
             }
             return clans;
         }
@@ -181,7 +181,7 @@ namespace Ixtarex.OnlinePlatform
                 }
 
                 clans = token.ToObject<List<Clan>>();
-                clans?.ForEach(c => c.Session = Session);
+                clans?.ForEach(c => { c.Session = Session; c.Caller = Session.Credential; });
             }
             return clans;
         }
@@ -199,7 +199,7 @@ namespace Ixtarex.OnlinePlatform
                 }
 
                 clans = token.ToObject<List<Clan>>();
-                clans?.ForEach(c => c.Session = Session);
+                clans?.ForEach(c => { c.Session = Session; c.Caller = Session.Credential; });
             }
             return clans;
         }
