@@ -47,7 +47,7 @@ namespace Ixtarex.OnlinePlatform
         /// <summary>
         /// Request RetrieveCampaigns to Ban Tool API
         /// </summary>
-        public async Task RetrieveCampaigns(CancellationToken ct, int page,
+        public async Task<string> RetrieveCampaigns(CancellationToken ct, int page,
                                             string id = null,
                                             string creatorEmailAddress = null,
                                             string action = null,
@@ -66,7 +66,7 @@ namespace Ixtarex.OnlinePlatform
                 // rather than turned into null.
                 try
                 {
-                    ((await Session.JsonRequest(request, ct))
+                    return ((await Session.JsonRequest(request, ct))
                         .Token as JObject)
                         ?.ToString(Newtonsoft.Json.Formatting.Indented);
                 }
