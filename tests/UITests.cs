@@ -9,6 +9,7 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Data.List;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
+using UserInterface.Controls.Beat.Parts;
 using Xunit;
 
 namespace Tests
@@ -171,6 +172,27 @@ namespace Tests
 
 				Tap(50, 230);
 				Assert.Equal(1, taps);
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+		}
+
+		[Fact]
+		public void AccuracyRangeResizedToFitKeepsItsInnerRing()
+		{
+			SWFComponent swf = StartStage();
+			try
+			{
+				SwipeAccuracyRange range = new SwipeAccuracyRange();
+				swf.Stage.AddChild(range);
+				range.InnerRatio = 0.3f;
+				range.Width = 256;
+				Assert.Equal(0.25f, range.OuterRatio);
+				Assert.Equal(0.3f, range.InnerRatio);
+				range.Height = 0;
+				Assert.Equal(0.3f, range.InnerRatio);
 			}
 			finally
 			{

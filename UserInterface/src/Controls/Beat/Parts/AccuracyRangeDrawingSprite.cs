@@ -129,14 +129,11 @@ namespace UserInterface.Controls.Beat.Parts
 		{
 			base.UpdateSize(width, height);
 
-			// Update inner ratio so that it has the same size as before
-			var oldOuterRatio = outerRatio;
 			// Outer ring fits half the smaller side. Example: 256x200 with radius 512 gives
 			// 100/512 ≈ 0.195.
 			OuterRatio = Math.Min(width, height) * 0.5f / ReferenceRadius;
-			// Rescales the inner ratio by old/new outer so its pixel size is unchanged; read
-			// before OuterRatio changes.
-			InnerRatio = innerRatio * (oldOuterRatio / OuterRatio);
+			// InnerRatio is drawn from ReferenceRadius, not from the outer ring, so it is left as is
+			// and the inner ring keeps the same size as before.
 		}
 
 		bool IBeatAccuracyRange.Visible
