@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Ixtarex.OnlinePlatform;
@@ -158,6 +159,20 @@ namespace Tests
                 await clan.UpdateClan(ct, description: "we dance all night");
                 Assert.Equal(120, (await other.GetService<ClanService>().GetClan(ct, clan.Id, false)).Score);
             }
+        }
+
+        [Fact]
+        public void Chat_DistinctMessagesSentAtTheSameTimeAreBothKeptAndARepeatIsNot()
+        {
+            var room = (ChatRoom)Activator.CreateInstance(typeof(ChatRoom), true);
+            var parseLine = typeof(ChatRoom).GetMethod("ParseLine", BindingFlags.Instance | BindingFlags.NonPublic);
+            string alice = "{\"type\":\"message\",\"id\":\"m1\",\"text\":\"hi\",\"user\":{\"nickname\":\"Alice\"},\"date\":\"2024-05-01T10:00:00Z\"}";
+            string bob = "{\"type\":\"message\",\"id\":\"m2\",\"text\":\"yo\",\"user\":{\"nickname\":\"Bob\"},\"date\":\"2024-05-01T10:00:00Z\"}";
+            foreach (string line in new[] { alice, bob, alice })
+            {
+                parseLine.Invoke(room, new object[] { line, ct });
+            }
+            Assert.Equal(new[] { "hi", "yo" }, room.ChatMessages.Select(m => m.Text));
         }
 
         [Fact]

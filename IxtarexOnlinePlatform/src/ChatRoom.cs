@@ -381,9 +381,9 @@ namespace Ixtarex.OnlinePlatform
     private void ParseMessage(JObject message)
     {
       ChatMessage chatMessage = message.ToObject<ChatMessage>();
-      // A message is treated as a duplicate if either its id or its send time matches one already
-      // held, so two distinct messages with the same DateSent keep only the first.
-      if(!this.ChatMessages.Any(x=> x.Id == chatMessage.Id || x.DateSent == chatMessage.DateSent))
+      // A message is treated as a duplicate if its id matches one already held; distinct messages
+      // with the same DateSent are all kept.
+      if(!this.ChatMessages.Any(x=> x.Id == chatMessage.Id))
       {
         // Messages sent before this connection started are flagged as history;
         // MergeRoomsFromDisconnection carries the earlier ConnectedAt over so the cutoff spans
