@@ -376,6 +376,33 @@ namespace Tests
 		}
 
 		/// <summary>
+		/// At the first switch the incoming dancer's switch-in plays once the camera has travelled
+		/// to it, not already while the camera travels.
+		/// </summary>
+		[Fact]
+		public void TheSwitchInPlaysOnceTheCameraHasTravelled()
+		{
+			using (var battle = new Battle())
+			{
+				var camera = battle.World.EnumerateActiveComponents<TravelingCameraComponent>().First();
+				AnimatorComponent animator = null;
+				bool SwitchOn() => animator.GetBoolValue(animator.GetVariableIndex("SwitchOn"));
+				bool? duringTravel = null;
+				battle.World.LevelComponents.GetComponent<GameplayFlowComponent>().OnSwitchStarted += (s, e) =>
+				{
+					GameplayCharacterAnimatorComponent dancer = new[] { battle.Human, battle.Bot }.Single(x => x.Id == e.PlayerId).CharacterComponent.Animator;
+					animator = dancer.GameObject.GetChildByName(dancer.bdaeObjectName, true).GetComponent<AnimatorComponent>();
+					duringTravel = ((FlowEventSwitchArgs)e).SwitchIn ? SwitchOn() : (bool?)null;
+				};
+				battle.RunUntil(() => duringTravel != null, "the switch-in");
+				Assert.True(camera.IsPlaying);
+				Assert.False(duringTravel);
+				battle.RunUntil(() => !camera.IsPlaying, "the camera");
+				Assert.True(SwitchOn());
+			}
+		}
+
+		/// <summary>
 		/// Stamina first: ahead on score after its first tap, the player, down to one miss of
 		/// stamina, misses the hold and loses to the bot.
 		/// </summary>

@@ -107,9 +107,6 @@ namespace Game.Gameplay
             // hooked up; switch-out listens to the animation's end right away.
             if (switchIn)
             {
-                // Switch-in is started here and started again in the camera callback, so it runs
-                // twice during one switch-in.
-                animatorComponent.PlaySwitchIn();
                 camera.TravelingStopped += Camera_SwitchIn_TravelingStopped;
                 camera.Travel(player.Index);
             }
