@@ -376,6 +376,23 @@ namespace Tests
 		}
 
 		/// <summary>
+		/// A reload that finds no song (the stage has no current music) leaves no patterns; the
+		/// sequencer started then still updates.
+		/// </summary>
+		[Fact]
+		public void ASequencerStartedWithoutPatternsUpdates()
+		{
+			using (var battle = new Battle(start: false))
+			{
+				battle.World.SceneComponents.GetComponent<StageListComponent>().CurrentMusicId = null;
+				battle.Manager.Restart();
+				Assert.Empty(battle.Sequencer.BeatPatterns);
+				battle.Sequencer.StartSequencer();
+				battle.Sequencer.OnUpdate();
+			}
+		}
+
+		/// <summary>
 		/// At the first switch the incoming dancer's switch-in plays once the camera has travelled
 		/// to it, not already while the camera travels.
 		/// </summary>

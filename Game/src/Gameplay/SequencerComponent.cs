@@ -162,8 +162,7 @@ namespace Game.Gameplay
         {
             if(started) 
             {
-                // Last() throws if beatPatterns is empty.
-                if (beatPatterns.Last().IsFinished)
+                if (beatPatterns.Count > 0 && beatPatterns.Last().IsFinished)
                 {
                     EndGame();
                 }
