@@ -349,7 +349,8 @@ namespace Tests
 		/// <summary>
 		/// The player's first swipe (its cue at -30°), begun on its beat: a drag of the level's
 		/// SwipeMinLength or more along the cue gives the start grade; released shorter, or still
-		/// short after SwipeMaxDurationMs, it fails.
+		/// short after SwipeMaxDurationMs, it fails. A misclick right after it, before the next
+		/// frame, leaves its end as it is.
 		/// </summary>
 		[Theory]
 		[InlineData(100f, 0f, BeatActionResult.ResultType.PERFECT)]
@@ -369,6 +370,7 @@ namespace Tests
 				{
 					battle.Controls.Release(swipe, Cue + drag);
 				}
+				typeof(SequencerComponent).GetMethod("FailFromMisclick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(battle.Sequencer, null);
 				var end = battle.Ended.Single(x => x.Action == swipe);
 				Assert.Equal(result, end.Result.Type);
 				Assert.True(end.Ms < swipe.FailTime.Milliseconds);

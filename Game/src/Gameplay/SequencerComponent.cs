@@ -471,10 +471,9 @@ namespace Game.Gameplay
 
         protected virtual void FailFromMisclick() // Called when the player touch the screen but no actions are available
         {
-            if (activePatterns.Count > 0)
+            if (IsAPatternActive)
             {
-                // Fails the earliest-displayed pattern that is still open. First() throws if every
-                // active pattern is already finished.
+                // Fails the earliest-displayed pattern that is still open.
                 BeatPattern pattern = activePatterns.Where(x => !x.IsFinished).OrderBy(x => x.DisplayTime).First();
                 pattern.Fail();                
             }
