@@ -395,6 +395,24 @@ namespace Tests
 		}
 
 		/// <summary>
+		/// A load given a song of its own (the debug battle's override, which StartSequencer then
+		/// plays) reads that song's chart, not that of the stage's current song (made unreadable
+		/// here).
+		/// </summary>
+		[Fact]
+		public void ALoadGivenASongReadsThatSongsChart()
+		{
+			using (var battle = new Battle(start: false))
+			{
+				var stages = battle.World.SceneComponents.GetComponent<StageListComponent>();
+				stages.CurrentMusicId = "Song2";
+				stages.GetMusicData("Song2").MidiPath = "Music/None.mid";
+				battle.Sequencer.Load(new[] { battle.Human, battle.Bot }.ToDictionary(x => x.Id), "Song1");
+				Assert.Equal(9, battle.Actions(battle.Human).Count);
+			}
+		}
+
+		/// <summary>
 		/// At the first switch the incoming dancer's switch-in plays once the camera has travelled
 		/// to it, not already while the camera travels.
 		/// </summary>

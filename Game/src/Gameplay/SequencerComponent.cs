@@ -517,9 +517,9 @@ namespace Game.Gameplay
             beatPatterns = new List<BeatPattern>();
             if (MusicId != null || overrideMusicId != null)
             {
-                // The stage's current music takes precedence over the override when both are
-                // present.
-                string musicId = MusicId != null ? MusicId : overrideMusicId;
+                // The override takes precedence over the stage's current music when both are
+                // present, as in StartMusic.
+                string musicId = overrideMusicId != null ? overrideMusicId : MusicId;
                 MusicData musicData = stageListComponent?.GetMusicData(musicId);
                 if (musicData != null)
                 {
