@@ -99,6 +99,26 @@ namespace Tests
 		}
 
 		[Fact]
+		public void VfxAnimatorPlaysItsStartClipThenItsLoop()
+		{
+			World world = Start("Levels/Vfx.level");
+			try
+			{
+				VfxAnimatorComponent vfx = Find<VfxAnimatorComponent>(world);
+				EngineTests.NativeStub_RunFrames(1, 0);
+				Assert.Equal(VfxAnimatorComponent.State.Start, vfx.CurrentState);
+				Assert.Equal(vfx.Animator.GetClipIndex("start"), vfx.Animator.CurrentClip);
+				EngineTests.NativeStub_RunFrames(0, 1.2);
+				Assert.Equal(VfxAnimatorComponent.State.Loop, vfx.CurrentState);
+				Assert.Equal(vfx.Animator.GetClipIndex("loop"), vfx.Animator.CurrentClip);
+			}
+			finally
+			{
+				GameApplication.Destroy();
+			}
+		}
+
+		[Fact]
 		public void LightManagerWithFewerSlotsThanTheDefaultRendersFrames()
 		{
 			Start("Levels/Lights.level");

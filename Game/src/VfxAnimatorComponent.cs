@@ -117,7 +117,7 @@ namespace Game
 		{
 			base.OnStart();
 			
-			// Goes straight to the loop clip. Start is the state only until this call.
+			// Plays the start clip; its clipEnd then switches to the loop clip.
 			if (this.Animator != null)
 			{
 				TriggerStart();
@@ -141,9 +141,9 @@ namespace Game
 
 		public void TriggerStart ()
 		{
-			this.Animator.CurrentClip = this.loopClipIndex;
-			this.Animator.Loop = true;
-			this.CurrentState = State.Loop;
+			this.Animator.CurrentClip = this.startClipIndex;
+			this.Animator.Loop = false;
+			this.CurrentState = State.Start;
 		}
 
 		public void TriggerEnd ()
