@@ -349,7 +349,8 @@ namespace Tests
 		/// <summary>
 		/// The player's first swipe (its cue at -30°), begun on its beat: a drag of the level's
 		/// SwipeMinLength or more along the cue gives the start grade; released shorter, or still
-		/// short after SwipeMaxDurationMs, it fails.
+		/// short after SwipeMaxDurationMs, it fails. A misclick right after it, before the next
+		/// frame, leaves its end as it is.
 		/// </summary>
 		[Theory]
 		[InlineData(100f, 0f, BeatActionResult.ResultType.PERFECT)]
@@ -369,9 +370,72 @@ namespace Tests
 				{
 					battle.Controls.Release(swipe, Cue + drag);
 				}
+				typeof(SequencerComponent).GetMethod("FailFromMisclick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(battle.Sequencer, null);
 				var end = battle.Ended.Single(x => x.Action == swipe);
 				Assert.Equal(result, end.Result.Type);
 				Assert.True(end.Ms < swipe.FailTime.Milliseconds);
+			}
+		}
+
+		/// <summary>
+		/// A reload that finds no song (the stage has no current music) leaves no patterns; the
+		/// sequencer started then still updates.
+		/// </summary>
+		[Fact]
+		public void ASequencerStartedWithoutPatternsUpdates()
+		{
+			using (var battle = new Battle(start: false))
+			{
+				battle.World.SceneComponents.GetComponent<StageListComponent>().CurrentMusicId = null;
+				battle.Manager.Restart();
+				Assert.Empty(battle.Sequencer.BeatPatterns);
+				battle.Sequencer.StartSequencer();
+				battle.Sequencer.OnUpdate();
+			}
+		}
+
+		/// <summary>
+		/// A load given a song of its own (the debug battle's override, which StartSequencer then
+		/// plays) reads that song's chart, not that of the stage's current song (made unreadable
+		/// here).
+		/// </summary>
+		[Fact]
+		public void ALoadGivenASongReadsThatSongsChart()
+		{
+			using (var battle = new Battle(start: false))
+			{
+				var stages = battle.World.SceneComponents.GetComponent<StageListComponent>();
+				stages.CurrentMusicId = "Song2";
+				stages.GetMusicData("Song2").MidiPath = "Music/None.mid";
+				battle.Sequencer.Load(new[] { battle.Human, battle.Bot }.ToDictionary(x => x.Id), "Song1");
+				Assert.Equal(9, battle.Actions(battle.Human).Count);
+			}
+		}
+
+		/// <summary>
+		/// At the first switch the incoming dancer's switch-in plays once the camera has travelled
+		/// to it, not already while the camera travels.
+		/// </summary>
+		[Fact]
+		public void TheSwitchInPlaysOnceTheCameraHasTravelled()
+		{
+			using (var battle = new Battle())
+			{
+				var camera = battle.World.EnumerateActiveComponents<TravelingCameraComponent>().First();
+				AnimatorComponent animator = null;
+				bool SwitchOn() => animator.GetBoolValue(animator.GetVariableIndex("SwitchOn"));
+				bool? duringTravel = null;
+				battle.World.LevelComponents.GetComponent<GameplayFlowComponent>().OnSwitchStarted += (s, e) =>
+				{
+					GameplayCharacterAnimatorComponent dancer = new[] { battle.Human, battle.Bot }.Single(x => x.Id == e.PlayerId).CharacterComponent.Animator;
+					animator = dancer.GameObject.GetChildByName(dancer.bdaeObjectName, true).GetComponent<AnimatorComponent>();
+					duringTravel = ((FlowEventSwitchArgs)e).SwitchIn ? SwitchOn() : (bool?)null;
+				};
+				battle.RunUntil(() => duringTravel != null, "the switch-in");
+				Assert.True(camera.IsPlaying);
+				Assert.False(duringTravel);
+				battle.RunUntil(() => !camera.IsPlaying, "the camera");
+				Assert.True(SwitchOn());
 			}
 		}
 

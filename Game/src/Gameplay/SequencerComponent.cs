@@ -162,8 +162,7 @@ namespace Game.Gameplay
         {
             if(started) 
             {
-                // Last() throws if beatPatterns is empty.
-                if (beatPatterns.Last().IsFinished)
+                if (beatPatterns.Count > 0 && beatPatterns.Last().IsFinished)
                 {
                     EndGame();
                 }
@@ -472,10 +471,9 @@ namespace Game.Gameplay
 
         protected virtual void FailFromMisclick() // Called when the player touch the screen but no actions are available
         {
-            if (activePatterns.Count > 0)
+            if (IsAPatternActive)
             {
-                // Fails the earliest-displayed pattern that is still open. First() throws if every
-                // active pattern is already finished.
+                // Fails the earliest-displayed pattern that is still open.
                 BeatPattern pattern = activePatterns.Where(x => !x.IsFinished).OrderBy(x => x.DisplayTime).First();
                 pattern.Fail();                
             }
@@ -519,9 +517,9 @@ namespace Game.Gameplay
             beatPatterns = new List<BeatPattern>();
             if (MusicId != null || overrideMusicId != null)
             {
-                // The stage's current music takes precedence over the override when both are
-                // present.
-                string musicId = MusicId != null ? MusicId : overrideMusicId;
+                // The override takes precedence over the stage's current music when both are
+                // present, as in StartMusic.
+                string musicId = overrideMusicId != null ? overrideMusicId : MusicId;
                 MusicData musicData = stageListComponent?.GetMusicData(musicId);
                 if (musicData != null)
                 {
